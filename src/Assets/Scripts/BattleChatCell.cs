@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace PixelStarships
+{
+    public class BattleChatCell : ChatCell
+    {
+    
+    }
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace PixelStarships
+{
+    //Doesn't do anything atm
+    public class PublicChatCell : ChatCell
+    {
+       public override void UpdateUI()
+       {
+            CheckMessageActivity();
+            base.UpdateUI();
+       }
+
+       void CheckMessageActivity() {
+
+       }
+    }
+}
