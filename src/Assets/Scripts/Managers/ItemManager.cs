@@ -312,7 +312,7 @@ namespace PixelStarships
                         bool itemFound = false;
                         foreach (var existingItem in shipManager.playerShip.itemList.ToArray())
                         {
-                            if (existingItem.ItemId == item.ItemId)
+                            if (existingItem.ItemDesignId == item.ItemDesignId)
                             {
                                 itemFound = true;
                                 item.Quantity = Mathf.Min(shipManager.playerShip.ItemCapacity - shipManager.playerShip.TotalItems + existingItem.Quantity, item.Quantity);
