@@ -1,0 +1,124 @@
+// The host's part: builds each scene and prefab as its Unity scene or prefab file would, and registers them.
+using System;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+using PixelStarships;
+
+namespace Example
+{
+    public static class Scenes
+    {
+        static readonly Type[] standardComponents = { typeof(CanvasGroup), typeof(Image), typeof(Button), typeof(Text), typeof(InputField), typeof(ScrollRect), typeof(Slider), typeof(EventTrigger) };
+
+        public static void Register()
+        {
+            StandIn.RegisterScene("LoadingScene", LoadingScene);
+            StandIn.RegisterScene("MainScene", MainScene);
+            StandIn.RegisterScene("InspectScene", () => Build<InspectSceneUIManager>("InspectSceneUIManager", null));
+            StandIn.RegisterScene("AdventureScene", () => Build<AdventureSceneUIManager>("AdventureSceneUIManager", null));
+            StandIn.RegisterScene("LotteryScene", () => Build<LotterySceneController>("LotterySceneController", null));
+            foreach (string name in new[] { "BattleScene", "IntroScene", "CrewDisplayScene", "RewardCollectionScene" })
+            {
+                StandIn.RegisterScene(name, () => { });
+            }
+            StandIn.RegisterResource("MenuPrefabs/CharacterMenuPanel", Prefab<CharacterMenuPanel>("CharacterMenuPanel"));
+            StandIn.RegisterResource("MenuPrefabs/GymMenuPanel", Prefab<GymMenuPanel>("GymMenuPanel"));
+            StandIn.RegisterResource("MenuPrefabs/RoomMenuPanel", Prefab<RoomMenuPanel>("RoomMenuPanel"));
+            StandIn.RegisterResource("MenuPrefabs/CrewPurchasePanel", Prefab<CrewPurchasePanel>("CrewPurchasePanel"));
+        }
+
+        public static void LoadingScene()
+        {
+            DownloadSceneController controller = Build<DownloadSceneController>("DownloadSceneController", null, c =>
+            {
+                c.loadingBar = Child(c.transform, "loadingBar").AddComponent<ProgressBar.ProgressBarBehaviour>();
+                c.dialogOptionsPanel = Build<OptionPanelControoler>("dialogOptionsPanel", c.transform).gameObject;
+            });
+            controller.notificationPanel.GetComponent<Button>().onClick.AddListener(controller.HideNotificationPanel);
+            controller.notificationPanel.SetActive(false);
+            controller.dialogOptionsPanel.SetActive(false);
+            controller.loadingAssetPanel.SetActive(false);
+            controller.loadingDebugText.gameObject.SetActive(false);
+            controller.debugServerText.gameObject.SetActive(false);
+        }
+
+        public static void MainScene()
+        {
+            MainSceneController gameManager = Build<MainSceneController>("MainSceneController", null);
+            Build<MainSceneUIManager>("MainSceneUIManager", null, ui =>
+            {
+                ui.gameManager = gameManager;
+                ui.popupPanel = Build<PopupPanel>("popupPanel", ui.transform);
+                ui.optionPanel = Build<OptionPanelControoler>("optionPanel", ui.transform);
+                ui.selectionMenu = Build<SelectionMenu>("selectionMenu", ui.transform).gameObject;
+            });
+        }
+
+        public static GameObject Prefab<T>(string name) where T : Component
+        {
+            return StandIn.RegisterPrefab(() => Build<T>(name, null).gameObject);
+        }
+
+        public static T Build<T>(string name, Transform parent, Action<T> links = null) where T : Component
+        {
+            T component = Child(parent, name).AddComponent<T>();
+            if (links != null)
+            {
+                links(component);
+            }
+            foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                Type type = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
+                if (field.GetValue(component) != null || type.Namespace == null || !type.Namespace.StartsWith("UnityEngine") || !(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+                {
+                    continue;
+                }
+                object value = Part(Child(component.transform, field.Name), type);
+                if (field.FieldType.IsArray)
+                {
+                    Array array = Array.CreateInstance(type, 1);
+                    array.SetValue(value, 0);
+                    value = array;
+                }
+                field.SetValue(component, value);
+            }
+            return component;
+        }
+
+        static object Part(GameObject child, Type type)
+        {
+            if (type == typeof(GameObject))
+            {
+                return child;
+            }
+            if (typeof(Transform).IsAssignableFrom(type))
+            {
+                return child.transform;
+            }
+            foreach (Component c in child.GetComponentsInChildren<Component>(true))
+            {
+                if (type.IsInstanceOfType(c))
+                {
+                    return c;
+                }
+            }
+            return child.AddComponent(type);
+        }
+
+        static GameObject Child(Transform parent, string name)
+        {
+            GameObject go = new GameObject(name);
+            if (parent != null)
+            {
+                go.transform.SetParent(parent, false);
+            }
+            foreach (Type type in standardComponents)
+            {
+                go.AddComponent(type);
+            }
+            return go;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace PixelStarships
+{
+    public class ServerMessage
+    {
+        public string Message;
+
+        public ServerMessage(string message)
+        {
+            Message = message;
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using UnityEngine;
+
+namespace PixelStarships
+{
+    public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
+    {
+        private static T instance;
+
+        public static T Instance
+        {
+            get
+            {
+                if (!(UnityEngine.Object)instance)
+                {
+                    instance = FindObjectOfType<T>();
+                    if (!(UnityEngine.Object)instance)
+                    {
+                        GameObject go = new GameObject(typeof(T).Name);
+                        instance = go.AddComponent<T>();
+                        DontDestroyOnLoad(go);
+                    }
+                }
+                return instance;
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace PixelStarships
+{
+    public class ModuleEntity : MonoBehaviour
+    {
+        public GameObject border;
+        public RoomEntity roomEntity;
+    }
+}

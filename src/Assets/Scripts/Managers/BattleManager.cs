@@ -1,0 +1,60 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace PixelStarships
+{
+    public class BattleManager : SingletonManager<BattleManager>
+    {
+        public static int replayId;
+        public static Battle revengeBattle;
+
+        public Battle currentBattle;
+        public Ship attackingShip;
+        public Ship defendingShip;
+        public Stack battleStack = new Stack();
+        public List<Battle> battleList = new List<Battle>();
+
+        protected BattleManager()
+        {
+        }
+
+        public void GetBattle(int battleId, SimpleManager.DownloadDelegate del)
+        {
+            throw new System.NotImplementedException("[Challenge]");
+        }
+
+        public void ScanBattle(int battleId)
+        {
+            throw new System.NotImplementedException("[Challenge]");
+        }
+
+        public void DownloadBattles(SimpleManager.DownloadDelegate del, Action failAction = null)
+        {
+            StartCoroutine(DownloadBattles(Configuration.Instance.ServerUrl + "/BattleService/ListBattles?accessToken=" + UserManager.Instance.userLogin.accessToken, del, failAction));
+        }
+
+        private IEnumerator DownloadBattles(string url, SimpleManager.DownloadDelegate del, Action failAction = null)
+        {
+            WWW w = new WWW(url);
+
+            yield return w;
+
+            if (w.error != string.Empty)
+            {
+                del(w.url, w.error, false, failAction);
+            }
+            else
+            {
+                battleList.Clear();
+                ReadXML(url, del, w.text, "Battles", ParseBattles, failAction);
+            }
+        }
+
+        private void ParseBattles(string xml)
+        {
+            battleList.AddRange(PSObject.DeserializeList<Battle>(xml, "Battle"));
+        }
+    }
+}

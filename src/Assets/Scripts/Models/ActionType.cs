@@ -1,0 +1,8 @@
+namespace PixelStarships
+{
+    public class ActionType
+    {
+        public int ActionTypeId;
+        public string ActionTypeName;
+    }
+}

@@ -1,0 +1,7 @@
+namespace PixelStarships
+{
+    public class ActivateItem
+    {
+        public string result;
+    }
+}

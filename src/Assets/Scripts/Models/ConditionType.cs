@@ -1,0 +1,8 @@
+namespace PixelStarships
+{
+    public class ConditionType
+    {
+        public int ConditionTypeId;
+        public string ConditionTypeName;
+    }
+}

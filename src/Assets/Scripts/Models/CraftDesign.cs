@@ -1,0 +1,14 @@
+namespace PixelStarships
+{
+    public class CraftDesign
+    {
+        public int CraftDesignId;
+        public string CraftName;
+        public int MissileDesignId;
+
+        public MissileDesign MissileDesign
+        {
+            get { return SingletonManager<RoomManager>.Instance.GetMissileDesignById(MissileDesignId); }
+        }
+    }
+}

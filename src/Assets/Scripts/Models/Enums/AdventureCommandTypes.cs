@@ -1,0 +1,11 @@
+namespace PixelStarships
+{
+    public enum AdventureCommandTypes
+    {
+        Attack,
+        Defend,
+        Charge,
+        Item,
+        Wait
+    }
+}

@@ -1,0 +1,9 @@
+namespace PixelStarships
+{
+    public enum BackgroundType
+    {
+        Ship,
+        Battle,
+        Both
+    }
+}

@@ -1,0 +1,9 @@
+namespace PixelStarships
+{
+    public enum CharacterPartBorderColor
+    {
+        Green,
+        Red,
+        Yellow
+    }
+}

@@ -1,0 +1,11 @@
+namespace PixelStarships
+{
+    public enum ChatChannel
+    {
+        Public,
+        Alliance,
+        Private,
+        Market,
+        Inbox
+    }
+}

@@ -1,0 +1,11 @@
+namespace PixelStarships
+{
+    public enum ChatMenuTab
+    {
+        Public,
+        Alliance,
+        Market,
+        Friends,
+        Inbox
+    }
+}

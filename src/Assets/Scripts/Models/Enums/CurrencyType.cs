@@ -1,0 +1,10 @@
+namespace PixelStarships
+{
+    public enum CurrencyType
+    {
+        None,
+        Mineral,
+        Gas,
+        Starbux
+    }
+}

@@ -1,0 +1,10 @@
+namespace PixelStarships
+{
+    public enum FileDownloadCategory
+    {
+        NewGame,
+        MainScene,
+        BattleScene,
+        ScratchyScene
+    }
+}

@@ -1,0 +1,10 @@
+namespace PixelStarships
+{
+    public enum FriendCellType
+    {
+        Friend,
+        FacebookInvite,
+        AddFriend,
+        GroupChat
+    }
+}

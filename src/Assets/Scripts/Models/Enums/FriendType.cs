@@ -1,0 +1,11 @@
+namespace PixelStarships
+{
+    public enum FriendType
+    {
+        FriendTypeFriend,
+        FriendTypeFacebookFriend,
+        FriendTypeInvited,
+        FriendTypeApproval,
+        FriendTypeIgnore
+    }
+}

@@ -1,0 +1,12 @@
+namespace PixelStarships
+{
+    public enum ItemSubType
+    {
+        None,
+        EquipmentHead,
+        EquipmentBody,
+        EquipmentLeg,
+        EquipmentWeapon,
+        EquipmentAccessory
+    }
+}

@@ -1,0 +1,12 @@
+namespace PixelStarships
+{
+    public enum ItemType
+    {
+        None,
+        Mineral,
+        Gas,
+        Equipment,
+        Missile,
+        Craft
+    }
+}

@@ -1,0 +1,12 @@
+namespace PixelStarships
+{
+    public enum MessageType
+    {
+        Public,
+        Alliance,
+        Private,
+        Market,
+        System,
+        Battle
+    }
+}

@@ -1,0 +1,8 @@
+namespace PixelStarships
+{
+    public enum OutcomeType
+    {
+        AttackerWon,
+        DefenderWon
+    }
+}

@@ -1,0 +1,9 @@
+namespace PixelStarships
+{
+    public enum ResearchState
+    {
+        None,
+        Researching,
+        Completed
+    }
+}

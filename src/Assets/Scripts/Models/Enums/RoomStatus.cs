@@ -1,0 +1,10 @@
+namespace PixelStarships
+{
+    public enum RoomStatus
+    {
+        None,
+        Normal,
+        Upgrading,
+        Inventory
+    }
+}

@@ -1,0 +1,9 @@
+namespace PixelStarships
+{
+    public enum SaleType
+    {
+        None,
+        Room,
+        Character
+    }
+}

@@ -1,0 +1,16 @@
+namespace PixelStarships
+{
+    public enum SortType
+    {
+        LVL,
+        HP,
+        ATK,
+        RPR,
+        ABL,
+        STA,
+        PLT,
+        SHL,
+        ENG,
+        WPN
+    }
+}

@@ -1,0 +1,8 @@
+namespace PixelStarships
+{
+    public enum TimeFormat
+    {
+        Suffix,
+        NoSuffix
+    }
+}

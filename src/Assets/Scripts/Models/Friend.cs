@@ -1,0 +1,10 @@
+namespace PixelStarships
+{
+    public class Friend
+    {
+        public int FriendUserId;
+        public string Name;
+        public int FriendTrophy;
+        public FriendType FriendType;
+    }
+}

@@ -1,0 +1,13 @@
+namespace PixelStarships
+{
+    public class MissionEvent
+    {
+        public int MissionEventId;
+        public int MissionDesignId;
+        public int RewardItemDesignId1;
+        public int RewardItemQuantity1;
+        public int RewardItemDesignId2;
+        public int RewardItemQuantity2;
+        public int StarbuxReward;
+    }
+}

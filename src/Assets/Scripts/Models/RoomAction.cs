@@ -1,0 +1,10 @@
+namespace PixelStarships
+{
+    public class RoomAction
+    {
+        public int RoomActionId;
+        public int RoomId;
+        public int ConditionTypeId;
+        public int ActionTypeId;
+    }
+}

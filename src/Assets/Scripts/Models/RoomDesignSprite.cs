@@ -1,0 +1,9 @@
+namespace PixelStarships
+{
+    public class RoomDesignSprite
+    {
+        public int RoomDesignId;
+        public int SpriteId;
+        public int AnimationId;
+    }
+}

@@ -1,0 +1,8 @@
+namespace PixelStarships
+{
+    public class UserLogin
+    {
+        public int UserId;
+        public string accessToken;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace PixelStarships
+{
+    public class CrewDisplaySceneController : MonoBehaviour
+    {
+        public static Character purchasedCharacter;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace PixelStarships
+{
+    public class RewardCollectionSceneController : MonoBehaviour
+    {
+        public static ChallengeDesign currentChallenge;
+    }
+}

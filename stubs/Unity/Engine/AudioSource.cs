@@ -1,0 +1,23 @@
+// Stand-in for Unity (UnityEngine.AudioSource), written from its callers: keeps what it is asked to play.
+namespace UnityEngine
+{
+    public sealed class AudioSource : Behaviour
+    {
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool isPlaying { get; private set; }
+
+        public void Play() => isPlaying = clip is not null;
+
+        public void Stop() => isPlaying = false;
+
+        public void PlayOneShot(AudioClip oneShotClip, float volumeScale = 1f)
+        {
+            if (oneShotClip is not null)
+            {
+                Debug.Log("Sound " + oneShotClip.name + " at volume " + volume * volumeScale);
+            }
+        }
+    }
+}

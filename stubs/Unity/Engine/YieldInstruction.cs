@@ -1,0 +1,7 @@
+// Stand-in for Unity (UnityEngine.YieldInstruction), written from its callers.
+namespace UnityEngine
+{
+    public class YieldInstruction
+    {
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Xml.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using StandInServer;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PixelStarships.Tests
+{
+    public sealed class ServerFixture : IDisposable
+    {
+        public readonly int Port = GameServer.FreePort();
+
+        public ServerFixture()
+        {
+            GameServer.Start(Port);
+        }
+
+        public void Dispose()
+        {
+            GameServer.Stop();
+        }
+    }
+
+    public abstract class GameTest : IClassFixture<ServerFixture>, IDisposable
+    {
+        protected readonly string Server;
+        protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "PixelStarshipsTests", Guid.NewGuid().ToString("N"));
+
+        protected GameTest(ServerFixture server)
+        {
+            StandIn.Reset();
+            Server = "127.0.0.1:" + server.Port;
+            Directory.CreateDirectory(DataPath);
+            Application.persistentDataPath = DataPath;
+            Application.version = "1.0";
+        }
+
+        protected static XElement Seed(string container)
+        {
+            lock (GameServer.Sync)
+            {
+                return new XElement(GameServer.Data.Element(container));
+            }
+        }
+
+        protected void Cache(string fileName, XElement answer)
+        {
+            string folder = Path.Combine(DataPath, "Data", "Local");
+            Directory.CreateDirectory(folder);
+            System.IO.File.WriteAllText(Path.Combine(folder, fileName), answer.ToString());
+        }
+
+        protected void StartToMainScene()
+        {
+            Example.Program.StartGame(Server, DataPath);
+            Example.Program.RunLoading();
+            Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+        }
+
+        protected static void RunUntil(Func<bool> done, int frames = 3000)
+        {
+            Assert.True(StandIn.RunUntil(done, frames));
+        }
+
+        public void Dispose()
+        {
+            Assert.Empty(StandIn.Exceptions);
+        }
+    }
+}
