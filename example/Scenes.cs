@@ -27,6 +27,7 @@ namespace Example
             StandIn.RegisterResource("MenuPrefabs/GymMenuPanel", Prefab<GymMenuPanel>("GymMenuPanel"));
             StandIn.RegisterResource("MenuPrefabs/RoomMenuPanel", Prefab<RoomMenuPanel>("RoomMenuPanel"));
             StandIn.RegisterResource("MenuPrefabs/CrewPurchasePanel", Prefab<CrewPurchasePanel>("CrewPurchasePanel"));
+            StandIn.RegisterResource("MenuPrefabs/TrainingResultsMenuPanel", Prefab<TrainingResultsMenuPanel>("TrainingResultsMenuPanel"));
         }
 
         public static void LoadingScene()
@@ -47,13 +48,23 @@ namespace Example
         public static void MainScene()
         {
             MainSceneController gameManager = Build<MainSceneController>("MainSceneController", null);
-            Build<MainSceneUIManager>("MainSceneUIManager", null, ui =>
+            MainSceneUIManager uiManager = Build<MainSceneUIManager>("MainSceneUIManager", null, ui =>
             {
                 ui.gameManager = gameManager;
                 ui.popupPanel = Build<PopupPanel>("popupPanel", ui.transform);
                 ui.optionPanel = Build<OptionPanelControoler>("optionPanel", ui.transform);
                 ui.selectionMenu = Build<SelectionMenu>("selectionMenu", ui.transform).gameObject;
+                ui.inventoryPanel = Child(ui.transform, "inventoryPanel");
+                ui.inventoryCharacterScroller = Child(ui.inventoryPanel.transform, "inventoryCharacterScroller");
+                ui.inventoryCharacterList = Child(ui.inventoryCharacterScroller.transform, "inventoryCharacterList");
+                ui.inventoryEquipmentList = Child(ui.inventoryPanel.transform, "inventoryEquipmentList");
+                ui.inventoryRoomList = Child(ui.inventoryPanel.transform, "inventoryRoomList");
+                ui.mouseAttachPrefab = StandIn.RegisterPrefab(() => Child(null, "mouseAttachPrefab"));
             });
+            foreach (GameObject hidden in new[] { uiManager.popupPanel.gameObject, uiManager.optionPanel.gameObject, uiManager.selectionMenu, uiManager.loadingPanel, uiManager.selectionBlocker, uiManager.selectionHighlight })
+            {
+                hidden.SetActive(false);
+            }
         }
 
         public static GameObject Prefab<T>(string name) where T : Component

@@ -14,7 +14,7 @@ using System.Xml.Linq;
 
 namespace StandInServer
 {
-    public static class GameServer
+    public static partial class GameServer
     {
         public static readonly object Sync = new object();
         public static XElement Data { get; private set; }
@@ -222,7 +222,7 @@ namespace StandInServer
                     return new XElement(action, Container("Events").Elements()
                         .Where(e => (int)e.Attribute("Id") > after && channels.Contains((string)e.Attribute("Channel"))));
             }
-            if (!userLists.ContainsKey(path) && !userActions.Contains(path))
+            if (!userLists.ContainsKey(path) && !userActions.Contains(path) && !crewRoutes.Contains(path) && !shipRoutes.Contains(path))
                 return null;
             if (q["accessToken"] == null || !tokens.TryGetValue(q["accessToken"], out int userId))
                 return Fail(action, "Invalid access token");
@@ -240,6 +240,9 @@ namespace StandInServer
                     user.SetAttributeValue("LanguageKey", q["languageKey"]);
                     return new XElement(action, new XElement(user));
             }
+            var done = crewRoutes.Contains(path) ? CrewAction(path, action, q, user, ship) : shipRoutes.Contains(path) ? ShipAction(path, action, q, user, ship) : null;
+            if (done != null)
+                return done;
             var item = Container("Items").Elements("Item").FirstOrDefault(i => (string)i.Attribute("ItemId") == q["itemId"]
                 && (int?)i.Attribute("ShipId") == shipId);
             if (item == null)
@@ -273,6 +276,10 @@ namespace StandInServer
             }
             return null;
         }
+
+        private static partial XElement CrewAction(string path, string action, NameValueCollection q, XElement user, XElement ship);
+
+        private static partial XElement ShipAction(string path, string action, NameValueCollection q, XElement user, XElement ship);
 
         static XElement DeviceLogin(string action, string deviceKey, string languageKey)
         {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Xml.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 using StandInServer;
@@ -59,6 +60,16 @@ namespace PixelStarships.Tests
             Example.Program.StartGame(Server, DataPath);
             Example.Program.RunLoading();
             Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+        }
+
+        protected static void Tap(GameObject target)
+        {
+            PointerEventData data = new PointerEventData { position = target.transform.position, pointerPress = target };
+            StandIn.SetMouse(target.transform.position, true);
+            target.GetComponent<EventTrigger>().OnPointerDown(data);
+            StandIn.SetMouse(target.transform.position, false);
+            target.GetComponent<EventTrigger>().OnPointerUp(data);
+            target.GetComponent<EventTrigger>().OnPointerClick(data);
         }
 
         protected static void RunUntil(Func<bool> done, int frames = 3000)

@@ -1,0 +1,16 @@
+// Stand-in for the game's server: the crew actions of the main scene, written from the client's calls.
+using System.Collections.Specialized;
+using System.Xml.Linq;
+
+namespace StandInServer
+{
+    public static partial class GameServer
+    {
+        static readonly string[] crewRoutes = { };
+
+        private static partial XElement CrewAction(string path, string action, NameValueCollection q, XElement user, XElement ship)
+        {
+            return null;
+        }
+    }
+}

@@ -1,0 +1,173 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using StandInServer;
+
+namespace PixelStarships.Tests
+{
+    public class LoadingTests : GameTest
+    {
+        public LoadingTests(ServerFixture server) : base(server)
+        {
+        }
+
+        static DownloadSceneController Loading => TempSingleton<DownloadSceneController>.Instance;
+
+        static XElement ServerRecord(string container, string idName, int id)
+        {
+            lock (GameServer.Sync)
+            {
+                return GameServer.Data.Element(container).Elements().FirstOrDefault(e => (int)e.Attribute(idName) == id);
+            }
+        }
+
+        static void SetServerValue(string container, string element, int id, string attribute, object value)
+        {
+            lock (GameServer.Sync)
+            {
+                XElement record = container == null ? GameServer.Data.Element(element) : GameServer.Data.Element(container).Elements().First(e => (int)e.Attribute(element + "Id") == id);
+                record.SetAttributeValue(attribute, value);
+            }
+        }
+
+        void Restart()
+        {
+            StandIn.Reset();
+            Application.persistentDataPath = DataPath;
+            StartToMainScene();
+        }
+
+        [Fact]
+        public void StartReachesMainSceneWithThePlayersShipRoomsAndCrew()
+        {
+            StartToMainScene();
+
+            Ship ship = SingletonManager<ShipManager>.Instance.playerShip;
+            User user = SingletonManager<UserManager>.Instance.user;
+            Assert.Equal(user.Id, (int)ServerRecord("Ships", "ShipId", ship.ShipId).Attribute("UserId"));
+            Assert.Equal(9, ship.Rooms.Count);
+            Assert.Equal(3, ship.Characters.Count);
+            Assert.Equal(1000, ship.TotalMinerals);
+            Assert.Equal("Bedroom", ship.Rooms[1].RoomDesign.RoomName);
+            Assert.Equal(9, TempSingleton<MainSceneController>.Instance.playerShipEntity.roomEntities.Count);
+            Assert.Equal(3, TempSingleton<MainSceneController>.Instance.playerShipEntity.characterEntities.Count);
+            Assert.Equal(Seed("Files").Elements().Count(), Directory.GetFiles(Path.Combine(DataPath, "AssetFiles"), "*", SearchOption.AllDirectories).Length);
+        }
+
+        [Fact]
+        public void SecondStartIsTheSamePlayerAndReusesTablesWhoseVersionDidNotChange()
+        {
+            StartToMainScene();
+            int userId = SingletonManager<UserManager>.Instance.user.Id;
+            string path = Path.Combine(DataPath, "AssetFiles", (string)Seed("Files").Elements().First().Attribute("AwsFilename"));
+            string other = Path.Combine(DataPath, "AssetFiles", (string)Seed("Files").Elements().Last().Attribute("AwsFilename"));
+            System.IO.File.SetLastWriteTimeUtc(path, new DateTime(2000, 1, 1));
+            DateTime otherTime = System.IO.File.GetLastWriteTimeUtc(other);
+            SetServerValue("ShipDesigns", "ShipDesign", 1, "ShipDesignName", "Renamed");
+            try
+            {
+                Restart();
+                Assert.Equal(userId, SingletonManager<UserManager>.Instance.user.Id);
+                Assert.NotEqual("Renamed", SingletonManager<ShipManager>.Instance.GetShipDesignById(1).ShipDesignName);
+                Assert.True(System.IO.File.GetLastWriteTimeUtc(path) > new DateTime(2001, 1, 1));
+                Assert.Equal(otherTime, System.IO.File.GetLastWriteTimeUtc(other));
+
+                SetServerValue(null, "Setting", 0, "ShipDesignVersion", 2);
+                Restart();
+                Assert.Equal("Renamed", SingletonManager<ShipManager>.Instance.GetShipDesignById(1).ShipDesignName);
+            }
+            finally
+            {
+                SetServerValue("ShipDesigns", "ShipDesign", 1, "ShipDesignName", (string)Seed("ShipDesigns").Elements().First().Attribute("ShipDesignName"));
+                SetServerValue(null, "Setting", 0, "ShipDesignVersion", 1);
+            }
+        }
+
+        [Fact]
+        public void UnreachableServerEndsOnTheOopsNoticeWhoseButtonReloads()
+        {
+            Example.Program.StartGame("127.0.0.1:" + GameServer.FreePort(), DataPath);
+            RunUntil(Example.Program.ErrorShown);
+            DownloadSceneController first = Loading;
+            Assert.Equal("Oops", first.notificationTitleText.text);
+
+            first.notificationPanel.GetComponent<Button>().onClick.Invoke();
+            StandIn.Tick();
+            Assert.NotSame(first, Loading);
+            Assert.Equal("LoadingScene", SceneManager.GetActiveScene().name);
+            Assert.False(Loading.notificationPanel.activeSelf);
+        }
+
+        [Fact]
+        public void OldClientIsSentToTheAppStore()
+        {
+            SetServerValue(null, "Setting", 0, "MinimumClientVersion", 2);
+            try
+            {
+                Example.Program.StartGame(Server, DataPath);
+                RunUntil(Example.Program.ErrorShown);
+                Assert.Equal("New Version", Loading.notificationTitleText.text);
+                Loading.notificationPanel.GetComponent<Button>().onClick.Invoke();
+                Assert.Equal(SingletonManager<Configuration>.Instance.AppStoreLink, StandIn.OpenedUrls.Single());
+            }
+            finally
+            {
+                SetServerValue(null, "Setting", 0, "MinimumClientVersion", 0);
+            }
+        }
+
+        [Fact]
+        public void ItemActionsChangeTheInventoryOnTheServer()
+        {
+            StartToMainScene();
+            Ship ship = SingletonManager<ShipManager>.Instance.playerShip;
+            ItemManager items = SingletonManager<ItemManager>.Instance;
+            Item crate = ship.GetItemByItemDesignId(40);
+            Item missile = ship.GetItemByItemDesignId(20);
+            Item helmet = ship.GetItemByItemDesignId(10);
+
+            ServerMessage useError = new ServerMessage("pending");
+            items.UseItem(crate.ItemId, (list, error) => useError = error);
+            RunUntil(() => useError == null || useError.Message != "pending");
+            Assert.Null(useError);
+            Assert.Equal(1, ship.GetItemByItemDesignId(13).Quantity);
+            Assert.Null(ServerRecord("Items", "ItemId", crate.ItemId));
+
+            ServerMessage combineError = new ServerMessage("pending");
+            items.CombineItem(missile.ItemId, 21, error => combineError = error);
+            RunUntil(() => combineError == null || combineError.Message != "pending");
+            Assert.Equal(1, ship.GetItemByItemDesignId(21).Quantity);
+            Assert.Equal(1, (int)ServerRecord("Items", "ItemId", ship.GetItemByItemDesignId(21).ItemId).Attribute("Quantity"));
+
+            items.DeleteItem(helmet.ItemId, 1);
+            RunUntil(() => ServerRecord("Items", "ItemId", helmet.ItemId) == null);
+
+            items.UseItem(helmet.ItemId, (list, error) => useError = error);
+            RunUntil(() => useError != null);
+            Assert.Equal("Item not found", useError.Message);
+        }
+
+        [Fact]
+        public void LeaguesDownloadFromTheServerAndAreCached()
+        {
+            StandIn.RegisterScene("LoadingScene", () => { });
+            SceneManager.LoadScene("LoadingScene");
+            SingletonManager<Configuration>.Instance.Server = Server;
+            bool? done = null;
+            SingletonManager<UserManager>.Instance.DownloadUserLogin((url, message, success, fail) => done = success);
+            RunUntil(() => done != null);
+            done = null;
+            SingletonManager<LeagueManager>.Instance.DownloadLeagues((url, message, success, fail) => done = success);
+            RunUntil(() => done != null);
+
+            Assert.True(done);
+            Assert.Equal(3, SingletonManager<LeagueManager>.Instance.leagueList.Count);
+            Assert.Contains("<Leagues>", System.IO.File.ReadAllText(Path.Combine(DataPath, "Data", "Local", "Leagues.txt")));
+        }
+    }
+}
