@@ -228,6 +228,8 @@ namespace StandInServer
                 return Fail(action, "Invalid access token");
             var user = Container("Users").Elements("User").First(u => (int)u.Attribute("Id") == userId);
             var ship = ShipOf(userId);
+            if (ship != null)
+                SettleShip(ship);
             int shipId = ship == null ? 0 : (int)ship.Attribute("ShipId");
             if (userLists.TryGetValue(path, out var list))
                 return new XElement(action, new XElement(list, Container(list).Elements().Where(e => Owns(e, userId, shipId))));

@@ -59,6 +59,7 @@ namespace PixelStarships
                     Singleton<SharedManager>.Instance.SetEventTrigger(entity.container, type, data => crewClickDel(crew, type, data as PointerEventData));
                 }
             }
+            entity.SetStandardSprite();
             entity.UpdateUI();
             return entity;
         }
@@ -103,10 +104,7 @@ namespace PixelStarships
 
         public void InitializeAnimation()
         {
-            if (Character.parts != null && Character.parts.Count > 0)
-            {
-                Singleton<SharedManager>.Instance.SetImageWithUnitySprite(image, Character.parts[0].StandardSprite, true);
-            }
+            SetStandardSprite();
             StopWander();
             container.transform.localScale = Vector3.one;
             if (gameObject.activeInHierarchy)
@@ -115,13 +113,28 @@ namespace PixelStarships
             }
         }
 
+        private void SetStandardSprite()
+        {
+            if (Character.parts != null && Character.parts.Count > 0)
+            {
+                Singleton<SharedManager>.Instance.SetImageWithUnitySprite(image, Character.parts[0].StandardSprite, true);
+            }
+        }
+
         private IEnumerator Wander()
         {
             while (CurrentRoom != null)
             {
                 yield return new WaitForSeconds(2f);
-                float range = Math.Max(0f, (CurrentRoom.GetComponent<RectTransform>().sizeDelta.x - GetComponent<RectTransform>().sizeDelta.x) / 2f);
-                container.transform.localPosition = new Vector3(UnityEngine.Random.Range(-range, range), 0f, 0f);
+                if (CurrentRoom == null)
+                {
+                    break;
+                }
+                Rect room = CurrentRoom.GetComponent<RectTransform>().rect;
+                float half = GetComponent<RectTransform>().sizeDelta.x / 2f;
+                float left = CurrentRoom.transform.position.x + room.x + half - transform.position.x;
+                float right = CurrentRoom.transform.position.x + room.x + room.width - half - transform.position.x;
+                container.transform.localPosition = new Vector3(left < right ? UnityEngine.Random.Range(left, right) : 0f, 0f, 0f);
             }
             wanderRoutine = null;
         }

@@ -20,18 +20,13 @@ namespace PixelStarships
         public static RoomEntity Create(Room room, Transform parent, RoomManager.RoomButtonClickDelegate roomClickDel)
         {
             GameObject roomObject = ShipEntity.CreateChild("Room" + room.RoomId, parent);
-            RoomDesign design = room.RoomDesign;
-            if (design != null)
-            {
-                roomObject.GetComponent<RectTransform>().sizeDelta = new Vector2(design.Columns * CellSize, design.Rows * CellSize);
-            }
             RoomEntity entity = roomObject.AddComponent<RoomEntity>();
             entity.room = room;
             entity.image = roomObject.AddComponent<Image>();
-            if (design != null)
-            {
-                Singleton<SharedManager>.Instance.SetImageWithUnitySprite(entity.image, design.InteriorSprite);
-            }
+            RectTransform rect = roomObject.GetComponent<RectTransform>();
+            rect.pivot = new Vector2(0f, 1f);
+            rect.anchoredPosition = new Vector2((room.Column - 1) * CellSize, -(room.Row - 1) * CellSize);
+            entity.UpdateRoom();
             entity.moduleContainer = ShipEntity.CreateChild("ModuleContainer", roomObject.transform);
             entity.notificationIcon = ShipEntity.CreateChild("NotificationIcon", roomObject.transform, false);
             entity.notificationIcon.AddComponent<Image>();
@@ -46,6 +41,31 @@ namespace PixelStarships
                 }
             }
             return entity;
+        }
+
+        public void UpdateRoom()
+        {
+            RoomDesign design = room.RoomDesign;
+            if (design != null)
+            {
+                GetComponent<RectTransform>().sizeDelta = new Vector2(design.Columns * CellSize, design.Rows * CellSize);
+                Singleton<SharedManager>.Instance.SetImageWithUnitySprite(image, room.RoomStatus == RoomStatus.Upgrading ? design.ConstructionSprite : design.InteriorSprite);
+            }
+        }
+
+        public void AddCharacter(CharacterEntity characterEntity)
+        {
+            if (!friendlyCharactersInRoom.Contains(characterEntity))
+            {
+                friendlyCharactersInRoom.Add(characterEntity);
+            }
+            characterEntity.CurrentRoom = this;
+            characterEntity.TargetRoom = null;
+            characterEntity.Character.RoomId = room.RoomId;
+            RectTransform rect = GetComponent<RectTransform>();
+            float height = characterEntity.GetComponent<RectTransform>().sizeDelta.y;
+            int slot = friendlyCharactersInRoom.IndexOf(characterEntity);
+            characterEntity.transform.position = transform.position + new Vector3((slot + 0.5f) * CellSize, Mathf.Min(height, rect.sizeDelta.y) / 2f - rect.sizeDelta.y, 0f);
         }
 
         public void CheckNotifications()

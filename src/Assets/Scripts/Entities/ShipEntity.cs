@@ -35,10 +35,14 @@ namespace PixelStarships
             GameObject shipObject = CreateChild("Ship" + ship.ShipId, parent);
             ShipEntity entity = shipObject.AddComponent<ShipEntity>();
             entity.ship = ship;
+            ShipDesign design = ship.ShipDesign;
+            RectTransform rect = shipObject.GetComponent<RectTransform>();
+            rect.pivot = new Vector2(0f, 1f);
+            rect.sizeDelta = design != null ? new Vector2(design.Columns * RoomEntity.CellSize, design.Rows * RoomEntity.CellSize) : Vector2.zero;
             entity.shipExterior = CreateChild("ShipExterior", shipObject.transform);
-            entity.shipExterior.AddComponent<Image>();
+            Singleton<SharedManager>.Instance.SetImageWithUnitySprite(entity.shipExterior.AddComponent<Image>(), design != null ? design.ExteriorSprite : null);
             entity.shipInterior = CreateChild("ShipInterior", shipObject.transform);
-            entity.shipInterior.AddComponent<Image>();
+            Singleton<SharedManager>.Instance.SetImageWithUnitySprite(entity.shipInterior.AddComponent<Image>(), design != null ? design.InteriorSprite : null);
             entity.shipInterior.AddComponent<CanvasGroup>();
             entity.innerLayer = CreateChild("InnerLayer", entity.shipInterior.transform);
             entity.innerLayer.AddComponent<CanvasGroup>();

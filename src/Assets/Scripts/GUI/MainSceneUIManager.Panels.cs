@@ -137,7 +137,20 @@ namespace PixelStarships
 
         public void ConvertStarbuxToResource(Item resourceItem, int resourceAmount, int starbuxCost, Action<ServerMessage> completeAction)
         {
-            throw new NotImplementedException("[MainScene]");
+            WWWForm form = new WWWForm();
+            form.AddField("itemId", resourceItem.ItemId);
+            form.AddField("amount", resourceAmount);
+            form.AddField("starbuxCost", starbuxCost);
+            form.AddField("accessToken", SingletonManager<UserManager>.Instance.userLogin.accessToken);
+            SingletonManager<ShipManager>.Instance.PostShipAction("/UserService/ConvertStarbuxToResource", form, error =>
+            {
+                if (error == null)
+                {
+                    SingletonManager<SoundManager>.Instance.PlaySound("starbux.wav");
+                    UpdateResourcePanel();
+                }
+                completeAction(error);
+            });
         }
 
         public void StartDownloadAssets(Stack requiredFileIds, Action finishAction, FileDownloadCategory category = FileDownloadCategory.MainScene, bool silent = false)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace PixelStarships
 {
@@ -57,7 +58,17 @@ namespace PixelStarships
 
         public void DonateCharacter(int characterId)
         {
-            throw new System.NotImplementedException("[MainScene]");
+            WWWForm form = new WWWForm();
+            form.AddField("characterId", characterId);
+            form.AddField("accessToken", UserManager.Instance.userLogin.accessToken);
+            StartCoroutine(CharacterManager.Instance.PostCharacterAction("/AllianceService/DonateCharacter", form, error =>
+            {
+                MainSceneUIManager uiManager = TempSingleton<MainSceneUIManager>.Instance;
+                if (error != null && uiManager != null)
+                {
+                    uiManager.ShowPopupPanel(LocalizationManager.Instance.GetLocalizedText("Oops"), error.Message, true, () => uiManager.GoToScene("LoadingScene"));
+                }
+            }));
         }
     }
 }

@@ -3,7 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using System.Net;
 using System.Xml;
+using System.Xml.Linq;
 
 namespace PixelStarships
 {
@@ -47,37 +49,152 @@ namespace PixelStarships
 
         public void UpgradeCharacter(CharacterEntity characterEntity, Action<ServerMessage> completeAction)
         {
-            throw new System.NotImplementedException("[MainScene]");
+            StartCoroutine(PostCharacterAction("/CharacterService/UpgradeCharacter", CharacterForm(characterEntity.Character.CharacterId), completeAction));
         }
 
         public void ResetCrewPosition(CharacterEntity characterEntity, ShipEntity shipEntity)
         {
-            throw new System.NotImplementedException("[MainScene]");
+            characterEntity.container.GetComponent<EventTrigger>().enabled = true;
+            RoomEntity roomEntity = characterEntity.CurrentRoom != null ? characterEntity.CurrentRoom : shipEntity.roomEntities.Find(r => r.room != null && r.room.RoomId == characterEntity.Character.RoomId);
+            if (characterEntity.Character.RoomId != 0 && roomEntity != null)
+            {
+                characterEntity.transform.SetParent(shipEntity.characterLayer.transform, false);
+                characterEntity.transform.localScale = Vector3.one;
+                roomEntity.AddCharacter(characterEntity);
+            }
+            else
+            {
+                characterEntity.transform.SetParent(TempSingleton<MainSceneUIManager>.Instance.inventoryCharacterList.transform, false);
+                characterEntity.transform.localScale = Vector3.one;
+                characterEntity.transform.localPosition = Vector3.zero;
+                TempSingleton<MainSceneUIManager>.Instance.SortCrewList();
+            }
         }
 
         public void MoveCharacterToRoom(int characterId, int roomId, Action<ServerMessage> completeAction)
         {
-            throw new System.NotImplementedException("[MainScene]");
+            WWWForm form = CharacterForm(characterId);
+            form.AddField("roomId", roomId);
+            StartCoroutine(PostCharacterAction("/CharacterService/MoveCharacter", form, completeAction));
         }
 
         public void MoveCrewToRoom(CharacterEntity characterEntity, RoomEntity roomEntity, ShipEntity shipEntity)
         {
-            throw new System.NotImplementedException("[MainScene]");
+            LeaveRoom(characterEntity);
+            characterEntity.transform.SetParent(shipEntity.characterLayer.transform, false);
+            characterEntity.transform.localScale = Vector3.one;
+            characterEntity.container.GetComponent<EventTrigger>().enabled = true;
+            roomEntity.AddCharacter(characterEntity);
+            if (!shipEntity.characterEntities.Contains(characterEntity))
+            {
+                shipEntity.characterEntities.Add(characterEntity);
+            }
         }
 
         public void StoreCharacter(CharacterEntity characterEntity, Ship ship)
         {
-            throw new System.NotImplementedException("[MainScene]");
+            LeaveRoom(characterEntity);
+            foreach (Character character in ship.Characters.ToArray())
+            {
+                if (character.CharacterId == characterEntity.Character.CharacterId)
+                    character.RoomId = 0;
+            }
+            characterEntity.Character.RoomId = 0;
+            characterEntity.transform.SetParent(TempSingleton<MainSceneUIManager>.Instance.inventoryCharacterList.transform, true);
+            characterEntity.container.GetComponent<EventTrigger>().enabled = true;
         }
 
         public void DeleteCharacter(int characterId, Action<ServerMessage> completeAction)
         {
-            throw new System.NotImplementedException("[MainScene]");
+            StartCoroutine(PostCharacterAction("/CharacterService/DeleteCharacter", CharacterForm(characterId), completeAction));
         }
 
         public void CreateNonStandardCrew(ShipEntity shipEntity, GameObject inventoryCharacterList, Character character, CharacterManager.CrewButtonClickDelegate crewClickDel, bool flag5)
         {
-            throw new System.NotImplementedException("[MainScene]");
+            if (!shipEntity.ship.Characters.Contains(character))
+            {
+                shipEntity.ship.Characters.Add(character);
+            }
+            character.ship = shipEntity.ship;
+            character.RoomId = 0;
+            CharacterEntity characterEntity = CharacterEntity.Create(character, inventoryCharacterList.transform, crewClickDel);
+            shipEntity.characterEntities.Add(characterEntity);
+            if (character.IsDonated)
+            {
+                characterEntity.StartDonationTimer();
+            }
+        }
+
+        private void LeaveRoom(CharacterEntity characterEntity)
+        {
+            RoomEntity roomEntity = characterEntity.CurrentRoom;
+            characterEntity.CurrentRoom = null;
+            characterEntity.TargetRoom = null;
+            if (roomEntity != null && roomEntity.friendlyCharactersInRoom.Remove(characterEntity))
+            {
+                foreach (CharacterEntity other in roomEntity.friendlyCharactersInRoom.ToArray())
+                {
+                    roomEntity.AddCharacter(other);
+                }
+            }
+        }
+
+        private WWWForm CharacterForm(int characterId)
+        {
+            WWWForm form = new WWWForm();
+            form.AddField("characterId", characterId);
+            form.AddField("accessToken", UserManager.Instance.userLogin.accessToken);
+            return form;
+        }
+
+        public IEnumerator PostCharacterAction(string action, WWWForm form, Action<ServerMessage> completeAction)
+        {
+            WWW w = new WWW(Configuration.Instance.ServerUrl + action, form);
+
+            yield return w;
+
+            ServerMessage error = null;
+            if (w.error != string.Empty)
+            {
+                Debug.LogWarning(action + ": " + w.error);
+                error = new ServerMessage(LocalizationManager.Instance.GetLocalizedText("Connection Failure."));
+            }
+            else if (w.text.Contains("errorMessage=\""))
+            {
+                error = new ServerMessage(WebUtility.HtmlDecode(w.text.Split(new[] { "errorMessage=\"" }, StringSplitOptions.None)[1].Split('"')[0].Trim()));
+            }
+            else
+            {
+                UpdateFromServer(XElement.Parse(w.text));
+            }
+            if (completeAction != null)
+            {
+                completeAction(error);
+            }
+        }
+
+        private void UpdateFromServer(XElement answer)
+        {
+            Ship ship = ShipManager.Instance.playerShip;
+            foreach (XElement record in answer.Descendants("Character"))
+            {
+                Character changed = PSObject.Deserialize<Character>(record.ToString());
+                foreach (Character character in ship.Characters.ToArray())
+                {
+                    if (character.CharacterId == changed.CharacterId)
+                    {
+                        character.RoomId = changed.RoomId;
+                        character.Level = changed.Level;
+                        character.DeploymentDate = changed.DeploymentDate;
+                    }
+                }
+            }
+            foreach (XElement record in answer.Descendants("User"))
+            {
+                User changed = PSObject.Deserialize<User>(record.ToString());
+                UserManager.Instance.user.Credits = changed.Credits;
+                UserManager.Instance.user.CrewDonated = changed.CrewDonated;
+            }
         }
 
         public void DownloadCharacterDesigns(SimpleManager.DownloadDelegate del, Action failAction = null)

@@ -36,7 +36,14 @@ namespace PixelStarships
 
         public Research GetHighestCompletedResearchOfType(ResearchDesignType type)
         {
-            throw new System.NotImplementedException("[MainScene]");
+            Research highest = null;
+            foreach (var research in researches.ToArray())
+            {
+                ResearchDesign design = research.ResearchDesign;
+                if (research.ResearchState == ResearchState.Completed && design != null && design.ResearchDesignType == type && (highest == null || design.Argument > highest.ResearchDesign.Argument))
+                    highest = research;
+            }
+            return highest;
         }
 
         public void DownloadResearchDesigns(SimpleManager.DownloadDelegate del, Action failAction = null)

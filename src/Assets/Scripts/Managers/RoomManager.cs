@@ -82,22 +82,73 @@ namespace PixelStarships
 
         public void CreateRooms(ShipEntity shipEntity, Ship.ShipDelegate del, RoomManager.RoomButtonClickDelegate roomClickDel, GameObject inventoryRoomList)
         {
-            throw new System.NotImplementedException("[MainScene]");
+            Ship ship = shipEntity.ship;
+            foreach (Room room in ship.Rooms.ToArray())
+            {
+                room.ship = ship;
+                if (room.RoomStatus != RoomStatus.Inventory)
+                {
+                    shipEntity.roomEntities.Add(RoomEntity.Create(room, shipEntity.roomLayer.transform, roomClickDel));
+                }
+                else if (inventoryRoomList != null)
+                {
+                    CreateRoomInInventory(shipEntity, room, room.RoomDesign, roomClickDel, inventoryRoomList);
+                }
+            }
+            MainSceneUIManager uiManager = TempSingleton<MainSceneUIManager>.Instance;
+            foreach (Character character in ship.Characters.ToArray())
+            {
+                RoomEntity roomEntity = shipEntity.roomEntities.Find(r => r.room.RoomId == character.RoomId);
+                if (character.RoomId == 0 || roomEntity == null)
+                {
+                    continue;
+                }
+                character.ship = ship;
+                CharacterEntity characterEntity = CharacterEntity.Create(character, shipEntity.characterLayer.transform, uiManager != null ? uiManager.CrewInputEvent : (CharacterManager.CrewButtonClickDelegate)null);
+                shipEntity.characterEntities.Add(characterEntity);
+                roomEntity.AddCharacter(characterEntity);
+                characterEntity.InitializeAnimation();
+            }
+            if (del != null)
+            {
+                del(ship);
+            }
         }
 
         public void CreateRoomInInventory(ShipEntity shipEntity, Room room, RoomDesign roomDesign, RoomManager.RoomButtonClickDelegate roomClickDel, GameObject inventoryRoomList)
         {
-            throw new System.NotImplementedException("[MainScene]");
+            room.ship = shipEntity.ship;
+            room.RoomStatus = RoomStatus.Inventory;
+            room.RoomDesignId = roomDesign.RoomDesignId;
+            RoomEntity roomEntity = RoomEntity.Create(room, inventoryRoomList.transform, roomClickDel);
+            roomEntity.transform.localPosition = Vector3.zero;
+            roomEntity.transform.SetAsFirstSibling();
         }
 
         public void UpgradeRoom(int roomId, int upgradeRoomDesignId)
         {
-            throw new System.NotImplementedException("[MainScene]");
+            WWWForm form = new WWWForm();
+            form.AddField("roomId", roomId);
+            form.AddField("upgradeRoomDesignId", upgradeRoomDesignId);
+            form.AddField("accessToken", UserManager.Instance.userLogin.accessToken);
+            ShipManager.Instance.PostShipAction("/RoomService/UpgradeRoom", form, null);
         }
 
         public void ReplaceRoom(Ship ship, RoomEntity roomEntity, RoomDesign newRoomDesign, bool upgrading)
         {
-            throw new System.NotImplementedException("[MainScene]");
+            Room room = roomEntity.room;
+            room.ship = ship;
+            room.RoomDesignId = newRoomDesign.RoomDesignId;
+            if (upgrading)
+            {
+                room.RoomStatus = RoomStatus.Upgrading;
+            }
+            roomEntity.UpdateRoom();
+            foreach (CharacterEntity characterEntity in roomEntity.friendlyCharactersInRoom.ToArray())
+            {
+                roomEntity.AddCharacter(characterEntity);
+            }
+            roomEntity.CheckNotifications();
         }
 
         public void BuyMissile(int roomId, string itemDesignIds, string startDateString, Action<ServerMessage> completeAction)

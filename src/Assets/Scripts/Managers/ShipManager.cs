@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Xml.Linq;
 using UnityEngine;
 
 namespace PixelStarships
@@ -46,12 +47,94 @@ namespace PixelStarships
 
         public void UpgradeShip(SimpleManager.DownloadDelegate del, int shipDesignId)
         {
-            throw new System.NotImplementedException("[MainScene]");
+            WWWForm form = new WWWForm();
+            form.AddField("shipDesignId", shipDesignId);
+            form.AddField("accessToken", UserManager.Instance.userLogin.accessToken);
+            PostShipAction("/ShipService/UpgradeShip", form, del == null ? (Action<ServerMessage>)null : error => del("/ShipService/UpgradeShip", error != null ? error.Message : "Success", error == null));
         }
 
         public void RushShipUpgrade(Action<ServerMessage> completeAction)
         {
-            throw new System.NotImplementedException("[MainScene]");
+            WWWForm form = new WWWForm();
+            form.AddField("accessToken", UserManager.Instance.userLogin.accessToken);
+            PostShipAction("/ShipService/RushShipUpgrade", form, completeAction);
+        }
+
+        public void PostShipAction(string action, WWWForm form, Action<ServerMessage> completeAction)
+        {
+            StartCoroutine(PostShipAction(new WWW(Configuration.Instance.ServerUrl + action, form), completeAction));
+        }
+
+        private IEnumerator PostShipAction(WWW w, Action<ServerMessage> completeAction)
+        {
+            yield return w;
+
+            ServerMessage error = null;
+            if (w.error != string.Empty)
+            {
+                Debug.LogWarning(w.url + ": " + w.error);
+                error = new ServerMessage(LocalizationManager.Instance.GetLocalizedText("Connection Failure."));
+            }
+            else if (w.text.Contains("errorMessage=\""))
+            {
+                error = new ServerMessage(System.Net.WebUtility.HtmlDecode(w.text.Split(new[] { "errorMessage=\"" }, StringSplitOptions.None)[1].Split('"')[0]));
+            }
+            else
+            {
+                UpdateFromServer(w.text);
+            }
+            MainSceneUIManager uiManager = TempSingleton<MainSceneUIManager>.Instance;
+            if (completeAction != null)
+            {
+                completeAction(error);
+            }
+            else if (error != null && uiManager != null)
+            {
+                uiManager.ShowPopupPanel(LocalizationManager.Instance.GetLocalizedText("Oops"), error.Message, true, () => uiManager.GoToScene("LoadingScene"));
+            }
+        }
+
+        private void UpdateFromServer(string xml)
+        {
+            XElement answer = XElement.Parse(xml);
+            Ship ship = playerShip;
+            foreach (XElement record in answer.Descendants())
+            {
+                switch (record.Name.LocalName)
+                {
+                    case "Room":
+                        Room changed = PSObject.Deserialize<Room>(record.ToString());
+                        Room room = ship.Rooms.Find(r => r.RoomId == changed.RoomId);
+                        if (room != null)
+                        {
+                            room.RoomDesignId = changed.RoomDesignId;
+                            room.RoomStatus = changed.RoomStatus;
+                        }
+                        break;
+                    case "Item":
+                        Item item = PSObject.Deserialize<Item>(record.ToString());
+                        Item existing = ship.GetItemById(item.ItemId);
+                        if (existing != null)
+                        {
+                            existing.Quantity = item.Quantity;
+                        }
+                        else if (item.ShipId == ship.ShipId)
+                        {
+                            item.ship = ship;
+                            ship.itemList.Add(item);
+                        }
+                        break;
+                    case "Ship":
+                        Ship changedShip = PSObject.Deserialize<Ship>(record.ToString());
+                        ship.ShipDesignId = changedShip.ShipDesignId;
+                        ship.UpgradeShipDesignId = changedShip.UpgradeShipDesignId;
+                        ship.UpgradeStartDate = changedShip.UpgradeStartDate;
+                        break;
+                    case "User":
+                        UserManager.Instance.user.Credits = PSObject.Deserialize<User>(record.ToString()).Credits;
+                        break;
+                }
+            }
         }
 
         public void DownloadShipDesigns(SimpleManager.DownloadDelegate del, Action failAction = null)

@@ -1,7 +1,11 @@
+using UnityEngine;
+
 namespace PixelStarships
 {
     public class TutorialManager : SingletonManager<TutorialManager>
     {
+        private const string CompletedStepsKey = "TutorialCompletedSteps";
+
         public static bool tutorialing;
 
         protected TutorialManager()
@@ -10,12 +14,18 @@ namespace PixelStarships
 
         public void resetStates()
         {
-            throw new System.NotImplementedException("[MainScene]");
+            tutorialing = false;
+            PlayerPrefs.DeleteKey(CompletedStepsKey);
         }
 
         public void StepComplete(int step)
         {
-            throw new System.NotImplementedException("[MainScene]");
+            tutorialing = false;
+            string steps = PlayerPrefs.GetString(CompletedStepsKey, ",");
+            if (!steps.Contains("," + step + ","))
+            {
+                PlayerPrefs.SetString(CompletedStepsKey, steps + step + ",");
+            }
         }
     }
 }

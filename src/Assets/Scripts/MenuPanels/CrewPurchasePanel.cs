@@ -7,6 +7,13 @@ namespace PixelStarships
     {
         public Character purchasedCharacter;
         public Text nameText;
+        public Button showButton;
+
+        protected override void Awake()
+        {
+            base.Awake();
+            showButton.onClick.AddListener(() => uiManager.StartDownloadAssets(SingletonManager<CharacterManager>.Instance.GetRequiredFileIDStackForCharacterDesign(purchasedCharacter.CharacterDesign), () => uiManager.CrewDownloaded(purchasedCharacter)));
+        }
 
         public override void OpenMenu()
         {

@@ -14,22 +14,7 @@ namespace PixelStarships
 
         private void Awake()
         {
-            Button closeButton = button != null ? button.GetComponent<Button>() : null;
-            if (closeButton != null)
-            {
-                closeButton.onClick.AddListener(ClosePopup);
-            }
-        }
-
-        public void ClosePopup()
-        {
-            gameObject.SetActive(false);
-            Action action = closeAction;
-            closeAction = null;
-            if (action != null)
-            {
-                action();
-            }
+            button.GetComponent<Button>().onClick.AddListener(() => TempSingleton<MainSceneUIManager>.Instance.HidePopupPanel());
         }
     }
 }

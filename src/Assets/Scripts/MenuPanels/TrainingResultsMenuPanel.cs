@@ -9,11 +9,13 @@ namespace PixelStarships
         public CharacterEntity characterEntity;
         public TrainingDesign trainingDesign;
         public Text nameText;
+        public Text trainingText;
 
         public override void OpenMenu()
         {
             base.OpenMenu();
             nameText.text = characterEntity.Character.CharacterName;
+            trainingText.text = trainingDesign != null ? trainingDesign.TrainingName : string.Empty;
         }
     }
 }

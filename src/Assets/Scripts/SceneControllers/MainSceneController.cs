@@ -57,7 +57,7 @@ namespace PixelStarships
             Ship ship = SingletonManager<ShipManager>.Instance.playerShip;
             playerShipEntity = ShipEntity.Create(ship, viewPort.transform);
             Singleton<SharedManager>.Instance.SetEventTrigger(playerShipEntity.clickDetector, EventTriggerType.PointerClick, data => UIManager.Deselect());
-            SingletonManager<RoomManager>.Instance.CreateRooms(playerShipEntity, null, uiManager.RoomInputEvent, null);
+            SingletonManager<RoomManager>.Instance.CreateRooms(playerShipEntity, null, uiManager.RoomInputEvent, uiManager.inventoryRoomList);
             foreach (Character character in ship.Characters.ToArray())
             {
                 if (character.RoomId == 0 && !playerShipEntity.characterEntities.Exists(e => e.Character == character))

@@ -1,0 +1,257 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using StandInServer;
+
+namespace PixelStarships.Tests
+{
+    public class ShipTests : GameTest
+    {
+        public ShipTests(ServerFixture server) : base(server)
+        {
+        }
+
+        static MainSceneUIManager UI => TempSingleton<MainSceneUIManager>.Instance;
+        static ShipEntity PlayerShip => TempSingleton<MainSceneController>.Instance.playerShipEntity;
+        static SelectionMenu Menu => UI.selectionMenu.GetComponent<SelectionMenu>();
+
+        static string OnServer(string container, string idName, int id, string attribute)
+        {
+            lock (GameServer.Sync)
+            {
+                return (string)GameServer.Data.Element(container).Elements().First(e => (int)e.Attribute(idName) == id).Attribute(attribute);
+            }
+        }
+
+        static void SetOnServer(string container, string idName, int id, string attribute, object value)
+        {
+            lock (GameServer.Sync)
+            {
+                GameServer.Data.Element(container).Elements().First(e => (int)e.Attribute(idName) == id).SetAttributeValue(attribute, value);
+            }
+        }
+
+        static RoomEntity Room(int roomDesignId) => PlayerShip.roomEntities.First(r => r.room.RoomDesignId == roomDesignId);
+
+        static RoomMenuPanel OpenRoomMenu(RoomEntity room)
+        {
+            Tap(room.gameObject);
+            UI.OpenRoomProfileMenu();
+            return UI.menuPanel.GetComponentInChildren<RoomMenuPanel>();
+        }
+
+        static void SetMinerals(int quantity)
+        {
+            SetOnServer("Items", "ItemId", PlayerShip.ship.MineralItem.ItemId, "Quantity", quantity);
+            PlayerShip.ship.TotalMinerals = quantity;
+        }
+
+        static void SetStarbux(int credits)
+        {
+            SetOnServer("Users", "Id", SingletonManager<UserManager>.Instance.user.Id, "Credits", credits);
+            SingletonManager<UserManager>.Instance.user.Credits = credits;
+        }
+
+        static int Credits => int.Parse(OnServer("Users", "Id", SingletonManager<UserManager>.Instance.user.Id, "Credits"));
+
+        [Fact]
+        public void TheShipShowsItsRoomsAndCrewLaidOutOnTheGrid()
+        {
+            StartToMainScene();
+            RoomEntity bedroom = Room(3);
+            CharacterEntity bram = PlayerShip.characterEntities.First(c => c.Character.CharacterName == "Bram");
+
+            Assert.Equal(new Vector2(50f, 25f), bedroom.GetComponent<RectTransform>().sizeDelta);
+            Assert.Equal(new Vector2(50f, 0f), bedroom.GetComponent<RectTransform>().anchoredPosition);
+            Assert.Same(bedroom, bram.CurrentRoom);
+            Assert.Contains(bram, bedroom.friendlyCharactersInRoom);
+            Assert.Equal(new Vector3(62.5f, -12.5f, 0f), bram.transform.position - PlayerShip.transform.position);
+            Assert.Equal("1000/2000", UI.mineralText.text);
+            Assert.Equal("1000/2000", UI.gasText.text);
+            Assert.Equal("500", UI.starbuxText.text);
+        }
+
+        [Fact]
+        public void TappingARoomSelectsItAndShowsTheRoomMenuASecondTapDeselects()
+        {
+            StartToMainScene();
+            RoomEntity command = Room(1);
+
+            Tap(command.gameObject);
+            Assert.Same(command.gameObject, UI.selectedObject);
+            Assert.True(UI.selectionMenu.activeSelf);
+            Assert.True(Menu.roomMenuPanel.activeSelf);
+            Assert.False(Menu.characterMenuPanel.activeSelf);
+            Assert.True(UI.selectionHighlight.activeSelf);
+
+            Tap(command.gameObject);
+            Assert.Null(UI.selectedObject);
+            Assert.False(UI.selectionMenu.activeSelf);
+            Assert.Same(PlayerShip.roomLayer.transform, command.transform.parent);
+            Assert.Equal(Vector3.zero, command.transform.localPosition);
+        }
+
+        [Fact]
+        public void TheRoomProfileMenuShowsTheSelectedRoom()
+        {
+            StartToMainScene();
+            RoomMenuPanel panel = OpenRoomMenu(Room(1));
+
+            Assert.Equal("Command Center", panel.nameText.text);
+            Assert.Equal("600 Minerals", panel.upgradeCostText.text);
+            Assert.True(panel.upgradeButton.gameObject.activeSelf);
+            Assert.Null(UI.selectedObject);
+            Assert.True(MainSceneController.subMenuOpened);
+        }
+
+        [Fact]
+        public void UpgradingARoomSpendsMineralsAndUpgradesItOnTheServerAndInTheScene()
+        {
+            StartToMainScene();
+            RoomEntity bedroom = Room(3);
+            OpenRoomMenu(bedroom).upgradeButton.onClick.Invoke();
+            RunUntil(() => OnServer("Rooms", "RoomId", bedroom.room.RoomId, "RoomStatus") == "Upgrading");
+
+            Assert.Equal("4", OnServer("Rooms", "RoomId", bedroom.room.RoomId, "RoomDesignId"));
+            Assert.Equal("700", OnServer("Items", "ItemId", PlayerShip.ship.MineralItem.ItemId, "Quantity"));
+            Assert.Equal(RoomStatus.Upgrading, bedroom.room.RoomStatus);
+            Assert.Equal("Bedroom Lv2", bedroom.room.RoomDesign.RoomName);
+            Assert.True(bedroom.smoke.activeSelf);
+            Assert.Equal("700/2000", UI.mineralText.text);
+            Assert.Null(UI.menuPanel.GetComponentInChildren<RoomMenuPanel>());
+            Assert.False(MainSceneController.subMenuOpened);
+        }
+
+        [Fact]
+        public void AShipUpgradeShowsItsTimerAndARushForStarbuxReloadsWithTheNewShip()
+        {
+            StartToMainScene();
+            int shipId = PlayerShip.ship.ShipId;
+            UI.PurchaseShip(2, 3600, 800);
+            RunUntil(() => OnServer("Ships", "ShipId", shipId, "UpgradeShipDesignId") == "2");
+            StandIn.Tick();
+
+            Assert.Equal("200", OnServer("Items", "ItemId", PlayerShip.ship.MineralItem.ItemId, "Quantity"));
+            Assert.True(PlayerShip.shipUpgradeTimerText.activeSelf);
+            Assert.Matches("^(00:59|01:00):", PlayerShip.shipUpgradeTimerText.GetComponent<Text>().text);
+            Assert.Equal("200/2000", UI.mineralText.text);
+
+            UI.RushShipUpgradeClicked();
+            Assert.Equal("Rush Ship Upgrade", UI.optionPanel.titleText.text);
+            Assert.Equal("Speed up ship upgrade for 12 Starbux?", UI.optionPanel.messageText.text);
+            UI.optionPanel.YesButtonClicked();
+            RunUntil(() => SceneManager.GetActiveScene().name == "LoadingScene");
+            Example.Program.RunLoading();
+            Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+
+            Assert.Equal(488, Credits);
+            Assert.Equal("2", OnServer("Ships", "ShipId", shipId, "ShipDesignId"));
+            Assert.Equal("0", OnServer("Ships", "ShipId", shipId, "UpgradeShipDesignId"));
+            Assert.Equal("Frigate", PlayerShip.ship.ShipDesign.ShipDesignName);
+            Assert.False(PlayerShip.shipUpgradeTimerText.activeSelf);
+        }
+
+        [Fact]
+        public void WhenTheUpgradeTimersEndTheSceneReloadsWithTheUpgradedShipAndRoom()
+        {
+            StartToMainScene();
+            RoomEntity bedroom = Room(3);
+            int roomId = bedroom.room.RoomId;
+            SetMinerals(2000);
+            OpenRoomMenu(bedroom).UpgradeButtonClicked();
+            UI.PurchaseShip(2, 3600, 800);
+            RunUntil(() => OnServer("Ships", "ShipId", PlayerShip.ship.ShipId, "UpgradeStartDate") is string date && PlayerShip.ship.UpgradeStartDate == DateTime.Parse(date));
+            Assert.Equal("900", OnServer("Items", "ItemId", PlayerShip.ship.MineralItem.ItemId, "Quantity"));
+            string past = DateTime.UtcNow.AddHours(-2).ToString("yyyy-MM-ddTHH:mm:ss");
+            SetOnServer("Ships", "ShipId", PlayerShip.ship.ShipId, "UpgradeStartDate", past);
+            SetOnServer("Rooms", "RoomId", roomId, "ConstructionStartDate", past);
+            PlayerShip.ship.UpgradeStartDate = DateTime.Parse(past);
+
+            RunUntil(() => SceneManager.GetActiveScene().name == "LoadingScene");
+            Example.Program.RunLoading();
+            Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+            Assert.Equal("Frigate", PlayerShip.ship.ShipDesign.ShipDesignName);
+            Assert.Equal(RoomStatus.Normal, PlayerShip.roomEntities.First(r => r.room.RoomId == roomId).room.RoomStatus);
+            Assert.Equal("4", OnServer("Rooms", "RoomId", roomId, "RoomDesignId"));
+        }
+
+        [Fact]
+        public void ThePopupPanelShowsItsMessageAndRunsItsCloseAction()
+        {
+            StartToMainScene();
+            bool closed = false;
+            UI.ShowPopupPanel("Title", "Message", false, () => closed = true, "alertWindow");
+
+            Assert.True(UI.popupPanel.gameObject.activeSelf);
+            Assert.Equal("Title", UI.popupPanel.title.text);
+            Assert.Equal("Message", UI.popupPanel.message.text);
+            Assert.NotNull(UI.popupPanel.icon.GetComponent<Image>().sprite);
+
+            UI.popupPanel.button.GetComponent<Button>().onClick.Invoke();
+            Assert.False(UI.popupPanel.gameObject.activeSelf);
+            Assert.True(closed);
+        }
+
+        [Fact]
+        public void TooFewMineralsAsksToConvertStarbuxFirstAndTheServerRefusesWithoutStarbux()
+        {
+            StartToMainScene();
+            RoomEntity command = Room(1);
+            SetMinerals(100);
+            RoomMenuPanel panel = OpenRoomMenu(command);
+            panel.UpgradeButtonClicked();
+            Assert.Equal("Not enough resources", UI.optionPanel.titleText.text);
+            Assert.Equal("Acquire 500 Minerals using 5 Starbux?", UI.optionPanel.messageText.text);
+
+            UI.optionPanel.NoButtonClicked();
+            StandIn.Tick();
+            Assert.Equal(500, Credits);
+            Assert.Equal("Normal", OnServer("Rooms", "RoomId", command.room.RoomId, "RoomStatus"));
+            Assert.True(panel.gameObject.activeSelf);
+
+            panel.UpgradeButtonClicked();
+            UI.optionPanel.YesButtonClicked();
+            RunUntil(() => OnServer("Rooms", "RoomId", command.room.RoomId, "RoomStatus") == "Upgrading");
+            Assert.Equal(495, Credits);
+            Assert.Equal("0", OnServer("Items", "ItemId", PlayerShip.ship.MineralItem.ItemId, "Quantity"));
+            Assert.Equal("495", UI.starbuxText.text);
+            Assert.Equal("0/2000", UI.mineralText.text);
+
+            SetMinerals(100);
+            SetStarbux(1);
+            panel = OpenRoomMenu(Room(3));
+            panel.UpgradeButtonClicked();
+            UI.optionPanel.YesButtonClicked();
+            RunUntil(() => UI.popupPanel.gameObject.activeSelf);
+            Assert.Equal("Not enough Starbux", UI.popupPanel.message.text);
+            Assert.Equal("Normal", OnServer("Rooms", "RoomId", Room(3).room.RoomId, "RoomStatus"));
+            Assert.Equal(1, Credits);
+        }
+
+        [Fact]
+        public void RushingWithTooFewStarbuxShowsTheInsufficientStarbuxDialogAndTheServerRefuses()
+        {
+            StartToMainScene();
+            int shipId = PlayerShip.ship.ShipId;
+            UI.PurchaseShip(2, 3600, 800);
+            RunUntil(() => OnServer("Ships", "ShipId", shipId, "UpgradeShipDesignId") == "2");
+            SetStarbux(5);
+
+            UI.RushShipUpgradeClicked();
+            Assert.Equal("Not enough Starbux", UI.optionPanel.titleText.text);
+            Assert.Equal("You need 12 Starbux but you only have 5.", UI.optionPanel.messageText.text);
+            UI.optionPanel.YesButtonClicked();
+
+            SingletonManager<UserManager>.Instance.user.Credits = 500;
+            UI.RushShipUpgradeClicked();
+            UI.optionPanel.YesButtonClicked();
+            RunUntil(() => UI.popupPanel.gameObject.activeSelf);
+            Assert.Equal("Not enough Starbux", UI.popupPanel.message.text);
+            Assert.Equal(5, Credits);
+            Assert.Equal("1", OnServer("Ships", "ShipId", shipId, "ShipDesignId"));
+        }
+    }
+}
