@@ -65,7 +65,7 @@ namespace StandInServer
                         return Fail(action, "Not enough gas");
                     gas.SetAttributeValue("Quantity", (int)gas.Attribute("Quantity") - cost);
                     character.SetAttributeValue("Level", level + 1);
-                    return new XElement(action, new XElement(character), new XElement("Items", new XElement(gas)));
+                    return new XElement(action, new XElement(character));
                 case "CharacterService/DeleteCharacter":
                     if (!own)
                         return Fail(action, "You can't fire this crew as it belongs to another player.");

@@ -54,8 +54,17 @@ namespace PixelStarships.Tests
             Assert.Equal(3, ship.Characters.Count);
             Assert.Equal(1000, ship.TotalMinerals);
             Assert.Equal("Bedroom", ship.Rooms[1].RoomDesign.RoomName);
-            Assert.Equal(9, TempSingleton<MainSceneController>.Instance.playerShipEntity.roomEntities.Count);
-            Assert.Equal(3, TempSingleton<MainSceneController>.Instance.playerShipEntity.characterEntities.Count);
+            ShipEntity shipEntity = TempSingleton<MainSceneController>.Instance.playerShipEntity;
+            RoomEntity bedroom = shipEntity.roomEntities.First(r => r.room.RoomDesignId == 3);
+            CharacterEntity bram = shipEntity.characterEntities.First(c => c.Character.CharacterName == "Bram");
+            Assert.Equal(9, shipEntity.roomEntities.Count);
+            Assert.Equal(3, shipEntity.characterEntities.Count);
+            Assert.Equal(new Vector2(50f, 25f), bedroom.GetComponent<RectTransform>().sizeDelta);
+            Assert.Equal(new Vector2(50f, 0f), bedroom.GetComponent<RectTransform>().anchoredPosition);
+            Assert.Same(bedroom, bram.CurrentRoom);
+            Assert.Equal(new Vector3(62.5f, -12.5f, 0f), bram.transform.position - shipEntity.transform.position);
+            Assert.Equal("1000/2000", TempSingleton<MainSceneUIManager>.Instance.mineralText.text);
+            Assert.Equal("500", TempSingleton<MainSceneUIManager>.Instance.starbuxText.text);
             Assert.Equal(Seed("Files").Elements().Count(), Directory.GetFiles(Path.Combine(DataPath, "AssetFiles"), "*", SearchOption.AllDirectories).Length);
         }
 

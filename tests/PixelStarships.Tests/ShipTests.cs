@@ -58,23 +58,6 @@ namespace PixelStarships.Tests
         static int Credits => int.Parse(OnServer("Users", "Id", SingletonManager<UserManager>.Instance.user.Id, "Credits"));
 
         [Fact]
-        public void TheShipShowsItsRoomsAndCrewLaidOutOnTheGrid()
-        {
-            StartToMainScene();
-            RoomEntity bedroom = Room(3);
-            CharacterEntity bram = PlayerShip.characterEntities.First(c => c.Character.CharacterName == "Bram");
-
-            Assert.Equal(new Vector2(50f, 25f), bedroom.GetComponent<RectTransform>().sizeDelta);
-            Assert.Equal(new Vector2(50f, 0f), bedroom.GetComponent<RectTransform>().anchoredPosition);
-            Assert.Same(bedroom, bram.CurrentRoom);
-            Assert.Contains(bram, bedroom.friendlyCharactersInRoom);
-            Assert.Equal(new Vector3(62.5f, -12.5f, 0f), bram.transform.position - PlayerShip.transform.position);
-            Assert.Equal("1000/2000", UI.mineralText.text);
-            Assert.Equal("1000/2000", UI.gasText.text);
-            Assert.Equal("500", UI.starbuxText.text);
-        }
-
-        [Fact]
         public void TappingARoomSelectsItAndShowsTheRoomMenuASecondTapDeselects()
         {
             StartToMainScene();

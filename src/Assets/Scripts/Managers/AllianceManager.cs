@@ -61,14 +61,7 @@ namespace PixelStarships
             WWWForm form = new WWWForm();
             form.AddField("characterId", characterId);
             form.AddField("accessToken", UserManager.Instance.userLogin.accessToken);
-            StartCoroutine(CharacterManager.Instance.PostCharacterAction("/AllianceService/DonateCharacter", form, error =>
-            {
-                MainSceneUIManager uiManager = TempSingleton<MainSceneUIManager>.Instance;
-                if (error != null && uiManager != null)
-                {
-                    uiManager.ShowPopupPanel(LocalizationManager.Instance.GetLocalizedText("Oops"), error.Message, true, () => uiManager.GoToScene("LoadingScene"));
-                }
-            }));
+            ShipManager.Instance.PostShipAction("/AllianceService/DonateCharacter", form, null);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace PixelStarships
 
         public void UpgradeCharacter(CharacterEntity characterEntity, Action<ServerMessage> completeAction)
         {
-            StartCoroutine(PostCharacterAction("/CharacterService/UpgradeCharacter", CharacterForm(characterEntity.Character.CharacterId), completeAction));
+            ShipManager.Instance.PostShipAction("/CharacterService/UpgradeCharacter", CharacterForm(characterEntity.Character.CharacterId), completeAction);
         }
 
         public void ResetCrewPosition(CharacterEntity characterEntity, ShipEntity shipEntity)
@@ -75,7 +75,7 @@ namespace PixelStarships
         {
             WWWForm form = CharacterForm(characterId);
             form.AddField("roomId", roomId);
-            StartCoroutine(PostCharacterAction("/CharacterService/MoveCharacter", form, completeAction));
+            ShipManager.Instance.PostShipAction("/CharacterService/MoveCharacter", form, completeAction);
         }
 
         public void MoveCrewToRoom(CharacterEntity characterEntity, RoomEntity roomEntity, ShipEntity shipEntity)
@@ -106,7 +106,7 @@ namespace PixelStarships
 
         public void DeleteCharacter(int characterId, Action<ServerMessage> completeAction)
         {
-            StartCoroutine(PostCharacterAction("/CharacterService/DeleteCharacter", CharacterForm(characterId), completeAction));
+            ShipManager.Instance.PostShipAction("/CharacterService/DeleteCharacter", CharacterForm(characterId), completeAction);
         }
 
         public void CreateNonStandardCrew(ShipEntity shipEntity, GameObject inventoryCharacterList, Character character, CharacterManager.CrewButtonClickDelegate crewClickDel, bool flag5)
@@ -145,56 +145,6 @@ namespace PixelStarships
             form.AddField("characterId", characterId);
             form.AddField("accessToken", UserManager.Instance.userLogin.accessToken);
             return form;
-        }
-
-        public IEnumerator PostCharacterAction(string action, WWWForm form, Action<ServerMessage> completeAction)
-        {
-            WWW w = new WWW(Configuration.Instance.ServerUrl + action, form);
-
-            yield return w;
-
-            ServerMessage error = null;
-            if (w.error != string.Empty)
-            {
-                Debug.LogWarning(action + ": " + w.error);
-                error = new ServerMessage(LocalizationManager.Instance.GetLocalizedText("Connection Failure."));
-            }
-            else if (w.text.Contains("errorMessage=\""))
-            {
-                error = new ServerMessage(WebUtility.HtmlDecode(w.text.Split(new[] { "errorMessage=\"" }, StringSplitOptions.None)[1].Split('"')[0].Trim()));
-            }
-            else
-            {
-                UpdateFromServer(XElement.Parse(w.text));
-            }
-            if (completeAction != null)
-            {
-                completeAction(error);
-            }
-        }
-
-        private void UpdateFromServer(XElement answer)
-        {
-            Ship ship = ShipManager.Instance.playerShip;
-            foreach (XElement record in answer.Descendants("Character"))
-            {
-                Character changed = PSObject.Deserialize<Character>(record.ToString());
-                foreach (Character character in ship.Characters.ToArray())
-                {
-                    if (character.CharacterId == changed.CharacterId)
-                    {
-                        character.RoomId = changed.RoomId;
-                        character.Level = changed.Level;
-                        character.DeploymentDate = changed.DeploymentDate;
-                    }
-                }
-            }
-            foreach (XElement record in answer.Descendants("User"))
-            {
-                User changed = PSObject.Deserialize<User>(record.ToString());
-                UserManager.Instance.user.Credits = changed.Credits;
-                UserManager.Instance.user.CrewDonated = changed.CrewDonated;
-            }
         }
 
         public void DownloadCharacterDesigns(SimpleManager.DownloadDelegate del, Action failAction = null)

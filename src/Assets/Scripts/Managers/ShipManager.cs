@@ -131,7 +131,18 @@ namespace PixelStarships
                         ship.UpgradeStartDate = changedShip.UpgradeStartDate;
                         break;
                     case "User":
-                        UserManager.Instance.user.Credits = PSObject.Deserialize<User>(record.ToString()).Credits;
+                        User user = PSObject.Deserialize<User>(record.ToString());
+                        UserManager.Instance.user.Credits = user.Credits;
+                        UserManager.Instance.user.CrewDonated = user.CrewDonated;
+                        break;
+                    case "Character":
+                        Character changedCharacter = PSObject.Deserialize<Character>(record.ToString());
+                        foreach (Character character in ship.Characters.FindAll(c => c.CharacterId == changedCharacter.CharacterId))
+                        {
+                            character.RoomId = changedCharacter.RoomId;
+                            character.Level = changedCharacter.Level;
+                            character.DeploymentDate = changedCharacter.DeploymentDate;
+                        }
                         break;
                 }
             }
