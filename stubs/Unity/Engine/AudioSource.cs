@@ -11,13 +11,5 @@ namespace UnityEngine
         public void Play() => isPlaying = clip is not null;
 
         public void Stop() => isPlaying = false;
-
-        public void PlayOneShot(AudioClip oneShotClip, float volumeScale = 1f)
-        {
-            if (oneShotClip is not null)
-            {
-                Debug.Log("Sound " + oneShotClip.name + " at volume " + volume * volumeScale);
-            }
-        }
     }
 }

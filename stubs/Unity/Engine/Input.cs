@@ -12,8 +12,6 @@ namespace UnityEngine
         public static int touchCount { get; set; }
 
         public static bool GetMouseButton(int button) => button == 0 && held;
-        public static bool GetMouseButtonDown(int button) => button == 0 && down;
-        public static bool GetMouseButtonUp(int button) => button == 0 && up;
 
         public static Touch GetTouch(int index) => new Touch { position = mousePosition };
     }

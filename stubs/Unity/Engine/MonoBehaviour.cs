@@ -21,8 +21,6 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine) => StandIn.StopCoroutines(this, null, routine);
 
-        public void StopAllCoroutines() => StandIn.StopCoroutines(this, null, null);
-
         public void Invoke(string methodName, float time) => StandIn.AddInvoke(this, methodName, time);
     }
 }

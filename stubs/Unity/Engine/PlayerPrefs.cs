@@ -121,14 +121,6 @@ namespace UnityEngine
 
         public static void SetString(string key, string value) => Set(key, value ?? string.Empty);
 
-        public static bool HasKey(string key)
-        {
-            lock (FileLock)
-            {
-                return Values.ContainsKey(key);
-            }
-        }
-
         public static void DeleteKey(string key)
         {
             lock (FileLock)
@@ -137,15 +129,6 @@ namespace UnityEngine
                 {
                     Write();
                 }
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            lock (FileLock)
-            {
-                Values.Clear();
-                Write();
             }
         }
 

@@ -13,8 +13,6 @@ namespace UnityEngine.SceneManagement
         public string name => data?.name;
         public bool isLoaded => data != null && data.loaded;
 
-        public bool IsValid() => data != null;
-
         public static bool operator ==(Scene a, Scene b) => ReferenceEquals(a.data, b.data);
         public static bool operator !=(Scene a, Scene b) => !ReferenceEquals(a.data, b.data);
 

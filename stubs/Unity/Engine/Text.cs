@@ -4,6 +4,5 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         public string text { get; set; } = string.Empty;
-        public int fontSize { get; set; } = 14;
     }
 }

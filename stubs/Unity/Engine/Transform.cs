@@ -118,8 +118,6 @@ namespace UnityEngine
             }
         }
 
-        public int GetSiblingIndex() => parentValue is null ? 0 : parentValue.children.IndexOf(this);
-
         public void SetSiblingIndex(int index)
         {
             if (parentValue is null)
@@ -134,14 +132,6 @@ namespace UnityEngine
         public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in children.ToArray())
-            {
-                child.SetParent(null, true);
-            }
-        }
 
         public Vector3 TransformPoint(Vector3 p) => position + p;
 

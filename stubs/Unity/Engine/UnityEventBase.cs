@@ -8,8 +8,6 @@ namespace UnityEngine.Events
     {
         internal List<Delegate> listeners = new List<Delegate>();
 
-        public void RemoveAllListeners() => listeners.Clear();
-
         internal UnityEventBase CloneWith(Func<Delegate, Delegate> remap)
         {
             UnityEventBase copy = (UnityEventBase)MemberwiseClone();

@@ -11,6 +11,7 @@ namespace ProgressBar
         public void SetFillerSizeAsPercentage(float percent)
         {
             Value = percent;
+            Debug.Log("ProgressBar: " + Mathf.RoundToInt(percent) + "%");
             Text label = GetComponentInChildren<Text>(true);
             if (label is not null)
             {

@@ -3,6 +3,5 @@ namespace PixelStarships
     public class ActionType
     {
         public int ActionTypeId;
-        public string ActionTypeName;
     }
 }

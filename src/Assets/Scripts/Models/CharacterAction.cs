@@ -2,7 +2,6 @@ namespace PixelStarships
 {
     public class CharacterAction
     {
-        public int CharacterActionId;
         public int CharacterId;
         public int ConditionTypeId;
         public int ActionTypeId;

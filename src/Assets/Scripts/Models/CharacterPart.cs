@@ -2,7 +2,6 @@ namespace PixelStarships
 {
     public class CharacterPart
     {
-        public int CharacterPartId;
         public int StandardSpriteId;
         public int StandardBorderSpriteId;
         public int ActionSpriteId;

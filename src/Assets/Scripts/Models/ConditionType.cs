@@ -3,6 +3,5 @@ namespace PixelStarships
     public class ConditionType
     {
         public int ConditionTypeId;
-        public string ConditionTypeName;
     }
 }

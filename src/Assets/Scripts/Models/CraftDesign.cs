@@ -3,7 +3,6 @@ namespace PixelStarships
     public class CraftDesign
     {
         public int CraftDesignId;
-        public string CraftName;
         public int MissileDesignId;
 
         public MissileDesign MissileDesign

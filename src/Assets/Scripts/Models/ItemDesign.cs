@@ -8,7 +8,6 @@ namespace PixelStarships
         public ItemType ItemType;
         public ItemSubType ItemSubType;
         public EnhancementType EnhancementType;
-        public double EnhancementValue;
         public int RootItemDesignId;
         public int Level;
         public int Rank;

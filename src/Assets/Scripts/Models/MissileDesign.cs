@@ -3,7 +3,6 @@ namespace PixelStarships
     public class MissileDesign
     {
         public int MissileDesignId;
-        public string MissileDesignName;
         public double SystemDamage;
         public double HullDamage;
         public double CharacterDamage;

@@ -3,7 +3,5 @@ namespace PixelStarships
     public class MissionDesign
     {
         public int MissionDesignId;
-        public string MissionTitle;
-        public string MissionDescription;
     }
 }

@@ -2,7 +2,6 @@ namespace PixelStarships
 {
     public class MissionEvent
     {
-        public int MissionEventId;
         public int MissionDesignId;
         public int RewardItemDesignId1;
         public int RewardItemQuantity1;

@@ -2,7 +2,6 @@ namespace PixelStarships
 {
     public class RoomAction
     {
-        public int RoomActionId;
         public int RoomId;
         public int ConditionTypeId;
         public int ActionTypeId;

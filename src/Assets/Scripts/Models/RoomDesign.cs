@@ -15,7 +15,6 @@ namespace PixelStarships
         public int GasCost;
         public int ConstructionTime;
         public int UpgradeFromRoomDesignId;
-        public int RootRoomDesignId;
         public ItemType ManufactureType;
         public int ManufactureCapacity;
         public int ItemRank;

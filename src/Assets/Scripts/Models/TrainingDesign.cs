@@ -4,6 +4,5 @@ namespace PixelStarships
     {
         public int TrainingDesignId;
         public string TrainingName;
-        public int Duration;
     }
 }
