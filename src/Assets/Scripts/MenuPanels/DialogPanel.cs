@@ -1,37 +1,10 @@
-using UnityEngine;
-using UnityEngine.UI;
-
 namespace PixelStarships
 {
-    public class DialogPanel : MonoBehaviour
+    public class DialogPanel : MenuPanel
     {
-        public Text titleText;
-        protected MainSceneController gameManager;
-        protected MainSceneUIManager uiManager;
-
-        protected virtual void Awake()
-        {
-            gameManager = TempSingleton<MainSceneController>.Instance;
-            uiManager = TempSingleton<MainSceneUIManager>.Instance;
-        }
-
         public virtual void OpenMenu()
         {
-            MainSceneController.subMenuOpened = true;
-            gameObject.SetActive(true);
-            transform.localScale = Vector3.one;
-        }
-
-        public void CloseMenu()
-        {
-            MainSceneController.subMenuOpened = false;
-            gameObject.SetActive(false);
-            DestroyMenu();
-        }
-
-        public virtual void DestroyMenu()
-        {
-            Destroy(gameObject);
+            ShowMenu();
         }
     }
 }

@@ -28,6 +28,11 @@ namespace PixelStarships
         {
             MainSceneController.subMenuOpened = false;
             gameObject.SetActive(false);
+            DestroyMenu();
+        }
+
+        public virtual void DestroyMenu()
+        {
             Destroy(gameObject);
         }
     }
