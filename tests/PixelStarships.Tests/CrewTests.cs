@@ -15,30 +15,10 @@ namespace PixelStarships.Tests
         {
         }
 
-        static MainSceneUIManager UI => TempSingleton<MainSceneUIManager>.Instance;
-        static ShipEntity PlayerShip => TempSingleton<MainSceneController>.Instance.playerShipEntity;
-        static SelectionMenu Menu => UI.selectionMenu.GetComponent<SelectionMenu>();
         static CharacterEntity Crew(string name) => PlayerShip.characterEntities.First(c => c.Character.CharacterName == name);
         static RoomEntity Room(RoomType type, int index = 0) => PlayerShip.roomEntities.Where(r => r.room.RoomType == type).ElementAt(index);
         static string[] Inventory => UI.inventoryCharacterList.transform.Cast<Transform>().Select(t => t.GetComponent<CharacterEntity>().Character.CharacterName).ToArray();
         static string Popup => UI.popupPanel.gameObject.activeSelf ? UI.popupPanel.message.text : null;
-
-        static XElement OnServer(string container, string idName, int id)
-        {
-            lock (GameServer.Sync)
-            {
-                XElement record = GameServer.Data.Element(container).Elements().FirstOrDefault(e => (int)e.Attribute(idName) == id);
-                return record == null ? null : new XElement(record);
-            }
-        }
-
-        static void SetOnServer(string container, string idName, int id, string attribute, object value)
-        {
-            lock (GameServer.Sync)
-            {
-                GameServer.Data.Element(container).Elements().First(e => (int)e.Attribute(idName) == id).SetAttributeValue(attribute, value);
-            }
-        }
 
         static XElement ServerCrew(CharacterEntity crew) => OnServer("Characters", "CharacterId", crew.Character.CharacterId);
         static int ServerGas => (int)OnServer("Items", "ItemId", PlayerShip.ship.GasItem.ItemId).Attribute("Quantity");

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -38,6 +39,32 @@ namespace PixelStarships.Tests
             Directory.CreateDirectory(DataPath);
             Application.persistentDataPath = DataPath;
             Application.version = "1.0";
+        }
+
+        protected static MainSceneUIManager UI => TempSingleton<MainSceneUIManager>.Instance;
+        protected static ShipEntity PlayerShip => TempSingleton<MainSceneController>.Instance.playerShipEntity;
+        protected static SelectionMenu Menu => UI.selectionMenu.GetComponent<SelectionMenu>();
+
+        protected static XElement OnServer(string container, string idName, int id)
+        {
+            lock (GameServer.Sync)
+            {
+                XElement record = GameServer.Data.Element(container).Elements().FirstOrDefault(e => (int)e.Attribute(idName) == id);
+                return record == null ? null : new XElement(record);
+            }
+        }
+
+        protected static string OnServer(string container, string idName, int id, string attribute)
+        {
+            return (string)OnServer(container, idName, id).Attribute(attribute);
+        }
+
+        protected static void SetOnServer(string container, string idName, int id, string attribute, object value)
+        {
+            lock (GameServer.Sync)
+            {
+                GameServer.Data.Element(container).Elements().First(e => (int)e.Attribute(idName) == id).SetAttributeValue(attribute, value);
+            }
         }
 
         protected static XElement Seed(string container)

@@ -18,20 +18,11 @@ namespace PixelStarships.Tests
 
         static DownloadSceneController Loading => TempSingleton<DownloadSceneController>.Instance;
 
-        static XElement ServerRecord(string container, string idName, int id)
+        static void SetSetting(string attribute, object value)
         {
             lock (GameServer.Sync)
             {
-                return GameServer.Data.Element(container).Elements().FirstOrDefault(e => (int)e.Attribute(idName) == id);
-            }
-        }
-
-        static void SetServerValue(string container, string element, int id, string attribute, object value)
-        {
-            lock (GameServer.Sync)
-            {
-                XElement record = container == null ? GameServer.Data.Element(element) : GameServer.Data.Element(container).Elements().First(e => (int)e.Attribute(element + "Id") == id);
-                record.SetAttributeValue(attribute, value);
+                GameServer.Data.Element("Setting").SetAttributeValue(attribute, value);
             }
         }
 
@@ -49,12 +40,12 @@ namespace PixelStarships.Tests
 
             Ship ship = SingletonManager<ShipManager>.Instance.playerShip;
             User user = SingletonManager<UserManager>.Instance.user;
-            Assert.Equal(user.Id, (int)ServerRecord("Ships", "ShipId", ship.ShipId).Attribute("UserId"));
+            Assert.Equal(user.Id, (int)OnServer("Ships", "ShipId", ship.ShipId).Attribute("UserId"));
             Assert.Equal(9, ship.Rooms.Count);
             Assert.Equal(3, ship.Characters.Count);
             Assert.Equal(1000, ship.TotalMinerals);
             Assert.Equal("Bedroom", ship.Rooms[1].RoomDesign.RoomName);
-            ShipEntity shipEntity = TempSingleton<MainSceneController>.Instance.playerShipEntity;
+            ShipEntity shipEntity = PlayerShip;
             RoomEntity bedroom = shipEntity.roomEntities.First(r => r.room.RoomDesignId == 3);
             CharacterEntity bram = shipEntity.characterEntities.First(c => c.Character.CharacterName == "Bram");
             Assert.Equal(9, shipEntity.roomEntities.Count);
@@ -63,8 +54,8 @@ namespace PixelStarships.Tests
             Assert.Equal(new Vector2(50f, 0f), bedroom.GetComponent<RectTransform>().anchoredPosition);
             Assert.Same(bedroom, bram.CurrentRoom);
             Assert.Equal(new Vector3(62.5f, -12.5f, 0f), bram.transform.position - shipEntity.transform.position);
-            Assert.Equal("1000/2000", TempSingleton<MainSceneUIManager>.Instance.mineralText.text);
-            Assert.Equal("500", TempSingleton<MainSceneUIManager>.Instance.starbuxText.text);
+            Assert.Equal("1000/2000", UI.mineralText.text);
+            Assert.Equal("500", UI.starbuxText.text);
             Assert.Equal(Seed("Files").Elements().Count(), Directory.GetFiles(Path.Combine(DataPath, "AssetFiles"), "*", SearchOption.AllDirectories).Length);
         }
 
@@ -77,7 +68,8 @@ namespace PixelStarships.Tests
             string other = Path.Combine(DataPath, "AssetFiles", (string)Seed("Files").Elements().Last().Attribute("AwsFilename"));
             System.IO.File.SetLastWriteTimeUtc(path, new DateTime(2000, 1, 1));
             DateTime otherTime = System.IO.File.GetLastWriteTimeUtc(other);
-            SetServerValue("ShipDesigns", "ShipDesign", 1, "ShipDesignName", "Renamed");
+            string name = OnServer("ShipDesigns", "ShipDesignId", 1, "ShipDesignName");
+            SetOnServer("ShipDesigns", "ShipDesignId", 1, "ShipDesignName", "Renamed");
             try
             {
                 Restart();
@@ -86,14 +78,14 @@ namespace PixelStarships.Tests
                 Assert.True(System.IO.File.GetLastWriteTimeUtc(path) > new DateTime(2001, 1, 1));
                 Assert.Equal(otherTime, System.IO.File.GetLastWriteTimeUtc(other));
 
-                SetServerValue(null, "Setting", 0, "ShipDesignVersion", 2);
+                SetSetting("ShipDesignVersion", 2);
                 Restart();
                 Assert.Equal("Renamed", SingletonManager<ShipManager>.Instance.GetShipDesignById(1).ShipDesignName);
             }
             finally
             {
-                SetServerValue("ShipDesigns", "ShipDesign", 1, "ShipDesignName", (string)Seed("ShipDesigns").Elements().First().Attribute("ShipDesignName"));
-                SetServerValue(null, "Setting", 0, "ShipDesignVersion", 1);
+                SetOnServer("ShipDesigns", "ShipDesignId", 1, "ShipDesignName", name);
+                SetSetting("ShipDesignVersion", 1);
             }
         }
 
@@ -115,7 +107,7 @@ namespace PixelStarships.Tests
         [Fact]
         public void OldClientIsSentToTheAppStore()
         {
-            SetServerValue(null, "Setting", 0, "MinimumClientVersion", 2);
+            SetSetting("MinimumClientVersion", 2);
             try
             {
                 Example.Program.StartGame(Server, DataPath);
@@ -126,7 +118,7 @@ namespace PixelStarships.Tests
             }
             finally
             {
-                SetServerValue(null, "Setting", 0, "MinimumClientVersion", 0);
+                SetSetting("MinimumClientVersion", 0);
             }
         }
 
@@ -145,16 +137,16 @@ namespace PixelStarships.Tests
             RunUntil(() => useError == null || useError.Message != "pending");
             Assert.Null(useError);
             Assert.Equal(1, ship.GetItemByItemDesignId(13).Quantity);
-            Assert.Null(ServerRecord("Items", "ItemId", crate.ItemId));
+            Assert.Null(OnServer("Items", "ItemId", crate.ItemId));
 
             ServerMessage combineError = new ServerMessage("pending");
             items.CombineItem(missile.ItemId, 21, error => combineError = error);
             RunUntil(() => combineError == null || combineError.Message != "pending");
             Assert.Equal(1, ship.GetItemByItemDesignId(21).Quantity);
-            Assert.Equal(1, (int)ServerRecord("Items", "ItemId", ship.GetItemByItemDesignId(21).ItemId).Attribute("Quantity"));
+            Assert.Equal(1, (int)OnServer("Items", "ItemId", ship.GetItemByItemDesignId(21).ItemId).Attribute("Quantity"));
 
             items.DeleteItem(helmet.ItemId, 1);
-            RunUntil(() => ServerRecord("Items", "ItemId", helmet.ItemId) == null);
+            RunUntil(() => OnServer("Items", "ItemId", helmet.ItemId) == null);
 
             items.UseItem(helmet.ItemId, (list, error) => useError = error);
             RunUntil(() => useError != null);

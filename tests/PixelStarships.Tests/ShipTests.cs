@@ -14,26 +14,6 @@ namespace PixelStarships.Tests
         {
         }
 
-        static MainSceneUIManager UI => TempSingleton<MainSceneUIManager>.Instance;
-        static ShipEntity PlayerShip => TempSingleton<MainSceneController>.Instance.playerShipEntity;
-        static SelectionMenu Menu => UI.selectionMenu.GetComponent<SelectionMenu>();
-
-        static string OnServer(string container, string idName, int id, string attribute)
-        {
-            lock (GameServer.Sync)
-            {
-                return (string)GameServer.Data.Element(container).Elements().First(e => (int)e.Attribute(idName) == id).Attribute(attribute);
-            }
-        }
-
-        static void SetOnServer(string container, string idName, int id, string attribute, object value)
-        {
-            lock (GameServer.Sync)
-            {
-                GameServer.Data.Element(container).Elements().First(e => (int)e.Attribute(idName) == id).SetAttributeValue(attribute, value);
-            }
-        }
-
         static RoomEntity Room(int roomDesignId) => PlayerShip.roomEntities.First(r => r.room.RoomDesignId == roomDesignId);
 
         static RoomMenuPanel OpenRoomMenu(RoomEntity room)
