@@ -34,6 +34,10 @@ namespace PixelStarships.Tests
             Assert.Equal("Music", localization.GetLocalizedText("Music"));
             Assert.Equal("en", localization.CheckIfLanguageSupported(localization.ConvertServerLanguageKeyToUnityLanguageKey("pl")));
             Assert.Equal("sv", localization.ConvertServerLanguageKeyToUnityLanguageKey(localization.ConvertLanguageStringToServerLanguageKey("Swedish")));
+
+            StandIn.Reset();
+            Application.systemLanguage = SystemLanguage.ChineseTraditional;
+            Assert.Equal("音樂", SingletonManager<LocalizationManager>.Instance.GetLocalizedText("Music"));
         }
 
         [Fact]

@@ -39,6 +39,7 @@ namespace PixelStarships.Tests
             Directory.CreateDirectory(DataPath);
             Application.persistentDataPath = DataPath;
             Application.version = "1.0";
+            Application.systemLanguage = SystemLanguage.English;
         }
 
         protected static MainSceneUIManager UI => TempSingleton<MainSceneUIManager>.Instance;
