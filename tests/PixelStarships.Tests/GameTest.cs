@@ -107,7 +107,10 @@ namespace PixelStarships.Tests
 
         public void Dispose()
         {
-            Assert.Empty(StandIn.Exceptions);
+            Exception[] logged = StandIn.Exceptions.ToArray();
+            StandIn.Reset();
+            Directory.Delete(DataPath, true);
+            Assert.Empty(logged);
         }
     }
 }
