@@ -29,26 +29,6 @@ namespace PixelStarships
             subMenuOpened = false;
             selectionMenuOpened = false;
             ignoreMouse = false;
-            if (focusCamera == null)
-            {
-                focusCamera = ShipEntity.CreateChild("FocusCamera", transform).AddComponent<Camera>();
-            }
-            if (uiCanvas == null)
-            {
-                uiCanvas = ShipEntity.CreateChild("UICanvas", transform).AddComponent<Canvas>();
-            }
-            if (zoomCanvas == null || zoomCanvas.Length == 0)
-            {
-                zoomCanvas = new[] { ShipEntity.CreateChild("ZoomCanvas", transform).AddComponent<Canvas>() };
-            }
-            if (viewPort == null)
-            {
-                viewPort = ShipEntity.CreateChild("ViewPort", transform);
-            }
-            if (viewPort.GetComponent<CanvasGroup>() == null)
-            {
-                viewPort.AddComponent<CanvasGroup>();
-            }
         }
 
         private void Start()
