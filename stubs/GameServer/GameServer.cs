@@ -18,7 +18,6 @@ namespace StandInServer
     {
         public static readonly object Sync = new object();
         public static XElement Data { get; private set; }
-        public static int Port { get; private set; }
 
         static HttpListener listener;
         static readonly Dictionary<string, int> tokens = new Dictionary<string, int>();
@@ -95,7 +94,6 @@ namespace StandInServer
             l.Prefixes.Add("http://127.0.0.1:" + port + "/");
             l.Start();
             listener = l;
-            Port = port;
             new Thread(() => Serve(l)) { IsBackground = true, Name = "GameServer" }.Start();
         }
 
@@ -266,7 +264,7 @@ namespace StandInServer
                         return Fail(action, "Item cannot be used");
                     Take(item, 1);
                     result = "item:" + string.Join("|", rewards.Select(r => r[0] + "x" + (int)Give(shipId, int.Parse(r[0]), int.Parse(r[1])).Attribute("Quantity")));
-                    return new XElement(action, new XAttribute("result", result), new XElement(action, new XAttribute("result", result)));
+                    return new XElement(action, new XAttribute("result", result));
                 case "ItemService/CombineItem":
                     int target = int.Parse(q["itemDesignId"]);
                     if (!Container("ItemDesigns").Elements().Any(d => (int?)d.Attribute("ItemDesignId") == target))

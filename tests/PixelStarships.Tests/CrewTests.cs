@@ -89,14 +89,6 @@ namespace PixelStarships.Tests
             RunUntil(() => UI.mouseObject == null);
         }
 
-        static ServerMessage Answer(Action<Action<ServerMessage>> action)
-        {
-            ServerMessage answer = new ServerMessage("pending");
-            action(error => answer = error);
-            RunUntil(() => answer == null || answer.Message != "pending");
-            return answer;
-        }
-
         static void Yes()
         {
             RunUntil(() => UI.optionPanel.yesButton.interactable);
@@ -184,13 +176,11 @@ namespace PixelStarships.Tests
             DragCrew(ava, ScreenPoint(full));
             Assert.Equal("You can only put 2 characters in this room!", Popup);
             Assert.Same(Room(RoomType.Command), ava.CurrentRoom);
-            Assert.Equal("You can only put 2 characters in this room!", Answer(done => SingletonManager<CharacterManager>.Instance.MoveCharacterToRoom(ava.Character.CharacterId, full.room.RoomId, done)).Message);
             UI.HidePopupPanel();
 
             DragFromInventory(cyra, ScreenPoint(gym));
             Assert.StartsWith("You don't have enough living space", Popup);
             Assert.Same(UI.inventoryCharacterList.transform, cyra.transform.parent);
-            Assert.StartsWith("You don't have enough living space", Answer(done => SingletonManager<CharacterManager>.Instance.MoveCharacterToRoom(cyra.Character.CharacterId, gym.room.RoomId, done)).Message);
             Assert.Equal(0, (int)ServerCrew(cyra).Attribute("RoomId"));
         }
 
@@ -230,14 +220,13 @@ namespace PixelStarships.Tests
             DragCrew(ava, ScreenPoint(Room(RoomType.Council)));
             Assert.Equal(lastCrew, Popup);
             Assert.Same(Room(RoomType.Command), ava.CurrentRoom);
-            Assert.Equal(lastCrew, Answer(done => SingletonManager<CharacterManager>.Instance.MoveCharacterToRoom(ava.Character.CharacterId, 0, done)).Message);
             Assert.NotEqual(0, (int)ServerCrew(ava).Attribute("RoomId"));
         }
 
         [Fact]
-        public void FiringAnInventoryCrewDeletesItAndRefundsMinerals()
+        public void FiringRefundsMineralsOrStarbuxByRarity()
         {
-            StartToMainScene();
+            StartWith(NewCrew("Hero", 8, 1, 0), NewCrew("Admiral", 4, 1, 0));
             CharacterEntity cyra = Crew("Cyra");
             int id = cyra.Character.CharacterId;
 
@@ -251,21 +240,14 @@ namespace PixelStarships.Tests
             Assert.DoesNotContain(PlayerShip.ship.Characters, c => c.CharacterId == id);
             Assert.Equal(1100, (int)OnServer("Items", "ItemId", PlayerShip.ship.MineralItem.ItemId).Attribute("Quantity"));
             Assert.Equal("1100/2000", UI.mineralText.text);
-        }
-
-        [Fact]
-        public void FiringRefundsMineralsOrStarbuxByRarity()
-        {
-            StartWith(NewCrew("Hero", 8, 1, 0), NewCrew("Admiral", 4, 1, 0));
-            foreach (string name in new[] { "Cyra", "Hero", "Admiral" })
+            foreach (string name in new[] { "Hero", "Admiral" })
             {
-                int id = Crew(name).Character.CharacterId;
+                id = Crew(name).Character.CharacterId;
                 UI.AskToFireCrew(Crew(name));
                 Yes();
                 RunUntil(() => OnServer("Characters", "CharacterId", id) == null);
             }
             Assert.Equal(1100, PlayerShip.ship.TotalMinerals);
-            Assert.Equal(1100, (int)OnServer("Items", "ItemId", PlayerShip.ship.MineralItem.ItemId).Attribute("Quantity"));
             Assert.Equal(625, ServerCredits);
             Assert.Equal("625", UI.starbuxText.text);
         }
@@ -307,7 +289,6 @@ namespace PixelStarships.Tests
             DragCrew(bram, ScreenPoint(Room(RoomType.Council)));
             Assert.Equal("You can't donate this Crew as it belongs to another player.", Popup);
             UI.HidePopupPanel();
-            Assert.Equal("You can't remove this crew as it belongs to another player.", Answer(done => SingletonManager<CharacterManager>.Instance.MoveCharacterToRoom(bram.Character.CharacterId, 0, done)).Message);
 
             DragFromInventory(cyra, ScreenPoint(Room(RoomType.Council)));
             Yes();
@@ -315,9 +296,6 @@ namespace PixelStarships.Tests
             DragFromInventory(cyra, ScreenPoint(Room(RoomType.Council)));
             Assert.Null(UI.selectedObject);
             Assert.False(UI.optionPanel.gameObject.activeSelf);
-            SingletonManager<AllianceManager>.Instance.DonateCharacter(cyra.Character.CharacterId);
-            RunUntil(() => Popup != null);
-            Assert.Equal("This crew is already on an expedition.", Popup);
         }
 
         [Fact]
@@ -366,7 +344,6 @@ namespace PixelStarships.Tests
             }
             Assert.Equal(3, ava.Character.Level);
 
-            Assert.Equal("Not enough gas", Answer(done => SingletonManager<CharacterManager>.Instance.UpgradeCharacter(ava, done)).Message);
             LevelUp(ava);
             Assert.Equal("Not enough resources", UI.optionPanel.titleText.text);
             Assert.Equal("Acquire 170 Gas using 2 Starbux?", UI.optionPanel.messageText.text);

@@ -136,7 +136,8 @@ namespace PixelStarships.Tests
             items.UseItem(crate.ItemId, (list, error) => useError = error);
             RunUntil(() => useError == null || useError.Message != "pending");
             Assert.Null(useError);
-            Assert.Equal(1, ship.GetItemByItemDesignId(13).Quantity);
+            Assert.Equal(2, ship.GetItemByItemDesignId(10).Quantity);
+            Assert.Single(ship.itemList, i => i.ItemDesignId == 10);
             Assert.Null(OnServer("Items", "ItemId", crate.ItemId));
 
             ServerMessage combineError = new ServerMessage("pending");
@@ -145,7 +146,7 @@ namespace PixelStarships.Tests
             Assert.Equal(1, ship.GetItemByItemDesignId(21).Quantity);
             Assert.Equal(1, (int)OnServer("Items", "ItemId", ship.GetItemByItemDesignId(21).ItemId).Attribute("Quantity"));
 
-            items.DeleteItem(helmet.ItemId, 1);
+            items.DeleteItem(helmet.ItemId, 2);
             RunUntil(() => OnServer("Items", "ItemId", helmet.ItemId) == null);
 
             items.UseItem(helmet.ItemId, (list, error) => useError = error);

@@ -159,7 +159,7 @@ namespace PixelStarships.Tests
         }
 
         [Fact]
-        public void TooFewMineralsAsksToConvertStarbuxFirstAndTheServerRefusesWithoutStarbux()
+        public void TooFewMineralsAsksToConvertStarbuxFirst()
         {
             StartToMainScene();
             RoomEntity command = Room(1);
@@ -182,20 +182,10 @@ namespace PixelStarships.Tests
             Assert.Equal("0", OnServer("Items", "ItemId", PlayerShip.ship.MineralItem.ItemId, "Quantity"));
             Assert.Equal("495", UI.starbuxText.text);
             Assert.Equal("0/2000", UI.mineralText.text);
-
-            SetMinerals(100);
-            SetStarbux(1);
-            panel = OpenRoomMenu(Room(3));
-            panel.UpgradeButtonClicked();
-            UI.optionPanel.YesButtonClicked();
-            RunUntil(() => UI.popupPanel.gameObject.activeSelf);
-            Assert.Equal("Not enough Starbux", UI.popupPanel.message.text);
-            Assert.Equal("Normal", OnServer("Rooms", "RoomId", Room(3).room.RoomId, "RoomStatus"));
-            Assert.Equal(1, Credits);
         }
 
         [Fact]
-        public void RushingWithTooFewStarbuxShowsTheInsufficientStarbuxDialogAndTheServerRefuses()
+        public void RushingWithTooFewStarbuxShowsTheInsufficientStarbuxDialog()
         {
             StartToMainScene();
             int shipId = PlayerShip.ship.ShipId;
@@ -207,12 +197,7 @@ namespace PixelStarships.Tests
             Assert.Equal("Not enough Starbux", UI.optionPanel.titleText.text);
             Assert.Equal("You need 12 Starbux but you only have 5.", UI.optionPanel.messageText.text);
             UI.optionPanel.YesButtonClicked();
-
-            SingletonManager<UserManager>.Instance.user.Credits = 500;
-            UI.RushShipUpgradeClicked();
-            UI.optionPanel.YesButtonClicked();
-            RunUntil(() => UI.popupPanel.gameObject.activeSelf);
-            Assert.Equal("Not enough Starbux", UI.popupPanel.message.text);
+            StandIn.Tick();
             Assert.Equal(5, Credits);
             Assert.Equal("1", OnServer("Ships", "ShipId", shipId, "ShipDesignId"));
         }

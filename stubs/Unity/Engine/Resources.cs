@@ -1,4 +1,4 @@
-// Stand-in for Unity (UnityEngine.Resources), written from its callers: registered objects, else files under dataPath/Resources.
+// Stand-in for Unity (UnityEngine.Resources), written from its callers: registered objects, else image files under dataPath/Resources.
 using System;
 using System.IO;
 
@@ -8,8 +8,6 @@ namespace UnityEngine
     {
         public static Object Load(string path) => Load(path, typeof(Object));
 
-        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (StandIn.resources.TryGetValue(path, out Object registered) && systemTypeInstance.IsInstanceOfType(registered))
@@ -18,13 +16,6 @@ namespace UnityEngine
             }
             string basePath = Path.Combine(Application.dataPath, "Resources", path);
             string fileName = Path.GetFileName(path);
-            foreach (string ext in new[] { ".txt", ".xml" })
-            {
-                if (File.Exists(basePath + ext) && systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
-                {
-                    return new TextAsset(File.ReadAllText(basePath + ext)) { name = fileName };
-                }
-            }
             foreach (string ext in new[] { ".png", ".jpg" })
             {
                 if (File.Exists(basePath + ext) && systemTypeInstance.IsAssignableFrom(typeof(Sprite)))

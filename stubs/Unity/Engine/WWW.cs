@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         private static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
         internal static int inFlight;
@@ -54,9 +54,5 @@ namespace UnityEngine
         public byte[] bytes => done ? data : Array.Empty<byte>();
         public string text => done ? Encoding.UTF8.GetString(data) : string.Empty;
         public override bool keepWaiting => !done;
-
-        public void Dispose()
-        {
-        }
     }
 }

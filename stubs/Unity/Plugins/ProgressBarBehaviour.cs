@@ -6,11 +6,8 @@ namespace ProgressBar
 {
     public class ProgressBarBehaviour : MonoBehaviour
     {
-        public float Value { get; private set; }
-
         public void SetFillerSizeAsPercentage(float percent)
         {
-            Value = percent;
             Debug.Log("ProgressBar: " + Mathf.RoundToInt(percent) + "%");
             Text label = GetComponentInChildren<Text>(true);
             if (label is not null)

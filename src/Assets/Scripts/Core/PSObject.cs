@@ -33,15 +33,19 @@ namespace PixelStarships
             foreach (XmlAttribute attribute in element.Attributes)
             {
                 FieldInfo field = typeof(T).GetField(attribute.Name, BindingFlags.Public | BindingFlags.Instance);
-                PropertyInfo property = field == null ? typeof(T).GetProperty(attribute.Name, BindingFlags.Public | BindingFlags.Instance) : null;
-                Type type = field != null ? field.FieldType : property != null && property.GetSetMethod() != null ? property.PropertyType : null;
-                object value = type == null ? null : Parse(attribute.Value, type);
-                if (value == null)
-                    continue;
+                PropertyInfo property = typeof(T).GetProperty(attribute.Name, BindingFlags.Public | BindingFlags.Instance);
                 if (field != null)
-                    field.SetValue(obj, value);
-                else
-                    property.SetValue(obj, value);
+                {
+                    object value = Parse(attribute.Value, field.FieldType);
+                    if (value != null)
+                        field.SetValue(obj, value);
+                }
+                else if (property != null && property.GetSetMethod() != null)
+                {
+                    object value = Parse(attribute.Value, property.PropertyType);
+                    if (value != null)
+                        property.SetValue(obj, value);
+                }
             }
             return (T)obj;
         }
@@ -49,24 +53,23 @@ namespace PixelStarships
         private static object Parse(string text, Type type)
         {
             CultureInfo c = CultureInfo.InvariantCulture;
-            if (type == typeof(string))
-                return text;
-            if (type.IsEnum)
-                return Enum.TryParse(type, text, true, out object e) ? e : null;
-            if (type == typeof(int))
-                return int.TryParse(text, NumberStyles.Integer, c, out int i) ? i : null;
-            if (type == typeof(long))
-                return long.TryParse(text, NumberStyles.Integer, c, out long l) ? l : null;
-            if (type == typeof(double))
-                return double.TryParse(text, NumberStyles.Float, c, out double d) ? d : null;
-            if (type == typeof(float))
-                return float.TryParse(text, NumberStyles.Float, c, out float f) ? f : null;
-            if (type == typeof(bool))
-                return bool.TryParse(text, out bool b) ? b : null;
-            if (type == typeof(DateTime))
-                return DateTime.TryParse(text, c, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out DateTime t) ? t : null;
-            if (type == typeof(TimeSpan))
-                return TimeSpan.TryParse(text, c, out TimeSpan s) ? s : null;
+            try
+            {
+                if (type.IsEnum)
+                    return Enum.Parse(type, text, true);
+                if (type == typeof(DateTime))
+                    return DateTime.Parse(text, c, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
+                if (type == typeof(TimeSpan))
+                    return TimeSpan.Parse(text, c);
+                if (type.IsPrimitive || type == typeof(string))
+                    return Convert.ChangeType(text, type, c);
+            }
+            catch (FormatException)
+            {
+            }
+            catch (ArgumentException)
+            {
+            }
             return null;
         }
     }

@@ -171,7 +171,8 @@ namespace PixelStarships
             int required = stack.Count;
             if (required == 0)
             {
-                finishAction?.Invoke();
+                if (finishAction != null)
+                    finishAction();
                 return;
             }
             if (!silent)
@@ -195,7 +196,8 @@ namespace PixelStarships
                 else if (fileProgress >= 100 && ++finished >= required)
                 {
                     CloseWaitPanel();
-                    finishAction?.Invoke();
+                    if (finishAction != null)
+                        finishAction();
                 }
             });
         }

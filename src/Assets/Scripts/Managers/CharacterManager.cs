@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using System.Net;
 using System.Xml;
-using System.Xml.Linq;
 
 namespace PixelStarships
 {
@@ -109,7 +107,7 @@ namespace PixelStarships
             ShipManager.Instance.PostShipAction("/CharacterService/DeleteCharacter", CharacterForm(characterId), completeAction);
         }
 
-        public void CreateNonStandardCrew(ShipEntity shipEntity, GameObject inventoryCharacterList, Character character, CharacterManager.CrewButtonClickDelegate crewClickDel, bool flag5)
+        public void CreateNonStandardCrew(ShipEntity shipEntity, GameObject inventoryCharacterList, Character character, CharacterManager.CrewButtonClickDelegate crewClickDel, bool isEnemy)
         {
             if (!shipEntity.ship.Characters.Contains(character))
             {

@@ -107,6 +107,7 @@ namespace PixelStarships
         { "sl", "sl" },
         { "es", "es" },
         { "es-ES", "es" },
+        { "sv-SE", "sv" },
         { "sv", "sv" },
         { "th", "th" },
         { "tr", "tr" },

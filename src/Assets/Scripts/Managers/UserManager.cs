@@ -45,6 +45,7 @@ namespace PixelStarships
         {
             user = PSObject.DeserializeList<User>(xml, "User")[0];
             userLogin = PSObject.Deserialize<UserLogin>(xml);
+            user.serverTimeDiff = userLogin.ServerTime - DateTime.UtcNow;
         }
 
         public void UpdateUserLanguageKey(string languageKey)
