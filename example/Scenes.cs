@@ -16,9 +16,9 @@ namespace Example
         {
             StandIn.RegisterScene("LoadingScene", LoadingScene);
             StandIn.RegisterScene("MainScene", MainScene);
-            StandIn.RegisterScene("InspectScene", () => Build<InspectSceneUIManager>("InspectSceneUIManager", null));
+            StandIn.RegisterScene("InspectScene", InspectScene);
             StandIn.RegisterScene("AdventureScene", () => Build<AdventureSceneUIManager>("AdventureSceneUIManager", null));
-            StandIn.RegisterScene("LotteryScene", () => Build<LotterySceneController>("LotterySceneController", null));
+            StandIn.RegisterScene("LotteryScene", LotteryScene);
             foreach (string name in new[] { "BattleScene", "IntroScene", "CrewDisplayScene", "RewardCollectionScene" })
             {
                 StandIn.RegisterScene(name, () => { });
@@ -65,6 +65,43 @@ namespace Example
             {
                 hidden.SetActive(false);
             }
+        }
+
+        public static void InspectScene()
+        {
+            InspectSceneController gameManager = Build<InspectSceneController>("InspectSceneController", null);
+            InspectSceneUIManager uiManager = Build<InspectSceneUIManager>("InspectSceneUIManager", null, ui =>
+            {
+                ui.gameManager = gameManager;
+                ui.optionsPanel = Build<OptionPanelControoler>("optionsPanel", ui.transform).gameObject;
+            });
+            uiManager.backButton.GetComponent<Button>().onClick.AddListener(uiManager.ReturnToMainScene);
+            uiManager.scanButton.GetComponent<Button>().onClick.AddListener(uiManager.ScanEnemyShip);
+            uiManager.backButton.GetComponent<Button>().interactable = false;
+            uiManager.backButtonText.text = "Back";
+            foreach (GameObject hidden in new[] { uiManager.errorPanel, uiManager.loadingPanel, uiManager.optionsPanel, uiManager.notificationsBlocker, uiManager.scanEffect, uiManager.targetStatsPanel, uiManager.targetInfoPanel })
+            {
+                hidden.SetActive(false);
+            }
+        }
+
+        public static void LotteryScene()
+        {
+            LotterySceneController controller = Build<LotterySceneController>("LotterySceneController", null, c =>
+            {
+                c.lotteryPanel = Child(c.transform, "lotteryPanel");
+                c.requiredScratches = new GameObject[0];
+                c.scratchBoxes = new GameObject[9];
+                for (int i = 0; i < 9; i++)
+                {
+                    c.scratchBoxes[i] = Build<ScratchBoxGenerator>("scratchBox" + i, c.lotteryPanel.transform).gameObject;
+                    c.scratchBoxes[i].GetComponent<RectTransform>().sizeDelta = new Vector2(90f, 90f);
+                    c.scratchBoxes[i].transform.localPosition = new Vector3(i % 3 * 100f, -(i / 3) * 100f, 0f);
+                }
+            });
+            controller.returnButton.onClick.AddListener(controller.ScratchAndReturn);
+            controller.lotteryPanel.GetComponent<CanvasGroup>().alpha = 0f;
+            controller.eventSystem.SetActive(false);
         }
 
         public static GameObject Prefab<T>(string name) where T : Component

@@ -42,7 +42,10 @@ namespace PixelStarships
 
         public void ScanShip(int userId, SimpleManager.DownloadDelegate del)
         {
-            throw new System.NotImplementedException("[Inspect]");
+            WWWForm form = new WWWForm();
+            form.AddField("userId", userId);
+            form.AddField("accessToken", UserManager.Instance.userLogin.accessToken);
+            PostShipAction("/ShipService/ScanShip", form, del == null ? (Action<ServerMessage>)null : error => del("/ShipService/ScanShip", error != null ? error.Message : "Success", error == null));
         }
 
         public void UpgradeShip(SimpleManager.DownloadDelegate del, int shipDesignId)
