@@ -45,7 +45,12 @@ namespace PixelStarships
             WWWForm form = new WWWForm();
             form.AddField("userId", userId);
             form.AddField("accessToken", UserManager.Instance.userLogin.accessToken);
-            PostShipAction("/ShipService/ScanShip", form, del == null ? (Action<ServerMessage>)null : error => del("/ShipService/ScanShip", error != null ? error.Message : "Success", error == null));
+            Action<ServerMessage> completeAction = null;
+            if (del != null)
+            {
+                completeAction = error => del("/ShipService/ScanShip", error != null ? error.Message : "Success", error == null);
+            }
+            PostShipAction("/ShipService/ScanShip", form, completeAction);
         }
 
         public void UpgradeShip(SimpleManager.DownloadDelegate del, int shipDesignId)
