@@ -42,7 +42,15 @@ namespace PixelStarships
 
         public void ScanShip(int userId, SimpleManager.DownloadDelegate del)
         {
-            throw new System.NotImplementedException("[Inspect]");
+            WWWForm form = new WWWForm();
+            form.AddField("userId", userId);
+            form.AddField("accessToken", UserManager.Instance.userLogin.accessToken);
+            Action<ServerMessage> completeAction = null;
+            if (del != null)
+            {
+                completeAction = error => del("/ShipService/ScanShip", error != null ? error.Message : "Success", error == null);
+            }
+            PostShipAction("/ShipService/ScanShip", form, completeAction);
         }
 
         public void UpgradeShip(SimpleManager.DownloadDelegate del, int shipDesignId)
