@@ -28,6 +28,7 @@ namespace Example
             StandIn.RegisterResource("MenuPrefabs/RoomMenuPanel", Prefab<RoomMenuPanel>("RoomMenuPanel"));
             StandIn.RegisterResource("MenuPrefabs/CrewPurchasePanel", Prefab<CrewPurchasePanel>("CrewPurchasePanel"));
             StandIn.RegisterResource("MenuPrefabs/TrainingResultsMenuPanel", Prefab<TrainingResultsMenuPanel>("TrainingResultsMenuPanel"));
+            StandIn.RegisterResource("MenuPrefabs/OptionsMenuPanel", Prefab<OptionsMenuPanel>("OptionsMenuPanel"));
         }
 
         public static void LoadingScene()

@@ -207,6 +207,8 @@ namespace StandInServer
             string action = parts[1];
             if (designLists.TryGetValue(path, out var designs))
                 return new XElement(action, new XElement(Container(designs)));
+            if (accountRoutes.Contains(path))
+                return AccountAction(path, action, q);
             switch (path)
             {
                 case "SettingService/GetLatestVersion":

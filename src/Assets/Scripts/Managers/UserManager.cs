@@ -112,22 +112,48 @@ namespace PixelStarships
 
         public void NewAccount()
         {
-            throw new System.NotImplementedException("[Options]");
+            PlayerPrefs.DeleteKey("DeviceKey");
         }
 
         public void LoginExistingAccount(string email, string password, SimpleManager.DownloadDelegate del)
         {
-            throw new System.NotImplementedException("[Options]");
+            WWWForm form = new WWWForm();
+            form.AddField("email", email);
+            form.AddField("password", password);
+            form.AddField("deviceKey", PlayerPrefs.GetString("DeviceKey", string.Empty));
+            StartCoroutine(PostAccount(Configuration.Instance.ServerUrl + "/UserService/UserEmailPasswordAuthorize", form, "UserLogin", ParseUserLogin, del));
         }
 
         public void RegisterAccount(string email, string password, SimpleManager.DownloadDelegate del)
         {
-            throw new System.NotImplementedException("[Options]");
+            WWWForm form = new WWWForm();
+            form.AddField("email", email);
+            form.AddField("password", password);
+            form.AddField("accessToken", userLogin.accessToken);
+            StartCoroutine(PostAccount(Configuration.Instance.ServerUrl + "/UserService/RegisterUser", form, "User", xml => user.Email = PSObject.Deserialize<User>(xml).Email, del));
         }
 
         public void ChangeLanguage(string languageKey)
         {
-            throw new System.NotImplementedException("[Options]");
+            user.LanguageKey = languageKey;
+            UpdateUserLanguageKey(languageKey);
+        }
+
+        private IEnumerator PostAccount(string url, WWWForm form, string rootElementName, Action<string> parseAction, SimpleManager.DownloadDelegate del)
+        {
+            WWW w = new WWW(url, form);
+
+            yield return w;
+
+            if (w.error != string.Empty)
+            {
+                Debug.Log("Error .. " + w.error);
+                del(w.url, w.error, false);
+            }
+            else
+            {
+                ReadXML(url, del, w.text, rootElementName, parseAction);
+            }
         }
     }
 }
