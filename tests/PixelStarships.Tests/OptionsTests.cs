@@ -1,0 +1,254 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using StandInServer;
+
+namespace PixelStarships.Tests
+{
+    public class OptionsTests : GameTest
+    {
+        public OptionsTests(ServerFixture server) : base(server)
+        {
+        }
+
+        static User Player => SingletonManager<UserManager>.Instance.user;
+        static AudioSource Source(bool music) => SingletonManager<SoundManager>.Instance.GetComponentsInChildren<AudioSource>(true).First(s => s.loop == music);
+
+        static OptionsMenuPanel Open()
+        {
+            OptionsMenuPanel panel = (Object.Instantiate(Resources.Load("MenuPrefabs/OptionsMenuPanel"), UI.menuPanel.transform) as GameObject).GetComponent<OptionsMenuPanel>();
+            panel.OpenMenu();
+            return panel;
+        }
+
+        static void Confirm(OptionsMenuPanel panel, string email, string password)
+        {
+            panel.optionsRegisterLoginMenuEmailTextField.GetComponent<InputField>().text = email;
+            panel.optionsRegisterLoginMenuPasswordTextField.GetComponent<InputField>().text = password;
+            panel.ConfirmLoginRegister();
+        }
+
+        static void Reload()
+        {
+            RunUntil(() => SceneManager.GetActiveScene().name == "LoadingScene");
+            Example.Program.RunLoading();
+            Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void OpeningShowsTheSettingsAndRegisterForAPlayerWithoutEmail()
+        {
+            StartToMainScene();
+            OptionsMenuPanel panel = Open();
+
+            Assert.Equal(1f, panel.optionsMenuMusicSlider.value);
+            Assert.Equal(1f, panel.optionsMenuSoundSlider.value);
+            Assert.Equal("Chat: Unmuted", panel.optionsMenuChatMuteText.text);
+            Assert.Equal("Register", panel.optionsMenuRegisterNewAccountText.text);
+            Assert.Equal("English", panel.optionsMenuLanguageText.text);
+            Assert.True(panel.optionsMenuMainPanel.activeSelf);
+            Assert.True(panel.optionsMenuLanguageButton.activeSelf);
+            Assert.False(panel.optionsRegisterLoginMenuPanel.activeSelf);
+        }
+
+        [Fact]
+        public void SlidersSetTheMusicAtOnceAndTheNextSoundAndAreShownAgain()
+        {
+            StartToMainScene();
+            OptionsMenuPanel panel = Open();
+            panel.optionsMenuMusicSlider.value = 0.4f;
+            panel.UpdateMusicVolume();
+            panel.optionsMenuSoundSlider.value = 0.25f;
+            panel.UpdateSoundVolume();
+
+            Assert.Equal(0.4f, Source(true).volume);
+            Assert.True(Source(true).isPlaying);
+            panel.ChangeLocalizationLanguage();
+            Assert.Equal("Click.wav", Source(false).clip.name);
+            Assert.Equal(0.25f, Source(false).volume);
+
+            panel.CloseMenu();
+            StandIn.Tick();
+            panel = Open();
+            Assert.Equal(0.4f, panel.optionsMenuMusicSlider.value);
+            Assert.Equal(0.25f, panel.optionsMenuSoundSlider.value);
+        }
+
+        [Fact]
+        public void ChatMuteFlipsItsLabelAndIsKeptAcrossOpening()
+        {
+            StartToMainScene();
+            OptionsMenuPanel panel = Open();
+            panel.ToggleChatMute();
+            Assert.Equal("Chat: Muted", panel.optionsMenuChatMuteText.text);
+
+            panel.CloseMenu();
+            StandIn.Tick();
+            panel = Open();
+            Assert.Equal("Chat: Muted", panel.optionsMenuChatMuteText.text);
+            panel.ToggleChatMute();
+            Assert.Equal("Chat: Unmuted", panel.optionsMenuChatMuteText.text);
+            Assert.Equal(0, PlayerPrefs.GetInt("ChatMuted", 1));
+        }
+
+        [Fact]
+        public void NewLanguageChangesOnTheServerAndReloadsInThatLanguageUnchangedOnlyCloses()
+        {
+            StartToMainScene();
+            OptionsMenuPanel panel = Open();
+            panel.ChangeLocalizationLanguage();
+            Assert.Equal("Chinese(Simp.)", panel.optionsMenuLanguageText.text);
+            panel.ConfirmOptions();
+
+            Assert.Equal("zh-Hans", SingletonManager<LocalizationManager>.Instance.CurrentServerLanguage);
+            Assert.False(Directory.Exists(Configuration.Instance.DeviceStoragePath + "/Data/" + Configuration.Instance.ServerName));
+            Reload();
+            Assert.Equal("zh-Hans", OnServer("Users", "Id", Player.Id, "LanguageKey"));
+            panel = Open();
+            Assert.Equal("音乐", panel.optionsMenuMusicText.text);
+            Assert.Equal("简体中文", panel.optionsMenuLanguageText.text);
+
+            MainSceneUIManager ui = UI;
+            panel.ConfirmOptions();
+            StandIn.RunUntil(() => false, 30);
+            Assert.False(panel);
+            Assert.Same(ui, UI);
+            Assert.Equal("zh-Hans", Player.LanguageKey);
+        }
+
+        [Fact]
+        public void LoginReloadsAsTheAccountsPlayerOnThisDevice()
+        {
+            SetOnServer("Users", "Id", 103, "Password", GameServer.Hash("voidpass"));
+            StartToMainScene();
+            int guest = Player.Id;
+            OptionsMenuPanel panel = Open();
+            panel.ShowLoginMenu();
+            Assert.True(panel.optionsRegisterLoginMenuPanel.activeSelf);
+            Assert.Equal("Account Login", panel.optionsRegisterLoginMenuTitleText.text);
+            Confirm(panel, "voidwalker@example.com", "voidpass");
+            Assert.True(UI.loadingPanel.activeSelf);
+
+            Reload();
+            Assert.Equal(103, Player.Id);
+            Assert.Equal("Void Runner", SingletonManager<ShipManager>.Instance.playerShip.ShipName);
+            Assert.Equal(PlayerPrefs.GetString("DeviceKey", ""), OnServer("Users", "Id", 103, "DeviceKey"));
+            Assert.Null(OnServer("Users", "Id", guest, "DeviceKey"));
+        }
+
+        [Fact]
+        public void RegisterGivesThePlayerTheEmailAndShowsRegistrationComplete()
+        {
+            StartToMainScene();
+            OptionsMenuPanel panel = Open();
+            panel.RegisterNewAccountClicked();
+            Assert.True(panel.optionsRegisterLoginMenuPanel.activeSelf);
+            Assert.Equal("Register New Account", panel.optionsRegisterLoginMenuTitleText.text);
+            Confirm(panel, "newpilot@example.com", "secret");
+
+            RunUntil(() => UI.popupPanel.gameObject.activeSelf);
+            Assert.Equal("Registration Complete", UI.popupPanel.title.text);
+            Assert.Equal("newpilot@example.com", OnServer("Users", "Id", Player.Id, "Email"));
+            Assert.Equal(GameServer.Hash("secret"), OnServer("Users", "Id", Player.Id, "Password"));
+            Assert.True(panel.optionsMenuMainPanel.activeSelf);
+            Assert.Equal("New Account", panel.optionsMenuRegisterNewAccountText.text);
+        }
+
+        [Fact]
+        public void NewAccountAsksThenResetsTheTutorialAndReloadsAsANewPlayer()
+        {
+            StartToMainScene();
+            int old = Player.Id;
+            SetOnServer("Users", "Id", old, "Email", "oldpilot@example.com");
+            StandIn.Reset();
+            Application.persistentDataPath = DataPath;
+            StartToMainScene();
+            PlayerPrefs.SetString("TutorialCompletedSteps", ",1,");
+            OptionsMenuPanel panel = Open();
+            Assert.Equal("New Account", panel.optionsMenuRegisterNewAccountText.text);
+
+            panel.RegisterNewAccountClicked();
+            Assert.Equal("Are you sure you want to start a new journey?", UI.optionPanel.messageText.text);
+            RunUntil(() => UI.optionPanel.yesButton.interactable);
+            UI.optionPanel.yesButton.onClick.Invoke();
+            Reload();
+            Assert.NotEqual(old, Player.Id);
+            Assert.Null(Player.Email);
+            Assert.Equal("", PlayerPrefs.GetString("TutorialCompletedSteps", ""));
+            Assert.Equal("oldpilot@example.com", OnServer("Users", "Id", old, "Email"));
+        }
+
+        [Fact]
+        public void LinksOpenTheirUrls()
+        {
+            StartToMainScene();
+            OptionsMenuPanel panel = Open();
+            panel.ShowEULA();
+            panel.ShowCredits();
+            panel.ShowPrivacy();
+            panel.ShowHowToPlay();
+            Assert.Equal(new[] { "http://www.game-site.example/eula", "http://www.game-site.example/credits", "http://www.game-site.example/privacypolicy", "http://pixelstarships.wikia.com/wiki/How_2_Play" }, StandIn.OpenedUrls);
+        }
+
+        [Fact]
+        public void AccountFormRejectsInvalidFieldsAndRefusedCredentials()
+        {
+            StartToMainScene();
+            int id = Player.Id;
+            OptionsMenuPanel panel = Open();
+            panel.ShowLoginMenu();
+            Confirm(panel, "pilot.example.com", "secret");
+            Assert.Equal("Invalid e-mail address. Please try again.", panel.optionsRegisterLoginMenuEmailErrorText.text);
+            Assert.Equal("", panel.optionsRegisterLoginMenuPasswordErrorText.text);
+            panel.ShowLoginMenu();
+            Confirm(panel, "pilot@example.com", "abcd");
+            Assert.Equal("", panel.optionsRegisterLoginMenuEmailErrorText.text);
+            Assert.Equal("Invalid password. Please try again.", panel.optionsRegisterLoginMenuPasswordErrorText.text);
+            Assert.False(UI.loadingPanel.activeSelf);
+
+            Confirm(panel, "voidwalker@example.com", "wrong");
+            RunUntil(() => panel.optionsRegisterLoginMenuEmailErrorText.text != "");
+            Assert.Equal("Login Failed. Please try again.", panel.optionsRegisterLoginMenuEmailErrorText.text);
+            Assert.False(UI.loadingPanel.activeSelf);
+
+            panel.CloseLoginRegisterMenu();
+            panel.RegisterNewAccountClicked();
+            Confirm(panel, "CaptainNova@example.com", "secret");
+            RunUntil(() => panel.optionsRegisterLoginMenuEmailErrorText.text != "");
+            Assert.Equal("Registration Failed. Please try again.", panel.optionsRegisterLoginMenuEmailErrorText.text);
+            Assert.Null(OnServer("Users", "Id", id, "Email"));
+            Assert.Equal(id, Player.Id);
+            Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void LanguageCyclesThroughTheThreeAndShouldHideEnglishHidesItAndKeepsIt()
+        {
+            Application.systemLanguage = SystemLanguage.French;
+            StartToMainScene();
+            OptionsMenuPanel panel = Open();
+            Assert.Equal("English", panel.optionsMenuLanguageText.text);
+            string[] labels = Enumerable.Range(0, 4).Select(i =>
+            {
+                panel.ChangeLocalizationLanguage();
+                return panel.optionsMenuLanguageText.text;
+            }).ToArray();
+            Assert.Equal(new[] { "English", "Chinese(Simp.)", "Chinese(Trad.)", "English" }, labels);
+
+            panel.CloseMenu();
+            StandIn.Tick();
+            SingletonManager<Configuration>.Instance.ShouldHideEnglish = true;
+            panel = Open();
+            Assert.False(panel.optionsMenuLanguageButton.activeSelf);
+            Assert.All(new[] { panel.optionsMenuEULAText, panel.optionsMenuCreditsText, panel.optionsMenuPrivacyText, panel.optionsMenuHowToPlayText }, t => Assert.False(t.gameObject.activeSelf));
+            panel.ChangeLocalizationLanguage();
+            panel.ConfirmOptions();
+            StandIn.RunUntil(() => false, 30);
+            Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+            Assert.Equal("fr", OnServer("Users", "Id", Player.Id, "LanguageKey"));
+        }
+    }
+}
