@@ -21,6 +21,7 @@ namespace PixelStarships
         public bool IsAlive;
         public float Hp;
         public float MaxHp;
+        public float actionTimer;
         public Image image;
         public GameObject border;
         public GameObject bar;
@@ -31,6 +32,8 @@ namespace PixelStarships
         public Text donationTimerText;
         private Coroutine wanderRoutine;
         private Coroutine donationTimer;
+        private Color borderColor = Color.white;
+        private Color groundCircleColor = Color.white;
 
         public static CharacterEntity Create(Character character, Transform parent, CharacterManager.CrewButtonClickDelegate crewClickDel)
         {
@@ -210,27 +213,31 @@ namespace PixelStarships
 
         public void SetCharacterPartBorderColor(CharacterPartBorderColor color)
         {
-            throw new System.NotImplementedException("[Adventure]");
+            borderColor = color == CharacterPartBorderColor.Green ? Color.green : color == CharacterPartBorderColor.Red ? Color.red : Color.yellow;
         }
 
         public void SetGroundCircleColor(Color color)
         {
-            throw new System.NotImplementedException("[Adventure]");
+            groundCircleColor = color;
         }
 
         public void ApplyGroupColor()
         {
-            throw new System.NotImplementedException("[Adventure]");
+            border.GetComponent<Image>().color = borderColor;
+            foreach (Transform circlePart in groundCircle.transform)
+            {
+                circlePart.GetComponent<Image>().color = groundCircleColor;
+            }
         }
 
         public void AdventureRestartActionTimer()
         {
-            throw new System.NotImplementedException("[Adventure]");
+            actionTimer = 10f / (float)Math.Max(1.0, Character.currentStats.STA);
         }
 
         public void AdventureWaitAction()
         {
-            throw new System.NotImplementedException("[Adventure]");
+            TempSingleton<AdventureSceneUIManager>.Instance.CharacterActionDone(this);
         }
     }
 }

@@ -27,7 +27,16 @@ namespace PixelStarships
 
         public void ScanBattle(int battleId)
         {
-            throw new System.NotImplementedException("[Challenge]");
+            WWWForm form = new WWWForm();
+            form.AddField("battleId", battleId);
+            form.AddField("accessToken", UserManager.Instance.userLogin.accessToken);
+            SingletonManager<ShipManager>.Instance.PostShipAction("/BattleService/ScanBattle", form, error =>
+            {
+                if (error != null)
+                {
+                    Debug.LogWarning("ScanBattle: " + error.Message);
+                }
+            });
         }
 
         public void DownloadBattles(SimpleManager.DownloadDelegate del, Action failAction = null)

@@ -8,6 +8,7 @@ namespace PixelStarships
     public class MissionManager : SingletonManager<MissionManager>
     {
         public List<MissionDesign> missionDesignList = new List<MissionDesign>();
+        public List<MissionEvent> missionEventList = new List<MissionEvent>();
 
         protected MissionManager()
         {
@@ -40,6 +41,7 @@ namespace PixelStarships
         private void ParseMissionDesigns(string xml)
         {
             missionDesignList.AddRange(PSObject.DeserializeList<MissionDesign>(xml, "MissionDesign"));
+            missionEventList = PSObject.DeserializeList<MissionEvent>(xml, "MissionEvent");
 
             Singleton<SharedManager>.Instance.SendTaskToMainThread(() =>
             {

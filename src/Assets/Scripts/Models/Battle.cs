@@ -4,6 +4,7 @@ namespace PixelStarships
     {
         public int BattleId;
         public int ChallengeDesignId;
+        public int MissionDesignId;
         public int AttackingUserId;
         public int DefendingUserId;
         public User AttackingUser;

@@ -3,6 +3,7 @@ namespace PixelStarships
     public enum OutcomeType
     {
         AttackerWon,
-        DefenderWon
+        DefenderWon,
+        Escaped
     }
 }

@@ -1016,5 +1016,10 @@ namespace PixelStarships
             commandsPanel.SetActive(true);
             HideSelectTargetPanel();
         }
+
+        public void DestroyClone(GameObject clone)
+        {
+            Destroy(clone);
+        }
     }
 }
