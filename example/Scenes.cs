@@ -17,7 +17,7 @@ namespace Example
             StandIn.RegisterScene("LoadingScene", LoadingScene);
             StandIn.RegisterScene("MainScene", MainScene);
             StandIn.RegisterScene("InspectScene", () => Build<InspectSceneUIManager>("InspectSceneUIManager", null));
-            StandIn.RegisterScene("AdventureScene", () => Build<AdventureSceneUIManager>("AdventureSceneUIManager", null));
+            StandIn.RegisterScene("AdventureScene", AdventureScene);
             StandIn.RegisterScene("LotteryScene", () => Build<LotterySceneController>("LotterySceneController", null));
             foreach (string name in new[] { "BattleScene", "IntroScene", "CrewDisplayScene", "RewardCollectionScene" })
             {
@@ -65,6 +65,42 @@ namespace Example
             {
                 hidden.SetActive(false);
             }
+        }
+
+        public static void AdventureScene()
+        {
+            AdventureSceneController gameManager = Build<AdventureSceneController>("AdventureSceneController", null);
+            AdventureSceneUIManager uiManager = Build<AdventureSceneUIManager>("AdventureSceneUIManager", null, ui =>
+            {
+                ui.gameManager = gameManager;
+                ui.playerCrewProfilePanel = Build<CrewMiniProfilePanel>("playerCrewProfilePanel", ui.transform);
+                ui.enemyCrewProfilePanel = Build<CrewMiniProfilePanel>("enemyCrewProfilePanel", ui.transform);
+                ui.optionsPanel = Build<OptionPanelControoler>("optionsPanel", ui.transform).gameObject;
+            });
+            gameManager.uiManager = uiManager;
+            Click(uiManager.characterSortButton, uiManager.NextSortCrew);
+            Click(uiManager.scanButton, uiManager.ScanEnemies);
+            Click(uiManager.startAdventureButton, uiManager.StartAdventure);
+            Click(uiManager.surrenderButton, uiManager.Surrender);
+            Click(uiManager.escapeButton, uiManager.AttemptEscape);
+            Click(uiManager.attackCommandButton, () => uiManager.CommandClicked((int)AdventureCommandTypes.Attack));
+            Click(uiManager.defendCommandButton, () => uiManager.CommandClicked((int)AdventureCommandTypes.Defend));
+            Click(uiManager.waitCommandButton, () => uiManager.CommandClicked((int)AdventureCommandTypes.Wait));
+            Click(uiManager.selectTargetPanel, uiManager.CancelTargeting);
+            Click(uiManager.errorPanelConfirmButton, uiManager.HideErrorPanel);
+            Click(uiManager.gameOverButton, gameManager.ReturnToMainScene);
+            uiManager.scanButton.GetComponent<Button>().interactable = false;
+            foreach (GameObject hidden in new[] { uiManager.errorPanel, uiManager.loadingPanel, uiManager.optionsPanel, uiManager.scanEffect, uiManager.adventureStartPanel, uiManager.commandsPanel,
+                uiManager.selectTargetPanel, uiManager.backgroundBlocker, uiManager.notificationsBlocker, uiManager.playerCrewProfilePanel.gameObject, uiManager.enemyCrewProfilePanel.gameObject,
+                uiManager.endPanel, uiManager.victoryPanel, uiManager.defeatPanel, uiManager.victoryRewardsBonusPanel, uiManager.gameOverButton })
+            {
+                hidden.SetActive(false);
+            }
+        }
+
+        static void Click(GameObject button, UnityEngine.Events.UnityAction action)
+        {
+            button.GetComponent<Button>().onClick.AddListener(action);
         }
 
         public static GameObject Prefab<T>(string name) where T : Component
