@@ -224,6 +224,8 @@ namespace StandInServer
             }
             if (inspectRoutes.Contains(path))
                 return InspectAction(path, action, q);
+            if (adventureRoutes.Contains(path))
+                return AdventureAction(path, action, q);
             if (!userLists.ContainsKey(path) && !userActions.Contains(path) && !crewRoutes.Contains(path) && !shipRoutes.Contains(path))
                 return null;
             if (q["accessToken"] == null || !tokens.TryGetValue(q["accessToken"], out int userId))
