@@ -153,12 +153,20 @@ namespace PixelStarships
 
         public void BuyMissile(int roomId, string itemDesignIds, string startDateString, Action<ServerMessage> completeAction)
         {
-            throw new System.NotImplementedException("[Crafting]");
+            WWWForm form = new WWWForm();
+            form.AddField("roomId", roomId);
+            form.AddField("itemDesignIds", itemDesignIds);
+            form.AddField("startDate", startDateString);
+            form.AddField("accessToken", UserManager.Instance.userLogin.accessToken);
+            ShipManager.Instance.PostShipAction("/RoomService/BuyMissile", form, completeAction);
         }
 
         public void RushMissileBuild(int roomId)
         {
-            throw new System.NotImplementedException("[Crafting]");
+            WWWForm form = new WWWForm();
+            form.AddField("roomId", roomId);
+            form.AddField("accessToken", UserManager.Instance.userLogin.accessToken);
+            ShipManager.Instance.PostShipAction("/RoomService/RushMissileBuild", form, null);
         }
 
         public void DownloadRoomDesigns(SimpleManager.DownloadDelegate del, Action failAction = null)

@@ -32,28 +32,69 @@ namespace PixelStarships
 
         public List<int> ManufactureItemDesignIdQueue
         {
-            get { throw new NotImplementedException("[Crafting]"); }
-            set { throw new NotImplementedException("[Crafting]"); }
+            get
+            {
+                List<int> queue = new List<int>();
+                foreach (string id in ManufactureItemDesignIds.Split(','))
+                {
+                    if (id != string.Empty)
+                    {
+                        queue.Add(int.Parse(id));
+                    }
+                }
+                return queue;
+            }
+            set { ManufactureItemDesignIds = string.Join(",", value); }
         }
 
         public Item ManufactureItem
         {
-            get { throw new NotImplementedException("[Crafting]"); }
+            get
+            {
+                List<int> queue = ManufactureItemDesignIdQueue;
+                if (queue.Count == 0)
+                {
+                    return null;
+                }
+                return new Item { ItemDesignId = queue[0], Quantity = 1, ShipId = ShipId, ship = ship };
+            }
         }
 
         public double ManufactureTimeRemaining
         {
-            get { throw new NotImplementedException("[Crafting]"); }
+            get
+            {
+                Item item = ManufactureItem;
+                if (item == null)
+                {
+                    return 0;
+                }
+                DateTime end = ManufactureStartDate.AddSeconds(item.ItemDesign.BuildTime);
+                return Math.Max(0, (end - Singleton<SharedManager>.Instance.CurrentTime()).TotalSeconds);
+            }
         }
 
         public int GetManufactureItemCount(int itemDesignId)
         {
-            throw new NotImplementedException("[Crafting]");
+            return ManufactureItemDesignIdQueue.FindAll(id => id == itemDesignId).Count;
         }
 
         public void UpdateManufactureQueue()
         {
-            throw new NotImplementedException("[Crafting]");
+            List<int> queue = ManufactureItemDesignIdQueue;
+            DateTime now = Singleton<SharedManager>.Instance.CurrentTime();
+            while (queue.Count > 0)
+            {
+                DateTime end = ManufactureStartDate.AddSeconds(SingletonManager<ItemManager>.Instance.GetItemDesignByID(queue[0]).BuildTime);
+                if (end > now)
+                {
+                    break;
+                }
+                ship.GetItemByItemDesignId(queue[0]).Quantity += 1;
+                queue.RemoveAt(0);
+                ManufactureStartDate = end;
+            }
+            ManufactureItemDesignIdQueue = queue;
         }
     }
 }

@@ -119,7 +119,9 @@ namespace PixelStarships
 
         public int GetTotalItemsQueuedByRoomDesign(RoomDesign roomDesign)
         {
-            throw new NotImplementedException("[Crafting]");
+            return ActiveRooms.Where(r => r.RoomDesign.ManufactureType == roomDesign.ManufactureType && r.RoomDesign.ItemRank == roomDesign.ItemRank)
+                .SelectMany(r => r.ManufactureItemDesignIdQueue)
+                .Sum(id => SingletonManager<ItemManager>.Instance.GetItemDesignByID(id).ItemSpace);
         }
 
         public void ArrangeRoomActions()

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace PixelStarships
 {
@@ -7,15 +9,59 @@ namespace PixelStarships
     {
         public Room room;
         public Action finishAction;
+        public int queueIndex;
+        public Image itemIcon;
+        public Image progressBar;
+        public Text countText;
+
+        private ItemDesign QueuedItemDesign
+        {
+            get
+            {
+                List<int> designIds = new List<int>();
+                foreach (int id in room.ManufactureItemDesignIdQueue)
+                {
+                    if (!designIds.Contains(id))
+                    {
+                        designIds.Add(id);
+                    }
+                }
+                return queueIndex < designIds.Count ? SingletonManager<ItemManager>.Instance.GetItemDesignByID(designIds[queueIndex]) : null;
+            }
+        }
 
         public void UpdateBar()
         {
-            throw new System.NotImplementedException("[Crafting]");
+            ItemDesign design = QueuedItemDesign;
+            float progress = 0;
+            if (queueIndex == 0 && design != null && design.BuildTime > 0)
+            {
+                progress = 1f - (float)(room.ManufactureTimeRemaining / design.BuildTime);
+            }
+            progressBar.fillAmount = progress;
         }
 
         public void UpdateUI()
         {
-            throw new System.NotImplementedException("[Crafting]");
+            ItemDesign design = QueuedItemDesign;
+            if (design != null)
+            {
+                Singleton<SharedManager>.Instance.SetImageWithUnitySprite(itemIcon, design.ImageSprite);
+                countText.text = room.GetManufactureItemCount(design.ItemDesignId).ToString();
+            }
+        }
+
+        private void Update()
+        {
+            if (room == null)
+            {
+                return;
+            }
+            UpdateBar();
+            if (queueIndex == 0 && room.ManufactureItemDesignIds != string.Empty && room.ManufactureTimeRemaining <= 0 && finishAction != null)
+            {
+                finishAction();
+            }
         }
     }
 }
