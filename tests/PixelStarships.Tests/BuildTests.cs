@@ -76,7 +76,7 @@ namespace PixelStarships.Tests
             Assert.Equal(3, items.GetItemDesignsOfItemSubType(ItemSubType.EquipmentHead).Count);
             Assert.Equal("HP", items.GetEnhancementTypeShortString(items.GetItemDesignByID(10).EnhancementType));
             Assert.Equal("Fire Resistance", items.GetEnhancementTypeProperString(EnhancementType.FireResistance));
-            Assert.Equal(new[] { 1000, 1000, 1, 2, 1 }, list.ConvertAll(i => i.Quantity));
+            Assert.Equal(new[] { 1000, 1000, 1, 2, 1, 0, 0 }, list.ConvertAll(i => i.Quantity));
             Assert.Equal("Mineral", list[0].ItemDesign.ItemDesignName);
         }
 

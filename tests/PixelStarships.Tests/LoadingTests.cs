@@ -41,14 +41,14 @@ namespace PixelStarships.Tests
             Ship ship = SingletonManager<ShipManager>.Instance.playerShip;
             User user = SingletonManager<UserManager>.Instance.user;
             Assert.Equal(user.Id, (int)OnServer("Ships", "ShipId", ship.ShipId).Attribute("UserId"));
-            Assert.Equal(9, ship.Rooms.Count);
+            Assert.Equal(11, ship.Rooms.Count);
             Assert.Equal(3, ship.Characters.Count);
             Assert.Equal(1000, ship.TotalMinerals);
             Assert.Equal("Bedroom", ship.Rooms[1].RoomDesign.RoomName);
             ShipEntity shipEntity = PlayerShip;
             RoomEntity bedroom = shipEntity.roomEntities.First(r => r.room.RoomDesignId == 3);
             CharacterEntity bram = shipEntity.characterEntities.First(c => c.Character.CharacterName == "Bram");
-            Assert.Equal(9, shipEntity.roomEntities.Count);
+            Assert.Equal(11, shipEntity.roomEntities.Count);
             Assert.Equal(3, shipEntity.characterEntities.Count);
             Assert.Equal(new Vector2(50f, 25f), bedroom.GetComponent<RectTransform>().sizeDelta);
             Assert.Equal(new Vector2(50f, 0f), bedroom.GetComponent<RectTransform>().anchoredPosition);
