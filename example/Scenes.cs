@@ -28,6 +28,7 @@ namespace Example
             StandIn.RegisterResource("MenuPrefabs/RoomMenuPanel", Prefab<RoomMenuPanel>("RoomMenuPanel"));
             StandIn.RegisterResource("MenuPrefabs/CrewPurchasePanel", Prefab<CrewPurchasePanel>("CrewPurchasePanel"));
             StandIn.RegisterResource("MenuPrefabs/TrainingResultsMenuPanel", Prefab<TrainingResultsMenuPanel>("TrainingResultsMenuPanel"));
+            StandIn.RegisterResource("MenuPrefabs/AmmoCraftingMenuPanel", StandIn.RegisterPrefab(AmmoCraftingMenuPanel));
         }
 
         public static void LoadingScene()
@@ -65,6 +66,71 @@ namespace Example
             {
                 hidden.SetActive(false);
             }
+        }
+
+        public static GameObject AmmoCraftingMenuPanel()
+        {
+            AmmoCraftingMenuPanel panel = Build<AmmoCraftingMenuPanel>("AmmoCraftingMenuPanel", null, p =>
+            {
+                p.ammoCraftingMenuSelectionButtons = new GameObject[6];
+                p.ammoCraftingMenuBuildItems = new GameObject[6];
+                for (int i = 0; i < 6; i++)
+                {
+                    int index = i;
+                    p.ammoCraftingMenuSelectionButtons[i] = Child(p.transform, "selection" + i);
+                    p.ammoCraftingMenuBuildItems[i] = Build<AmmoCraftingQueue>("queue" + i, p.transform, q => q.queueIndex = index).gameObject;
+                }
+                p.ammoCraftingMenuSelectionInfoIcons = Parts<GameObject>(p.ammoCraftingMenuSelectionButtons, "infoIcon");
+                p.ammoCraftingMenuSelectionNameTexts = Parts<Text>(p.ammoCraftingMenuSelectionButtons, "nameText");
+                p.ammoCraftingMenuSelectionItemIcons = Parts<GameObject>(p.ammoCraftingMenuSelectionButtons, "itemIcon");
+                p.ammoCraftingMenuSelectionCostIcons = Parts<GameObject>(p.ammoCraftingMenuSelectionButtons, "costIcon");
+                p.ammoCraftingMenuSelectionCostTexts = Parts<Text>(p.ammoCraftingMenuSelectionButtons, "costText");
+                p.ammoCraftingMenuSelectionStoredTexts = Parts<Text>(p.ammoCraftingMenuSelectionButtons, "storedText");
+            });
+            for (int i = 0; i < 6; i++)
+            {
+                On(panel.ammoCraftingMenuSelectionButtons[i], EventTriggerType.PointerDown, panel, "OnPointerDownCraftItem", i);
+                On(panel.ammoCraftingMenuSelectionButtons[i], EventTriggerType.PointerUp, panel, "OnPointerUpCraftItem", i);
+                On(panel.ammoCraftingMenuSelectionButtons[i], EventTriggerType.PointerClick, panel, "CraftItem", i);
+                On(panel.ammoCraftingMenuSelectionInfoIcons[i], EventTriggerType.PointerClick, panel, "ShowAmmoCraftingSelectionInfoPanel", i);
+                On(panel.ammoCraftingMenuBuildItems[i], EventTriggerType.PointerDown, panel, "OnPointerDownCancelItem", i);
+                On(panel.ammoCraftingMenuBuildItems[i], EventTriggerType.PointerUp, panel, "OnPointerUpCancelItem", i);
+                On(panel.ammoCraftingMenuBuildItems[i], EventTriggerType.PointerClick, panel, "CancelCraftingQueueItem", i);
+            }
+            On(panel.ammoCraftingMenuRushButton, EventTriggerType.PointerClick, panel, "RushCraftingQueue", 0);
+            On(panel.ammoCraftingMenuPageLeftButton, EventTriggerType.PointerClick, panel, "SwitchAmmoCraftingRoom", -1);
+            On(panel.ammoCraftingMenuPageRightButton, EventTriggerType.PointerClick, panel, "SwitchAmmoCraftingRoom", 1);
+            On(panel.subBackground, EventTriggerType.PointerClick, panel, "ShowAmmoCraftingMainMenu", 0);
+            return panel.gameObject;
+        }
+
+        // A persistent call with an int argument, as a prefab's event entries carry them.
+        public class Call : MonoBehaviour
+        {
+            public Component receiver;
+            public string method;
+            public int argument;
+
+            public void Run(BaseEventData data)
+            {
+                receiver.SendMessage(method, argument);
+            }
+        }
+
+        static void On(GameObject target, EventTriggerType type, Component receiver, string method, int argument)
+        {
+            Call call = target.AddComponent<Call>();
+            call.receiver = receiver;
+            call.method = method;
+            call.argument = argument;
+            EventTrigger.Entry entry = new EventTrigger.Entry { eventID = type };
+            entry.callback.AddListener(call.Run);
+            target.GetComponent<EventTrigger>().triggers.Add(entry);
+        }
+
+        static T[] Parts<T>(GameObject[] cells, string name)
+        {
+            return Array.ConvertAll(cells, cell => (T)Part(Child(cell.transform, name), typeof(T)));
         }
 
         public static GameObject Prefab<T>(string name) where T : Component
