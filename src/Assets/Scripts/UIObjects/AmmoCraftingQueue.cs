@@ -26,7 +26,11 @@ namespace PixelStarships
                         designIds.Add(id);
                     }
                 }
-                return queueIndex < designIds.Count ? SingletonManager<ItemManager>.Instance.GetItemDesignByID(designIds[queueIndex]) : null;
+                if (queueIndex >= designIds.Count)
+                {
+                    return null;
+                }
+                return SingletonManager<ItemManager>.Instance.GetItemDesignByID(designIds[queueIndex]);
             }
         }
 
