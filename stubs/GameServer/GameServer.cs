@@ -226,6 +226,8 @@ namespace StandInServer
                 return InspectAction(path, action, q);
             if (adventureRoutes.Contains(path))
                 return AdventureAction(path, action, q);
+            if (craftingRoutes.Contains(path))
+                return CraftingAction(path, action, q);
             if (!userLists.ContainsKey(path) && !userActions.Contains(path) && !crewRoutes.Contains(path) && !shipRoutes.Contains(path))
                 return null;
             if (q["accessToken"] == null || !tokens.TryGetValue(q["accessToken"], out int userId))
