@@ -70,6 +70,7 @@ namespace StandInServer
         {
             ["User"] = "Id", ["Ship"] = "ShipId", ["Room"] = "RoomId", ["Character"] = "CharacterId", ["Item"] = "ItemId",
             ["Research"] = "ResearchId", ["Achievement"] = "AchievementId", ["Event"] = "Id",
+            ["Message"] = "MessageId",
         };
 
         static readonly byte[] blankPng = Convert.FromBase64String(
@@ -219,9 +220,11 @@ namespace StandInServer
                 case "Push/Events":
                     var channels = (q["channels"] ?? "").Split(',');
                     int after = int.TryParse(q["after"], out var a) ? a : 0;
-                    return new XElement(action, Container("Events").Elements()
+                    return new XElement(action, new XAttribute("LastId", Container("Events").Elements().Max(e => (int?)e.Attribute("Id")) ?? 0), Container("Events").Elements()
                         .Where(e => (int)e.Attribute("Id") > after && channels.Contains((string)e.Attribute("Channel"))));
             }
+            if (chatRoutes.Contains(path))
+                return ChatAction(path, action, q);
             if (!userLists.ContainsKey(path) && !userActions.Contains(path) && !crewRoutes.Contains(path) && !shipRoutes.Contains(path))
                 return null;
             if (q["accessToken"] == null || !tokens.TryGetValue(q["accessToken"], out int userId))

@@ -77,37 +77,79 @@ namespace PixelStarships
 
         public bool IsCurrentUserFriendsWithUser(int userId)
         {
-            throw new System.NotImplementedException("[Friends]");
+            return userFriends.Exists(f => f.FriendUserId == userId && (f.FriendType == FriendType.FriendTypeFriend || f.FriendType == FriendType.FriendTypeFacebookFriend));
         }
 
         public void AddFriend(int userId)
         {
-            throw new System.NotImplementedException("[Friends]");
+            PostSocial("/FriendService/AddFriend", userId, xml => GetFriends(null));
         }
 
         public void RemoveFriend(int userId)
         {
-            throw new System.NotImplementedException("[Friends]");
+            PostSocial("/FriendService/RemoveFriend", userId, xml => GetFriends(null));
         }
 
         public void AcceptFriend(int userId)
         {
-            throw new System.NotImplementedException("[Friends]");
+            PostSocial("/FriendService/AcceptFriend", userId, xml => GetFriends(null));
         }
 
         public void ReportUser(int userId)
         {
-            throw new System.NotImplementedException("[Friends]");
+            PostSocial("/UserService/ReportUser", userId, null);
         }
 
         public void GetFriends(SimpleManager.DownloadDelegate del)
         {
-            throw new System.NotImplementedException("[Friends]");
+            StartCoroutine(Social(Configuration.Instance.ServerUrl + "/FriendService/ListFriends?accessToken=" + userLogin.accessToken, null, "Friends", xml =>
+            {
+                userFriends.Clear();
+                userFriends.AddRange(PSObject.DeserializeList<Friend>(xml, "Friend"));
+            }, del));
         }
 
         public void SearchUsers(string searchText, SimpleManager.DownloadDelegate del)
         {
-            throw new System.NotImplementedException("[Friends]");
+            StartCoroutine(Social(Configuration.Instance.ServerUrl + "/UserService/SearchUsers?searchString=" + Uri.EscapeDataString(searchText) + "&accessToken=" + userLogin.accessToken, null, "Users", xml =>
+            {
+                userSearchResults.Clear();
+                userSearchResults.AddRange(PSObject.DeserializeList<User>(xml, "User"));
+            }, del));
+        }
+
+        private void PostSocial(string action, int userId, Action<string> apply)
+        {
+            WWWForm form = new WWWForm();
+            form.AddField("userId", userId);
+            form.AddField("accessToken", userLogin.accessToken);
+            StartCoroutine(Social(Configuration.Instance.ServerUrl + action, form, action.Substring(action.LastIndexOf('/') + 1), apply, null));
+        }
+
+        // Reads the answer off the main thread, then applies it and answers del on the main thread.
+        private IEnumerator Social(string url, WWWForm form, string rootElementName, Action<string> apply, SimpleManager.DownloadDelegate del)
+        {
+            WWW w = form == null ? new WWW(url) : new WWW(url, form);
+
+            yield return w;
+
+            if (w.error != string.Empty)
+            {
+                Debug.LogWarning(url + ": " + w.error);
+                if (del != null)
+                    del(w.url, w.error, false);
+                yield break;
+            }
+            string answer = null;
+            ReadXML(url, (u, message, success, failAction) =>
+            {
+                if (!success)
+                    Debug.LogWarning(url + ": " + message);
+                else if (apply != null)
+                    apply(answer);
+                if (del != null)
+                    del(u, message, success, failAction);
+            }, w.text, rootElementName, xml => answer = xml);
         }
 
         public void NewAccount()
