@@ -23,6 +23,8 @@ namespace Example
             {
                 StandIn.RegisterScene(name, () => { });
             }
+            StandIn.RegisterScene("BattleScene", () => Build<BattleChatPanel>("BattleChatPanel", null, p => p.chatCellPrefab = Prefab<BattleChatCell>("BattleChatCell")));
+            StandIn.RegisterResource("MenuPrefabs/ChatMenuPanel", StandIn.RegisterPrefab(ChatMenuPanel));
             StandIn.RegisterResource("MenuPrefabs/CharacterMenuPanel", Prefab<CharacterMenuPanel>("CharacterMenuPanel"));
             StandIn.RegisterResource("MenuPrefabs/GymMenuPanel", Prefab<GymMenuPanel>("GymMenuPanel"));
             StandIn.RegisterResource("MenuPrefabs/RoomMenuPanel", Prefab<RoomMenuPanel>("RoomMenuPanel"));
@@ -65,6 +67,43 @@ namespace Example
             {
                 hidden.SetActive(false);
             }
+        }
+
+        public static GameObject ChatMenuPanel()
+        {
+            return Build<ChatMenuPanel>("ChatMenuPanel", null, c =>
+            {
+                c.publicChatPanel = Build<PublicChatTab>("publicChatPanel", c.transform, t =>
+                {
+                    t.chatCellPrefab = Prefab<PublicChatCell>("PublicChatCell");
+                    t.publicChatCellControlPanel = Build<PublicChatCellControlPanel>("publicChatCellControlPanel", t.transform).gameObject;
+                }).gameObject;
+                c.allianceChatPanel = Build<AllianceChatTab>("allianceChatPanel", c.transform, t => t.chatCellPrefab = StandIn.RegisterPrefab(() => Build<AllianceChatCell>("AllianceChatCell", null, cell =>
+                {
+                    cell.acceptButton = Child(cell.transform, "acceptButton");
+                    cell.rejectButton = Child(cell.transform, "rejectButton");
+                    cell.replayButton = Child(cell.transform, "replayButton");
+                    cell.acceptButton.SetActive(false);
+                    cell.rejectButton.SetActive(false);
+                    cell.replayButton.SetActive(false);
+                }).gameObject)).gameObject;
+                c.marketChatPanel = Build<MarketChatTab>("marketChatPanel", c.transform, t => t.chatCellPrefab = StandIn.RegisterPrefab(() => Build<MarketChatCell>("MarketChatCell", null, cell =>
+                {
+                    cell.marketBuyButton = Child(Child(cell.transform, "marketBuyPanel").transform, "marketBuyButton").GetComponent<Button>();
+                    cell.marketBuyButtonIcon = Build<StableSpriteRenderScript>("marketBuyButtonIcon", cell.marketBuyButton.transform).gameObject;
+                }).gameObject)).gameObject;
+                c.friendsChatPanel = Build<FriendsChatTab>("friendsChatPanel", c.transform, t =>
+                {
+                    t.chatCellPrefab = Prefab<FriendChatCell>("FriendChatCell");
+                    t.chatFriendSearchCellPrefab = Prefab<FriendSearchCell>("FriendSearchCell");
+                    t.chatFriendCellPrefab = StandIn.RegisterPrefab(() => Build<FriendCell>("FriendCell", null, cell =>
+                    {
+                        cell.gameObject.AddComponent<StableSpriteRenderScript>();
+                        cell.cellTrophyIcon = Build<StableSpriteRenderScript>("cellTrophyIcon", cell.transform).gameObject;
+                    }).gameObject);
+                }).gameObject;
+                c.inboxChatPanel = Build<InboxChatTab>("inboxChatPanel", c.transform, t => t.chatCellPrefab = Prefab<InboxChatCell>("InboxChatCell")).gameObject;
+            }).gameObject;
         }
 
         public static GameObject Prefab<T>(string name) where T : Component

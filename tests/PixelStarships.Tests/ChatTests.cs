@@ -1,0 +1,299 @@
+using System;
+using System.Linq;
+using System.Xml.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using StandInServer;
+
+namespace PixelStarships.Tests
+{
+    public class ChatTests : GameTest
+    {
+        public ChatTests(ServerFixture server) : base(server)
+        {
+        }
+
+        static int Me => SingletonManager<UserManager>.Instance.user.Id;
+        static MessageManager Messages => SingletonManager<MessageManager>.Instance;
+
+        static ChatCell[] Cells(ChatTab tab) => tab.chatListPrefab.transform.Cast<Transform>().Select(t => t.GetComponent<ChatCell>()).ToArray();
+        static string[] Texts(ChatTab tab) => Cells(tab).Select(c => c.messageText.text).ToArray();
+
+        static XElement[] All(string container)
+        {
+            lock (GameServer.Sync)
+            {
+                return GameServer.Data.Elements(container).Elements().Select(e => new XElement(e)).ToArray();
+            }
+        }
+
+        static string[] OnChannel(string channel, int last = 50)
+        {
+            string[] all = All("Messages").Where(m => (string)m.Attribute("Channel") == channel).Select(m => (string)m.Attribute("MessageString")).ToArray();
+            return all.Skip(Math.Max(0, all.Length - last)).ToArray();
+        }
+
+        static T OpenChat<T>(ChatMenuTab tab) where T : ChatTab
+        {
+            ChatMenuPanel menu = (UnityEngine.Object.Instantiate(Resources.Load("MenuPrefabs/ChatMenuPanel"), UI.menuPanel.transform) as GameObject).GetComponent<ChatMenuPanel>();
+            menu.ShowMenu();
+            menu.TabClicked((int)tab);
+            return menu.GetComponentsInChildren<T>(true)[0];
+        }
+
+        static ChatMenuPanel Menu(ChatTab tab) => tab.transform.parent.GetComponent<ChatMenuPanel>();
+
+        static void Send(ChatTab tab, string text)
+        {
+            tab.chatTextFieldPrefab.GetComponent<InputField>().text = text;
+            tab.SendMessage("SendChatMessage");
+        }
+
+        void StartAs(string membership)
+        {
+            lock (GameServer.Sync)
+            {
+                XElement starter = GameServer.Data.Element("Starter").Element("User");
+                starter.SetAttributeValue("AllianceMembership", membership);
+                starter.SetAttributeValue("AllianceId", membership == "Noob" ? 0 : 1);
+                starter.SetAttributeValue("AllianceName", "Star Fleet");
+            }
+            try
+            {
+                StartToMainScene();
+            }
+            finally
+            {
+                lock (GameServer.Sync)
+                {
+                    GameServer.Data.Element("Starter").Element("User").SetAttributeValue("AllianceMembership", "Noob");
+                    GameServer.Data.Element("Starter").Element("User").SetAttributeValue("AllianceId", null);
+                    GameServer.Data.Element("Starter").Element("User").SetAttributeValue("AllianceName", null);
+                }
+            }
+        }
+
+        [Fact]
+        public void ChatMenuLoadsEveryChannelOnceShowsTheLabelsAndReopensTheLastTab()
+        {
+            StartToMainScene();
+            ChatMenuPanel menu = Menu(OpenChat<PublicChatTab>(ChatMenuTab.Public));
+            RunUntil(() => Enum.GetValues<ChatChannel>().All(c => !Messages.shouldLoadMessagesForChatChannel(c)));
+            Assert.Equal(new[] { "Chat", "Public", "Alliance", "Market", "Friends", "Inbox" }, new[] { menu.titleText, menu.publicChatTabButtonText, menu.allianceChatTabButtonText,
+                menu.marketChatTabButtonText, menu.friendsChatTabButtonText, menu.inboxChatTabButtonText }.Select(t => t.text));
+            Assert.Equal(OnChannel("public"), Messages.publicMessageList.Select(m => m.MessageString));
+            Assert.Equal(OnChannel("market"), Messages.marketMessageList.Select(m => m.MessageString));
+
+            menu.TabClicked((int)ChatMenuTab.Market);
+            Assert.True(menu.marketChatPanel.activeSelf);
+            Assert.False(menu.publicChatPanel.activeSelf);
+            Assert.False(menu.marketChatTabButton.GetComponent<Button>().interactable);
+            menu.CloseMenu();
+            StandIn.Tick();
+
+            Messages.publicMessageList.Clear();
+            ChatMenuPanel again = (UnityEngine.Object.Instantiate(Resources.Load("MenuPrefabs/ChatMenuPanel"), UI.menuPanel.transform) as GameObject).GetComponent<ChatMenuPanel>();
+            again.ShowMenu();
+            StandIn.RunUntil(() => false, 10);
+            Assert.Empty(Messages.publicMessageList);
+            Assert.True(again.marketChatPanel.activeSelf);
+            MarketChatCell sale = again.marketChatPanel.GetComponent<MarketChatTab>().chatListPrefab.GetComponentsInChildren<MarketChatCell>()[0];
+            Assert.Equal("Selling Power Helmet", sale.messageText.text);
+            Assert.Equal("300", sale.marketBuyButtonText.text);
+        }
+
+        [Fact]
+        public void PublicChatShowsTheChannelAndWhatIsSaidOnIt()
+        {
+            StartToMainScene();
+            GameServer.Say(101, "public", "Public", "Fleet, assemble");
+            PublicChatTab tab = OpenChat<PublicChatTab>(ChatMenuTab.Public);
+            RunUntil(() => Texts(tab).SequenceEqual(OnChannel("public")));
+            ChatCell nova = Cells(tab).Last();
+            Assert.Equal("Star Fleet", nova.allianceNameText.text);
+            Assert.True(nova.allianceNameText.gameObject.activeSelf);
+
+            int shown = Cells(tab).Length;
+            Send(tab, string.Empty);
+            StandIn.RunUntil(() => false, 30);
+            Assert.Equal(shown, Cells(tab).Length);
+
+            Send(tab, "Hello fleet");
+            Assert.Equal(string.Empty, tab.chatTextFieldPrefab.GetComponent<InputField>().text);
+            RunUntil(() => Texts(tab).LastOrDefault() == "Hello fleet");
+            Assert.Equal(Me.ToString(), (string)All("Messages").Last().Attribute("UserId"));
+
+            GameServer.Say(103, "public", "Public", "Anyone out there?");
+            RunUntil(() => Texts(tab).LastOrDefault() == "Anyone out there?");
+            Assert.Equal("VoidWalker", Cells(tab).Last().usernameText.text);
+            Assert.False(Cells(tab).Last().allianceNameText.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void PublicChatKeepsSixtyCellsAndReopensWithTheOldestFifty()
+        {
+            StartToMainScene();
+            PublicChatTab tab = OpenChat<PublicChatTab>(ChatMenuTab.Public);
+            RunUntil(() => Cells(tab).Length == OnChannel("public").Length);
+            for (int i = Cells(tab).Length; i < 60; i++)
+            {
+                GameServer.Say(102, "public", "Public", "Line " + i);
+            }
+            RunUntil(() => Cells(tab).Length == 60);
+            string oldest = Texts(tab)[0];
+            GameServer.Say(101, "public", "Public", "One more");
+            RunUntil(() => Texts(tab).Last() == "One more");
+            Assert.Equal(60, Cells(tab).Length);
+            Assert.DoesNotContain(oldest, Texts(tab));
+
+            Menu(tab).CloseMenu();
+            StandIn.Tick();
+            tab = OpenChat<PublicChatTab>(ChatMenuTab.Public);
+            RunUntil(() => Cells(tab).Length > 0);
+            Assert.Equal(Messages.publicMessageList.OrderBy(m => m.MessageId).Take(50).Select(m => m.MessageString), Texts(tab));
+        }
+
+        [Fact]
+        public void TappingAnotherPlayersMessageOpensTheControlPanel()
+        {
+            StartToMainScene();
+            GameServer.Say(103, "public", "Public", "Hi there");
+            PublicChatTab tab = OpenChat<PublicChatTab>(ChatMenuTab.Public);
+            PublicChatCellControlPanel panel = tab.publicChatCellControlPanel.GetComponent<PublicChatCellControlPanel>();
+            RunUntil(() => Cells(tab).Length == OnChannel("public").Length);
+            Send(tab, "It is me");
+            RunUntil(() => Texts(tab).LastOrDefault() == "It is me");
+            Tap(Cells(tab).Last().gameObject);
+            StandIn.RunUntil(() => false, 30);
+            Assert.False(panel.gameObject.activeSelf);
+
+            Func<ChatCell> voidWalker = () => Cells(tab).Last(c => c.usernameText.text == "VoidWalker");
+            Action open = () =>
+            {
+                RunUntil(() => !panel.gameObject.activeSelf || panel.GetComponent<CanvasGroup>().alpha == 0f);
+                Tap(voidWalker().gameObject);
+                RunUntil(() => panel.GetComponent<CanvasGroup>().alpha == 1f);
+            };
+            open();
+            Assert.Equal("Add Friend", panel.friendButtonText.text);
+            panel.FriendButtonPressed();
+            Assert.Equal("Friend Request Sent", UI.popupPanel.title.text);
+            RunUntil(() => All("Friendships").Any(f => (int)f.Attribute("UserId") == Me && (int)f.Attribute("FriendUserId") == 103));
+
+            lock (GameServer.Sync)
+            {
+                foreach (XElement f in GameServer.Data.Element("Friendships").Elements().Where(f => (int)f.Attribute("UserId") == Me || (int)f.Attribute("FriendUserId") == Me))
+                    f.SetAttributeValue("FriendType", "FriendTypeFriend");
+            }
+            SingletonManager<UserManager>.Instance.GetFriends(null);
+            RunUntil(() => SingletonManager<UserManager>.Instance.IsCurrentUserFriendsWithUser(103));
+            Tap(voidWalker().gameObject);
+            open();
+            Assert.Equal("Already Friends", panel.friendButtonText.text);
+            panel.FriendButtonPressed();
+            Assert.Equal("Remove Friend", UI.optionPanel.titleText.text);
+            UI.optionPanel.YesButtonClicked();
+            RunUntil(() => !SingletonManager<UserManager>.Instance.IsCurrentUserFriendsWithUser(103));
+            Assert.DoesNotContain(All("Friendships"), f => (int)f.Attribute("UserId") == Me);
+
+            panel.BlockButtonPressed();
+            UI.optionPanel.YesButtonClicked();
+            Assert.Equal("UnBlock", panel.blockButtonText.text);
+            GameServer.Say(103, "public", "Public", "Can you hear me?");
+            RunUntil(() => Messages.publicMessageList.Any(m => m.MessageString == "Can you hear me?"));
+            Assert.DoesNotContain("Can you hear me?", Texts(tab));
+            panel.BlockButtonPressed();
+            UI.optionPanel.YesButtonClicked();
+            Assert.Equal("Block", panel.blockButtonText.text);
+            Assert.False(SingletonManager<UserManager>.Instance.blockedUsers.IsUserBlocked(103));
+
+            panel.ReportButtonPressed();
+            UI.optionPanel.YesButtonClicked();
+            RunUntil(() => All("Reports").Any(r => (int)r.Attribute("UserId") == Me && (int)r.Attribute("ReportedUserId") == 103));
+
+            panel.ViewShipButtonPressed();
+            Assert.Equal(103, InspectSceneController.inspectedUserId);
+            RunUntil(() => SceneManager.GetActiveScene().name == "InspectScene");
+        }
+
+        [Fact]
+        public void AllianceMemberSeesAndSendsAllianceMessagesAndWatchesAReplay()
+        {
+            StartAs("Member");
+            AllianceChatTab tab = OpenChat<AllianceChatTab>(ChatMenuTab.Alliance);
+            RunUntil(() => Texts(tab).SequenceEqual(OnChannel("alliance-1")));
+            Assert.False(tab.allianceChatNoticeText.gameObject.activeSelf);
+            Assert.True(tab.chatTextFieldPrefab.activeSelf);
+
+            Send(tab, "Ready for battle");
+            RunUntil(() => Texts(tab).LastOrDefault() == "Ready for battle");
+
+            AllianceChatCell replay = tab.chatListPrefab.GetComponentsInChildren<AllianceChatCell>().Single(c => c.replayButton.activeSelf);
+            replay.ReplayButtonPressed();
+            Assert.Equal(1, BattleManager.replayId);
+            RunUntil(() => SceneManager.GetActiveScene().name == "BattleScene");
+        }
+
+        [Fact]
+        public void AllianceTabShowsANoticeOutsideAnAllianceAndWhileApplying()
+        {
+            foreach (string membership in new[] { "Noob", "Applicant" })
+            {
+                if (membership == "Applicant")
+                {
+                    SetOnServer("Users", "Id", Me, "AllianceMembership", membership);
+                    StandIn.Reset();
+                }
+                StartToMainScene();
+                AllianceChatTab tab = OpenChat<AllianceChatTab>(ChatMenuTab.Alliance);
+                RunUntil(() => !Messages.shouldLoadMessagesForChatChannel(ChatChannel.Alliance));
+                StandIn.Tick();
+                Assert.True(tab.allianceChatNoticeText.gameObject.activeSelf);
+                Assert.Equal(membership == "Noob" ? "Once you've built an alliance room and joined an alliance you can chat here." : "Pending Approval...", tab.allianceChatNoticeText.text);
+                Assert.False(tab.chatTextFieldPrefab.activeSelf);
+                Assert.Empty(Cells(tab));
+            }
+        }
+
+        [Fact]
+        public void BlockedPlayersAreHiddenInEveryTab()
+        {
+            StartAs("Member");
+            GameServer.Say(101, "public", "Public", "Fleet, assemble");
+            SingletonManager<UserManager>.Instance.blockedUsers.AddBlockedUser(102);
+            SingletonManager<UserManager>.Instance.blockedUsers.AddBlockedUser(103);
+            ChatMenuPanel menu = Menu(OpenChat<PublicChatTab>(ChatMenuTab.Public));
+            ChatTab[] tabs = { menu.publicChatPanel.GetComponent<ChatTab>(), menu.allianceChatPanel.GetComponent<ChatTab>(), menu.marketChatPanel.GetComponent<ChatTab>() };
+            RunUntil(() => Enum.GetValues<ChatChannel>().All(c => !Messages.shouldLoadMessagesForChatChannel(c)));
+            foreach (ChatTab tab in tabs)
+            {
+                menu.TabClicked(Array.IndexOf(tabs, tab));
+                StandIn.RunUntil(() => false, 5);
+                Assert.DoesNotContain(Cells(tab), c => c.usernameText.text == "StarDrifter" || c.usernameText.text == "VoidWalker");
+            }
+            Assert.Contains(Cells(tabs[0]), c => c.usernameText.text == "CaptainNova");
+        }
+
+        [Fact]
+        public void BattleChatShowsTheBattleChannelsLastTwentyMessages()
+        {
+            StartToMainScene();
+            SingletonManager<BattleManager>.Instance.currentBattle = new Battle { BattleId = 77, ChallengeDesignId = 1 };
+            SingletonManager<PusherManager>.Instance.SubscribeToChannel("battle-77", "message");
+            SceneManager.LoadScene("BattleScene");
+            BattleChatPanel panel = null;
+            RunUntil(() => (panel = UnityEngine.Object.FindObjectOfType<BattleChatPanel>()) != null);
+            Send(panel, "Good luck");
+            RunUntil(() => Texts(panel).LastOrDefault() == "Good luck");
+            for (int i = 0; i < 20; i++)
+            {
+                GameServer.Say(103, "battle-77", "Battle", "Shot " + i);
+            }
+            RunUntil(() => Texts(panel).LastOrDefault() == "Shot 19");
+            StandIn.Tick();
+            Assert.Equal(Enumerable.Range(0, 20).Select(i => "Shot " + i), Texts(panel));
+        }
+    }
+}
