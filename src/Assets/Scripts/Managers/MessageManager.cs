@@ -39,8 +39,12 @@ namespace PixelStarships
 
         public void listAllianceMessagesFromServer()
         {
-            int allianceId = UserManager.Instance.user.AllianceId;
-            StartCoroutine(ListMessages("ListAllianceMessages", string.Empty, ChatChannel.Alliance, allianceId == 0 ? null : "alliance-" + allianceId));
+            string channel = null;
+            if (UserManager.Instance.user.AllianceId != 0)
+            {
+                channel = "alliance-" + UserManager.Instance.user.AllianceId;
+            }
+            StartCoroutine(ListMessages("ListAllianceMessages", string.Empty, ChatChannel.Alliance, channel));
         }
 
         public void listPrivateMessagesFromServer()
@@ -56,6 +60,12 @@ namespace PixelStarships
         public void listSystemMessageFromServer()
         {
             StartCoroutine(ListMessages("ListSystemMessages", string.Empty, ChatChannel.Inbox, UserChannel()));
+        }
+
+        // Nothing is heard any more (the user's data was cleared): each channel is listed again when the chat opens.
+        internal void ChannelsClosed()
+        {
+            loadedChannels.Clear();
         }
 
         private string UserChannel()

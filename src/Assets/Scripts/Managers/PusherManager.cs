@@ -46,6 +46,7 @@ namespace PixelStarships
                 pusher.Unsubscribe(channel);
             }
             subscribedChannels.Clear();
+            SingletonManager<MessageManager>.Instance.ChannelsClosed();
         }
     }
 }

@@ -102,7 +102,8 @@ namespace PixelStarships
 
         public void GetFriends(SimpleManager.DownloadDelegate del)
         {
-            StartCoroutine(Social(Configuration.Instance.ServerUrl + "/FriendService/ListFriends?accessToken=" + userLogin.accessToken, null, "Friends", xml =>
+            string url = Configuration.Instance.ServerUrl + "/FriendService/ListFriends?accessToken=" + userLogin.accessToken;
+            StartCoroutine(Social(url, new WWW(url), "Friends", xml =>
             {
                 userFriends.Clear();
                 userFriends.AddRange(PSObject.DeserializeList<Friend>(xml, "Friend"));
@@ -111,7 +112,8 @@ namespace PixelStarships
 
         public void SearchUsers(string searchText, SimpleManager.DownloadDelegate del)
         {
-            StartCoroutine(Social(Configuration.Instance.ServerUrl + "/UserService/SearchUsers?searchString=" + Uri.EscapeDataString(searchText) + "&accessToken=" + userLogin.accessToken, null, "Users", xml =>
+            string url = Configuration.Instance.ServerUrl + "/UserService/SearchUsers?searchString=" + Uri.EscapeDataString(searchText) + "&accessToken=" + userLogin.accessToken;
+            StartCoroutine(Social(url, new WWW(url), "Users", xml =>
             {
                 userSearchResults.Clear();
                 userSearchResults.AddRange(PSObject.DeserializeList<User>(xml, "User"));
@@ -123,14 +125,13 @@ namespace PixelStarships
             WWWForm form = new WWWForm();
             form.AddField("userId", userId);
             form.AddField("accessToken", userLogin.accessToken);
-            StartCoroutine(Social(Configuration.Instance.ServerUrl + action, form, action.Substring(action.LastIndexOf('/') + 1), apply, null));
+            string url = Configuration.Instance.ServerUrl + action;
+            StartCoroutine(Social(url, new WWW(url, form), action.Substring(action.LastIndexOf('/') + 1), apply, null));
         }
 
         // Reads the answer off the main thread, then applies it and answers del on the main thread.
-        private IEnumerator Social(string url, WWWForm form, string rootElementName, Action<string> apply, SimpleManager.DownloadDelegate del)
+        private IEnumerator Social(string url, WWW w, string rootElementName, Action<string> apply, SimpleManager.DownloadDelegate del)
         {
-            WWW w = form == null ? new WWW(url) : new WWW(url, form);
-
             yield return w;
 
             if (w.error != string.Empty)
