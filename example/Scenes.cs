@@ -28,6 +28,7 @@ namespace Example
             StandIn.RegisterResource("MenuPrefabs/RoomMenuPanel", Prefab<RoomMenuPanel>("RoomMenuPanel"));
             StandIn.RegisterResource("MenuPrefabs/CrewPurchasePanel", Prefab<CrewPurchasePanel>("CrewPurchasePanel"));
             StandIn.RegisterResource("MenuPrefabs/TrainingResultsMenuPanel", Prefab<TrainingResultsMenuPanel>("TrainingResultsMenuPanel"));
+            StandIn.RegisterResource("MenuPrefabs/AllianceMenuPanel", StandIn.RegisterPrefab(AllianceMenuPanel));
         }
 
         public static void LoadingScene()
@@ -65,6 +66,50 @@ namespace Example
             {
                 hidden.SetActive(false);
             }
+        }
+
+        public static GameObject AllianceMenuPanel()
+        {
+            AllianceMenuPanel panel = Build<AllianceMenuPanel>("AllianceMenuPanel", null, p =>
+            {
+                p.allianceSearchResultPrefab = StandIn.RegisterPrefab(() =>
+                {
+                    AllianceMenuSearchResultsSelection row = Build<AllianceMenuSearchResultsSelection>("allianceSearchResult", null);
+                    OnClick(row.gameObject, row.JoinButtonPressed);
+                    return row.gameObject;
+                });
+                p.allianceMemberPrefab = StandIn.RegisterPrefab(() =>
+                {
+                    AllianceMenuMembersSelection row = Build<AllianceMenuMembersSelection>("allianceMember", null);
+                    OnClick(row.gameObject, row.SettingsButtonPressed);
+                    OnClick(row.settingsButton, row.SettingsButtonPressed);
+                    row.settingsButton.GetComponent<CanvasGroup>().alpha = 0;
+                    row.settingsButton.GetComponent<CanvasGroup>().interactable = false;
+                    row.GetComponent<Button>().interactable = false;
+                    return row.gameObject;
+                });
+            });
+            OnClick(panel.allianceMenuInfoLeaveButton, panel.LeaveAlliance);
+            OnClick(panel.allianceMenuInfoEditButton, panel.OpenEditAlliance);
+            OnClick(panel.allianceMenuInfoStationButton, panel.OpenEditStation);
+            OnClick(panel.allianceMenuEditPanelBadgeButton, panel.OpenEditBadge);
+            OnClick(panel.allianceMenuEditPanelLocationButton, panel.OpenEditLocation);
+            OnClick(panel.allianceMenuEditPanelAllianceTypeButton, panel.ChangeAllianceType);
+            OnClick(panel.allianceMenuEditPanelCancelButton, panel.CloseEditAlliance);
+            OnClick(panel.allianceMenuEditPanelUpdateButton, panel.ConfirmEdit);
+            OnClick(panel.allianceMenuMembersApproveButton, panel.ApproveMember);
+            OnClick(panel.allianceMenuMembersPromoteButton, panel.PromoteMember);
+            OnClick(panel.allianceMenuMembersDemoteButton, panel.DemoteMember);
+            OnClick(panel.allianceMenuMembersKickButton, panel.KickMember);
+            OnClick(panel.allianceMenuMembersFounderButton, panel.MakeMemberFounder);
+            OnClick(panel.allianceMenuMembersOptionsPanel, panel.CloseMembersOptionsPanel);
+            panel.allianceMenuMembersOptionsPanel.SetActive(false);
+            return panel.gameObject;
+        }
+
+        static void OnClick(GameObject button, UnityEngine.Events.UnityAction action)
+        {
+            button.GetComponent<Button>().onClick.AddListener(action);
         }
 
         public static GameObject Prefab<T>(string name) where T : Component

@@ -14,5 +14,11 @@ namespace PixelStarships
         public Text crewReceivedText;
         public Text trophyText;
         public GameObject settingsButton;
+
+        public void SettingsButtonPressed()
+        {
+            AllianceMenuPanel.selectedMember = user;
+            AllianceMenuPanel.GetGameObject().GetComponent<AllianceMenuPanel>().OpenMembersOptionsPanel();
+        }
     }
 }

@@ -10,5 +10,13 @@ namespace PixelStarships
         public GameObject allianceIcon;
         public Text membersText;
         public Text trophyText;
+
+        public void JoinButtonPressed()
+        {
+            AllianceMenuPanel panel = AllianceMenuPanel.GetGameObject().GetComponent<AllianceMenuPanel>();
+            panel.GetComponent<CanvasGroup>().interactable = false;
+            TempSingleton<MainSceneUIManager>.Instance.loadingPanel.SetActive(true);
+            SingletonManager<AllianceManager>.Instance.JoinAlliance(alliance.AllianceId, panel.AllianceJoined);
+        }
     }
 }
