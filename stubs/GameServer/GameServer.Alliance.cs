@@ -127,13 +127,10 @@ namespace StandInServer
             return copy;
         }
 
-        // An activity message in the alliance's chat channel.
+        // An activity message in the alliance's chat channel, stored and pushed as the chat's messages are.
         static void AllianceActivity(XElement alliance, XElement user, string activity, string argument, string text)
         {
-            var message = new XElement("Message", new XAttribute("MessageType", "Alliance"), new XAttribute("ActivityType", activity), new XAttribute("ActivityArgument", argument),
-                new XAttribute("MessageString", user.Attribute("Name").Value + text), new XAttribute("MessageDate", Now()), new XAttribute("UserId", user.Attribute("Id").Value),
-                new XAttribute("UserName", user.Attribute("Name").Value), new XAttribute("AllianceId", alliance.Attribute("AllianceId").Value));
-            Push("alliance-" + alliance.Attribute("AllianceId").Value, "message", message.ToString(SaveOptions.DisableFormatting));
+            Say((int)user.Attribute("Id"), "alliance-" + alliance.Attribute("AllianceId").Value, "Alliance", user.Attribute("Name").Value + text, 0, activity, argument);
         }
 
         // Out of the alliance (kicked, rejected, left) a player is a Noob again.
