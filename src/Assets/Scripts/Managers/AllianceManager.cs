@@ -26,7 +26,7 @@ namespace PixelStarships
         {
             // Load the player's alliance whenever the logged in player or the player's alliance changes
             User user = SingletonManager<UserManager>.Instance.user;
-            if (user == null || (user == loadedUser && user.AllianceId == loadedAllianceId))
+            if (user == null || SingletonManager<UserManager>.Instance.userLogin == null || (user == loadedUser && user.AllianceId == loadedAllianceId))
             {
                 return;
             }

@@ -1,0 +1,254 @@
+using System.Linq;
+using System.Xml.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using StandInServer;
+
+namespace PixelStarships.Tests
+{
+    public class AllianceTests : GameTest
+    {
+        public AllianceTests(ServerFixture server) : base(server)
+        {
+            GameServer.Start(server.Port);
+        }
+
+        static User Me => SingletonManager<UserManager>.Instance.user;
+        static string Popup => UI.popupPanel.gameObject.activeSelf ? UI.popupPanel.message.text : null;
+        static string Server(int userId, string attribute) => OnServer("Users", "Id", userId, attribute);
+
+        void StartIn(int allianceId, string membership)
+        {
+            XElement starter;
+            lock (GameServer.Sync)
+            {
+                starter = GameServer.Data.Element("Starter").Element("User");
+                starter.SetAttributeValue("AllianceId", allianceId);
+                starter.SetAttributeValue("AllianceName", allianceId == 0 ? "" : (string)GameServer.Data.Element("Alliances").Elements().First(a => (int)a.Attribute("AllianceId") == allianceId).Attribute("AllianceName"));
+                starter.SetAttributeValue("AllianceMembership", membership);
+            }
+            StartToMainScene();
+            if (allianceId != 0)
+            {
+                RunUntil(() => SingletonManager<AllianceManager>.Instance.playerAlliance != null);
+            }
+        }
+
+        static AllianceMenuPanel OpenMenu()
+        {
+            AllianceMenuPanel panel = (Object.Instantiate(Resources.Load("MenuPrefabs/AllianceMenuPanel"), UI.menuPanel.transform) as GameObject).GetComponent<AllianceMenuPanel>();
+            panel.ShowMenu();
+            RunUntil(() => !panel.allianceMenuLoadingPanel.activeSelf);
+            return panel;
+        }
+
+        static T[] Rows<T>(GameObject list) where T : Component => list.transform.Cast<Transform>().Select(t => t.GetComponent<T>()).ToArray();
+
+        static AllianceMenuMembersSelection Row(AllianceMenuPanel panel, string name) => Rows<AllianceMenuMembersSelection>(panel.allianceMenuMembersList).First(r => r.playerNameText.text == name);
+
+        static bool SettingsShown(AllianceMenuMembersSelection row) => row.settingsButton.GetComponent<CanvasGroup>().interactable && row.GetComponent<Button>().interactable;
+
+        static void Click(GameObject button) => button.GetComponent<Button>().OnPointerClick(null);
+
+        static void ConfirmOptions()
+        {
+            RunUntil(() => UI.optionPanel.yesButton.interactable);
+            UI.optionPanel.YesButtonClicked();
+        }
+
+        [Fact]
+        public void OpeningTheMenuOutsideAnAllianceListsAlliancesAndSearches()
+        {
+            StartIn(0, "Noob");
+            AllianceMenuPanel panel = OpenMenu();
+
+            Assert.True(panel.allianceMenuJoinPanel.activeSelf);
+            Assert.False(panel.allianceMenuMainPanel.activeSelf);
+            AllianceMenuSearchResultsSelection[] rows = Rows<AllianceMenuSearchResultsSelection>(panel.allianceMenuSearchResultsList);
+            Assert.Equal(new[] { "Iron Armada", "Star Fleet" }, rows.Select(r => r.allianceNameText.text));
+            Assert.Equal(new[] { "3/100", "2/100" }, rows.Select(r => r.membersText.text));
+            Assert.Equal(new[] { "4600", "2300" }, rows.Select(r => r.trophyText.text));
+
+            panel.allianceMenuSearchTextField.GetComponent<InputField>().text = "star";
+            panel.SearchAlliances();
+            RunUntil(() => !panel.allianceMenuLoadingPanel.activeSelf);
+            Assert.Equal(new[] { "Star Fleet" }, Rows<AllianceMenuSearchResultsSelection>(panel.allianceMenuSearchResultsList).Select(r => r.allianceNameText.text));
+        }
+
+        [Fact]
+        public void ApplyingToAnAllianceMakesThePlayerAnApplicant()
+        {
+            StartIn(0, "Noob");
+            AllianceMenuPanel panel = OpenMenu();
+
+            SetOnServer("Alliances", "AllianceId", 2, "MinTrophyRequired", 10);
+            Click(Rows<AllianceMenuSearchResultsSelection>(panel.allianceMenuSearchResultsList)[0].gameObject);
+            RunUntil(() => Popup != null);
+            Assert.Equal("Oops", UI.popupPanel.title.text);
+            Assert.Equal("You need 10 trophies to join this alliance.", Popup);
+            Assert.True(panel.GetComponent<CanvasGroup>().interactable);
+            Assert.Equal("Noob", Server(Me.Id, "AllianceMembership"));
+            Click(UI.popupPanel.button);
+
+            SetOnServer("Alliances", "AllianceId", 2, "MinTrophyRequired", 0);
+            Click(Rows<AllianceMenuSearchResultsSelection>(panel.allianceMenuSearchResultsList)[0].gameObject);
+            Assert.False(panel.GetComponent<CanvasGroup>().interactable);
+            Assert.True(UI.loadingPanel.activeSelf);
+            RunUntil(() => Popup != null);
+
+            Assert.Equal("You sent the application to \"Iron Armada\"!", Popup);
+            Assert.False(panel);
+            Assert.Equal(AllianceMembership.Applicant, Me.AllianceMembership);
+            Assert.Equal("Iron Armada", UI.allianceNameText.text);
+            Assert.Equal("Applicant", Server(Me.Id, "AllianceMembership"));
+            Assert.Equal("2", Server(Me.Id, "AllianceId"));
+        }
+
+        [Fact]
+        public void AMemberSeesTheAllianceAndItsMembers()
+        {
+            StartIn(2, "CoFounder");
+            AllianceMenuPanel panel = OpenMenu();
+
+            Assert.True(panel.allianceMenuMainPanel.activeSelf);
+            Assert.False(panel.allianceMenuJoinPanel.activeSelf);
+            Assert.Equal("Ranking: 1", panel.allianceMenuInfoRankingText.text);
+            Assert.Equal("Trophy: 4600", panel.allianceMenuInfoTrophyText.text);
+            Assert.Equal("Min Trophy: 0", panel.allianceMenuInfoMinTrophyText.text);
+            Assert.Equal("Members: 4", panel.allianceMenuInfoTotalMembersText.text);
+            Assert.Equal("Approval required.", panel.allianceMenuInfoDescriptionText.text);
+            AllianceMenuMembersSelection[] rows = Rows<AllianceMenuMembersSelection>(panel.allianceMenuMembersList);
+            Assert.Equal(new[] { "IronLord", "SteelRose", Me.Name, "RustyBolt", "NewHope" }, rows.Select(r => r.playerNameText.text));
+            Assert.Equal(new[] { "Founder", "CoFounder", "CoFounder", "Member", "Applicant" }, rows.Select(r => r.playerRoleText.text));
+            Assert.True(panel.allianceMenuInfoLeaveButton.activeSelf && panel.allianceMenuInfoEditButton.activeSelf && panel.allianceMenuInfoStationButton.activeSelf);
+        }
+
+        [Fact]
+        public void AFounderEditsTheAlliance()
+        {
+            StartIn(2, "CoFounder");
+            AllianceMenuPanel panel = OpenMenu();
+
+            Click(panel.allianceMenuInfoEditButton);
+            Assert.True(panel.allianceMenuEditPanel.activeSelf);
+            Assert.Equal("Private", panel.allianceMenuEditPanelAllianceTypeButtonText.text);
+            panel.allianceMenuEditPanelDescriptionTextField.GetComponent<InputField>().text = "Open to all.";
+            panel.allianceMenuEditPanelMinTrophyTextField.GetComponent<InputField>().text = "50";
+            Click(panel.allianceMenuEditPanelAllianceTypeButton);
+            Click(panel.allianceMenuEditPanelUpdateButton);
+
+            Assert.False(panel.allianceMenuEditPanel.activeSelf);
+            Assert.Equal("Open to all.", panel.allianceMenuInfoDescriptionText.text);
+            Assert.Equal("Min Trophy: 50", panel.allianceMenuInfoMinTrophyText.text);
+            RunUntil(() => OnServer("Alliances", "AllianceId", 2, "AllianceDescription") == "Open to all.");
+            Assert.Equal("false", OnServer("Alliances", "AllianceId", 2, "RequiresApproval"));
+            Assert.Equal("50", OnServer("Alliances", "AllianceId", 2, "MinTrophyRequired"));
+        }
+
+        [Fact]
+        public void LeavingTheAllianceClosesTheMenu()
+        {
+            StartIn(1, "Member");
+            AllianceMenuPanel panel = OpenMenu();
+
+            Click(panel.allianceMenuInfoLeaveButton);
+            Assert.Equal("Are you sure you want to leave your Alliance?", UI.optionPanel.messageText.text);
+            ConfirmOptions();
+            RunUntil(() => !panel);
+
+            Assert.Equal(0, Me.AllianceId);
+            Assert.Equal("0", Server(Me.Id, "AllianceId"));
+            Assert.Equal("Noob", Server(Me.Id, "AllianceMembership"));
+            Assert.Null(SingletonManager<AllianceManager>.Instance.playerAlliance);
+        }
+
+        [Fact]
+        public void OfficersManageMembers()
+        {
+            StartIn(2, "Founder");
+            AllianceMenuPanel panel = OpenMenu();
+
+            Click(Row(panel, "NewHope").settingsButton);
+            Assert.True(panel.allianceMenuMembersOptionsPanel.activeSelf);
+            Click(panel.allianceMenuMembersApproveButton);
+            Assert.Equal("Member", Row(panel, "NewHope").playerRoleText.text);
+            RunUntil(() => Server(107, "AllianceMembership") == "Member");
+
+            Click(Row(panel, "RustyBolt").settingsButton);
+            Click(panel.allianceMenuMembersPromoteButton);
+            RunUntil(() => Server(106, "AllianceMembership") == "CoFounder");
+            Click(Row(panel, "RustyBolt").settingsButton);
+            Click(panel.allianceMenuMembersDemoteButton);
+            RunUntil(() => Server(106, "AllianceMembership") == "Member");
+            Assert.Equal("Member", Row(panel, "RustyBolt").playerRoleText.text);
+
+            Click(Row(panel, "NewHope").settingsButton);
+            Click(panel.allianceMenuMembersKickButton);
+            ConfirmOptions();
+            RunUntil(() => Server(107, "AllianceId") == "0");
+            RunUntil(() => !Rows<AllianceMenuMembersSelection>(panel.allianceMenuMembersList).Any(r => r.playerNameText.text == "NewHope"));
+
+            SetOnServer("Users", "Id", 105, "AllianceId", 0);
+            Click(Row(panel, "SteelRose").settingsButton);
+            Click(panel.allianceMenuMembersKickButton);
+            ConfirmOptions();
+            RunUntil(() => Popup != null);
+            Assert.Equal("You are unable to kick this member at this time. Please try again later.", Popup);
+            Click(UI.popupPanel.button);
+
+            Click(Row(panel, "RustyBolt").settingsButton);
+            Click(panel.allianceMenuMembersFounderButton);
+            ConfirmOptions();
+            Assert.Equal(AllianceMembership.CoFounder, Me.AllianceMembership);
+            RunUntil(() => Server(106, "AllianceMembership") == "Founder");
+            Assert.Equal("CoFounder", Server(Me.Id, "AllianceMembership"));
+        }
+
+        [Theory]
+        [InlineData("Member", "NewHope")]
+        [InlineData("CoFounder", "RustyBolt,NewHope")]
+        [InlineData("Founder", "SteelRose,RustyBolt,NewHope")]
+        public void OnlyMembersBelowThePlayerCanBeManaged(string membership, string managed)
+        {
+            StartIn(2, membership);
+            AllianceMenuPanel panel = OpenMenu();
+
+            Assert.Equal(managed.Split(','), Rows<AllianceMenuMembersSelection>(panel.allianceMenuMembersList).Where(SettingsShown).Select(r => r.playerNameText.text));
+            Assert.Equal(membership != "Member", panel.allianceMenuInfoEditButton.activeSelf);
+
+            Click(Row(panel, "NewHope").settingsButton);
+            Assert.True(panel.allianceMenuMembersApproveButton.activeSelf);
+            Assert.False(panel.allianceMenuMembersPromoteButton.activeSelf || panel.allianceMenuMembersDemoteButton.activeSelf);
+            Assert.Equal(membership == "Founder", panel.allianceMenuMembersFounderButton.activeSelf);
+            if (membership != "Member")
+            {
+                Click(Row(panel, "RustyBolt").settingsButton);
+                Assert.False(panel.allianceMenuMembersApproveButton.activeSelf);
+                Assert.True(panel.allianceMenuMembersPromoteButton.GetComponent<Button>().interactable);
+                Assert.False(panel.allianceMenuMembersDemoteButton.GetComponent<Button>().interactable);
+            }
+            if (membership == "Founder")
+            {
+                Click(Row(panel, "SteelRose").settingsButton);
+                Assert.False(panel.allianceMenuMembersPromoteButton.GetComponent<Button>().interactable);
+                Assert.True(panel.allianceMenuMembersDemoteButton.GetComponent<Button>().interactable);
+            }
+        }
+
+        [Fact]
+        public void TheLastMemberIsWarnedThatTheAllianceDisbands()
+        {
+            SetOnServer("Users", "Id", 101, "AllianceId", 0);
+            SetOnServer("Users", "Id", 102, "AllianceId", 0);
+            StartIn(1, "Founder");
+            AllianceMenuPanel panel = OpenMenu();
+
+            Click(panel.allianceMenuInfoLeaveButton);
+            Assert.Equal("You are the last member in this alliance. The alliance will disband after you leave.", UI.optionPanel.messageText.text);
+            ConfirmOptions();
+            RunUntil(() => !panel);
+            Assert.Null(OnServer("Alliances", "AllianceId", 1));
+        }
+    }
+}
