@@ -51,6 +51,16 @@ namespace PixelStarships.Tests
 
         static void Click(GameObject button) => button.GetComponent<Button>().OnPointerClick(null);
 
+        static AllianceChatTab OpenAllianceChat()
+        {
+            ChatMenuPanel menu = (Object.Instantiate(Resources.Load("MenuPrefabs/ChatMenuPanel"), UI.menuPanel.transform) as GameObject).GetComponent<ChatMenuPanel>();
+            menu.ShowMenu();
+            menu.TabClicked((int)ChatMenuTab.Alliance);
+            RunUntil(() => !SingletonManager<MessageManager>.Instance.shouldLoadMessagesForChatChannel(ChatChannel.Alliance));
+            StandIn.Tick();
+            return menu.GetComponentsInChildren<AllianceChatTab>(true)[0];
+        }
+
         static void ConfirmOptions()
         {
             RunUntil(() => UI.optionPanel.yesButton.interactable);
@@ -103,6 +113,9 @@ namespace PixelStarships.Tests
             Assert.Equal("Iron Armada", UI.allianceNameText.text);
             Assert.Equal("Applicant", Server(Me.Id, "AllianceMembership"));
             Assert.Equal("2", Server(Me.Id, "AllianceId"));
+            XElement application = Seed("Messages").Elements().Last();
+            Assert.Equal(new[] { "alliance-2", "Application", Me.Id.ToString() }, new[] { "Channel", "ActivityType", "UserId" }.Select(a => (string)application.Attribute(a)));
+            Assert.Equal("Pending Approval...", OpenAllianceChat().allianceChatNoticeText.text);
         }
 
         [Fact]
@@ -161,6 +174,7 @@ namespace PixelStarships.Tests
             Assert.Equal("0", Server(Me.Id, "AllianceId"));
             Assert.Equal("Noob", Server(Me.Id, "AllianceMembership"));
             Assert.Null(SingletonManager<AllianceManager>.Instance.playerAlliance);
+            Assert.Equal("Once you've built an alliance room and joined an alliance you can chat here.", OpenAllianceChat().allianceChatNoticeText.text);
         }
 
         [Fact]
@@ -203,6 +217,27 @@ namespace PixelStarships.Tests
             Assert.Equal(AllianceMembership.CoFounder, Me.AllianceMembership);
             RunUntil(() => Server(106, "AllianceMembership") == "Founder");
             Assert.Equal("CoFounder", Server(Me.Id, "AllianceMembership"));
+        }
+
+        [Fact]
+        public void AnOfficerAnswersApplicationsFromTheAllianceChat()
+        {
+            SetOnServer("Users", "Id", 103, "AllianceId", 2);
+            SetOnServer("Users", "Id", 103, "AllianceMembership", "Applicant");
+            GameServer.Say(107, "alliance-2", "Alliance", "NewHope wants to join the alliance.", 0, "Application");
+            GameServer.Say(103, "alliance-2", "Alliance", "VoidWalker wants to join the alliance.", 0, "Application");
+            StartIn(2, "Member");
+            AllianceChatTab tab = OpenAllianceChat();
+            AllianceChatCell[] cells = tab.chatListPrefab.GetComponentsInChildren<AllianceChatCell>();
+            Assert.True(cells.All(c => c.acceptButton.activeSelf && c.rejectButton.activeSelf));
+
+            Click(cells[0].acceptButton);
+            RunUntil(() => cells[0].messageText.text == "NewHope has been approved");
+            Assert.Equal("Member", Server(107, "AllianceMembership"));
+            Click(cells[1].rejectButton);
+            RunUntil(() => cells[1].messageText.text == "VoidWalker has been rejected");
+            Assert.Equal("0", Server(103, "AllianceId"));
+            Assert.False(cells[1].acceptButton.activeSelf || cells[1].rejectButton.activeSelf);
         }
 
         [Theory]
