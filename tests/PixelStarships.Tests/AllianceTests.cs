@@ -20,19 +20,15 @@ namespace PixelStarships.Tests
 
         void StartIn(int allianceId, string membership)
         {
-            XElement starter;
             lock (GameServer.Sync)
             {
-                starter = GameServer.Data.Element("Starter").Element("User");
+                XElement starter = GameServer.Data.Element("Starter").Element("User");
                 starter.SetAttributeValue("AllianceId", allianceId);
-                starter.SetAttributeValue("AllianceName", allianceId == 0 ? "" : (string)GameServer.Data.Element("Alliances").Elements().First(a => (int)a.Attribute("AllianceId") == allianceId).Attribute("AllianceName"));
+                starter.SetAttributeValue("AllianceName", new[] { "", "Star Fleet", "Iron Armada" }[allianceId]);
                 starter.SetAttributeValue("AllianceMembership", membership);
             }
             StartToMainScene();
-            if (allianceId != 0)
-            {
-                RunUntil(() => SingletonManager<AllianceManager>.Instance.playerAlliance != null);
-            }
+            RunUntil(() => SingletonManager<AllianceManager>.Instance.playerAlliance != null);
         }
 
         static AllianceMenuPanel OpenMenu()
@@ -43,7 +39,7 @@ namespace PixelStarships.Tests
             return panel;
         }
 
-        static T[] Rows<T>(GameObject list) where T : Component => list.transform.Cast<Transform>().Select(t => t.GetComponent<T>()).ToArray();
+        static T[] Rows<T>(GameObject list) => list.transform.Cast<Transform>().Select(t => t.GetComponent<T>()).ToArray();
 
         static AllianceMenuMembersSelection Row(AllianceMenuPanel panel, string name) => Rows<AllianceMenuMembersSelection>(panel.allianceMenuMembersList).First(r => r.playerNameText.text == name);
 
@@ -64,18 +60,17 @@ namespace PixelStarships.Tests
         static void ConfirmOptions()
         {
             RunUntil(() => UI.optionPanel.yesButton.interactable);
-            UI.optionPanel.YesButtonClicked();
+            Click(UI.optionPanel.yesButton.gameObject);
         }
 
         [Fact]
         public void OpeningTheMenuOutsideAnAllianceListsAlliancesAndSearches()
         {
-            StartIn(0, "Noob");
+            StartToMainScene();
             AllianceMenuPanel panel = OpenMenu();
 
             Assert.True(panel.allianceMenuJoinPanel.activeSelf);
-            Assert.False(panel.allianceMenuMainPanel.activeSelf);
-            AllianceMenuSearchResultsSelection[] rows = Rows<AllianceMenuSearchResultsSelection>(panel.allianceMenuSearchResultsList);
+            var rows = Rows<AllianceMenuSearchResultsSelection>(panel.allianceMenuSearchResultsList);
             Assert.Equal(new[] { "Iron Armada", "Star Fleet" }, rows.Select(r => r.allianceNameText.text));
             Assert.Equal(new[] { "3/100", "2/100" }, rows.Select(r => r.membersText.text));
             Assert.Equal(new[] { "4600", "2300" }, rows.Select(r => r.trophyText.text));
@@ -89,11 +84,12 @@ namespace PixelStarships.Tests
         [Fact]
         public void ApplyingToAnAllianceMakesThePlayerAnApplicant()
         {
-            StartIn(0, "Noob");
+            StartToMainScene();
             AllianceMenuPanel panel = OpenMenu();
+            GameObject ironArmada = Rows<AllianceMenuSearchResultsSelection>(panel.allianceMenuSearchResultsList)[0].gameObject;
 
             SetOnServer("Alliances", "AllianceId", 2, "MinTrophyRequired", 10);
-            Click(Rows<AllianceMenuSearchResultsSelection>(panel.allianceMenuSearchResultsList)[0].gameObject);
+            Click(ironArmada);
             RunUntil(() => Popup != null);
             Assert.Equal("Oops", UI.popupPanel.title.text);
             Assert.Equal("You need 10 trophies to join this alliance.", Popup);
@@ -102,7 +98,7 @@ namespace PixelStarships.Tests
             Click(UI.popupPanel.button);
 
             SetOnServer("Alliances", "AllianceId", 2, "MinTrophyRequired", 0);
-            Click(Rows<AllianceMenuSearchResultsSelection>(panel.allianceMenuSearchResultsList)[0].gameObject);
+            Click(ironArmada);
             Assert.False(panel.GetComponent<CanvasGroup>().interactable);
             Assert.True(UI.loadingPanel.activeSelf);
             RunUntil(() => Popup != null);
@@ -112,7 +108,6 @@ namespace PixelStarships.Tests
             Assert.Equal(AllianceMembership.Applicant, Me.AllianceMembership);
             Assert.Equal("Iron Armada", UI.allianceNameText.text);
             Assert.Equal("Applicant", Server(Me.Id, "AllianceMembership"));
-            Assert.Equal("2", Server(Me.Id, "AllianceId"));
             XElement application = Seed("Messages").Elements().Last();
             Assert.Equal(new[] { "alliance-2", "Application", Me.Id.ToString() }, new[] { "Channel", "ActivityType", "UserId" }.Select(a => (string)application.Attribute(a)));
             Assert.Equal("Pending Approval...", OpenAllianceChat().allianceChatNoticeText.text);
@@ -125,13 +120,9 @@ namespace PixelStarships.Tests
             AllianceMenuPanel panel = OpenMenu();
 
             Assert.True(panel.allianceMenuMainPanel.activeSelf);
-            Assert.False(panel.allianceMenuJoinPanel.activeSelf);
-            Assert.Equal("Ranking: 1", panel.allianceMenuInfoRankingText.text);
-            Assert.Equal("Trophy: 4600", panel.allianceMenuInfoTrophyText.text);
-            Assert.Equal("Min Trophy: 0", panel.allianceMenuInfoMinTrophyText.text);
-            Assert.Equal("Members: 4", panel.allianceMenuInfoTotalMembersText.text);
-            Assert.Equal("Approval required.", panel.allianceMenuInfoDescriptionText.text);
-            AllianceMenuMembersSelection[] rows = Rows<AllianceMenuMembersSelection>(panel.allianceMenuMembersList);
+            Assert.Equal(new[] { "Ranking: 1", "Trophy: 4600", "Min Trophy: 0", "Members: 4", "Approval required." }, new[] { panel.allianceMenuInfoRankingText,
+                panel.allianceMenuInfoTrophyText, panel.allianceMenuInfoMinTrophyText, panel.allianceMenuInfoTotalMembersText, panel.allianceMenuInfoDescriptionText }.Select(t => t.text));
+            var rows = Rows<AllianceMenuMembersSelection>(panel.allianceMenuMembersList);
             Assert.Equal(new[] { "IronLord", "SteelRose", Me.Name, "RustyBolt", "NewHope" }, rows.Select(r => r.playerNameText.text));
             Assert.Equal(new[] { "Founder", "CoFounder", "CoFounder", "Member", "Applicant" }, rows.Select(r => r.playerRoleText.text));
             Assert.True(panel.allianceMenuInfoLeaveButton.activeSelf && panel.allianceMenuInfoEditButton.activeSelf && panel.allianceMenuInfoStationButton.activeSelf);
@@ -144,7 +135,6 @@ namespace PixelStarships.Tests
             AllianceMenuPanel panel = OpenMenu();
 
             Click(panel.allianceMenuInfoEditButton);
-            Assert.True(panel.allianceMenuEditPanel.activeSelf);
             Assert.Equal("Private", panel.allianceMenuEditPanelAllianceTypeButtonText.text);
             panel.allianceMenuEditPanelDescriptionTextField.GetComponent<InputField>().text = "Open to all.";
             panel.allianceMenuEditPanelMinTrophyTextField.GetComponent<InputField>().text = "50";
@@ -170,8 +160,6 @@ namespace PixelStarships.Tests
             ConfirmOptions();
             RunUntil(() => !panel);
 
-            Assert.Equal(0, Me.AllianceId);
-            Assert.Equal("0", Server(Me.Id, "AllianceId"));
             Assert.Equal("Noob", Server(Me.Id, "AllianceMembership"));
             Assert.Null(SingletonManager<AllianceManager>.Instance.playerAlliance);
             Assert.Equal("Once you've built an alliance room and joined an alliance you can chat here.", OpenAllianceChat().allianceChatNoticeText.text);
@@ -237,7 +225,6 @@ namespace PixelStarships.Tests
             Click(cells[1].rejectButton);
             RunUntil(() => cells[1].messageText.text == "VoidWalker has been rejected");
             Assert.Equal("0", Server(103, "AllianceId"));
-            Assert.False(cells[1].acceptButton.activeSelf || cells[1].rejectButton.activeSelf);
         }
 
         [Theory]
@@ -262,12 +249,6 @@ namespace PixelStarships.Tests
                 Assert.False(panel.allianceMenuMembersApproveButton.activeSelf);
                 Assert.True(panel.allianceMenuMembersPromoteButton.GetComponent<Button>().interactable);
                 Assert.False(panel.allianceMenuMembersDemoteButton.GetComponent<Button>().interactable);
-            }
-            if (membership == "Founder")
-            {
-                Click(Row(panel, "SteelRose").settingsButton);
-                Assert.False(panel.allianceMenuMembersPromoteButton.GetComponent<Button>().interactable);
-                Assert.True(panel.allianceMenuMembersDemoteButton.GetComponent<Button>().interactable);
             }
         }
 

@@ -210,13 +210,18 @@ namespace PixelStarships
             yield return w;
 
             string error = ErrorOf(w);
-            if (error != null)
+            bool success = error == null;
+            if (!success)
             {
                 Debug.LogWarning(w.url + ": " + error);
             }
+            else
+            {
+                error = "Success";
+            }
             if (del != null)
             {
-                del(w.url, error != null ? error : "Success", error == null);
+                del(w.url, error, success);
             }
         }
 
