@@ -32,6 +32,7 @@ namespace Example
             StandIn.RegisterResource("MenuPrefabs/TrainingResultsMenuPanel", Prefab<TrainingResultsMenuPanel>("TrainingResultsMenuPanel"));
             StandIn.RegisterResource("MenuPrefabs/OptionsMenuPanel", Prefab<OptionsMenuPanel>("OptionsMenuPanel"));
             StandIn.RegisterResource("MenuPrefabs/AmmoCraftingMenuPanel", StandIn.RegisterPrefab(AmmoCraftingMenuPanel));
+            StandIn.RegisterResource("MenuPrefabs/AllianceMenuPanel", StandIn.RegisterPrefab(AllianceMenuPanel));
         }
 
         public static void LoadingScene()
@@ -139,6 +140,45 @@ namespace Example
             controller.eventSystem.SetActive(false);
         }
 
+        public static GameObject AllianceMenuPanel()
+        {
+            AllianceMenuPanel panel = Build<AllianceMenuPanel>("AllianceMenuPanel", null, p =>
+            {
+                p.allianceSearchResultPrefab = StandIn.RegisterPrefab(() =>
+                {
+                    AllianceMenuSearchResultsSelection row = Build<AllianceMenuSearchResultsSelection>("allianceSearchResult", null);
+                    Click(row.gameObject, row.JoinButtonPressed);
+                    return row.gameObject;
+                });
+                p.allianceMemberPrefab = StandIn.RegisterPrefab(() =>
+                {
+                    AllianceMenuMembersSelection row = Build<AllianceMenuMembersSelection>("allianceMember", null);
+                    Click(row.gameObject, row.SettingsButtonPressed);
+                    Click(row.settingsButton, row.SettingsButtonPressed);
+                    row.settingsButton.GetComponent<CanvasGroup>().alpha = 0;
+                    row.settingsButton.GetComponent<CanvasGroup>().interactable = false;
+                    row.GetComponent<Button>().interactable = false;
+                    return row.gameObject;
+                });
+            });
+            Click(panel.allianceMenuInfoLeaveButton, panel.LeaveAlliance);
+            Click(panel.allianceMenuInfoEditButton, panel.OpenEditAlliance);
+            Click(panel.allianceMenuInfoStationButton, panel.OpenEditStation);
+            Click(panel.allianceMenuEditPanelBadgeButton, panel.OpenEditBadge);
+            Click(panel.allianceMenuEditPanelLocationButton, panel.OpenEditLocation);
+            Click(panel.allianceMenuEditPanelAllianceTypeButton, panel.ChangeAllianceType);
+            Click(panel.allianceMenuEditPanelCancelButton, panel.CloseEditAlliance);
+            Click(panel.allianceMenuEditPanelUpdateButton, panel.ConfirmEdit);
+            Click(panel.allianceMenuMembersApproveButton, panel.ApproveMember);
+            Click(panel.allianceMenuMembersPromoteButton, panel.PromoteMember);
+            Click(panel.allianceMenuMembersDemoteButton, panel.DemoteMember);
+            Click(panel.allianceMenuMembersKickButton, panel.KickMember);
+            Click(panel.allianceMenuMembersFounderButton, panel.MakeMemberFounder);
+            Click(panel.allianceMenuMembersOptionsPanel, panel.CloseMembersOptionsPanel);
+            panel.allianceMenuMembersOptionsPanel.SetActive(false);
+            return panel.gameObject;
+        }
+
         static void Click(GameObject button, UnityEngine.Events.UnityAction action)
         {
             button.GetComponent<Button>().onClick.AddListener(action);
@@ -223,6 +263,8 @@ namespace Example
                     cell.acceptButton = Child(cell.transform, "acceptButton");
                     cell.rejectButton = Child(cell.transform, "rejectButton");
                     cell.replayButton = Child(cell.transform, "replayButton");
+                    Click(cell.acceptButton, cell.AcceptButtonPressed);
+                    Click(cell.rejectButton, cell.RejectButtonPressed);
                     cell.acceptButton.SetActive(false);
                     cell.rejectButton.SetActive(false);
                     cell.replayButton.SetActive(false);

@@ -229,6 +229,8 @@ namespace StandInServer
                 return AdventureAction(path, action, q);
             if (craftingRoutes.Contains(path))
                 return CraftingAction(path, action, q);
+            if (allianceRoutes.Contains(path))
+                return AllianceAction(path, action, q);
             if (chatRoutes.Contains(path))
                 return ChatAction(path, action, q);
             if (!userLists.ContainsKey(path) && !userActions.Contains(path) && !crewRoutes.Contains(path) && !shipRoutes.Contains(path))

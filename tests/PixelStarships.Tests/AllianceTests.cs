@@ -1,0 +1,270 @@
+using System.Linq;
+using System.Xml.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using StandInServer;
+
+namespace PixelStarships.Tests
+{
+    public class AllianceTests : GameTest
+    {
+        public AllianceTests(ServerFixture server) : base(server)
+        {
+            GameServer.Start(server.Port);
+        }
+
+        static User Me => SingletonManager<UserManager>.Instance.user;
+        static string Popup => UI.popupPanel.gameObject.activeSelf ? UI.popupPanel.message.text : null;
+        static string Server(int userId, string attribute) => OnServer("Users", "Id", userId, attribute);
+
+        void StartIn(int allianceId, string membership)
+        {
+            lock (GameServer.Sync)
+            {
+                XElement starter = GameServer.Data.Element("Starter").Element("User");
+                starter.SetAttributeValue("AllianceId", allianceId);
+                starter.SetAttributeValue("AllianceName", new[] { "", "Star Fleet", "Iron Armada" }[allianceId]);
+                starter.SetAttributeValue("AllianceMembership", membership);
+            }
+            StartToMainScene();
+            RunUntil(() => SingletonManager<AllianceManager>.Instance.playerAlliance != null);
+        }
+
+        static AllianceMenuPanel OpenMenu()
+        {
+            AllianceMenuPanel panel = (Object.Instantiate(Resources.Load("MenuPrefabs/AllianceMenuPanel"), UI.menuPanel.transform) as GameObject).GetComponent<AllianceMenuPanel>();
+            panel.ShowMenu();
+            RunUntil(() => !panel.allianceMenuLoadingPanel.activeSelf);
+            return panel;
+        }
+
+        static T[] Rows<T>(GameObject list) => list.transform.Cast<Transform>().Select(t => t.GetComponent<T>()).ToArray();
+
+        static AllianceMenuMembersSelection Row(AllianceMenuPanel panel, string name) => Rows<AllianceMenuMembersSelection>(panel.allianceMenuMembersList).First(r => r.playerNameText.text == name);
+
+        static bool SettingsShown(AllianceMenuMembersSelection row) => row.settingsButton.GetComponent<CanvasGroup>().interactable && row.GetComponent<Button>().interactable;
+
+        static void Click(GameObject button) => button.GetComponent<Button>().OnPointerClick(null);
+
+        static AllianceChatTab OpenAllianceChat()
+        {
+            ChatMenuPanel menu = (Object.Instantiate(Resources.Load("MenuPrefabs/ChatMenuPanel"), UI.menuPanel.transform) as GameObject).GetComponent<ChatMenuPanel>();
+            menu.ShowMenu();
+            menu.TabClicked((int)ChatMenuTab.Alliance);
+            RunUntil(() => !SingletonManager<MessageManager>.Instance.shouldLoadMessagesForChatChannel(ChatChannel.Alliance));
+            StandIn.Tick();
+            return menu.GetComponentsInChildren<AllianceChatTab>(true)[0];
+        }
+
+        static void ConfirmOptions()
+        {
+            RunUntil(() => UI.optionPanel.yesButton.interactable);
+            Click(UI.optionPanel.yesButton.gameObject);
+        }
+
+        [Fact]
+        public void OpeningTheMenuOutsideAnAllianceListsAlliancesAndSearches()
+        {
+            StartToMainScene();
+            AllianceMenuPanel panel = OpenMenu();
+
+            Assert.True(panel.allianceMenuJoinPanel.activeSelf);
+            var rows = Rows<AllianceMenuSearchResultsSelection>(panel.allianceMenuSearchResultsList);
+            Assert.Equal(new[] { "Iron Armada", "Star Fleet" }, rows.Select(r => r.allianceNameText.text));
+            Assert.Equal(new[] { "3/100", "2/100" }, rows.Select(r => r.membersText.text));
+            Assert.Equal(new[] { "4600", "2300" }, rows.Select(r => r.trophyText.text));
+
+            panel.allianceMenuSearchTextField.GetComponent<InputField>().text = "star";
+            panel.SearchAlliances();
+            RunUntil(() => !panel.allianceMenuLoadingPanel.activeSelf);
+            Assert.Equal(new[] { "Star Fleet" }, Rows<AllianceMenuSearchResultsSelection>(panel.allianceMenuSearchResultsList).Select(r => r.allianceNameText.text));
+        }
+
+        [Fact]
+        public void ApplyingToAnAllianceMakesThePlayerAnApplicant()
+        {
+            StartToMainScene();
+            AllianceMenuPanel panel = OpenMenu();
+            GameObject ironArmada = Rows<AllianceMenuSearchResultsSelection>(panel.allianceMenuSearchResultsList)[0].gameObject;
+
+            SetOnServer("Alliances", "AllianceId", 2, "MinTrophyRequired", 10);
+            Click(ironArmada);
+            RunUntil(() => Popup != null);
+            Assert.Equal("Oops", UI.popupPanel.title.text);
+            Assert.Equal("You need 10 trophies to join this alliance.", Popup);
+            Assert.True(panel.GetComponent<CanvasGroup>().interactable);
+            Assert.Equal("Noob", Server(Me.Id, "AllianceMembership"));
+            Click(UI.popupPanel.button);
+
+            SetOnServer("Alliances", "AllianceId", 2, "MinTrophyRequired", 0);
+            Click(ironArmada);
+            Assert.False(panel.GetComponent<CanvasGroup>().interactable);
+            Assert.True(UI.loadingPanel.activeSelf);
+            RunUntil(() => Popup != null);
+
+            Assert.Equal("You sent the application to \"Iron Armada\"!", Popup);
+            Assert.False(panel);
+            Assert.Equal(AllianceMembership.Applicant, Me.AllianceMembership);
+            Assert.Equal("Iron Armada", UI.allianceNameText.text);
+            Assert.Equal("Applicant", Server(Me.Id, "AllianceMembership"));
+            XElement application = Seed("Messages").Elements().Last();
+            Assert.Equal(new[] { "alliance-2", "Application", Me.Id.ToString() }, new[] { "Channel", "ActivityType", "UserId" }.Select(a => (string)application.Attribute(a)));
+            Assert.Equal("Pending Approval...", OpenAllianceChat().allianceChatNoticeText.text);
+        }
+
+        [Fact]
+        public void AMemberSeesTheAllianceAndItsMembers()
+        {
+            StartIn(2, "CoFounder");
+            AllianceMenuPanel panel = OpenMenu();
+
+            Assert.True(panel.allianceMenuMainPanel.activeSelf);
+            Assert.Equal(new[] { "Ranking: 1", "Trophy: 4600", "Min Trophy: 0", "Members: 4", "Approval required." }, new[] { panel.allianceMenuInfoRankingText,
+                panel.allianceMenuInfoTrophyText, panel.allianceMenuInfoMinTrophyText, panel.allianceMenuInfoTotalMembersText, panel.allianceMenuInfoDescriptionText }.Select(t => t.text));
+            var rows = Rows<AllianceMenuMembersSelection>(panel.allianceMenuMembersList);
+            Assert.Equal(new[] { "IronLord", "SteelRose", Me.Name, "RustyBolt", "NewHope" }, rows.Select(r => r.playerNameText.text));
+            Assert.Equal(new[] { "Founder", "CoFounder", "CoFounder", "Member", "Applicant" }, rows.Select(r => r.playerRoleText.text));
+            Assert.True(panel.allianceMenuInfoLeaveButton.activeSelf && panel.allianceMenuInfoEditButton.activeSelf && panel.allianceMenuInfoStationButton.activeSelf);
+        }
+
+        [Fact]
+        public void AFounderEditsTheAlliance()
+        {
+            StartIn(2, "CoFounder");
+            AllianceMenuPanel panel = OpenMenu();
+
+            Click(panel.allianceMenuInfoEditButton);
+            Assert.Equal("Private", panel.allianceMenuEditPanelAllianceTypeButtonText.text);
+            panel.allianceMenuEditPanelDescriptionTextField.GetComponent<InputField>().text = "Open to all.";
+            panel.allianceMenuEditPanelMinTrophyTextField.GetComponent<InputField>().text = "50";
+            Click(panel.allianceMenuEditPanelAllianceTypeButton);
+            Click(panel.allianceMenuEditPanelUpdateButton);
+
+            Assert.False(panel.allianceMenuEditPanel.activeSelf);
+            Assert.Equal("Open to all.", panel.allianceMenuInfoDescriptionText.text);
+            Assert.Equal("Min Trophy: 50", panel.allianceMenuInfoMinTrophyText.text);
+            RunUntil(() => OnServer("Alliances", "AllianceId", 2, "AllianceDescription") == "Open to all.");
+            Assert.Equal("false", OnServer("Alliances", "AllianceId", 2, "RequiresApproval"));
+            Assert.Equal("50", OnServer("Alliances", "AllianceId", 2, "MinTrophyRequired"));
+        }
+
+        [Fact]
+        public void LeavingTheAllianceClosesTheMenu()
+        {
+            StartIn(1, "Member");
+            AllianceMenuPanel panel = OpenMenu();
+
+            Click(panel.allianceMenuInfoLeaveButton);
+            Assert.Equal("Are you sure you want to leave your Alliance?", UI.optionPanel.messageText.text);
+            ConfirmOptions();
+            RunUntil(() => !panel);
+
+            Assert.Equal("Noob", Server(Me.Id, "AllianceMembership"));
+            Assert.Null(SingletonManager<AllianceManager>.Instance.playerAlliance);
+            Assert.Equal("Once you've built an alliance room and joined an alliance you can chat here.", OpenAllianceChat().allianceChatNoticeText.text);
+        }
+
+        [Fact]
+        public void OfficersManageMembers()
+        {
+            StartIn(2, "Founder");
+            AllianceMenuPanel panel = OpenMenu();
+
+            Click(Row(panel, "NewHope").settingsButton);
+            Assert.True(panel.allianceMenuMembersOptionsPanel.activeSelf);
+            Click(panel.allianceMenuMembersApproveButton);
+            Assert.Equal("Member", Row(panel, "NewHope").playerRoleText.text);
+            RunUntil(() => Server(107, "AllianceMembership") == "Member");
+
+            Click(Row(panel, "RustyBolt").settingsButton);
+            Click(panel.allianceMenuMembersPromoteButton);
+            RunUntil(() => Server(106, "AllianceMembership") == "CoFounder");
+            Click(Row(panel, "RustyBolt").settingsButton);
+            Click(panel.allianceMenuMembersDemoteButton);
+            RunUntil(() => Server(106, "AllianceMembership") == "Member");
+            Assert.Equal("Member", Row(panel, "RustyBolt").playerRoleText.text);
+
+            Click(Row(panel, "NewHope").settingsButton);
+            Click(panel.allianceMenuMembersKickButton);
+            ConfirmOptions();
+            RunUntil(() => Server(107, "AllianceId") == "0");
+            RunUntil(() => !Rows<AllianceMenuMembersSelection>(panel.allianceMenuMembersList).Any(r => r.playerNameText.text == "NewHope"));
+
+            SetOnServer("Users", "Id", 105, "AllianceId", 0);
+            Click(Row(panel, "SteelRose").settingsButton);
+            Click(panel.allianceMenuMembersKickButton);
+            ConfirmOptions();
+            RunUntil(() => Popup != null);
+            Assert.Equal("You are unable to kick this member at this time. Please try again later.", Popup);
+            Click(UI.popupPanel.button);
+
+            Click(Row(panel, "RustyBolt").settingsButton);
+            Click(panel.allianceMenuMembersFounderButton);
+            ConfirmOptions();
+            Assert.Equal(AllianceMembership.CoFounder, Me.AllianceMembership);
+            RunUntil(() => Server(106, "AllianceMembership") == "Founder");
+            Assert.Equal("CoFounder", Server(Me.Id, "AllianceMembership"));
+        }
+
+        [Fact]
+        public void AnOfficerAnswersApplicationsFromTheAllianceChat()
+        {
+            SetOnServer("Users", "Id", 103, "AllianceId", 2);
+            SetOnServer("Users", "Id", 103, "AllianceMembership", "Applicant");
+            GameServer.Say(107, "alliance-2", "Alliance", "NewHope wants to join the alliance.", 0, "Application");
+            GameServer.Say(103, "alliance-2", "Alliance", "VoidWalker wants to join the alliance.", 0, "Application");
+            StartIn(2, "Member");
+            AllianceChatTab tab = OpenAllianceChat();
+            AllianceChatCell[] cells = tab.chatListPrefab.GetComponentsInChildren<AllianceChatCell>();
+            Assert.True(cells.All(c => c.acceptButton.activeSelf && c.rejectButton.activeSelf));
+
+            Click(cells[0].acceptButton);
+            RunUntil(() => cells[0].messageText.text == "NewHope has been approved");
+            Assert.Equal("Member", Server(107, "AllianceMembership"));
+            Click(cells[1].rejectButton);
+            RunUntil(() => cells[1].messageText.text == "VoidWalker has been rejected");
+            Assert.Equal("0", Server(103, "AllianceId"));
+        }
+
+        [Theory]
+        [InlineData("Member", "NewHope")]
+        [InlineData("CoFounder", "RustyBolt,NewHope")]
+        [InlineData("Founder", "SteelRose,RustyBolt,NewHope")]
+        public void OnlyMembersBelowThePlayerCanBeManaged(string membership, string managed)
+        {
+            StartIn(2, membership);
+            AllianceMenuPanel panel = OpenMenu();
+
+            Assert.Equal(managed.Split(','), Rows<AllianceMenuMembersSelection>(panel.allianceMenuMembersList).Where(SettingsShown).Select(r => r.playerNameText.text));
+            Assert.Equal(membership != "Member", panel.allianceMenuInfoEditButton.activeSelf);
+
+            Click(Row(panel, "NewHope").settingsButton);
+            Assert.True(panel.allianceMenuMembersApproveButton.activeSelf);
+            Assert.False(panel.allianceMenuMembersPromoteButton.activeSelf || panel.allianceMenuMembersDemoteButton.activeSelf);
+            Assert.Equal(membership == "Founder", panel.allianceMenuMembersFounderButton.activeSelf);
+            if (membership != "Member")
+            {
+                Click(Row(panel, "RustyBolt").settingsButton);
+                Assert.False(panel.allianceMenuMembersApproveButton.activeSelf);
+                Assert.True(panel.allianceMenuMembersPromoteButton.GetComponent<Button>().interactable);
+                Assert.False(panel.allianceMenuMembersDemoteButton.GetComponent<Button>().interactable);
+            }
+        }
+
+        [Fact]
+        public void TheLastMemberIsWarnedThatTheAllianceDisbands()
+        {
+            SetOnServer("Users", "Id", 101, "AllianceId", 0);
+            SetOnServer("Users", "Id", 102, "AllianceId", 0);
+            StartIn(1, "Founder");
+            AllianceMenuPanel panel = OpenMenu();
+
+            Click(panel.allianceMenuInfoLeaveButton);
+            Assert.Equal("You are the last member in this alliance. The alliance will disband after you leave.", UI.optionPanel.messageText.text);
+            ConfirmOptions();
+            RunUntil(() => !panel);
+            Assert.Null(OnServer("Alliances", "AllianceId", 1));
+        }
+    }
+}
