@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 namespace PixelStarships
 {
@@ -10,7 +11,18 @@ namespace PixelStarships
 
         public void PurchaseItem(int saleId, Action<ServerMessage> completeAction)
         {
-            throw new System.NotImplementedException("[Friends]");
+            WWWForm form = new WWWForm();
+            form.AddField("saleId", saleId);
+            form.AddField("accessToken", SingletonManager<UserManager>.Instance.userLogin.accessToken);
+            SingletonManager<ShipManager>.Instance.PostShipAction("/MarketService/PurchaseItem", form, error =>
+            {
+                MainSceneUIManager uiManager = TempSingleton<MainSceneUIManager>.Instance;
+                if (error == null && uiManager != null)
+                {
+                    uiManager.UpdateInventories();
+                }
+                completeAction(error);
+            });
         }
     }
 }
