@@ -18,6 +18,7 @@ namespace StandInServer
     {
         public static readonly object Sync = new object();
         public static XElement Data { get; private set; }
+        public static int Port { get; private set; }
 
         static HttpListener listener;
         static readonly Dictionary<string, int> tokens = new Dictionary<string, int>();
@@ -69,6 +70,7 @@ namespace StandInServer
         {
             ["User"] = "Id", ["Ship"] = "ShipId", ["Room"] = "RoomId", ["Character"] = "CharacterId", ["Item"] = "ItemId",
             ["Research"] = "ResearchId", ["Achievement"] = "AchievementId", ["Event"] = "Id",
+            ["Message"] = "MessageId",
         };
 
         static readonly byte[] blankPng = Convert.FromBase64String(
@@ -94,6 +96,7 @@ namespace StandInServer
             l.Prefixes.Add("http://127.0.0.1:" + port + "/");
             l.Start();
             listener = l;
+            Port = port;
             new Thread(() => Serve(l)) { IsBackground = true, Name = "GameServer" }.Start();
         }
 
@@ -217,9 +220,11 @@ namespace StandInServer
                 case "Push/Events":
                     var channels = (q["channels"] ?? "").Split(',');
                     int after = int.TryParse(q["after"], out var a) ? a : 0;
-                    return new XElement(action, Container("Events").Elements()
+                    return new XElement(action, new XAttribute("LastId", Container("Events").Elements().Max(e => (int?)e.Attribute("Id")) ?? 0), Container("Events").Elements()
                         .Where(e => (int)e.Attribute("Id") > after && channels.Contains((string)e.Attribute("Channel"))));
             }
+            if (chatRoutes.Contains(path))
+                return ChatAction(path, action, q);
             if (!userLists.ContainsKey(path) && !userActions.Contains(path) && !crewRoutes.Contains(path) && !shipRoutes.Contains(path))
                 return null;
             if (q["accessToken"] == null || !tokens.TryGetValue(q["accessToken"], out int userId))
@@ -264,7 +269,7 @@ namespace StandInServer
                         return Fail(action, "Item cannot be used");
                     Take(item, 1);
                     result = "item:" + string.Join("|", rewards.Select(r => r[0] + "x" + (int)Give(shipId, int.Parse(r[0]), int.Parse(r[1])).Attribute("Quantity")));
-                    return new XElement(action, new XAttribute("result", result));
+                    return new XElement(action, new XAttribute("result", result), new XElement(action, new XAttribute("result", result)));
                 case "ItemService/CombineItem":
                     int target = int.Parse(q["itemDesignId"]);
                     if (!Container("ItemDesigns").Elements().Any(d => (int?)d.Attribute("ItemDesignId") == target))
