@@ -225,7 +225,7 @@ namespace StandInServer
             }
             if (chatRoutes.Contains(path))
                 return ChatAction(path, action, q);
-            if (!userLists.ContainsKey(path) && !userActions.Contains(path) && !crewRoutes.Contains(path) && !shipRoutes.Contains(path))
+            if (!userLists.ContainsKey(path) && !userActions.Contains(path) && !crewRoutes.Contains(path) && !shipRoutes.Contains(path) && !friendsRoutes.Contains(path))
                 return null;
             if (q["accessToken"] == null || !tokens.TryGetValue(q["accessToken"], out int userId))
                 return Fail(action, "Invalid access token");
@@ -245,7 +245,7 @@ namespace StandInServer
                     user.SetAttributeValue("LanguageKey", q["languageKey"]);
                     return new XElement(action, new XElement(user));
             }
-            var done = crewRoutes.Contains(path) ? CrewAction(path, action, q, user, ship) : shipRoutes.Contains(path) ? ShipAction(path, action, q, user, ship) : null;
+            var done = crewRoutes.Contains(path) ? CrewAction(path, action, q, user, ship) : shipRoutes.Contains(path) ? ShipAction(path, action, q, user, ship) : friendsRoutes.Contains(path) ? FriendsAction(path, action, q, user, ship) : null;
             if (done != null)
                 return done;
             var item = Container("Items").Elements("Item").FirstOrDefault(i => (string)i.Attribute("ItemId") == q["itemId"]
@@ -331,6 +331,7 @@ namespace StandInServer
                         Container(name).Add(copy);
                     }
                 }
+                Welcome(starter, userId);
             }
             var found = Container("Users").Elements("User").First(u => (int)u.Attribute("Id") == userId);
             found.SetAttributeValue("LastLoginDate", Now());
