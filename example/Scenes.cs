@@ -99,6 +99,7 @@ namespace Example
                     t.chatFriendCellPrefab = StandIn.RegisterPrefab(() => Build<FriendCell>("FriendCell", null, cell =>
                     {
                         cell.gameObject.AddComponent<StableSpriteRenderScript>();
+                        cell.friendModel = new Friend();
                         cell.cellTrophyIcon = Build<StableSpriteRenderScript>("cellTrophyIcon", cell.transform).gameObject;
                     }).gameObject);
                 }).gameObject;

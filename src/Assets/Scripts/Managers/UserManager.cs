@@ -106,8 +106,22 @@ namespace PixelStarships
             string url = Configuration.Instance.ServerUrl + "/FriendService/ListFriends?accessToken=" + userLogin.accessToken;
             StartCoroutine(Social(url, new WWW(url), "Friends", xml =>
             {
+                List<Friend> friends = PSObject.DeserializeList<Friend>(xml, "Friend");
+                friends.Sort((f1, f2) => f2.FriendTrophy.CompareTo(f1.FriendTrophy));
+                MessageManager messageManager = SingletonManager<MessageManager>.Instance;
+                foreach (Friend gone in userFriends.FindAll(f => !friends.Exists(n => n.FriendUserId == f.FriendUserId)))
+                {
+                    if (messageManager.removeFriendDelegate != null)
+                        messageManager.removeFriendDelegate(gone.FriendUserId);
+                }
                 userFriends.Clear();
-                userFriends.AddRange(PSObject.DeserializeList<Friend>(xml, "Friend"));
+                userFriends.AddRange(friends);
+                // The friends tab adds or updates each friend's cell, and reopens the chat of the one it shows.
+                foreach (Friend friend in friends)
+                {
+                    if (messageManager.newFriendDelegate != null)
+                        messageManager.newFriendDelegate(friend);
+                }
             }, del));
         }
 

@@ -1,0 +1,314 @@
+using System.Linq;
+using System.Xml.Linq;
+using Facebook.Unity;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using StandInServer;
+
+namespace PixelStarships.Tests
+{
+    public class FriendsTests : GameTest
+    {
+        public FriendsTests(ServerFixture server) : base(server)
+        {
+        }
+
+        static int Me => SingletonManager<UserManager>.Instance.user.Id;
+        static Ship Ship => SingletonManager<ShipManager>.Instance.playerShip;
+        static string Popup => UI.popupPanel.gameObject.activeSelf ? UI.popupPanel.title.text + " " + UI.popupPanel.message.text : null;
+
+        static T Open<T>(ChatMenuTab tab) where T : ChatTab
+        {
+            ChatMenuPanel menu = (Object.Instantiate(Resources.Load("MenuPrefabs/ChatMenuPanel"), UI.menuPanel.transform) as GameObject).GetComponent<ChatMenuPanel>();
+            menu.ShowMenu();
+            menu.TabClicked((int)tab);
+            return menu.GetComponentsInChildren<T>(true)[0];
+        }
+
+        static void Befriend(int other, string mine = "FriendTypeFriend", string theirs = "FriendTypeFriend")
+        {
+            lock (GameServer.Sync)
+            {
+                GameServer.Data.Element("Friendships").Elements().Where(f => (int)f.Attribute("UserId") + (int)f.Attribute("FriendUserId") == Me + other).Remove();
+                GameServer.Data.Element("Friendships").Add(new XElement("Friendship", new XAttribute("UserId", Me), new XAttribute("FriendUserId", other), new XAttribute("FriendType", mine)),
+                    new XElement("Friendship", new XAttribute("UserId", other), new XAttribute("FriendUserId", Me), new XAttribute("FriendType", theirs)));
+            }
+        }
+
+        static XElement[] All(string container)
+        {
+            lock (GameServer.Sync)
+            {
+                return GameServer.Data.Elements(container).Elements().Select(e => new XElement(e)).ToArray();
+            }
+        }
+
+        static string Friendship(int userId, int friendUserId) => (string)All("Friendships").FirstOrDefault(f => (int)f.Attribute("UserId") == userId && (int)f.Attribute("FriendUserId") == friendUserId)?.Attribute("FriendType");
+
+        static FriendCell[] Friends(FriendsChatTab tab) => tab.chatFriendListPrefab.GetComponentsInChildren<FriendCell>();
+        static FriendCell Friend(FriendsChatTab tab, string label) => Friends(tab).First(c => Label(c) == label);
+        static string Label(FriendCell c) => c.cellCenterText.gameObject.activeSelf ? c.cellCenterText.text : c.cellUsernameText.text;
+        static string[] Texts(ChatTab tab) => tab.chatListPrefab.GetComponentsInChildren<ChatCell>().Select(c => c.messageText.text).ToArray();
+
+        static FriendsChatTab OpenFriends(int cells)
+        {
+            FriendsChatTab tab = Open<FriendsChatTab>(ChatMenuTab.Friends);
+            RunUntil(() => Friends(tab).Length == cells && !SingletonManager<MessageManager>.Instance.shouldLoadMessagesForChatChannel(ChatChannel.Private));
+            return tab;
+        }
+
+        static FriendSearchCell[] Search(FriendsChatTab tab, string name)
+        {
+            Tap(Friend(tab, "+ Add Friends").gameObject);
+            tab.chatTextFieldPrefab.GetComponent<InputField>().text = name;
+            tab.UserDidInputText(name);
+            RunUntil(() => tab.chatListPrefab.GetComponentsInChildren<FriendSearchCell>().Any(c => c.usernameText.text == name));
+            return tab.chatListPrefab.GetComponentsInChildren<FriendSearchCell>();
+        }
+
+        [Fact]
+        public void FriendsListShowsTheFixedCellsThenFriendsByTrophies()
+        {
+            StartToMainScene();
+            Befriend(102);
+            Befriend(101);
+            FriendsChatTab tab = OpenFriends(6);
+            Assert.Equal(new[] { "Facebook Login", "+ Add Friends", "Group", "VoidWalker", "CaptainNova", "StarDrifter" }, Friends(tab).Select(Label));
+            PixelStarships.Sprite approval = SingletonManager<SpriteManager>.Instance.GetSpriteByKey("AddFriendButton");
+            Assert.Equal(new[] { true, false, false }, Friends(tab).Skip(3).Select(c => c.GetComponent<Image>().sprite == approval.unitySprite));
+        }
+
+        [Fact]
+        public void FacebookCellLogsInThenInvites()
+        {
+            StartToMainScene();
+            FriendsChatTab tab = OpenFriends(4);
+            Tap(Friend(tab, "Facebook Login").gameObject);
+            RunUntil(() => Friends(tab).Any(c => Label(c) == "Invite Friends"));
+            Assert.True(SingletonManager<FacebookManager>.Instance.isLoggedIn);
+            int sent = FB.AppRequests.Count;
+            Tap(Friend(tab, "Invite Friends").gameObject);
+            Assert.Equal(sent + 1, FB.AppRequests.Count);
+        }
+
+        [Fact]
+        public void FindingAPlayerAndAddingSendsAFriendRequest()
+        {
+            StartToMainScene();
+            FriendsChatTab tab = OpenFriends(4);
+            FriendSearchCell drifter = Search(tab, "StarDrifter").Single();
+            Assert.Equal("Add", drifter.addButtonText.text);
+            drifter.AddButtonPressed();
+            Assert.Equal("Added", drifter.addButtonText.text);
+            RunUntil(() => Friendship(Me, 102) == "FriendTypeInvited");
+            Assert.Equal("FriendTypeApproval", Friendship(102, Me));
+        }
+
+        [Fact]
+        public void AcceptingAFriendRequestOpensTheChat()
+        {
+            StartToMainScene();
+            FriendsChatTab tab = OpenFriends(4);
+            Tap(Friend(tab, "VoidWalker").gameObject);
+            Assert.Equal("VoidWalker has sent you a friend request", tab.chatFriendInfoPanelText.text);
+            Assert.True(tab.chatFriendInfoPanelAcceptButton.activeSelf);
+            tab.AcceptFriendRequest();
+            RunUntil(() => Texts(tab).Contains("VoidWalker has sent you a friend request"));
+            Assert.Equal("FriendTypeFriend", Friendship(103, Me));
+            Assert.True(tab.chatFriendDeleteButton.activeSelf);
+        }
+
+        [Fact]
+        public void PrivateAndGroupChatShowTheirOwnMessages()
+        {
+            StartToMainScene();
+            Befriend(101);
+            Befriend(102);
+            GameServer.Say(101, "private", "Private", "Hi captain", Me);
+            GameServer.Say(102, "private", "Private", "Hello everyone");
+            GameServer.Say(103, "private", "Private", "Not for you", 101);
+            FriendsChatTab tab = OpenFriends(6);
+            RunUntil(() => Texts(tab).SequenceEqual(new[] { "Hello everyone" }));
+            tab.chatTextFieldPrefab.GetComponent<InputField>().text = "Hi all";
+            tab.SendChatMessage();
+            RunUntil(() => Texts(tab).Last() == "Hi all");
+
+            Tap(Friend(tab, "CaptainNova").gameObject);
+            RunUntil(() => Texts(tab).SequenceEqual(new[] { "Hi captain" }));
+            tab.chatTextFieldPrefab.GetComponent<InputField>().text = "Hi Nova";
+            tab.SendChatMessage();
+            RunUntil(() => Texts(tab).Last() == "Hi Nova");
+            GameServer.Say(101, "private", "Private", "Welcome aboard", Me);
+            RunUntil(() => Texts(tab).SequenceEqual(new[] { "Hi captain", "Hi Nova", "Welcome aboard" }));
+
+            Tap(Friend(tab, "StarDrifter").gameObject);
+            RunUntil(() => Texts(tab).Length == 0);
+            Assert.True(tab.chatFriendInfoPanel.activeSelf);
+            Assert.Equal("No Messages", tab.chatFriendInfoPanelText.text);
+        }
+
+        [Fact]
+        public void DeletingAFriendRemovesThemEverywhere()
+        {
+            StartToMainScene();
+            Befriend(101);
+            FriendsChatTab tab = OpenFriends(5);
+            Tap(Friend(tab, "CaptainNova").gameObject);
+            tab.DeleteFriend();
+            RunUntil(() => Friends(tab).Length == 4 && Friendship(101, Me) == null);
+            Assert.Equal("Friend Removed", tab.chatFriendInfoPanelText.text);
+        }
+
+        static MarketChatCell Sale(MarketChatTab tab, int saleId)
+        {
+            MarketChatCell cell = null;
+            RunUntil(() => (cell = tab.chatListPrefab.GetComponentsInChildren<MarketChatCell>().FirstOrDefault(c => c.messageModel.SaleId == saleId)) != null);
+            return cell;
+        }
+
+        static void Buy(MarketChatCell cell)
+        {
+            cell.BuyButtonPressed();
+            Assert.Equal("Are you sure?", UI.optionPanel.titleText.text);
+            UI.optionPanel.YesButtonClicked();
+        }
+
+        [Fact]
+        public void BuyingASalePaysAndTakesTheItem()
+        {
+            StartToMainScene();
+            MarketChatTab tab = Open<MarketChatTab>(ChatMenuTab.Market);
+            MarketChatCell gloves = Sale(tab, 2);
+            Assert.Equal("200", gloves.marketBuyButtonText.text);
+            Assert.Equal(SingletonManager<SpriteManager>.Instance.GetSpriteByKey("iconFuel").unitySprite, gloves.marketBuyButtonIcon.GetComponent<Image>().sprite);
+            Assert.False(gloves.timeTextGameObject.activeSelf);
+            Assert.True(gloves.marketBuyButton.transform.parent.gameObject.activeSelf);
+            Buy(gloves);
+            Assert.Equal("Buy Combat Gloves for 200 gas?", UI.optionPanel.messageText.text);
+            RunUntil(() => UI.gasText.text == "800/2000");
+            Assert.Equal("800", OnServer("Items", "ItemId", Ship.GasItem.ItemId, "Quantity"));
+            Assert.Equal("true", OnServer("Sales", "SaleId", 2, "Sold"));
+            Assert.Equal(1, Ship.GetItemByItemDesignId(13).Quantity);
+            RunUntil(() => gloves.messageText.text == "Sold Combat Gloves");
+            Assert.False(gloves.marketBuyButton.transform.parent.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void MarketRefusesOwnUnaffordableAndSoldSales()
+        {
+            StartToMainScene();
+            GameServer.Say(Me, "market", "Market", "Selling Gas", 0, "None", "gas:5");
+            SetOnServer("Sales", "SaleId", 1, "Sold", true);
+            MarketChatTab tab = Open<MarketChatTab>(ChatMenuTab.Market);
+            RunUntil(() => tab.chatListPrefab.GetComponentsInChildren<MarketChatCell>().Any(c => c.messageModel.UserId == Me));
+            Assert.False(tab.chatListPrefab.GetComponentsInChildren<MarketChatCell>().Single(c => c.messageModel.UserId == Me).marketBuyButton.transform.parent.gameObject.activeSelf);
+
+            Buy(Sale(tab, 3));
+            Assert.Equal("Purchase Failed You need 800 Starbux but you only have 500.", Popup);
+            Assert.Equal("false", OnServer("Sales", "SaleId", 3, "Sold"));
+
+            MarketChatCell helmet = Sale(tab, 1);
+            Buy(helmet);
+            RunUntil(() => helmet.marketBuyButtonText.text == "Unavailable");
+            Assert.Equal("Purchase Failed: This item has already been sold", Popup);
+            Assert.False(helmet.marketBuyButton.interactable);
+            Assert.Equal("1000", OnServer("Items", "ItemId", Ship.MineralItem.ItemId, "Quantity"));
+        }
+
+        static InboxChatCell[] Inbox(int cells)
+        {
+            InboxChatTab tab = Open<InboxChatTab>(ChatMenuTab.Inbox);
+            RunUntil(() => tab.chatListPrefab.GetComponentsInChildren<InboxChatCell>().Length == cells);
+            return tab.chatListPrefab.GetComponentsInChildren<InboxChatCell>();
+        }
+
+        [Fact]
+        public void InboxRewardsAreClaimedOnce()
+        {
+            StartToMainScene();
+            InboxChatCell[] rewards = Inbox(6);
+            Assert.Equal(new[] { "500", "400", "100", "Combat Gloves x2", "Hero Marine", "Missile Factory" }, rewards.Select(c => c.usernameText.text));
+            foreach (InboxChatCell reward in rewards)
+            {
+                reward.ClaimButtonPressed();
+                RunUntil(() => reward.inboxCollectButtonText.text == "Collected!");
+            }
+            Assert.Equal(new[] { 1500, 1400, 600 }, new[] { Ship.TotalMinerals, Ship.TotalGas, SingletonManager<UserManager>.Instance.user.Credits });
+            Assert.Equal(new[] { "1500/2000", "1400/2000", "600" }, new[] { UI.mineralText.text, UI.gasText.text, UI.starbuxText.text });
+            Item gloves = Ship.GetItemByItemDesignId(13);
+            Assert.Equal("2", UI.inventoryEquipmentList.transform.Find("Item" + gloves.ItemId).Find("Quantity").GetComponent<Text>().text);
+            Assert.Contains(UI.inventoryRoomList.GetComponentsInChildren<RoomEntity>(), r => r.room.RoomDesignId == 10 && Ship.Rooms.Contains(r.room));
+            Assert.Contains(UI.inventoryCharacterList.GetComponentsInChildren<CharacterEntity>(), c => c.Character.CharacterName == "Hero Marine" && Ship.Characters.Contains(c.Character));
+
+            StandIn.Reset();
+            StartToMainScene();
+            Assert.All(Inbox(6), c => Assert.Equal("Collected!", c.inboxCollectButtonText.text));
+        }
+
+        [Fact]
+        public void FullAndAlmostFullStorageStopOrWarnAClaim()
+        {
+            StartToMainScene();
+            int[] ids = { Ship.MineralItem.ItemId, Ship.GasItem.ItemId, Ship.GetItemByItemDesignId(10).ItemId };
+            foreach (int[] quantities in new[] { new[] { 2000, 1800, 46 }, new[] { 1800, 2000, 47 } })
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    SetOnServer("Items", "ItemId", ids[i], "Quantity", quantities[i]);
+                }
+                StandIn.Reset();
+                StartToMainScene();
+                InboxChatCell[] rewards = Inbox(6);
+                foreach (int i in new[] { 0, 1, 3 })
+                {
+                    UI.popupPanel.gameObject.SetActive(false);
+                    rewards[i].ClaimButtonPressed();
+                    string kind = new[] { "mineral", "gas", "", "item" }[i];
+                    if (quantities[i == 3 ? 2 : i] == new[] { 2000, 2000, 0, 47 }[i])
+                    {
+                        Assert.Equal("Oops Your " + kind + " storage is full", Popup);
+                        continue;
+                    }
+                    Assert.Equal("Not enough storage", UI.optionPanel.titleText.text);
+                    Assert.Equal("Your " + kind + " storage is almost full. You will lose " + new[] { 300, 200, 0, 1 }[i] + " " + (i == 3 ? "Combat Gloves" : kind) + " if you continue.", UI.optionPanel.messageText.text);
+                    if (i == 3)
+                    {
+                        UI.optionPanel.NoButtonClicked();
+                        continue;
+                    }
+                    UI.optionPanel.YesButtonClicked();
+                    RunUntil(() => OnServer("Items", "ItemId", ids[i], "Quantity") == "2000" && rewards[i].inboxCollectButtonText.text == "Collected!");
+                }
+            }
+            Assert.Null(Ship.GetItemByItemDesignId(13));
+        }
+
+        [Fact]
+        public void FriendTypesShowTheirInfoPanelAndSearchMarksFriendsAndYourself()
+        {
+            StartToMainScene();
+            Befriend(101, "FriendTypeInvited", "FriendTypeApproval");
+            Befriend(102, "FriendTypeIgnore", "FriendTypeInvited");
+            FriendsChatTab tab = OpenFriends(6);
+            Tap(Friend(tab, "CaptainNova").gameObject);
+            Assert.Equal("Pending Approval...", tab.chatFriendInfoPanelText.text);
+            Tap(Friend(tab, "StarDrifter").gameObject);
+            Assert.Equal("Friend Request Declined", tab.chatFriendInfoPanelText.text);
+            Assert.False(tab.chatFriendInfoPanelAcceptButton.activeSelf || tab.chatFriendDeleteButton.activeSelf || tab.chatTextFieldPrefab.activeSelf);
+            Tap(Friend(tab, "VoidWalker").gameObject);
+            tab.DeclineFriendRequest();
+            Assert.Equal("Friend Request Ignored", tab.chatFriendInfoPanelText.text);
+            RunUntil(() => All("Reports").Any(r => (int)r.Attribute("UserId") == Me && (int)r.Attribute("ReportedUserId") == 103));
+
+            Befriend(102);
+            SingletonManager<UserManager>.Instance.GetFriends(null);
+            RunUntil(() => SingletonManager<UserManager>.Instance.IsCurrentUserFriendsWithUser(102));
+            FriendSearchCell drifter = Search(tab, "StarDrifter").First(c => c.userModel.Id == 102);
+            Assert.Equal("Added", drifter.addButtonText.text);
+            Assert.False(drifter.addButton.GetComponent<Button>().interactable);
+            string myName = SingletonManager<UserManager>.Instance.user.Name;
+            Assert.False(Search(tab, myName).First(c => c.userModel.Id == Me).addButton.GetComponent<Button>().enabled);
+        }
+    }
+}
