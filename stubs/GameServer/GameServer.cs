@@ -18,6 +18,7 @@ namespace StandInServer
     {
         public static readonly object Sync = new object();
         public static XElement Data { get; private set; }
+        public static int Port { get; private set; }
 
         static HttpListener listener;
         static readonly Dictionary<string, int> tokens = new Dictionary<string, int>();
@@ -95,6 +96,7 @@ namespace StandInServer
             l.Prefixes.Add("http://127.0.0.1:" + port + "/");
             l.Start();
             listener = l;
+            Port = port;
             new Thread(() => Serve(l)) { IsBackground = true, Name = "GameServer" }.Start();
         }
 
@@ -233,7 +235,7 @@ namespace StandInServer
                 return AllianceAction(path, action, q);
             if (chatRoutes.Contains(path))
                 return ChatAction(path, action, q);
-            if (!userLists.ContainsKey(path) && !userActions.Contains(path) && !crewRoutes.Contains(path) && !shipRoutes.Contains(path))
+            if (!userLists.ContainsKey(path) && !userActions.Contains(path) && !crewRoutes.Contains(path) && !shipRoutes.Contains(path) && !friendsRoutes.Contains(path))
                 return null;
             if (q["accessToken"] == null || !tokens.TryGetValue(q["accessToken"], out int userId))
                 return Fail(action, "Invalid access token");
@@ -253,7 +255,7 @@ namespace StandInServer
                     user.SetAttributeValue("LanguageKey", q["languageKey"]);
                     return new XElement(action, new XElement(user));
             }
-            var done = crewRoutes.Contains(path) ? CrewAction(path, action, q, user, ship) : shipRoutes.Contains(path) ? ShipAction(path, action, q, user, ship) : null;
+            var done = crewRoutes.Contains(path) ? CrewAction(path, action, q, user, ship) : shipRoutes.Contains(path) ? ShipAction(path, action, q, user, ship) : friendsRoutes.Contains(path) ? FriendsAction(path, action, q, user, ship) : null;
             if (done != null)
                 return done;
             var item = Container("Items").Elements("Item").FirstOrDefault(i => (string)i.Attribute("ItemId") == q["itemId"]
@@ -277,7 +279,7 @@ namespace StandInServer
                         return Fail(action, "Item cannot be used");
                     Take(item, 1);
                     result = "item:" + string.Join("|", rewards.Select(r => r[0] + "x" + (int)Give(shipId, int.Parse(r[0]), int.Parse(r[1])).Attribute("Quantity")));
-                    return new XElement(action, new XAttribute("result", result));
+                    return new XElement(action, new XAttribute("result", result), new XElement(action, new XAttribute("result", result)));
                 case "ItemService/CombineItem":
                     int target = int.Parse(q["itemDesignId"]);
                     if (!Container("ItemDesigns").Elements().Any(d => (int?)d.Attribute("ItemDesignId") == target))
@@ -339,6 +341,7 @@ namespace StandInServer
                         Container(name).Add(copy);
                     }
                 }
+                Welcome(starter, userId);
             }
             var found = Container("Users").Elements("User").First(u => (int)u.Attribute("Id") == userId);
             found.SetAttributeValue("LastLoginDate", Now());
