@@ -93,13 +93,13 @@ namespace PixelStarships.Tests
         {
             StartToMainScene();
             int shipId = PlayerShip.ship.ShipId;
-            UI.PurchaseShip(2, 3600, 800);
+            UI.PurchaseShip(2, 3500, 800);
             RunUntil(() => OnServer("Ships", "ShipId", shipId, "UpgradeShipDesignId") == "2");
             StandIn.Tick();
 
             Assert.Equal("200", OnServer("Items", "ItemId", PlayerShip.ship.MineralItem.ItemId, "Quantity"));
             Assert.True(PlayerShip.shipUpgradeTimerText.activeSelf);
-            Assert.Matches("^(00:59|01:00):", PlayerShip.shipUpgradeTimerText.GetComponent<Text>().text);
+            Assert.Matches("^00:5[89]:", PlayerShip.shipUpgradeTimerText.GetComponent<Text>().text);
             Assert.Equal("200/2000", UI.mineralText.text);
 
             UI.RushShipUpgradeClicked();
@@ -125,7 +125,7 @@ namespace PixelStarships.Tests
             int roomId = bedroom.room.RoomId;
             SetMinerals(2000);
             OpenRoomMenu(bedroom).UpgradeButtonClicked();
-            UI.PurchaseShip(2, 3600, 800);
+            UI.PurchaseShip(2, 3500, 800);
             RunUntil(() => OnServer("Ships", "ShipId", PlayerShip.ship.ShipId, "UpgradeStartDate") is string date && PlayerShip.ship.UpgradeStartDate == DateTime.Parse(date));
             Assert.Equal("900", OnServer("Items", "ItemId", PlayerShip.ship.MineralItem.ItemId, "Quantity"));
             string past = DateTime.UtcNow.AddHours(-2).ToString("yyyy-MM-ddTHH:mm:ss");
@@ -189,7 +189,7 @@ namespace PixelStarships.Tests
         {
             StartToMainScene();
             int shipId = PlayerShip.ship.ShipId;
-            UI.PurchaseShip(2, 3600, 800);
+            UI.PurchaseShip(2, 3500, 800);
             RunUntil(() => OnServer("Ships", "ShipId", shipId, "UpgradeShipDesignId") == "2");
             SetStarbux(5);
 
