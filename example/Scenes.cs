@@ -28,6 +28,7 @@ namespace Example
             StandIn.RegisterResource("MenuPrefabs/RoomMenuPanel", Prefab<RoomMenuPanel>("RoomMenuPanel"));
             StandIn.RegisterResource("MenuPrefabs/CrewPurchasePanel", Prefab<CrewPurchasePanel>("CrewPurchasePanel"));
             StandIn.RegisterResource("MenuPrefabs/TrainingResultsMenuPanel", Prefab<TrainingResultsMenuPanel>("TrainingResultsMenuPanel"));
+            StandIn.RegisterResource("MenuPrefabs/ChallengeMenuPanel", StandIn.RegisterPrefab(() => ChallengeMenuPanel().gameObject));
         }
 
         public static void LoadingScene()
@@ -65,6 +66,25 @@ namespace Example
             {
                 hidden.SetActive(false);
             }
+        }
+
+        public static ChallengeMenuPanel ChallengeMenuPanel()
+        {
+            ChallengeMenuPanel panel = Build<ChallengeMenuPanel>("ChallengeMenuPanel", null);
+            panel.joinButton.GetComponent<Button>().onClick.AddListener(panel.JoinButtonClicked);
+            panel.matchButton.GetComponent<Button>().onClick.AddListener(panel.MatchButtonClicked);
+            panel.collectButton.GetComponent<Button>().onClick.AddListener(panel.CollectButtonClicked);
+            panel.cancelButton.GetComponent<Button>().onClick.AddListener(panel.CancelChallengeClicked);
+            foreach (Component part in new Component[] { panel.searchPanel.transform, panel.progressPanel.transform, panel.cancelButton.transform, panel.player1ProgressSlider, panel.player2ProgressSlider, panel.player1Icon.transform, panel.player2Icon.transform })
+            {
+                part.transform.SetParent(panel.matchLoadingDialog.transform, false);
+            }
+            foreach (Component part in new Component[] { panel.descriptionText, panel.achievementPanel.transform, panel.winParameterText, panel.loseParameterText, panel.joinButton.transform, panel.matchButton.transform, panel.collectButton.transform })
+            {
+                part.transform.SetParent(panel.mainMenuFrame.transform, false);
+            }
+            panel.matchLoadingDialog.SetActive(false);
+            return panel;
         }
 
         public static GameObject Prefab<T>(string name) where T : Component

@@ -220,6 +220,7 @@ namespace StandInServer
                     return new XElement(action, Container("Events").Elements()
                         .Where(e => (int)e.Attribute("Id") > after && channels.Contains((string)e.Attribute("Channel"))));
             }
+            if (challengeRoutes.Contains(path)) return ChallengeAction(path, action, q);
             if (!userLists.ContainsKey(path) && !userActions.Contains(path) && !crewRoutes.Contains(path) && !shipRoutes.Contains(path))
                 return null;
             if (q["accessToken"] == null || !tokens.TryGetValue(q["accessToken"], out int userId))

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
 using UnityEngine;
 
 namespace PixelStarships
@@ -22,7 +24,43 @@ namespace PixelStarships
 
         public void GetBattle(int battleId, SimpleManager.DownloadDelegate del)
         {
-            throw new System.NotImplementedException("[Challenge]");
+            StartCoroutine(GetBattle(Configuration.Instance.ServerUrl + "/BattleService/GetBattle?battleId=" + battleId + "&accessToken=" + UserManager.Instance.userLogin.accessToken, del));
+        }
+
+        private IEnumerator GetBattle(string url, SimpleManager.DownloadDelegate del)
+        {
+            WWW w = new WWW(url);
+
+            yield return w;
+
+            if (w.error != string.Empty)
+            {
+                del(w.url, w.error, false);
+            }
+            else
+            {
+                ReadXML(url, del, w.text, "Battle", xml => currentBattle = ParseBattle(xml));
+            }
+        }
+
+        public Battle ParseBattle(string xml)
+        {
+            XElement element = XElement.Parse(xml).DescendantsAndSelf("Battle").First();
+            Battle battle = PSObject.Deserialize<Battle>(element.ToString());
+            battle.AttackingUser = PSObject.Deserialize<User>(element.Element("AttackingUser").ToString());
+            battle.DefendingUser = PSObject.Deserialize<User>(element.Element("DefendingUser").ToString());
+            battle.AttackingShip = ParseShip(element.Element("AttackingShip").ToString());
+            battle.DefendingShip = ParseShip(element.Element("DefendingShip").ToString());
+            return battle;
+        }
+
+        private Ship ParseShip(string xml)
+        {
+            Ship ship = PSObject.Deserialize<Ship>(xml);
+            ship.Rooms = PSObject.DeserializeList<Room>(xml, "Room");
+            ship.Characters = PSObject.DeserializeList<Character>(xml, "Character");
+            ship.RoomActions = PSObject.DeserializeList<RoomAction>(xml, "RoomAction");
+            return ship;
         }
 
         public void ScanBattle(int battleId)

@@ -40,27 +40,72 @@ namespace PixelStarships
 
         public void JoinChallenge(int challengeDesignId, Action<ServerMessage> completeAction)
         {
-            throw new System.NotImplementedException("[Challenge]");
+            PostChallengeAction("/ChallengeService/JoinChallenge", "challengeDesignId", challengeDesignId, completeAction);
         }
 
         public void CreateChallengeBattle(int challengeDesignId, Action<ServerMessage> completeAction)
         {
-            throw new System.NotImplementedException("[Challenge]");
+            WWWForm form = new WWWForm();
+            form.AddField("challengeDesignId", challengeDesignId);
+            form.AddField("accessToken", UserManager.Instance.userLogin.accessToken);
+            StartCoroutine(CreateChallengeBattle(new WWW(Configuration.Instance.ServerUrl + "/ChallengeService/CreateChallengeBattle", form), completeAction));
+        }
+
+        private IEnumerator CreateChallengeBattle(WWW w, Action<ServerMessage> completeAction)
+        {
+            yield return w;
+
+            BattleManager battleManager = SingletonManager<BattleManager>.Instance;
+            battleManager.currentBattle = null;
+            if (w.error != string.Empty)
+            {
+                completeAction(new ServerMessage(LocalizationManager.Instance.GetLocalizedText("Connection Failure.")));
+            }
+            else if (w.text.Contains("errorMessage=\""))
+            {
+                completeAction(new ServerMessage(System.Net.WebUtility.HtmlDecode(w.text.Split(new[] { "errorMessage=\"" }, StringSplitOptions.None)[1].Split('"')[0])));
+            }
+            else
+            {
+                if (w.text.Contains("<Battle "))
+                {
+                    battleManager.currentBattle = battleManager.ParseBattle(w.text);
+                }
+                completeAction(null);
+            }
         }
 
         public void CancelChallenge(int challengeDesignId, Action<ServerMessage> completeAction)
         {
-            throw new System.NotImplementedException("[Challenge]");
+            PostChallengeAction("/ChallengeService/CancelChallenge", "challengeDesignId", challengeDesignId, completeAction);
         }
 
         public void CancelChallengeLoading(int battleId)
         {
-            throw new System.NotImplementedException("[Challenge]");
+            PostChallengeAction("/ChallengeService/CancelChallengeLoading", "battleId", battleId, null);
         }
 
         public void UpdateChallengeLoading(int battleId, int percent)
         {
-            throw new System.NotImplementedException("[Challenge]");
+            PostChallengeAction("/ChallengeService/UpdateChallengeLoading?percent=" + percent, "battleId", battleId, null);
+        }
+
+        private void PostChallengeAction(string action, string idName, int id, Action<ServerMessage> completeAction)
+        {
+            WWWForm form = new WWWForm();
+            form.AddField(idName, id);
+            form.AddField("accessToken", UserManager.Instance.userLogin.accessToken);
+            if (completeAction == null)
+            {
+                completeAction = delegate(ServerMessage error)
+                {
+                    if (error != null)
+                    {
+                        Debug.LogWarning(action + ": " + error.Message);
+                    }
+                };
+            }
+            SingletonManager<ShipManager>.Instance.PostShipAction(action, form, completeAction);
         }
 
         public void DownloadChallengeDesigns(SimpleManager.DownloadDelegate del, Action failAction = null)

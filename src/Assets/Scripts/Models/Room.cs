@@ -14,6 +14,7 @@ namespace PixelStarships
         public string ManufactureItemDesignIds = string.Empty;
         public DateTime ManufactureStartDate;
         public Ship ship;
+        public List<RoomAction> RoomActions = new List<RoomAction>();
 
         public RoomDesign RoomDesign
         {

@@ -19,6 +19,7 @@ namespace PixelStarships
         public List<Room> Rooms = new List<Room>();
         public List<Character> Characters = new List<Character>();
         public List<Item> itemList = new List<Item>();
+        public List<RoomAction> RoomActions = new List<RoomAction>();
 
         public ShipDesign ShipDesign
         {
@@ -124,7 +125,10 @@ namespace PixelStarships
 
         public void ArrangeRoomActions()
         {
-            throw new NotImplementedException("[Challenge]");
+            foreach (Room room in Rooms.ToArray())
+            {
+                room.RoomActions = RoomActions.FindAll(a => a.RoomId == room.RoomId);
+            }
         }
 
         private IEnumerable<Room> ActiveRooms
