@@ -54,7 +54,7 @@ namespace StandInServer
                         new XAttribute("StationShipDesignId", 0), new XAttribute("AttackingProgress", 0), new XAttribute("DefendingProgress", waiting == null ? 100 : 0));
                     Container("Battles").Add(battle);
                     if (waiting != null)
-                        PushMessage("user-" + attacker.Attribute("Id").Value, "BattleMatched", battle.Attribute("BattleId").Value);
+                        PushMessage("private-" + attacker.Attribute("Id").Value, "BattleMatched", battle.Attribute("BattleId").Value);
                     return new XElement(action, BattleOf(battle));
                 case "ChallengeService/CancelChallenge":
                     user.SetAttributeValue("MatchingChallengeDesignId", null);
@@ -78,11 +78,6 @@ namespace StandInServer
             return new XElement(action);
         }
 
-        static XElement UserOf(int userId)
-        {
-            return Container("Users").Elements("User").First(u => (int)u.Attribute("Id") == userId);
-        }
-
         static XElement BattleOf(XElement battle)
         {
             var answer = new XElement("Battle", battle.Attributes());
@@ -104,7 +99,7 @@ namespace StandInServer
 
         static void PushMessage(string channel, string activityType, string argument)
         {
-            Push(channel, "message", new XElement("Message", new XAttribute("MessageType", "System"), new XAttribute("ActivityType", activityType),
+            Push(channel, "message", new XElement("Message", new XAttribute("MessageType", "Battle"), new XAttribute("ActivityType", activityType),
                 new XAttribute("ActivityArgument", argument), new XAttribute("MessageDate", Now())).ToString(SaveOptions.DisableFormatting));
         }
     }
