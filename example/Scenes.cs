@@ -83,6 +83,8 @@ namespace Example
             {
                 part.transform.SetParent(panel.mainMenuFrame.transform, false);
             }
+            panel.player1ProgressSlider.maxValue = 100;
+            panel.player2ProgressSlider.maxValue = 100;
             panel.matchLoadingDialog.SetActive(false);
             return panel;
         }
