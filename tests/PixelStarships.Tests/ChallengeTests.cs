@@ -215,6 +215,7 @@ namespace PixelStarships.Tests
         {
             StartToMainScene();
             SingletonManager<MessageManager>.Instance.listSystemMessageFromServer();
+            RunUntil(() => !SingletonManager<MessageManager>.Instance.shouldLoadMessagesForChatChannel(ChatChannel.Inbox));
             WithoutSeededOpponent(() =>
             {
                 ChallengeMenuPanel panel = Joined();

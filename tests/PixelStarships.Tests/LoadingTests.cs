@@ -56,7 +56,7 @@ namespace PixelStarships.Tests
             Assert.Equal(new Vector3(62.5f, -12.5f, 0f), bram.transform.position - shipEntity.transform.position);
             Assert.Equal("1000/2000", UI.mineralText.text);
             Assert.Equal("500", UI.starbuxText.text);
-            Assert.Equal(Seed("Files").Elements().Count(), Directory.GetFiles(Path.Combine(DataPath, "AssetFiles"), "*", SearchOption.AllDirectories).Length);
+            Assert.Equal(Seed("Files").Elements().Count(f => new[] { "NewGame", "MainScene" }.Contains((string)f.Attribute("FileDownloadCategory"))), Directory.GetFiles(Path.Combine(DataPath, "AssetFiles"), "*", SearchOption.AllDirectories).Length);
         }
 
         [Fact]
