@@ -109,6 +109,12 @@ namespace PixelStarships.Tests
             Assert.Equal(new[] { 600, 4 }, opponent.itemList.Select(i => i.Quantity));
             Assert.Equal(5, battles.attackingShip.itemList.Count);
             Assert.True(Downloaded("sounds/battle_alarm.wav"));
+
+            BattleChatPanel chat = UnityEngine.Object.FindObjectOfType<BattleChatPanel>();
+            chat.chatTextFieldPrefab.GetComponent<InputField>().text = "Good luck";
+            chat.SendChatMessage();
+            RunUntil(() => chat.chatListPrefab.transform.childCount == 1);
+            Assert.Equal("battle-" + battle.BattleId, (string)Seed("Messages").Elements().Last().Attribute("Channel"));
         }
 
         [Fact]
