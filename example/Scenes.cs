@@ -33,6 +33,7 @@ namespace Example
             StandIn.RegisterResource("MenuPrefabs/OptionsMenuPanel", Prefab<OptionsMenuPanel>("OptionsMenuPanel"));
             StandIn.RegisterResource("MenuPrefabs/AmmoCraftingMenuPanel", StandIn.RegisterPrefab(AmmoCraftingMenuPanel));
             StandIn.RegisterResource("MenuPrefabs/AllianceMenuPanel", StandIn.RegisterPrefab(AllianceMenuPanel));
+            StandIn.RegisterResource("MenuPrefabs/ChallengeMenuPanel", StandIn.RegisterPrefab(() => ChallengeMenuPanel().gameObject));
         }
 
         public static void LoadingScene()
@@ -247,6 +248,27 @@ namespace Example
         static T[] Parts<T>(GameObject[] cells, string name)
         {
             return Array.ConvertAll(cells, cell => (T)Part(Child(cell.transform, name), typeof(T)));
+        }
+
+        public static ChallengeMenuPanel ChallengeMenuPanel()
+        {
+            ChallengeMenuPanel panel = Build<ChallengeMenuPanel>("ChallengeMenuPanel", null);
+            panel.joinButton.GetComponent<Button>().onClick.AddListener(panel.JoinButtonClicked);
+            panel.matchButton.GetComponent<Button>().onClick.AddListener(panel.MatchButtonClicked);
+            panel.collectButton.GetComponent<Button>().onClick.AddListener(panel.CollectButtonClicked);
+            panel.cancelButton.GetComponent<Button>().onClick.AddListener(panel.CancelChallengeClicked);
+            foreach (Component part in new Component[] { panel.searchPanel.transform, panel.progressPanel.transform, panel.cancelButton.transform, panel.player1ProgressSlider, panel.player2ProgressSlider, panel.player1Icon.transform, panel.player2Icon.transform })
+            {
+                part.transform.SetParent(panel.matchLoadingDialog.transform, false);
+            }
+            foreach (Component part in new Component[] { panel.descriptionText, panel.achievementPanel.transform, panel.winParameterText, panel.loseParameterText, panel.joinButton.transform, panel.matchButton.transform, panel.collectButton.transform })
+            {
+                part.transform.SetParent(panel.mainMenuFrame.transform, false);
+            }
+            panel.player1ProgressSlider.maxValue = 100;
+            panel.player2ProgressSlider.maxValue = 100;
+            panel.matchLoadingDialog.SetActive(false);
+            return panel;
         }
 
         public static GameObject ChatMenuPanel()

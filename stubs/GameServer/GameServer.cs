@@ -235,6 +235,8 @@ namespace StandInServer
                 return AllianceAction(path, action, q);
             if (chatRoutes.Contains(path))
                 return ChatAction(path, action, q);
+            if (challengeRoutes.Contains(path))
+                return ChallengeAction(path, action, q);
             if (!userLists.ContainsKey(path) && !userActions.Contains(path) && !crewRoutes.Contains(path) && !shipRoutes.Contains(path) && !friendsRoutes.Contains(path))
                 return null;
             if (q["accessToken"] == null || !tokens.TryGetValue(q["accessToken"], out int userId))
