@@ -19,7 +19,7 @@ namespace Example
             StandIn.RegisterScene("InspectScene", InspectScene);
             StandIn.RegisterScene("AdventureScene", AdventureScene);
             StandIn.RegisterScene("LotteryScene", LotteryScene);
-            foreach (string name in new[] { "BattleScene", "IntroScene", "CrewDisplayScene", "RewardCollectionScene" })
+            foreach (string name in new[] { "IntroScene", "CrewDisplayScene", "RewardCollectionScene" })
             {
                 StandIn.RegisterScene(name, () => { });
             }
