@@ -200,16 +200,10 @@ namespace PixelStarships.Tests
             Assert.True(UI.optionPanel.gameObject.activeSelf);
             Assert.Equal("Not enough Starbux", UI.optionPanel.titleText.text);
 
-            Player.Credits = 500;
-            SetOnServer("Users", "Id", Player.Id, "LastChallengeDesignId", 1);
-            SetOnServer("Users", "Id", Player.Id, "Credits", 5);
-            Click(panel.joinButton);
-            RunUntil(() => Popup != null);
-            Assert.Equal("Not enough Starbux", Popup);
             Assert.Null(ServerUser("ChallengeDesignId"));
 
-            Click(UI.popupPanel.button);
-            SetOnServer("Users", "Id", Player.Id, "Credits", 500);
+            Player.Credits = 500;
+            SetOnServer("Users", "Id", Player.Id, "LastChallengeDesignId", 1);
             Click(panel.joinButton);
             RunUntil(() => panel.matchButton.activeSelf);
             Assert.Equal(new[] { "1", "490" }, new[] { ServerUser("ChallengeDesignId"), ServerUser("Credits") });

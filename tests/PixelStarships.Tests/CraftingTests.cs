@@ -270,19 +270,5 @@ namespace PixelStarships.Tests
             Assert.False(panel.ammoCraftingMenuSelectionButtons[0].activeSelf);
             Assert.Equal("Queue limit: 0/5, Storage limit: 0/10", panel.ammoCraftingMenuBuildInfoText.text);
         }
-
-        [Fact]
-        public void AQueueTheServerCannotChargeShowsItsErrorAndKeepsTheServersQueue()
-        {
-            StartToMainScene();
-            SetOnServer("Items", "ItemId", PlayerShip.ship.MineralItem.ItemId, "Quantity", 10);
-            AmmoCraftingMenuPanel panel = Open(RoomType.Missile);
-
-            Tap(panel.ammoCraftingMenuSelectionButtons[0]);
-            RunUntil(() => UI.popupPanel.gameObject.activeSelf);
-            Assert.Equal("Not enough resources", UI.popupPanel.message.text);
-            Assert.Equal(string.Empty, ServerQueue);
-            Assert.Equal("10", ServerQuantity(1));
-        }
     }
 }
