@@ -16,7 +16,7 @@ namespace PixelStarships.Tests
 
         static User Me => SingletonManager<UserManager>.Instance.user;
         static string Popup => UI.popupPanel.gameObject.activeSelf ? UI.popupPanel.message.text : null;
-        static string Server(int userId, string attribute) => OnServer("Users", "Id", userId, attribute);
+        static string ServerUser(int userId, string attribute) => OnServer("Users", "Id", userId, attribute);
 
         void StartIn(int allianceId, string membership)
         {
@@ -94,7 +94,7 @@ namespace PixelStarships.Tests
             Assert.Equal("Oops", UI.popupPanel.title.text);
             Assert.Equal("You need 10 trophies to join this alliance.", Popup);
             Assert.True(panel.GetComponent<CanvasGroup>().interactable);
-            Assert.Equal("Noob", Server(Me.Id, "AllianceMembership"));
+            Assert.Equal("Noob", ServerUser(Me.Id, "AllianceMembership"));
             Click(UI.popupPanel.button);
 
             SetOnServer("Alliances", "AllianceId", 2, "MinTrophyRequired", 0);
@@ -107,7 +107,7 @@ namespace PixelStarships.Tests
             Assert.False(panel);
             Assert.Equal(AllianceMembership.Applicant, Me.AllianceMembership);
             Assert.Equal("Iron Armada", UI.allianceNameText.text);
-            Assert.Equal("Applicant", Server(Me.Id, "AllianceMembership"));
+            Assert.Equal("Applicant", ServerUser(Me.Id, "AllianceMembership"));
             XElement application = Seed("Messages").Elements().Last();
             Assert.Equal(new[] { "alliance-2", "Application", Me.Id.ToString() }, new[] { "Channel", "ActivityType", "UserId" }.Select(a => (string)application.Attribute(a)));
             Assert.Equal("Pending Approval...", OpenAllianceChat().allianceChatNoticeText.text);
@@ -160,7 +160,7 @@ namespace PixelStarships.Tests
             ConfirmOptions();
             RunUntil(() => !panel);
 
-            Assert.Equal("Noob", Server(Me.Id, "AllianceMembership"));
+            Assert.Equal("Noob", ServerUser(Me.Id, "AllianceMembership"));
             Assert.Null(SingletonManager<AllianceManager>.Instance.playerAlliance);
             Assert.Equal("Once you've built an alliance room and joined an alliance you can chat here.", OpenAllianceChat().allianceChatNoticeText.text);
         }
@@ -175,20 +175,20 @@ namespace PixelStarships.Tests
             Assert.True(panel.allianceMenuMembersOptionsPanel.activeSelf);
             Click(panel.allianceMenuMembersApproveButton);
             Assert.Equal("Member", Row(panel, "NewHope").playerRoleText.text);
-            RunUntil(() => Server(107, "AllianceMembership") == "Member");
+            RunUntil(() => ServerUser(107, "AllianceMembership") == "Member");
 
             Click(Row(panel, "RustyBolt").settingsButton);
             Click(panel.allianceMenuMembersPromoteButton);
-            RunUntil(() => Server(106, "AllianceMembership") == "CoFounder");
+            RunUntil(() => ServerUser(106, "AllianceMembership") == "CoFounder");
             Click(Row(panel, "RustyBolt").settingsButton);
             Click(panel.allianceMenuMembersDemoteButton);
-            RunUntil(() => Server(106, "AllianceMembership") == "Member");
+            RunUntil(() => ServerUser(106, "AllianceMembership") == "Member");
             Assert.Equal("Member", Row(panel, "RustyBolt").playerRoleText.text);
 
             Click(Row(panel, "NewHope").settingsButton);
             Click(panel.allianceMenuMembersKickButton);
             ConfirmOptions();
-            RunUntil(() => Server(107, "AllianceId") == "0");
+            RunUntil(() => ServerUser(107, "AllianceId") == "0");
             RunUntil(() => !Rows<AllianceMenuMembersSelection>(panel.allianceMenuMembersList).Any(r => r.playerNameText.text == "NewHope"));
 
             SetOnServer("Users", "Id", 105, "AllianceId", 0);
@@ -203,8 +203,8 @@ namespace PixelStarships.Tests
             Click(panel.allianceMenuMembersFounderButton);
             ConfirmOptions();
             Assert.Equal(AllianceMembership.CoFounder, Me.AllianceMembership);
-            RunUntil(() => Server(106, "AllianceMembership") == "Founder");
-            Assert.Equal("CoFounder", Server(Me.Id, "AllianceMembership"));
+            RunUntil(() => ServerUser(106, "AllianceMembership") == "Founder");
+            Assert.Equal("CoFounder", ServerUser(Me.Id, "AllianceMembership"));
         }
 
         [Fact]
@@ -221,10 +221,10 @@ namespace PixelStarships.Tests
 
             Click(cells[0].acceptButton);
             RunUntil(() => cells[0].messageText.text == "NewHope has been approved");
-            Assert.Equal("Member", Server(107, "AllianceMembership"));
+            Assert.Equal("Member", ServerUser(107, "AllianceMembership"));
             Click(cells[1].rejectButton);
             RunUntil(() => cells[1].messageText.text == "VoidWalker has been rejected");
-            Assert.Equal("0", Server(103, "AllianceId"));
+            Assert.Equal("0", ServerUser(103, "AllianceId"));
         }
 
         [Theory]

@@ -43,7 +43,7 @@ namespace PixelStarships.Tests
             return menu.GetComponentsInChildren<T>(true)[0];
         }
 
-        static ChatMenuPanel Menu(ChatTab tab) => tab.transform.parent.GetComponent<ChatMenuPanel>();
+        static ChatMenuPanel ChatMenu(ChatTab tab) => tab.transform.parent.GetComponent<ChatMenuPanel>();
 
         static void Send(ChatTab tab, string text)
         {
@@ -79,7 +79,7 @@ namespace PixelStarships.Tests
         public void ChatMenuLoadsEveryChannelOnceShowsTheLabelsAndReopensTheLastTab()
         {
             StartToMainScene();
-            ChatMenuPanel menu = Menu(OpenChat<PublicChatTab>(ChatMenuTab.Public));
+            ChatMenuPanel menu = ChatMenu(OpenChat<PublicChatTab>(ChatMenuTab.Public));
             RunUntil(() => Enum.GetValues<ChatChannel>().All(c => !Messages.shouldLoadMessagesForChatChannel(c)));
             Assert.Equal(new[] { "Chat", "Public", "Alliance", "Market", "Friends", "Inbox" }, new[] { menu.titleText, menu.publicChatTabButtonText, menu.allianceChatTabButtonText,
                 menu.marketChatTabButtonText, menu.friendsChatTabButtonText, menu.inboxChatTabButtonText }.Select(t => t.text));
@@ -148,7 +148,7 @@ namespace PixelStarships.Tests
             Assert.Equal(60, Cells(tab).Length);
             Assert.DoesNotContain(oldest, Texts(tab));
 
-            Menu(tab).CloseMenu();
+            ChatMenu(tab).CloseMenu();
             StandIn.Tick();
             tab = OpenChat<PublicChatTab>(ChatMenuTab.Public);
             RunUntil(() => Cells(tab).Length > 0);
@@ -264,7 +264,7 @@ namespace PixelStarships.Tests
             GameServer.Say(101, "public", "Public", "Fleet, assemble");
             SingletonManager<UserManager>.Instance.blockedUsers.AddBlockedUser(102);
             SingletonManager<UserManager>.Instance.blockedUsers.AddBlockedUser(103);
-            ChatMenuPanel menu = Menu(OpenChat<PublicChatTab>(ChatMenuTab.Public));
+            ChatMenuPanel menu = ChatMenu(OpenChat<PublicChatTab>(ChatMenuTab.Public));
             ChatTab[] tabs = { menu.publicChatPanel.GetComponent<ChatTab>(), menu.allianceChatPanel.GetComponent<ChatTab>(), menu.marketChatPanel.GetComponent<ChatTab>() };
             RunUntil(() => Enum.GetValues<ChatChannel>().All(c => !Messages.shouldLoadMessagesForChatChannel(c)));
             foreach (ChatTab tab in tabs)
