@@ -9,25 +9,16 @@ namespace StandInServer
     {
         static readonly string[] adventureRoutes = { "BattleService/ScanBattle", "BattleService/FinalizeBattle" };
 
-        static XElement AdventureAction(string path, string action, NameValueCollection q)
+        static XElement AdventureAction(string path, string action, NameValueCollection q, XElement user, XElement ship)
         {
-            if (q["accessToken"] == null || !tokens.TryGetValue(q["accessToken"], out int userId))
-                return Fail(action, "Invalid access token");
-            var user = Container("Users").Elements("User").First(u => (int)u.Attribute("Id") == userId);
-            int shipId = (int)ShipOf(userId).Attribute("ShipId");
-            int credits = (int?)user.Attribute("Credits") ?? 0;
+            int shipId = (int)ship.Attribute("ShipId");
             var battle = Container("Battles").Elements("Battle").FirstOrDefault(b => (string)b.Attribute("BattleId") == q["battleId"] && b.Attribute("MissionDesignId") != null);
             if (battle == null)
                 return Fail(action, "Battle not found");
             if (path == "BattleService/ScanBattle")
-            {
-                if (credits < 2)
-                    return Fail(action, "Not enough starbux");
-                user.SetAttributeValue("Credits", credits - 2);
-                return new XElement(action, new XElement(user));
-            }
-            var record = new XElement("Battle", new XAttribute("BattleId", Container("Battles").Elements().Max(b => (int)b.Attribute("BattleId")) + 1),
-                battle.Attribute("MissionDesignId"), new XAttribute("AttackingUserId", userId), new XAttribute("DefendingUserId", 0), new XAttribute("Outcome", q["outcome"]));
+                return Pay(user, 2) ? new XElement(action, new XElement(user)) : Fail(action, "Not enough Starbux");
+            var record = new XElement("Battle", new XAttribute("BattleId", NextId("Battle")),
+                battle.Attribute("MissionDesignId"), new XAttribute("AttackingUserId", user.Attribute("Id").Value), new XAttribute("DefendingUserId", 0), new XAttribute("Outcome", q["outcome"]));
             Container("Battles").Add(record);
             var items = new XElement("Items");
             if (q["outcome"] == "AttackerWon")
@@ -40,7 +31,7 @@ namespace StandInServer
                         if ((int)missionEvent.Attribute("RewardItemDesignId" + n) != 0)
                             items.Add(new XElement(Give(shipId, (int)missionEvent.Attribute("RewardItemDesignId" + n), (int)missionEvent.Attribute("RewardItemQuantity" + n))));
                     }
-                    user.SetAttributeValue("Credits", credits + (int)missionEvent.Attribute("StarbuxReward"));
+                    user.SetAttributeValue("Credits", (int)user.Attribute("Credits") + (int)missionEvent.Attribute("StarbuxReward"));
                 }
                 else
                 {

@@ -16,11 +16,8 @@ namespace StandInServer
 
         const int Member = 3, CoFounder = 4, Founder = 5;
 
-        static XElement AllianceAction(string path, string action, NameValueCollection q)
+        static XElement AllianceAction(string path, string action, NameValueCollection q, XElement user, XElement ship)
         {
-            if (q["accessToken"] == null || !tokens.TryGetValue(q["accessToken"], out int userId))
-                return Fail(action, "Invalid access token");
-            var user = Container("Users").Elements("User").First(u => (int)u.Attribute("Id") == userId);
             var alliance = AllianceOf(q["allianceId"] ?? (string)user.Attribute("AllianceId"));
             int rank = Rank(user);
             switch (path)
@@ -30,12 +27,12 @@ namespace StandInServer
                     var found = Container("Alliances").Elements("Alliance").Select(Counted)
                         .Where(a => ((string)a.Attribute("AllianceName")).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
                         .OrderBy(a => (int)a.Attribute("Ranking"));
-                    return new XElement(action, new XElement("Alliances", found.Skip(Number(q["skip"], 0)).Take(Number(q["take"], 25))));
+                    return new XElement(action, new XElement("Alliances", found.Skip(int.Parse(q["skip"])).Take(int.Parse(q["take"]))));
                 case "AllianceService/GetAlliance":
                     return alliance == null ? Fail(action, "Alliance not found") : new XElement(action, new XElement("Alliances", Counted(alliance)));
                 case "AllianceService/ListUsers":
                     var members = Container("Users").Elements("User").Where(u => (string)u.Attribute("AllianceId") == q["allianceId"] && Rank(u) >= 2)
-                        .OrderByDescending(Rank).ThenByDescending(u => (int?)u.Attribute("Trophy") ?? 0).Skip(Number(q["skip"], 0)).Take(Number(q["take"], 100));
+                        .OrderByDescending(Rank).ThenByDescending(u => (int?)u.Attribute("Trophy") ?? 0).Skip(int.Parse(q["skip"])).Take(int.Parse(q["take"]));
                     return new XElement(action, new XElement("Users", members.Select(PublicUser)));
                 case "AllianceService/JoinAlliance":
                     if (alliance == null)
@@ -100,11 +97,6 @@ namespace StandInServer
             return Math.Max(0, memberships.IndexOf((string)user.Attribute("AllianceMembership") ?? "None"));
         }
 
-        static int Number(string value, int fallback)
-        {
-            return int.TryParse(value, out int n) ? n : fallback;
-        }
-
         // Members, trophies and ranking follow the players in the alliance.
         static XElement Counted(XElement alliance)
         {
@@ -117,14 +109,6 @@ namespace StandInServer
             int trophy = (int)alliance.Attribute("Trophy");
             alliance.SetAttributeValue("Ranking", 1 + Container("Alliances").Elements("Alliance").Count(a => (int)a.Attribute("Trophy") > trophy));
             return new XElement(alliance);
-        }
-
-        static XElement PublicUser(XElement user)
-        {
-            var copy = new XElement(user);
-            copy.SetAttributeValue("DeviceKey", null);
-            copy.SetAttributeValue("Email", null);
-            return copy;
         }
 
         // An activity message in the alliance's chat channel, stored and pushed as the chat's messages are.

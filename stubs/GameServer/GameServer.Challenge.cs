@@ -11,11 +11,9 @@ namespace StandInServer
         static readonly string[] challengeRoutes = { "ChallengeService/JoinChallenge", "ChallengeService/CreateChallengeBattle", "ChallengeService/CancelChallenge",
             "ChallengeService/UpdateChallengeLoading", "ChallengeService/CancelChallengeLoading", "BattleService/GetBattle" };
 
-        static XElement ChallengeAction(string path, string action, NameValueCollection q)
+        static XElement ChallengeAction(string path, string action, NameValueCollection q, XElement user, XElement ship)
         {
-            if (q["accessToken"] == null || !tokens.TryGetValue(q["accessToken"], out int userId))
-                return Fail(action, "Invalid access token");
-            var user = UserOf(userId);
+            int userId = (int)user.Attribute("Id");
             var design = DesignOf("ChallengeDesigns", "ChallengeDesignId", q["challengeDesignId"]);
             var battle = DesignOf("Battles", "BattleId", q["battleId"]);
             string id = q["challengeDesignId"];
@@ -24,12 +22,11 @@ namespace StandInServer
                 case "ChallengeService/JoinChallenge":
                     if (design == null || (DateTime)design.Attribute("EndDate") <= DateTime.UtcNow)
                         return Fail(action, "This challenge is over");
-                    int credits = (int?)user.Attribute("Credits") ?? 0, fee = (int)design.Attribute("EntryFee");
+                    int fee = (int)design.Attribute("EntryFee");
                     if ((bool)design.Attribute("IsFirstFree") && (string)user.Attribute("LastChallengeDesignId") != id)
                         fee = 0;
-                    if (fee > credits)
+                    if (!Pay(user, fee))
                         return Fail(action, "Not enough Starbux");
-                    user.SetAttributeValue("Credits", credits - fee);
                     user.SetAttributeValue("ChallengeDesignId", id);
                     user.SetAttributeValue("LastChallengeDesignId", id);
                     user.SetAttributeValue("ChallengeWins", 0);
@@ -49,7 +46,7 @@ namespace StandInServer
                     var attacker = waiting ?? user;
                     var defender = waiting == null ? seeded : user;
                     attacker.SetAttributeValue("MatchingChallengeDesignId", null);
-                    battle = new XElement("Battle", new XAttribute("BattleId", Container("Battles").Elements().Select(b => (int)b.Attribute("BattleId")).DefaultIfEmpty(0).Max() + 1),
+                    battle = new XElement("Battle", new XAttribute("BattleId", NextId("Battle")),
                         new XAttribute("ChallengeDesignId", id), new XAttribute("AttackingUserId", attacker.Attribute("Id").Value), new XAttribute("DefendingUserId", defender.Attribute("Id").Value),
                         new XAttribute("StationShipDesignId", 0), new XAttribute("AttackingProgress", 0), new XAttribute("DefendingProgress", waiting == null ? 100 : 0));
                     Container("Battles").Add(battle);
@@ -88,7 +85,7 @@ namespace StandInServer
                 string shipId = ship.Attribute("ShipId").Value;
                 var rooms = Container("Rooms").Elements("Room").Where(r => (string)r.Attribute("ShipId") == shipId).ToList();
                 var roomIds = rooms.Select(r => (string)r.Attribute("RoomId")).ToList();
-                answer.Add(new XElement(side + "User", user.Attributes().Where(a => a.Name != "DeviceKey" && a.Name != "Email")),
+                answer.Add(new XElement(side + "User", PublicUser(user).Attributes()),
                     new XElement(side + "Ship", ship.Attributes(), new XElement("Rooms", rooms),
                         new XElement("Characters", Container("Characters").Elements("Character").Where(c => (string)c.Attribute("ShipId") == shipId)),
                         new XElement("RoomActions", Container("RoomActions").Elements("RoomAction").Where(a => roomIds.Contains((string)a.Attribute("RoomId"))))));

@@ -16,7 +16,6 @@ namespace StandInServer
             "MessageService/SendAllianceMessage", "MessageService/SendPrivateMessage", "FriendService/ListFriends", "FriendService/AddFriend",
             "FriendService/AcceptFriend", "FriendService/RemoveFriend", "UserService/SearchUsers", "UserService/ReportUser",
         };
-        static readonly string[] allianceMembers = { "Member", "CoFounder", "Founder" };
         const int ListedMessages = 100;
 
         // Stores a message said by a player and pushes it on its channel (private and system messages on each player's own channel).
@@ -46,11 +45,6 @@ namespace StandInServer
             }
         }
 
-        static XElement UserOf(int userId)
-        {
-            return Container("Users").Elements("User").FirstOrDefault(u => (int)u.Attribute("Id") == userId);
-        }
-
         static IEnumerable<XElement> FriendshipsOf(int userId, string type = "FriendTypeFriend")
         {
             return Container("Friendships").Elements().Where(f => (int)f.Attribute("UserId") == userId && (type == null || (string)f.Attribute("FriendType") == type));
@@ -67,11 +61,9 @@ namespace StandInServer
             return new XElement(action, new XElement("Messages", list.Skip(Math.Max(0, list.Count - ListedMessages))));
         }
 
-        static XElement ChatAction(string path, string action, NameValueCollection q)
+        static XElement ChatAction(string path, string action, NameValueCollection q, XElement user, XElement ship)
         {
-            if (q["accessToken"] == null || !tokens.TryGetValue(q["accessToken"], out int me))
-                return Fail(action, "Invalid access token");
-            XElement user = UserOf(me);
+            int me = (int)user.Attribute("Id");
             int allianceId = (int?)user.Attribute("AllianceId") ?? 0;
             int other = int.TryParse(q["userId"] ?? q["toUserId"], out int o) ? o : 0;
             string name = (string)user.Attribute("Name");
@@ -89,12 +81,10 @@ namespace StandInServer
                 case "MessageService/ListSystemMessages":
                     return Messages(action, m => (string)m.Attribute("MessageType") == "System" && (int)m.Attribute("ToUserId") == me);
                 case "MessageService/SendMessage":
-                    string channel = q["channel"] ?? "";
-                    if (channel != "public" && !channel.StartsWith("battle-"))
-                        return Fail(action, "Unknown channel");
-                    return new XElement(action, Say(me, channel, channel == "public" ? "Public" : "Battle", q["message"]));
+                    string channel = q["channel"];
+                    return new XElement(action, Say(me, channel, channel.StartsWith("battle-") ? "Battle" : "Public", q["message"]));
                 case "MessageService/SendAllianceMessage":
-                    if (q["allianceId"] != allianceId.ToString() || !allianceMembers.Contains((string)user.Attribute("AllianceMembership")))
+                    if (q["allianceId"] != allianceId.ToString() || Rank(user) < Member)
                         return Fail(action, "You are not a member of this alliance");
                     return new XElement(action, Say(me, "alliance-" + allianceId, "Alliance", q["message"]));
                 case "MessageService/SendPrivateMessage":
@@ -102,8 +92,7 @@ namespace StandInServer
                 case "FriendService/ListFriends":
                     return new XElement(action, new XElement("Friends", FriendshipsOf(me, null).Select(f => new XElement("Friend",
                         new XAttribute("FriendUserId", f.Attribute("FriendUserId").Value), new XAttribute("FriendType", f.Attribute("FriendType").Value),
-                        new XAttribute("Name", (string)UserOf((int)f.Attribute("FriendUserId")).Attribute("Name")),
-                        new XAttribute("FriendTrophy", (int?)UserOf((int)f.Attribute("FriendUserId")).Attribute("Trophy") ?? 0)))));
+                        UserOf((int)f.Attribute("FriendUserId")).Attribute("Name"), new XAttribute("FriendTrophy", (int?)UserOf((int)f.Attribute("FriendUserId")).Attribute("Trophy") ?? 0)))));
                 case "UserService/SearchUsers":
                     string text = (q["searchString"] ?? "").ToLowerInvariant();
                     return new XElement(action, new XElement("Users", Container("Users").Elements("User").Where(u => ((string)u.Attribute("Name")).ToLowerInvariant().Contains(text))

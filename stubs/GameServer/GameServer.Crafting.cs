@@ -12,12 +12,9 @@ namespace StandInServer
     {
         static readonly string[] craftingRoutes = { "RoomService/BuyMissile", "RoomService/RushMissileBuild" };
 
-        static XElement CraftingAction(string path, string action, NameValueCollection q)
+        static XElement CraftingAction(string path, string action, NameValueCollection q, XElement user, XElement ship)
         {
-            if (q["accessToken"] == null || !tokens.TryGetValue(q["accessToken"], out int userId))
-                return Fail(action, "Invalid access token");
-            var user = Container("Users").Elements("User").First(u => (int)u.Attribute("Id") == userId);
-            int shipId = (int?)ShipOf(userId)?.Attribute("ShipId") ?? 0;
+            int shipId = (int)ship.Attribute("ShipId");
             var room = Container("Rooms").Elements("Room").FirstOrDefault(r => (string)r.Attribute("RoomId") == q["roomId"] && (int?)r.Attribute("ShipId") == shipId);
             var roomDesign = DesignOf("RoomDesigns", "RoomDesignId", (string)room?.Attribute("RoomDesignId"));
             if (roomDesign == null || (string)room.Attribute("RoomStatus") == "Inventory")
@@ -29,12 +26,8 @@ namespace StandInServer
             {
                 if (queue.Count == 0)
                     return Fail(action, "Nothing is being built");
-                double seconds = start.AddSeconds(queue.Sum(d => (int)d.Attribute("BuildTime"))).Subtract(DateTime.UtcNow).TotalSeconds;
-                int credits = (int?)user.Attribute("Credits") ?? 0;
-                int cost = seconds <= 0 ? 0 : Math.Max(1, (int)Math.Ceiling(seconds / 300.0));
-                if (cost > credits)
+                if (!Pay(user, RushCost(start.AddSeconds(queue.Sum(d => (int)d.Attribute("BuildTime"))))))
                     return Fail(action, "Not enough Starbux");
-                user.SetAttributeValue("Credits", credits - cost);
                 given.AddRange(queue.Select(d => Give(shipId, (int)d.Attribute("ItemDesignId"), 1)));
                 room.SetAttributeValue("ManufactureItemDesignIds", "");
                 room.SetAttributeValue("ManufactureStartDate", Now());

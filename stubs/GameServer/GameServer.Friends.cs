@@ -56,14 +56,10 @@ namespace StandInServer
                     Say(userId, "system", "System", (string)sold.Attribute("MessageString") + " to " + (string)user.Attribute("Name"), (int)sale.Attribute("UserId"), "MarketSold", (string)offer.Attribute("ActivityArgument"));
                     return new XElement(action, new XElement("Items", new XElement(item)));
                 case "UserService/MakePayment":
-                    int amount = int.TryParse(q["amount"], out int a) && a > 0 ? a : 0;
-                    int credits = (int?)user.Attribute("Credits") ?? 0;
-                    if (q["currency"] == "Starbux" && amount <= credits)
-                    {
-                        user.SetAttributeValue("Credits", credits - amount);
-                        return new XElement(action, new XElement(user));
-                    }
-                    XElement[] paid = q["currency"] == "Mineral" ? Spend(shipId, amount, 0) : q["currency"] == "Gas" ? Spend(shipId, 0, amount) : null;
+                    int amount = int.Parse(q["amount"]);
+                    if (q["currency"] == "Starbux")
+                        return Pay(user, amount) ? new XElement(action, new XElement(user)) : Fail(action, "Not enough Starbux");
+                    XElement[] paid = q["currency"] == "Mineral" ? Spend(shipId, amount, 0) : Spend(shipId, 0, amount);
                     return paid == null ? Fail(action, "Not enough " + q["currency"]) : new XElement(action, new XElement("Items", paid));
                 case "MessageService/CollectReward":
                     XElement message = Container("Messages").Elements().FirstOrDefault(m => (string)m.Attribute("MessageId") == q["messageId"]
@@ -98,7 +94,7 @@ namespace StandInServer
                 case "item":
                     int stored = Container("Items").Elements("Item").Where(i => (int?)i.Attribute("ShipId") == shipId
                         && !new[] { "Mineral", "Gas" }.Contains((string)DesignOf("ItemDesigns", "ItemDesignId", (string)i.Attribute("ItemDesignId"))?.Attribute("ItemType"))).Sum(i => (int)i.Attribute("Quantity"));
-                    return new XElement(Give(shipId, int.Parse(design[0]), Math.Max(0, Math.Min(design.Length == 1 ? 1 : n, Capacity(shipId, "Storage") - stored))));
+                    return new XElement(Give(shipId, int.Parse(design[0]), Math.Max(0, Math.Min(n, Capacity(shipId, "Storage") - stored))));
                 case "room":
                     XElement room = new XElement("Room", new XAttribute("RoomId", NextId("Room")), new XAttribute("ShipId", shipId), new XAttribute("RoomDesignId", n),
                         new XAttribute("Row", 0), new XAttribute("Column", 0), new XAttribute("RoomStatus", "Inventory"));

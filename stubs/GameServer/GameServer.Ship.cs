@@ -15,7 +15,6 @@ namespace StandInServer
             if (ship == null)
                 return Fail(action, "Ship not found");
             int shipId = (int)ship.Attribute("ShipId");
-            int credits = (int?)user.Attribute("Credits") ?? 0;
             switch (path)
             {
                 case "RoomService/UpgradeRoom":
@@ -46,22 +45,18 @@ namespace StandInServer
                     var upgrade = DesignOf("ShipDesigns", "ShipDesignId", (string)ship.Attribute("UpgradeShipDesignId"));
                     if (upgrade == null)
                         return Fail(action, "No ship upgrade in progress");
-                    double seconds = ((DateTime)ship.Attribute("UpgradeStartDate")).AddSeconds((int)upgrade.Attribute("UpgradeTime")).Subtract(DateTime.UtcNow).TotalSeconds;
-                    int cost = seconds <= 0 ? 0 : Math.Max(1, (int)Math.Ceiling(seconds / 300.0));
-                    if (cost > credits)
+                    if (!Pay(user, RushCost(((DateTime)ship.Attribute("UpgradeStartDate")).AddSeconds((int)upgrade.Attribute("UpgradeTime")))))
                         return Fail(action, "Not enough Starbux");
-                    user.SetAttributeValue("Credits", credits - cost);
                     ship.SetAttributeValue("ShipDesignId", upgrade.Attribute("ShipDesignId").Value);
                     ship.SetAttributeValue("UpgradeShipDesignId", 0);
                     return new XElement(action, new XElement(ship), new XElement(user));
                 case "UserService/ConvertStarbuxToResource":
                     var item = Container("Items").Elements("Item").FirstOrDefault(i => (string)i.Attribute("ItemId") == q["itemId"] && (int?)i.Attribute("ShipId") == shipId);
                     string type = (string)DesignOf("ItemDesigns", "ItemDesignId", (string)item?.Attribute("ItemDesignId"))?.Attribute("ItemType");
-                    if ((type != "Mineral" && type != "Gas") || !int.TryParse(q["amount"], out int amount) || !int.TryParse(q["starbuxCost"], out cost) || amount <= 0 || cost < 0)
+                    if ((type != "Mineral" && type != "Gas") || !int.TryParse(q["amount"], out int amount) || !int.TryParse(q["starbuxCost"], out int cost) || amount <= 0 || cost < 0)
                         return Fail(action, "Invalid resource purchase");
-                    if (cost > credits)
+                    if (!Pay(user, cost))
                         return Fail(action, "Not enough Starbux");
-                    user.SetAttributeValue("Credits", credits - cost);
                     item.SetAttributeValue("Quantity", (int)item.Attribute("Quantity") + amount);
                     return new XElement(action, new XElement(user), new XElement(item));
             }
@@ -87,6 +82,21 @@ namespace StandInServer
         static XElement DesignOf(string container, string idName, string id)
         {
             return Container(container).Elements().FirstOrDefault(d => (string)d.Attribute(idName) == id);
+        }
+
+        static bool Pay(XElement user, int cost)
+        {
+            int credits = (int?)user.Attribute("Credits") ?? 0;
+            if (cost > credits)
+                return false;
+            user.SetAttributeValue("Credits", credits - cost);
+            return true;
+        }
+
+        static int RushCost(DateTime end)
+        {
+            double seconds = end.Subtract(DateTime.UtcNow).TotalSeconds;
+            return seconds <= 0 ? 0 : Math.Max(1, (int)Math.Ceiling(seconds / 300.0));
         }
 
         static XElement[] Spend(int shipId, int minerals, int gas)

@@ -18,7 +18,6 @@ namespace StandInServer
     {
         public static readonly object Sync = new object();
         public static XElement Data { get; private set; }
-        public static int Port { get; private set; }
 
         static HttpListener listener;
         static readonly Dictionary<string, int> tokens = new Dictionary<string, int>();
@@ -70,7 +69,7 @@ namespace StandInServer
         {
             ["User"] = "Id", ["Ship"] = "ShipId", ["Room"] = "RoomId", ["Character"] = "CharacterId", ["Item"] = "ItemId",
             ["Research"] = "ResearchId", ["Achievement"] = "AchievementId", ["Event"] = "Id",
-            ["Message"] = "MessageId",
+            ["Message"] = "MessageId", ["Battle"] = "BattleId",
         };
 
         static readonly byte[] blankPng = Convert.FromBase64String(
@@ -96,7 +95,6 @@ namespace StandInServer
             l.Prefixes.Add("http://127.0.0.1:" + port + "/");
             l.Start();
             listener = l;
-            Port = port;
             new Thread(() => Serve(l)) { IsBackground = true, Name = "GameServer" }.Start();
         }
 
@@ -208,8 +206,6 @@ namespace StandInServer
             string action = parts[1];
             if (designLists.TryGetValue(path, out var designs))
                 return new XElement(action, new XElement(Container(designs)));
-            if (accountRoutes.Contains(path))
-                return AccountAction(path, action, q);
             switch (path)
             {
                 case "SettingService/GetLatestVersion":
@@ -224,24 +220,20 @@ namespace StandInServer
                     int after = int.TryParse(q["after"], out var a) ? a : 0;
                     return new XElement(action, new XAttribute("LastId", Container("Events").Elements().Max(e => (int?)e.Attribute("Id")) ?? 0), Container("Events").Elements()
                         .Where(e => (int)e.Attribute("Id") > after && channels.Contains((string)e.Attribute("Channel"))));
+                case "UserService/UserEmailPasswordAuthorize":
+                    return EmailLogin(action, q);
             }
-            if (inspectRoutes.Contains(path))
-                return InspectAction(path, action, q);
-            if (adventureRoutes.Contains(path))
-                return AdventureAction(path, action, q);
-            if (craftingRoutes.Contains(path))
-                return CraftingAction(path, action, q);
-            if (allianceRoutes.Contains(path))
-                return AllianceAction(path, action, q);
-            if (chatRoutes.Contains(path))
-                return ChatAction(path, action, q);
-            if (challengeRoutes.Contains(path))
-                return ChallengeAction(path, action, q);
-            if (!userLists.ContainsKey(path) && !userActions.Contains(path) && !crewRoutes.Contains(path) && !shipRoutes.Contains(path) && !friendsRoutes.Contains(path))
+            var areas = new (string[] Routes, Func<string, string, NameValueCollection, XElement, XElement, XElement> Act)[]
+            {
+                (crewRoutes, CrewAction), (shipRoutes, ShipAction), (friendsRoutes, FriendsAction), (inspectRoutes, InspectAction), (adventureRoutes, AdventureAction),
+                (craftingRoutes, CraftingAction), (allianceRoutes, AllianceAction), (chatRoutes, ChatAction), (challengeRoutes, ChallengeAction), (accountRoutes, RegisterUser),
+            };
+            var area = areas.FirstOrDefault(r => r.Routes.Contains(path)).Act;
+            if (area == null && !userLists.ContainsKey(path) && !userActions.Contains(path))
                 return null;
             if (q["accessToken"] == null || !tokens.TryGetValue(q["accessToken"], out int userId))
                 return Fail(action, "Invalid access token");
-            var user = Container("Users").Elements("User").First(u => (int)u.Attribute("Id") == userId);
+            var user = UserOf(userId);
             var ship = ShipOf(userId);
             if (ship != null)
                 SettleShip(ship);
@@ -257,7 +249,7 @@ namespace StandInServer
                     user.SetAttributeValue("LanguageKey", q["languageKey"]);
                     return new XElement(action, new XElement(user));
             }
-            var done = crewRoutes.Contains(path) ? CrewAction(path, action, q, user, ship) : shipRoutes.Contains(path) ? ShipAction(path, action, q, user, ship) : friendsRoutes.Contains(path) ? FriendsAction(path, action, q, user, ship) : null;
+            var done = area == null ? null : area(path, action, q, user, ship);
             if (done != null)
                 return done;
             var item = Container("Items").Elements("Item").FirstOrDefault(i => (string)i.Attribute("ItemId") == q["itemId"]
@@ -281,7 +273,7 @@ namespace StandInServer
                         return Fail(action, "Item cannot be used");
                     Take(item, 1);
                     result = "item:" + string.Join("|", rewards.Select(r => r[0] + "x" + (int)Give(shipId, int.Parse(r[0]), int.Parse(r[1])).Attribute("Quantity")));
-                    return new XElement(action, new XAttribute("result", result), new XElement(action, new XAttribute("result", result)));
+                    return new XElement(action, new XAttribute("result", result));
                 case "ItemService/CombineItem":
                     int target = int.Parse(q["itemDesignId"]);
                     if (!Container("ItemDesigns").Elements().Any(d => (int?)d.Attribute("ItemDesignId") == target))
@@ -345,7 +337,7 @@ namespace StandInServer
                 }
                 Welcome(starter, userId);
             }
-            var found = Container("Users").Elements("User").First(u => (int)u.Attribute("Id") == userId);
+            var found = UserOf(userId);
             found.SetAttributeValue("LastLoginDate", Now());
             string token = Guid.NewGuid().ToString();
             tokens[token] = userId;
@@ -359,6 +351,20 @@ namespace StandInServer
             if (c == null)
                 Data.Add(c = new XElement(name));
             return c;
+        }
+
+        static XElement UserOf(int userId)
+        {
+            return Container("Users").Elements("User").FirstOrDefault(u => (int)u.Attribute("Id") == userId);
+        }
+
+        // What other players may see of a user.
+        static XElement PublicUser(XElement user)
+        {
+            var copy = new XElement(user);
+            foreach (string secret in new[] { "DeviceKey", "Email", "Password" })
+                copy.SetAttributeValue(secret, null);
+            return copy;
         }
 
         static XElement ShipOf(int userId)

@@ -122,7 +122,7 @@ namespace PixelStarships.Tests
         [Fact]
         public void LoginReloadsAsTheAccountsPlayerOnThisDevice()
         {
-            SetOnServer("Users", "Id", 103, "Password", GameServer.Hash("voidpass"));
+            SetOnServer("Users", "Id", 103, "Password", "voidpass");
             StartToMainScene();
             int guest = Player.Id;
             OptionsMenuPanel panel = Open();
@@ -152,7 +152,7 @@ namespace PixelStarships.Tests
             RunUntil(() => UI.popupPanel.gameObject.activeSelf);
             Assert.Equal("Registration Complete", UI.popupPanel.title.text);
             Assert.Equal("newpilot@example.com", OnServer("Users", "Id", Player.Id, "Email"));
-            Assert.Equal(GameServer.Hash("secret"), OnServer("Users", "Id", Player.Id, "Password"));
+            Assert.Equal("secret", OnServer("Users", "Id", Player.Id, "Password"));
             Assert.True(panel.optionsMenuMainPanel.activeSelf);
             Assert.Equal("New Account", panel.optionsMenuRegisterNewAccountText.text);
         }
