@@ -64,10 +64,7 @@ namespace PixelStarships
                 if (type.IsPrimitive || type == typeof(string))
                     return Convert.ChangeType(text, type, c);
             }
-            catch (FormatException)
-            {
-            }
-            catch (ArgumentException)
+            catch (SystemException)
             {
             }
             return null;

@@ -37,6 +37,17 @@ namespace PixelStarships
             return System.IO.File.Exists(path) ? System.IO.File.ReadAllText(path) : null;
         }
 
+        // What went wrong with an answer: no connection, or the server's errorMessage; null when it succeeded.
+        public static string ErrorOf(WWW w)
+        {
+            if (w.error != string.Empty)
+                return LocalizationManager.Instance.GetLocalizedText("Connection Failure.");
+            Match error = Regex.Match(w.text, "errorMessage=\"([^\"]*)\"");
+            if (error.Success)
+                return WebUtility.HtmlDecode(error.Groups[1].Value);
+            return null;
+        }
+
         protected void ReadXML(string url, SimpleManager.DownloadDelegate del, string xml, string rootElementName, Action<string> parseAction, Action failAction = null)
         {
             SharedManager sharedManager = Singleton<SharedManager>.Instance;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Net;
 using UnityEngine;
 
 namespace PixelStarships
@@ -16,7 +15,6 @@ namespace PixelStarships
         public Alliance playerAlliance;
 
         private User loadedUser;
-        private int loadedAllianceId;
 
         protected AllianceManager()
         {
@@ -24,18 +22,17 @@ namespace PixelStarships
 
         private void Update()
         {
-            // Load the player's alliance whenever the logged in player or the player's alliance changes
+            // Load the player's alliance whenever another player logs in
             User user = SingletonManager<UserManager>.Instance.user;
-            if (user == null || SingletonManager<UserManager>.Instance.userLogin == null || (user == loadedUser && user.AllianceId == loadedAllianceId))
+            if (user == null || SingletonManager<UserManager>.Instance.userLogin == null || user == loadedUser)
             {
                 return;
             }
             loadedUser = user;
-            loadedAllianceId = user.AllianceId;
             AllianceMenuPanel.alliance = null;
-            if (loadedAllianceId != 0)
+            if (user.AllianceId != 0)
             {
-                StartCoroutine(DownloadPlayerAlliance(Configuration.Instance.ServerUrl + "/AllianceService/GetAlliance?allianceId=" + loadedAllianceId + "&accessToken=" + UserManager.Instance.userLogin.accessToken, user));
+                StartCoroutine(DownloadPlayerAlliance(Configuration.Instance.ServerUrl + "/AllianceService/GetAlliance?allianceId=" + user.AllianceId + "&accessToken=" + UserManager.Instance.userLogin.accessToken, user));
             }
         }
 
@@ -70,7 +67,7 @@ namespace PixelStarships
         public AllianceMembership MembershipStringToEnum(string membership)
         {
             AllianceMembership result;
-            if (Enum.TryParse(membership, true, out result) && Enum.IsDefined(typeof(AllianceMembership), result))
+            if (Enum.TryParse(membership, true, out result))
             {
                 return result;
             }
@@ -223,19 +220,6 @@ namespace PixelStarships
             {
                 del(w.url, error, success);
             }
-        }
-
-        private static string ErrorOf(WWW w)
-        {
-            if (w.error != string.Empty)
-            {
-                return LocalizationManager.Instance.GetLocalizedText("Connection Failure.");
-            }
-            if (w.text.Contains("errorMessage=\""))
-            {
-                return WebUtility.HtmlDecode(w.text.Split(new[] { "errorMessage=\"" }, StringSplitOptions.None)[1].Split('"')[0]);
-            }
-            return null;
         }
     }
 }

@@ -54,7 +54,7 @@ namespace PixelStarships
             return battle;
         }
 
-        private Ship ParseShip(string xml)
+        public Ship ParseShip(string xml)
         {
             Ship ship = PSObject.Deserialize<Ship>(xml);
             ship.Rooms = PSObject.DeserializeList<Room>(xml, "Room");

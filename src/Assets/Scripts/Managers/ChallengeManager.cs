@@ -57,13 +57,10 @@ namespace PixelStarships
 
             BattleManager battleManager = SingletonManager<BattleManager>.Instance;
             battleManager.currentBattle = null;
-            if (w.error != string.Empty)
+            string error = ErrorOf(w);
+            if (error != null)
             {
-                completeAction(new ServerMessage(LocalizationManager.Instance.GetLocalizedText("Connection Failure.")));
-            }
-            else if (w.text.Contains("errorMessage=\""))
-            {
-                completeAction(new ServerMessage(System.Net.WebUtility.HtmlDecode(w.text.Split(new[] { "errorMessage=\"" }, StringSplitOptions.None)[1].Split('"')[0])));
+                completeAction(new ServerMessage(error));
             }
             else
             {

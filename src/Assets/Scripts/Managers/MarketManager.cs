@@ -16,10 +16,9 @@ namespace PixelStarships
             form.AddField("accessToken", SingletonManager<UserManager>.Instance.userLogin.accessToken);
             SingletonManager<ShipManager>.Instance.PostShipAction("/MarketService/PurchaseItem", form, error =>
             {
-                MainSceneUIManager uiManager = TempSingleton<MainSceneUIManager>.Instance;
-                if (error == null && uiManager != null)
+                if (error == null)
                 {
-                    uiManager.UpdateInventories();
+                    TempSingleton<MainSceneUIManager>.Instance.UpdateInventories();
                 }
                 completeAction(error);
             });

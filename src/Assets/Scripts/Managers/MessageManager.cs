@@ -64,7 +64,7 @@ namespace PixelStarships
         }
 
         // Nothing is heard any more (the user's data was cleared): each channel is listed again when the chat opens.
-        internal void ChannelsClosed()
+        public void ChannelsClosed()
         {
             loadedChannels.Clear();
         }
@@ -97,7 +97,7 @@ namespace PixelStarships
                 loadedChannels.Add(chatChannel);
                 foreach (Message m in messages)
                 {
-                    MessageReceived(m);
+                    Keep(m);
                 }
                 if (pushChannel != null)
                 {
@@ -106,21 +106,31 @@ namespace PixelStarships
             }, w.text, action, xml => messages = PSObject.DeserializeList<Message>(xml, "Message"));
         }
 
-        // A message listed or pushed: kept in the list of its type and handed on.
-        internal void MessageReceived(Message message)
+        // A message listed or pushed: kept in the list of its type and handed on, once.
+        private bool Keep(Message message)
         {
             List<Message> list = ListFor(message.MessageType);
             if (list != null)
             {
                 if (list.Exists(m => m.MessageId == message.MessageId))
                 {
-                    return;
+                    return false;
                 }
                 list.Add(message);
             }
             if (newMessageDelegate != null)
             {
                 newMessageDelegate(message);
+            }
+            return true;
+        }
+
+        // A message that arrives through the push service; a friend request or an unfriending also changes the friends.
+        public void MessageReceived(Message message)
+        {
+            if (!Keep(message))
+            {
+                return;
             }
             int otherUserId = message.UserId == UserManager.Instance.user.Id ? message.ToUserId : message.UserId;
             if (message.ActivityType == ActivityType.Invited && message.ToUserId == UserManager.Instance.user.Id && newFriendDelegate != null)
@@ -183,19 +193,13 @@ namespace PixelStarships
             form.AddField(field, value);
             form.AddField("message", text);
             form.AddField("accessToken", UserManager.Instance.userLogin.accessToken);
-            StartCoroutine(Send(Configuration.Instance.ServerUrl + "/MessageService/" + action, form, action));
-        }
-
-        private IEnumerator Send(string url, WWWForm form, string action)
-        {
-            WWW w = new WWW(url, form);
-
-            yield return w;
-
-            if (w.error != string.Empty || w.text.Contains("errorMessage=\""))
+            SingletonManager<ShipManager>.Instance.PostShipAction("/MessageService/" + action, form, error =>
             {
-                Debug.LogWarning(action + " failed: " + w.error + w.text);
-            }
+                if (error != null)
+                {
+                    Debug.LogWarning(action + " failed: " + error.Message);
+                }
+            });
         }
 
         public void collectRewardFromMessage(int messageId, Action<ServerMessage, Item, Room, Character> completeAction)

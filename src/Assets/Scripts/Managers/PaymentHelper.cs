@@ -11,7 +11,7 @@ namespace PixelStarships
 
         public void AutoPayment(CurrencyType currency, int amount, Action<ServerMessage> completeAction, bool confirmed)
         {
-            int available = -1;
+            int available = 0;
             if (currency == CurrencyType.Starbux)
             {
                 available = SingletonManager<UserManager>.Instance.user.Credits;
@@ -26,11 +26,7 @@ namespace PixelStarships
             }
             LocalizationManager localizationManager = SingletonManager<LocalizationManager>.Instance;
             ServerMessage error = null;
-            if (available < 0)
-            {
-                error = new ServerMessage(localizationManager.GetLocalizedText("Unknown currency"));
-            }
-            else if (available < amount)
+            if (available < amount)
             {
                 error = new ServerMessage(string.Format(localizationManager.GetLocalizedText("You need {0} {1} but you only have {2}."), amount, localizationManager.GetLocalizedText(currency.ToString()), available));
             }

@@ -32,8 +32,7 @@ namespace PixelStarships
 
         public void UnsubscribeFromChannel(string channel)
         {
-            subscribedChannels.Remove(channel);
-            if (pusher != null)
+            if (subscribedChannels.Remove(channel))
             {
                 pusher.Unsubscribe(channel);
             }

@@ -78,14 +78,11 @@ namespace PixelStarships
             yield return w;
 
             ServerMessage error = null;
-            if (w.error != string.Empty)
+            string message = ErrorOf(w);
+            if (message != null)
             {
-                Debug.LogWarning(w.url + ": " + w.error);
-                error = new ServerMessage(LocalizationManager.Instance.GetLocalizedText("Connection Failure."));
-            }
-            else if (w.text.Contains("errorMessage=\""))
-            {
-                error = new ServerMessage(System.Net.WebUtility.HtmlDecode(w.text.Split(new[] { "errorMessage=\"" }, StringSplitOptions.None)[1].Split('"')[0]));
+                Debug.LogWarning(w.url + ": " + message);
+                error = new ServerMessage(message);
             }
             else
             {

@@ -179,7 +179,8 @@ namespace PixelStarships
             form.AddField("email", email);
             form.AddField("password", password);
             form.AddField("deviceKey", PlayerPrefs.GetString("DeviceKey", string.Empty));
-            StartCoroutine(PostAccount(Configuration.Instance.ServerUrl + "/UserService/UserEmailPasswordAuthorize", form, "UserLogin", ParseUserLogin, del));
+            string url = Configuration.Instance.ServerUrl + "/UserService/UserEmailPasswordAuthorize";
+            StartCoroutine(Social(url, new WWW(url, form), "UserLogin", ParseUserLogin, del));
         }
 
         public void RegisterAccount(string email, string password, SimpleManager.DownloadDelegate del)
@@ -188,30 +189,14 @@ namespace PixelStarships
             form.AddField("email", email);
             form.AddField("password", password);
             form.AddField("accessToken", userLogin.accessToken);
-            StartCoroutine(PostAccount(Configuration.Instance.ServerUrl + "/UserService/RegisterUser", form, "User", xml => user.Email = PSObject.Deserialize<User>(xml).Email, del));
+            string url = Configuration.Instance.ServerUrl + "/UserService/RegisterUser";
+            StartCoroutine(Social(url, new WWW(url, form), "User", xml => user.Email = PSObject.Deserialize<User>(xml).Email, del));
         }
 
         public void ChangeLanguage(string languageKey)
         {
             user.LanguageKey = languageKey;
             UpdateUserLanguageKey(languageKey);
-        }
-
-        private IEnumerator PostAccount(string url, WWWForm form, string rootElementName, Action<string> parseAction, SimpleManager.DownloadDelegate del)
-        {
-            WWW w = new WWW(url, form);
-
-            yield return w;
-
-            if (w.error != string.Empty)
-            {
-                Debug.Log("Error .. " + w.error);
-                del(w.url, w.error, false);
-            }
-            else
-            {
-                ReadXML(url, del, w.text, rootElementName, parseAction);
-            }
         }
     }
 }

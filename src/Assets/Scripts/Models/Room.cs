@@ -36,12 +36,9 @@ namespace PixelStarships
             get
             {
                 List<int> queue = new List<int>();
-                foreach (string id in ManufactureItemDesignIds.Split(','))
+                foreach (string id in ManufactureItemDesignIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                 {
-                    if (id != string.Empty)
-                    {
-                        queue.Add(int.Parse(id));
-                    }
+                    queue.Add(int.Parse(id));
                 }
                 return queue;
             }

@@ -153,7 +153,7 @@ namespace PixelStarships
             yield return new WaitForSeconds(0.3f);
             float damage = (float)attacker.Character.currentStats.ATK;
             target.Hp = Math.Max(0f, target.Hp - (target == playerDefender ? damage / 2f : damage));
-            target.bar.SetActive(true);
+            target.SetBarState(true);
             target.bar.transform.localScale = new Vector3(target.Hp / target.MaxHp, 1f, 1f);
             if (target.Hp <= 0f)
             {

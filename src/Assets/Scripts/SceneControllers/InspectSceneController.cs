@@ -10,7 +10,7 @@ namespace PixelStarships
 {
     public class InspectSceneController : MonoBehaviour
     {
-        private static readonly EventTriggerType[] CrewInputTypes = { EventTriggerType.PointerEnter, EventTriggerType.PointerExit, EventTriggerType.BeginDrag, EventTriggerType.EndDrag, EventTriggerType.PointerClick };
+        private static readonly EventTriggerType[] CrewInputTypes = { EventTriggerType.PointerEnter, EventTriggerType.PointerExit };
 
         public static int inspectedUserId;
         public User targetUser;
@@ -18,11 +18,6 @@ namespace PixelStarships
         public ShipEntity targetShipEntity;
         public GameObject viewPort;
         public GameObject background;
-
-        private InspectSceneUIManager UIManager
-        {
-            get { return TempSingleton<InspectSceneUIManager>.Instance; }
-        }
 
         private void Start()
         {
@@ -35,20 +30,19 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty || w.text.Contains("errorMessage=\""))
+            string error = SimpleManager.ErrorOf(w);
+            if (error != null)
             {
-                Debug.LogWarning(w.url + ": " + (w.error != string.Empty ? w.error : w.text));
-                ShowError(w.error != string.Empty ? LocalizationManager.Instance.GetLocalizedText("Connection Failure.") : (string)XElement.Parse(w.text).Attribute("errorMessage"));
+                Debug.LogWarning(w.url + ": " + error);
+                ShowError(error);
                 yield break;
             }
 
             XElement answer = XElement.Parse(w.text);
             targetUser = PSObject.Deserialize<User>(answer.Element("User").ToString());
-            targetShip = PSObject.Deserialize<Ship>(answer.Element("Ship").ToString());
-            targetShip.Rooms.AddRange(PSObject.DeserializeList<Room>(w.text, "Room"));
-            targetShip.Characters.AddRange(PSObject.DeserializeList<Character>(w.text, "Character"));
+            targetShip = SingletonManager<BattleManager>.Instance.ParseShip(answer.Element("Ship").ToString());
 
-            InspectSceneUIManager uiManager = UIManager;
+            InspectSceneUIManager uiManager = TempSingleton<InspectSceneUIManager>.Instance;
             uiManager.InitializeUI();
             targetShipEntity = ShipEntity.Create(targetShip, viewPort.transform);
             targetShipEntity.shipInterior.GetComponent<CanvasGroup>().alpha = 0;
@@ -109,7 +103,7 @@ namespace PixelStarships
 
         private void ShowError(string message)
         {
-            InspectSceneUIManager uiManager = UIManager;
+            InspectSceneUIManager uiManager = TempSingleton<InspectSceneUIManager>.Instance;
             uiManager.errorTitleText.text = LocalizationManager.Instance.GetLocalizedText("Oops");
             uiManager.errorMessageText.text = message;
             uiManager.errorPanel.SetActive(true);

@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -16,22 +16,7 @@ namespace PixelStarships
 
         private ItemDesign QueuedItemDesign
         {
-            get
-            {
-                List<int> designIds = new List<int>();
-                foreach (int id in room.ManufactureItemDesignIdQueue)
-                {
-                    if (!designIds.Contains(id))
-                    {
-                        designIds.Add(id);
-                    }
-                }
-                if (queueIndex >= designIds.Count)
-                {
-                    return null;
-                }
-                return SingletonManager<ItemManager>.Instance.GetItemDesignByID(designIds[queueIndex]);
-            }
+            get { return SingletonManager<ItemManager>.Instance.GetItemDesignByID(room.ManufactureItemDesignIdQueue.Distinct().ElementAtOrDefault(queueIndex)); }
         }
 
         public void UpdateBar()

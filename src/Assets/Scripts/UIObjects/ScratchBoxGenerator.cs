@@ -34,7 +34,7 @@ namespace PixelStarships
 
         private void Scratch(PointerEventData data)
         {
-            if (revealed || data == null)
+            if (revealed)
             {
                 return;
             }
@@ -62,7 +62,6 @@ namespace PixelStarships
 
         public void AnimateShineEffect()
         {
-            shine.transform.SetAsLastSibling();
             Singleton<SharedManager>.Instance.FadePanel(shine, 1f, 0.5f, true);
             iTween.ScaleFrom(shine, iTween.Hash("scale", new Vector3(1.3f, 1.3f, 1f), "time", 0.5f));
         }
