@@ -33,7 +33,7 @@ namespace Example
             StandIn.RegisterResource("MenuPrefabs/OptionsMenuPanel", Prefab<OptionsMenuPanel>("OptionsMenuPanel"));
             StandIn.RegisterResource("MenuPrefabs/AmmoCraftingMenuPanel", StandIn.RegisterPrefab(AmmoCraftingMenuPanel));
             StandIn.RegisterResource("MenuPrefabs/AllianceMenuPanel", StandIn.RegisterPrefab(AllianceMenuPanel));
-            StandIn.RegisterResource("MenuPrefabs/ChallengeMenuPanel", StandIn.RegisterPrefab(() => ChallengeMenuPanel().gameObject));
+            StandIn.RegisterResource("MenuPrefabs/ChallengeMenuPanel", StandIn.RegisterPrefab(ChallengeMenuPanel));
         }
 
         public static void LoadingScene()
@@ -43,7 +43,7 @@ namespace Example
                 c.loadingBar = Child(c.transform, "loadingBar").AddComponent<ProgressBar.ProgressBarBehaviour>();
                 c.dialogOptionsPanel = Build<OptionPanelControoler>("dialogOptionsPanel", c.transform).gameObject;
             });
-            controller.notificationPanel.GetComponent<Button>().onClick.AddListener(controller.HideNotificationPanel);
+            Click(controller.notificationPanel, controller.HideNotificationPanel);
             controller.notificationPanel.SetActive(false);
             controller.dialogOptionsPanel.SetActive(false);
             controller.loadingAssetPanel.SetActive(false);
@@ -81,8 +81,8 @@ namespace Example
                 ui.gameManager = gameManager;
                 ui.optionsPanel = Build<OptionPanelControoler>("optionsPanel", ui.transform).gameObject;
             });
-            uiManager.backButton.GetComponent<Button>().onClick.AddListener(uiManager.ReturnToMainScene);
-            uiManager.scanButton.GetComponent<Button>().onClick.AddListener(uiManager.ScanEnemyShip);
+            Click(uiManager.backButton, uiManager.ReturnToMainScene);
+            Click(uiManager.scanButton, uiManager.ScanEnemyShip);
             uiManager.backButton.GetComponent<Button>().interactable = false;
             uiManager.backButtonText.text = "Back";
             foreach (GameObject hidden in new[] { uiManager.errorPanel, uiManager.loadingPanel, uiManager.optionsPanel, uiManager.notificationsBlocker, uiManager.scanEffect, uiManager.targetStatsPanel, uiManager.targetInfoPanel })
@@ -250,13 +250,13 @@ namespace Example
             return Array.ConvertAll(cells, cell => (T)Part(Child(cell.transform, name), typeof(T)));
         }
 
-        public static ChallengeMenuPanel ChallengeMenuPanel()
+        public static GameObject ChallengeMenuPanel()
         {
             ChallengeMenuPanel panel = Build<ChallengeMenuPanel>("ChallengeMenuPanel", null);
-            panel.joinButton.GetComponent<Button>().onClick.AddListener(panel.JoinButtonClicked);
-            panel.matchButton.GetComponent<Button>().onClick.AddListener(panel.MatchButtonClicked);
-            panel.collectButton.GetComponent<Button>().onClick.AddListener(panel.CollectButtonClicked);
-            panel.cancelButton.GetComponent<Button>().onClick.AddListener(panel.CancelChallengeClicked);
+            Click(panel.joinButton, panel.JoinButtonClicked);
+            Click(panel.matchButton, panel.MatchButtonClicked);
+            Click(panel.collectButton, panel.CollectButtonClicked);
+            Click(panel.cancelButton, panel.CancelChallengeClicked);
             foreach (Component part in new Component[] { panel.searchPanel.transform, panel.progressPanel.transform, panel.cancelButton.transform, panel.player1ProgressSlider, panel.player2ProgressSlider, panel.player1Icon.transform, panel.player2Icon.transform })
             {
                 part.transform.SetParent(panel.matchLoadingDialog.transform, false);
@@ -268,7 +268,7 @@ namespace Example
             panel.player1ProgressSlider.maxValue = 100;
             panel.player2ProgressSlider.maxValue = 100;
             panel.matchLoadingDialog.SetActive(false);
-            return panel;
+            return panel.gameObject;
         }
 
         public static GameObject ChatMenuPanel()

@@ -1,6 +1,5 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity), written from its callers (FacebookManager). A sign-in
 // service is not rebuilt: logging in succeeds for the device's player, and app requests are recorded and logged.
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -22,14 +21,12 @@ namespace Facebook.Unity
 
     public interface IAppRequestResult : IResult
     {
-        string RequestID { get; }
     }
 
     internal sealed class Result : ILoginResult, IAppRequestResult
     {
-        public string Error { get; set; }
-        public bool Cancelled { get; set; }
-        public string RequestID { get; set; }
+        public string Error { get; }
+        public bool Cancelled { get; }
     }
 
     public static class FB
@@ -48,18 +45,14 @@ namespace Facebook.Unity
         public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
             Debug.Log("Facebook: log in asking " + string.Join(",", permissions));
-            callback(new Result { Error = IsInitialized ? null : "Facebook is not initialized" });
+            callback(new Result());
         }
 
         public static void AppRequest(string message, FacebookDelegate<IAppRequestResult> callback)
         {
-            Result result = new Result { Error = IsInitialized ? null : "Facebook is not initialized", RequestID = Guid.NewGuid().ToString("N") };
-            if (result.Error == null)
-            {
-                AppRequests.Add(message);
-                Debug.Log("Facebook: app request " + result.RequestID + ": " + message);
-            }
-            callback(result);
+            AppRequests.Add(message);
+            Debug.Log("Facebook: app request: " + message);
+            callback(new Result());
         }
     }
 }

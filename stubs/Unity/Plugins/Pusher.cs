@@ -11,22 +11,11 @@ namespace PusherClient
 {
     public class Channel
     {
-        internal readonly Dictionary<string, List<Action<string>>> bindings = new Dictionary<string, List<Action<string>>>();
-
-        public Channel(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
+        internal readonly Dictionary<string, Action<string>> bindings = new Dictionary<string, Action<string>>();
 
         public void Bind(string eventName, Action<string> listener)
         {
-            if (!bindings.TryGetValue(eventName, out List<Action<string>> listeners))
-            {
-                bindings[eventName] = listeners = new List<Action<string>>();
-            }
-            listeners.Add(listener);
+            bindings[eventName] = listener;
         }
     }
 
@@ -60,7 +49,7 @@ namespace PusherClient
         {
             if (!channels.TryGetValue(channelName, out Channel channel))
             {
-                channels[channelName] = channel = new Channel(channelName);
+                channels[channelName] = channel = new Channel();
                 grown = true;
             }
             return channel;
@@ -85,18 +74,15 @@ namespace PusherClient
             {
                 cursor = Math.Max(cursor, (int)e.Attribute("Id"));
                 if (channels.TryGetValue((string)e.Attribute("Channel"), out Channel channel)
-                    && channel.bindings.TryGetValue((string)e.Attribute("EventName"), out List<Action<string>> listeners))
+                    && channel.bindings.TryGetValue((string)e.Attribute("EventName"), out Action<string> listener))
                 {
-                    foreach (Action<string> listener in listeners.ToArray())
+                    try
                     {
-                        try
-                        {
-                            listener((string)e.Attribute("Data"));
-                        }
-                        catch (Exception ex)
-                        {
-                            Debug.LogException(ex);
-                        }
+                        listener((string)e.Attribute("Data"));
+                    }
+                    catch (Exception ex)
+                    {
+                        Debug.LogException(ex);
                     }
                 }
             }
