@@ -14,7 +14,7 @@ namespace StandInServer
 
         static readonly List<string> memberships = new List<string> { "None", "Noob", "Applicant", "Member", "CoFounder", "Founder" };
 
-        const int Member = 3, CoFounder = 4, Founder = 5;
+        const int Applicant = 2, Member = 3, CoFounder = 4, Founder = 5;
 
         static XElement AllianceAction(string path, string action, NameValueCollection q, XElement user, XElement ship)
         {
@@ -31,13 +31,13 @@ namespace StandInServer
                 case "AllianceService/GetAlliance":
                     return alliance == null ? Fail(action, "Alliance not found") : new XElement(action, new XElement("Alliances", Counted(alliance)));
                 case "AllianceService/ListUsers":
-                    var members = Container("Users").Elements("User").Where(u => (string)u.Attribute("AllianceId") == q["allianceId"] && Rank(u) >= 2)
+                    var members = Container("Users").Elements("User").Where(u => (string)u.Attribute("AllianceId") == q["allianceId"] && Rank(u) >= Applicant)
                         .OrderByDescending(Rank).ThenByDescending(u => (int?)u.Attribute("Trophy") ?? 0).Skip(int.Parse(q["skip"])).Take(int.Parse(q["take"]));
                     return new XElement(action, new XElement("Users", members.Select(PublicUser)));
                 case "AllianceService/JoinAlliance":
                     if (alliance == null)
                         return Fail(action, "Alliance not found");
-                    if (rank >= 2)
+                    if (rank >= Applicant)
                         return Fail(action, "You are already in an alliance.");
                     if (((int?)user.Attribute("Trophy") ?? 0) < (int)alliance.Attribute("MinTrophyRequired"))
                         return Fail(action, "You need " + alliance.Attribute("MinTrophyRequired").Value + " trophies to join this alliance.");
@@ -53,7 +53,7 @@ namespace StandInServer
                 case "AllianceService/SetMembership":
                     var target = Container("Users").Elements("User").FirstOrDefault(u => (string)u.Attribute("Id") == q["userId"]);
                     int next = memberships.FindIndex(m => string.Equals(m, q["membershipName"], StringComparison.OrdinalIgnoreCase));
-                    if (target == null || alliance == null || rank < Member || Rank(target) < 2 || (string)target.Attribute("AllianceId") != (string)user.Attribute("AllianceId"))
+                    if (target == null || alliance == null || rank < Member || Rank(target) < Applicant || (string)target.Attribute("AllianceId") != (string)user.Attribute("AllianceId"))
                         return Fail(action, "This player is not in your alliance.");
                     if (next < 0 || rank <= Rank(target) || next > rank || (next == Founder && rank != Founder))
                         return Fail(action, "You cannot change this player's membership.");
@@ -62,7 +62,7 @@ namespace StandInServer
                     SetRank(alliance, target, next);
                     return new XElement(action, new XElement("Users", PublicUser(target)));
                 case "AllianceService/LeaveAlliance":
-                    if (alliance == null || rank < 2)
+                    if (alliance == null || rank < Applicant)
                         return Fail(action, "You are not in an alliance.");
                     SetRank(alliance, user, 1);
                     if ((int)Counted(alliance).Attribute("NumberOfMembers") == 0)

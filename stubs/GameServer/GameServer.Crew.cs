@@ -61,7 +61,7 @@ namespace StandInServer
                         .Select(d => (int)d.Attribute("Argument")).DefaultIfEmpty(0).Max();
                     cost = cost * (100 - discount) / 100;
                     XElement gas = ResourceItem(shipId, "Gas");
-                    if (gas == null || (int)gas.Attribute("Quantity") < cost)
+                    if ((int)gas.Attribute("Quantity") < cost)
                         return Fail(action, "Not enough gas");
                     gas.SetAttributeValue("Quantity", (int)gas.Attribute("Quantity") - cost);
                     character.SetAttributeValue("Level", level + 1);
@@ -74,8 +74,6 @@ namespace StandInServer
                     if (rarity < 3)
                     {
                         XElement minerals = ResourceItem(shipId, "Mineral");
-                        if (minerals == null)
-                            minerals = Give(shipId, (int)Container("ItemDesigns").Elements().First(d => (string)d.Attribute("ItemType") == "Mineral").Attribute("ItemDesignId"), 0);
                         minerals.SetAttributeValue("Quantity", Math.Min((int)minerals.Attribute("Quantity") + 100, Capacity(shipId, "Mineral")));
                         return new XElement(action, new XElement("Items", new XElement(minerals)));
                     }
@@ -110,8 +108,7 @@ namespace StandInServer
 
         static XElement ResourceItem(int shipId, string itemType)
         {
-            return Container("Items").Elements("Item").FirstOrDefault(i => (int?)i.Attribute("ShipId") == shipId && Container("ItemDesigns").Elements()
-                .Any(d => (string)d.Attribute("ItemDesignId") == (string)i.Attribute("ItemDesignId") && (string)d.Attribute("ItemType") == itemType));
+            return Give(shipId, (int)Container("ItemDesigns").Elements().First(d => (string)d.Attribute("ItemType") == itemType).Attribute("ItemDesignId"), 0);
         }
     }
 }

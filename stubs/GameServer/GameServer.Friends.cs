@@ -88,7 +88,7 @@ namespace StandInServer
                 case "mineral":
                 case "gas":
                     string type = reward[0] == "gas" ? "Gas" : "Mineral";
-                    XElement resource = Give(shipId, (int)Container("ItemDesigns").Elements().First(d => (string)d.Attribute("ItemType") == type).Attribute("ItemDesignId"), 0);
+                    XElement resource = ResourceItem(shipId, type);
                     resource.SetAttributeValue("Quantity", Math.Min((int)resource.Attribute("Quantity") + n, Capacity(shipId, type)));
                     return new XElement(resource);
                 case "item":

@@ -101,7 +101,7 @@ namespace StandInServer
 
         static XElement[] Spend(int shipId, int minerals, int gas)
         {
-            var items = new[] { "Mineral", "Gas" }.Select(type => Give(shipId, (int)Container("ItemDesigns").Elements().First(d => (string)d.Attribute("ItemType") == type).Attribute("ItemDesignId"), 0)).ToArray();
+            var items = new[] { "Mineral", "Gas" }.Select(type => ResourceItem(shipId, type)).ToArray();
             int[] costs = { minerals, gas };
             if (Enumerable.Range(0, 2).Any(i => costs[i] > (int)items[i].Attribute("Quantity")))
                 return null;
