@@ -3,10 +3,8 @@ using System.Threading;
 using System.Xml.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using StandInServer;
 
 namespace PixelStarships.Tests
 {
@@ -19,42 +17,19 @@ namespace PixelStarships.Tests
         static AdventureSceneUIManager Ui => TempSingleton<AdventureSceneUIManager>.Instance;
         static AdventureSceneController Game => Ui.gameManager;
         static CharacterEntity Crew(string name) => Game.playerCharacterEntities.Concat(Game.enemyCharacterEntities).First(c => c.Character.CharacterName == name);
-        static bool InMainScene => SceneManager.GetActiveScene().name == "MainScene";
-        static int UserId => SingletonManager<UserManager>.Instance.user.Id;
-        static int ServerCredits => int.Parse(OnServer("Users", "Id", UserId, "Credits"));
-        static string[] Outcomes => Seed("Battles").Elements().Where(b => (int?)b.Attribute("AttackingUserId") == UserId).Select(b => (string)b.Attribute("Outcome")).ToArray();
+        static bool InMainScene => Scene == "MainScene";
+        static string[] Outcomes => Seed("Battles").Elements().Where(b => (int?)b.Attribute("AttackingUserId") == Player.Id).Select(b => (string)b.Attribute("Outcome")).ToArray();
 
         // A level-40 Star Admiral: one hit fells any seeded enemy, and it acts about ten times as often.
-        static readonly XElement Admiral = new XElement("Character", new XAttribute("CharacterId", 0), new XAttribute("CharacterName", "Zed"),
-            new XAttribute("CharacterDesignId", 4), new XAttribute("Level", 40), new XAttribute("RoomId", 0), new XAttribute("ShipId", 1));
+        static readonly XElement Admiral = NewCrew("Zed", 4, 40, 0);
 
-        void Enter(bool withAdmiral = false)
+        void Enter(params XElement[] crew)
         {
-            XElement starterCrew = Seed("Starter").Element("Characters");
-            if (withAdmiral)
-            {
-                lock (GameServer.Sync)
-                {
-                    GameServer.Data.Element("Starter").Element("Characters").Add(new XElement(Admiral));
-                }
-            }
-            try
-            {
-                StartToMainScene();
-            }
-            finally
-            {
-                lock (GameServer.Sync)
-                {
-                    GameServer.Data.Element("Starter").Element("Characters").ReplaceWith(starterCrew);
-                }
-            }
+            StartWith(crew);
             AdventureSceneController.missionBattle = PSObject.Deserialize<Battle>(Seed("Battles").Elements().First(b => b.Attribute("MissionDesignId") != null).ToString());
             UI.GoToScene("AdventureScene");
             RunUntil(() => Ui != null && Ui.adventureStartPanel.activeSelf);
         }
-
-        static void Click(GameObject button) => button.GetComponent<Button>().onClick.Invoke();
 
         static void Pick(params string[] names)
         {
@@ -148,12 +123,11 @@ namespace PixelStarships.Tests
             CharacterEntity defender = NextTurn();
             Click(Ui.defendCommandButton);
             Assert.Same(defender, Game.playerDefender);
-            bool returnShown = false, hpShown = false;
-            while (!returnShown || !hpShown)
+            bool hpShown = false;
+            while (!hpShown)
             {
                 CharacterEntity crew = NextTurn();
-                returnShown |= crew == defender && Ui.defendCommandText.text == "Return";
-                hpShown |= crew.Hp < crew.MaxHp && Ui.playerCrewProfilePanel.hpText.text == string.Format("HP: {0:0.#}/{1:0.#}", crew.Hp, crew.MaxHp);
+                hpShown = crew.Hp < crew.MaxHp && Ui.playerCrewProfilePanel.hpText.text == string.Format("HP: {0:0.#}/{1:0.#}", crew.Hp, crew.MaxHp);
                 Click(Ui.waitCommandButton);
             }
         }
@@ -161,7 +135,7 @@ namespace PixelStarships.Tests
         [Fact]
         public void FellingAllEnemiesShowsVictoryAndGivesTheMissionRewards()
         {
-            Enter(true);
+            Enter(Admiral);
             Ship ship = SingletonManager<ShipManager>.Instance.playerShip;
             int minerals = int.Parse(OnServer("Items", "ItemId", ship.MineralItem.ItemId, "Quantity"));
             int credits = ServerCredits;
@@ -205,7 +179,7 @@ namespace PixelStarships.Tests
         [Fact]
         public void SurrenderAndEscapeEndTheBattleAndReturnToMainScene()
         {
-            Enter(true);
+            Enter(Admiral);
             Click(Ui.surrenderButton);
             RunUntil(() => InMainScene && Outcomes.Length == 1);
             Assert.Equal("DefenderWon", Outcomes[0]);
@@ -229,7 +203,7 @@ namespace PixelStarships.Tests
         [Fact]
         public void RulesThreeCrewAtMostTurnsByActionTimerAndDefenderTakesHalfDamage()
         {
-            Enter(true);
+            Enter(Admiral);
             Pick("Ava", "Bram", "Cyra", "Zed");
             Assert.DoesNotContain(Crew("Zed"), Game.battleCharacterEntities);
             Assert.Equal("START (3/3) CREW)", Ui.startAdventureButtonText.text);

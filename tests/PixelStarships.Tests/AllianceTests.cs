@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Xml.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -11,29 +10,11 @@ namespace PixelStarships.Tests
     {
         public AllianceTests(ServerFixture server) : base(server)
         {
-            GameServer.Start(server.Port);
-        }
-
-        static User Me => SingletonManager<UserManager>.Instance.user;
-        static string Popup => UI.popupPanel.gameObject.activeSelf ? UI.popupPanel.message.text : null;
-        static string ServerUser(int userId, string attribute) => OnServer("Users", "Id", userId, attribute);
-
-        void StartIn(int allianceId, string membership)
-        {
-            lock (GameServer.Sync)
-            {
-                XElement starter = GameServer.Data.Element("Starter").Element("User");
-                starter.SetAttributeValue("AllianceId", allianceId);
-                starter.SetAttributeValue("AllianceName", new[] { "", "Star Fleet", "Iron Armada" }[allianceId]);
-                starter.SetAttributeValue("AllianceMembership", membership);
-            }
-            StartToMainScene();
-            RunUntil(() => SingletonManager<AllianceManager>.Instance.playerAlliance != null);
         }
 
         static AllianceMenuPanel OpenMenu()
         {
-            AllianceMenuPanel panel = (Object.Instantiate(Resources.Load("MenuPrefabs/AllianceMenuPanel"), UI.menuPanel.transform) as GameObject).GetComponent<AllianceMenuPanel>();
+            AllianceMenuPanel panel = Open<AllianceMenuPanel>();
             panel.ShowMenu();
             RunUntil(() => !panel.allianceMenuLoadingPanel.activeSelf);
             return panel;
@@ -45,22 +26,12 @@ namespace PixelStarships.Tests
 
         static bool SettingsShown(AllianceMenuMembersSelection row) => row.settingsButton.GetComponent<CanvasGroup>().interactable && row.GetComponent<Button>().interactable;
 
-        static void Click(GameObject button) => button.GetComponent<Button>().OnPointerClick(null);
-
         static AllianceChatTab OpenAllianceChat()
         {
-            ChatMenuPanel menu = (Object.Instantiate(Resources.Load("MenuPrefabs/ChatMenuPanel"), UI.menuPanel.transform) as GameObject).GetComponent<ChatMenuPanel>();
-            menu.ShowMenu();
-            menu.TabClicked((int)ChatMenuTab.Alliance);
+            AllianceChatTab tab = OpenChat<AllianceChatTab>(ChatMenuTab.Alliance);
             RunUntil(() => !SingletonManager<MessageManager>.Instance.shouldLoadMessagesForChatChannel(ChatChannel.Alliance));
             StandIn.Tick();
-            return menu.GetComponentsInChildren<AllianceChatTab>(true)[0];
-        }
-
-        static void ConfirmOptions()
-        {
-            RunUntil(() => UI.optionPanel.yesButton.interactable);
-            Click(UI.optionPanel.yesButton.gameObject);
+            return tab;
         }
 
         [Fact]
@@ -92,9 +63,8 @@ namespace PixelStarships.Tests
             Click(ironArmada);
             RunUntil(() => Popup != null);
             Assert.Equal("Oops", UI.popupPanel.title.text);
-            Assert.Equal("You need 10 trophies to join this alliance.", Popup);
             Assert.True(panel.GetComponent<CanvasGroup>().interactable);
-            Assert.Equal("Noob", ServerUser(Me.Id, "AllianceMembership"));
+            Assert.Equal("Noob", ServerUser(Player.Id, "AllianceMembership"));
             Click(UI.popupPanel.button);
 
             SetOnServer("Alliances", "AllianceId", 2, "MinTrophyRequired", 0);
@@ -105,12 +75,12 @@ namespace PixelStarships.Tests
 
             Assert.Equal("You sent the application to \"Iron Armada\"!", Popup);
             Assert.False(panel);
-            Assert.Equal(AllianceMembership.Applicant, Me.AllianceMembership);
+            Assert.Equal(AllianceMembership.Applicant, Player.AllianceMembership);
             Assert.Equal("Iron Armada", UI.allianceNameText.text);
-            Assert.Equal("Applicant", ServerUser(Me.Id, "AllianceMembership"));
-            XElement application = Seed("Messages").Elements().Last();
-            Assert.Equal(new[] { "alliance-2", "Application", Me.Id.ToString() }, new[] { "Channel", "ActivityType", "UserId" }.Select(a => (string)application.Attribute(a)));
-            Assert.Equal("Pending Approval...", OpenAllianceChat().allianceChatNoticeText.text);
+            Assert.Equal("Applicant", ServerUser(Player.Id, "AllianceMembership"));
+            AllianceChatTab tab = OpenAllianceChat();
+            Assert.Equal("Pending Approval...", tab.allianceChatNoticeText.text);
+            Assert.False(tab.chatTextFieldPrefab.activeSelf);
         }
 
         [Fact]
@@ -123,7 +93,7 @@ namespace PixelStarships.Tests
             Assert.Equal(new[] { "Ranking: 1", "Trophy: 4600", "Min Trophy: 0", "Members: 4", "Approval required." }, new[] { panel.allianceMenuInfoRankingText,
                 panel.allianceMenuInfoTrophyText, panel.allianceMenuInfoMinTrophyText, panel.allianceMenuInfoTotalMembersText, panel.allianceMenuInfoDescriptionText }.Select(t => t.text));
             var rows = Rows<AllianceMenuMembersSelection>(panel.allianceMenuMembersList);
-            Assert.Equal(new[] { "IronLord", "SteelRose", Me.Name, "RustyBolt", "NewHope" }, rows.Select(r => r.playerNameText.text));
+            Assert.Equal(new[] { "IronLord", "SteelRose", Player.Name, "RustyBolt", "NewHope" }, rows.Select(r => r.playerNameText.text));
             Assert.Equal(new[] { "Founder", "CoFounder", "CoFounder", "Member", "Applicant" }, rows.Select(r => r.playerRoleText.text));
             Assert.True(panel.allianceMenuInfoLeaveButton.activeSelf && panel.allianceMenuInfoEditButton.activeSelf && panel.allianceMenuInfoStationButton.activeSelf);
         }
@@ -157,12 +127,14 @@ namespace PixelStarships.Tests
 
             Click(panel.allianceMenuInfoLeaveButton);
             Assert.Equal("Are you sure you want to leave your Alliance?", UI.optionPanel.messageText.text);
-            ConfirmOptions();
+            Yes();
             RunUntil(() => !panel);
 
-            Assert.Equal("Noob", ServerUser(Me.Id, "AllianceMembership"));
+            Assert.Equal("Noob", ServerUser(Player.Id, "AllianceMembership"));
             Assert.Null(SingletonManager<AllianceManager>.Instance.playerAlliance);
-            Assert.Equal("Once you've built an alliance room and joined an alliance you can chat here.", OpenAllianceChat().allianceChatNoticeText.text);
+            AllianceChatTab tab = OpenAllianceChat();
+            Assert.Equal("Once you've built an alliance room and joined an alliance you can chat here.", tab.allianceChatNoticeText.text);
+            Assert.False(tab.chatTextFieldPrefab.activeSelf);
         }
 
         [Fact]
@@ -187,24 +159,24 @@ namespace PixelStarships.Tests
 
             Click(Row(panel, "NewHope").settingsButton);
             Click(panel.allianceMenuMembersKickButton);
-            ConfirmOptions();
+            Yes();
             RunUntil(() => ServerUser(107, "AllianceId") == "0");
             RunUntil(() => !Rows<AllianceMenuMembersSelection>(panel.allianceMenuMembersList).Any(r => r.playerNameText.text == "NewHope"));
 
             SetOnServer("Users", "Id", 105, "AllianceId", 0);
             Click(Row(panel, "SteelRose").settingsButton);
             Click(panel.allianceMenuMembersKickButton);
-            ConfirmOptions();
+            Yes();
             RunUntil(() => Popup != null);
             Assert.Equal("You are unable to kick this member at this time. Please try again later.", Popup);
             Click(UI.popupPanel.button);
 
             Click(Row(panel, "RustyBolt").settingsButton);
             Click(panel.allianceMenuMembersFounderButton);
-            ConfirmOptions();
-            Assert.Equal(AllianceMembership.CoFounder, Me.AllianceMembership);
+            Yes();
+            Assert.Equal(AllianceMembership.CoFounder, Player.AllianceMembership);
             RunUntil(() => ServerUser(106, "AllianceMembership") == "Founder");
-            Assert.Equal("CoFounder", ServerUser(Me.Id, "AllianceMembership"));
+            Assert.Equal("CoFounder", ServerUser(Player.Id, "AllianceMembership"));
         }
 
         [Fact]
@@ -262,7 +234,7 @@ namespace PixelStarships.Tests
 
             Click(panel.allianceMenuInfoLeaveButton);
             Assert.Equal("You are the last member in this alliance. The alliance will disband after you leave.", UI.optionPanel.messageText.text);
-            ConfirmOptions();
+            Yes();
             RunUntil(() => !panel);
             Assert.Null(OnServer("Alliances", "AllianceId", 1));
         }

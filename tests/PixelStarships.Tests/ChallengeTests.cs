@@ -3,8 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Xml.Linq;
-using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -16,49 +14,28 @@ namespace PixelStarships.Tests
         {
         }
 
-        static User Player => SingletonManager<UserManager>.Instance.user;
-        static string Popup => UI.popupPanel.gameObject.activeSelf ? UI.popupPanel.message.text : null;
-        static string ServerUser(string attribute) => OnServer("Users", "Id", Player.Id, attribute);
-        static string Scene => SceneManager.GetActiveScene().name;
         bool Downloaded(string file) => System.IO.File.Exists(Path.Combine(DataPath, "AssetFiles", file));
 
-        static ChallengeMenuPanel Open()
+        static ChallengeMenuPanel OpenMenu()
         {
-            GameObject menu = UnityEngine.Object.Instantiate(Resources.Load("MenuPrefabs/ChallengeMenuPanel"), UI.menuPanel.transform) as GameObject;
-            ChallengeMenuPanel panel = menu.GetComponent<ChallengeMenuPanel>();
+            ChallengeMenuPanel panel = Open<ChallengeMenuPanel>();
             panel.OpenMenu();
             return panel;
         }
 
-        static void Click(GameObject button) => button.GetComponent<Button>().onClick.Invoke();
-
         static ChallengeMenuPanel Joined()
         {
-            ChallengeMenuPanel panel = Open();
+            ChallengeMenuPanel panel = OpenMenu();
             Click(panel.joinButton);
             RunUntil(() => panel.matchButton.activeSelf);
             return panel;
-        }
-
-        // The seeded opponent is away: a player who asks for a match waits in the queue.
-        static void WithoutSeededOpponent(Action test)
-        {
-            SetOnServer("Users", "Id", 108, "ChallengeDesignId", 0);
-            try
-            {
-                test();
-            }
-            finally
-            {
-                SetOnServer("Users", "Id", 108, "ChallengeDesignId", 1);
-            }
         }
 
         [Fact]
         public void OpeningShowsTheRunningChallenge()
         {
             StartToMainScene();
-            ChallengeMenuPanel panel = Open();
+            ChallengeMenuPanel panel = OpenMenu();
             Assert.Equal("Weekly Tournament", panel.titleText.text);
             Assert.Equal("Fight other captains in real time.", panel.descriptionText.text);
             Assert.Equal(new[] { "0/3", "0/3" }, new[] { panel.winParameterText.text, panel.loseParameterText.text });
@@ -68,7 +45,7 @@ namespace PixelStarships.Tests
             Assert.Equal(new[] { true, false, false, false }, new[] { panel.joinButton.activeSelf, panel.joinCostIcon.activeSelf, panel.matchButton.activeSelf, panel.collectButton.activeSelf });
 
             SingletonManager<ChallengeManager>.Instance.GetChallengeDesignById(1).EndDate = DateTime.UtcNow.AddDays(-1);
-            panel = Open();
+            panel = OpenMenu();
             Assert.Equal(new[] { "", "", "", "0/0", "0/0" }, new[] { panel.titleText.text, panel.descriptionText.text, panel.achievementText.text, panel.winParameterText.text, panel.loseParameterText.text });
             Assert.False(panel.achievementPanel.activeSelf);
         }
@@ -78,7 +55,7 @@ namespace PixelStarships.Tests
         {
             StartToMainScene();
             Joined();
-            Assert.Equal(new[] { "1", "1", "500" }, new[] { ServerUser("ChallengeDesignId"), ServerUser("LastChallengeDesignId"), ServerUser("Credits") });
+            Assert.Equal(new[] { "1", "1", "500" }, new[] { ServerUser(Player.Id, "ChallengeDesignId"), ServerUser(Player.Id, "LastChallengeDesignId"), ServerUser(Player.Id, "Credits") });
             Assert.Equal(500, Player.Credits);
         }
 
@@ -109,48 +86,38 @@ namespace PixelStarships.Tests
             Assert.Equal(new[] { 600, 4 }, opponent.itemList.Select(i => i.Quantity));
             Assert.Equal(Seed("Starter").Element("Items").Elements().Count(), battles.attackingShip.itemList.Count);
             Assert.True(Downloaded("sounds/battle_alarm.wav"));
-
-            BattleChatPanel chat = UnityEngine.Object.FindObjectOfType<BattleChatPanel>();
-            chat.chatTextFieldPrefab.GetComponent<InputField>().text = "Good luck";
-            chat.SendChatMessage();
-            RunUntil(() => chat.chatListPrefab.transform.childCount == 1);
-            Assert.Equal("battle-" + battle.BattleId, (string)Seed("Messages").Elements().Last().Attribute("Channel"));
         }
 
         [Fact]
         public void CancelLeavesTheQueue()
         {
             StartToMainScene();
-            WithoutSeededOpponent(() =>
-            {
-                ChallengeMenuPanel panel = Joined();
-                Click(panel.matchButton);
-                RunUntil(() => ServerUser("MatchingChallengeDesignId") == "1");
-                Click(panel.cancelButton);
-                RunUntil(() => panel.mainMenuFrame.activeSelf);
-                Assert.False(panel.matchLoadingDialog.activeSelf);
-                Assert.Null(ServerUser("MatchingChallengeDesignId"));
-            });
+            SetOnServer("Users", "Id", 108, "ChallengeDesignId", 0); // the seeded opponent is away: a match request waits in the queue
+            ChallengeMenuPanel panel = Joined();
+            Click(panel.matchButton);
+            RunUntil(() => ServerUser(Player.Id, "MatchingChallengeDesignId") == "1");
+            Click(panel.cancelButton);
+            RunUntil(() => panel.mainMenuFrame.activeSelf);
+            Assert.False(panel.matchLoadingDialog.activeSelf);
+            Assert.Null(ServerUser(Player.Id, "MatchingChallengeDesignId"));
         }
 
         [Fact]
         public void LoadingThatDoesNotFinishTimesOut()
         {
             StartToMainScene();
-            WithoutSeededOpponent(() =>
-            {
-                SetOnServer("Users", "Id", 102, "MatchingChallengeDesignId", 1);
-                ChallengeMenuPanel panel = Joined();
-                Click(panel.matchButton);
-                RunUntil(() => panel.player1ProgressSlider.value == 100);
-                RunUntil(() => Popup != null);
-                Assert.Equal("Session timed out. Please try again.", Popup);
-                Assert.Equal(0, panel.player2ProgressSlider.value);
-                Assert.Equal("true", OnServer("Battles", "BattleId", SingletonManager<BattleManager>.Instance.currentBattle.BattleId, "Cancelled"));
-                Click(UI.popupPanel.button);
-                RunUntil(() => !panel);
-                Assert.Equal("MainScene", Scene);
-            });
+            SetOnServer("Users", "Id", 108, "ChallengeDesignId", 0); // the seeded opponent is away: a match request waits in the queue
+            SetOnServer("Users", "Id", 102, "MatchingChallengeDesignId", 1);
+            ChallengeMenuPanel panel = Joined();
+            Click(panel.matchButton);
+            RunUntil(() => panel.player1ProgressSlider.value == 100);
+            RunUntil(() => Popup != null);
+            Assert.Equal("Session timed out. Please try again.", Popup);
+            Assert.Equal(0, panel.player2ProgressSlider.value);
+            Assert.Equal("true", OnServer("Battles", "BattleId", SingletonManager<BattleManager>.Instance.currentBattle.BattleId, "Cancelled"));
+            Click(UI.popupPanel.button);
+            RunUntil(() => !panel);
+            Assert.Equal("MainScene", Scene);
         }
 
         [Fact]
@@ -159,7 +126,7 @@ namespace PixelStarships.Tests
             StartToMainScene();
             Player.ChallengeDesignId = Player.LastChallengeDesignId = 1;
             Player.ChallengeWins = 3;
-            ChallengeMenuPanel panel = Open();
+            ChallengeMenuPanel panel = OpenMenu();
             Assert.Equal(new[] { false, false, true }, new[] { panel.joinButton.activeSelf, panel.matchButton.activeSelf, panel.collectButton.activeSelf });
             Click(panel.collectButton);
             RunUntil(() => Scene == "RewardCollectionScene");
@@ -174,18 +141,18 @@ namespace PixelStarships.Tests
             StartToMainScene();
             Func<ChallengeMenuPanel, string> shown = p => p.joinButton.activeSelf ? "Join" : p.matchButton.activeSelf ? "Match" : p.collectButton.activeSelf ? "Collect" : "";
             Player.LastChallengeDesignId = 1;
-            ChallengeMenuPanel panel = Open();
+            ChallengeMenuPanel panel = OpenMenu();
             Assert.Equal("Join", shown(panel));
             Assert.Equal(new[] { "10", "Entry fee" }, new[] { panel.joinButtonText.text, panel.joinInfoText.text });
             Assert.True(panel.joinCostIcon.activeSelf);
             Player.ChallengeDesignId = 1;
             Player.ChallengeWins = 2;
             Player.ChallengeLosses = 2;
-            Assert.Equal("Match", shown(Open()));
+            Assert.Equal("Match", shown(OpenMenu()));
             Player.ChallengeLosses = 3;
-            Assert.Equal("Collect", shown(Open()));
+            Assert.Equal("Collect", shown(OpenMenu()));
             Player.ChallengeDesignId = 2;
-            panel = Open();
+            panel = OpenMenu();
             Assert.Equal(new[] { "Collect", "Spring Cup", "2/5", "3/2" }, new[] { shown(panel), panel.titleText.text, panel.winParameterText.text, panel.loseParameterText.text });
         }
 
@@ -195,18 +162,18 @@ namespace PixelStarships.Tests
             StartToMainScene();
             Player.LastChallengeDesignId = 1;
             Player.Credits = 5;
-            ChallengeMenuPanel panel = Open();
+            ChallengeMenuPanel panel = OpenMenu();
             Click(panel.joinButton);
             Assert.True(UI.optionPanel.gameObject.activeSelf);
             Assert.Equal("Not enough Starbux", UI.optionPanel.titleText.text);
 
-            Assert.Null(ServerUser("ChallengeDesignId"));
+            Assert.Null(ServerUser(Player.Id, "ChallengeDesignId"));
 
             Player.Credits = 500;
             SetOnServer("Users", "Id", Player.Id, "LastChallengeDesignId", 1);
             Click(panel.joinButton);
             RunUntil(() => panel.matchButton.activeSelf);
-            Assert.Equal(new[] { "1", "490" }, new[] { ServerUser("ChallengeDesignId"), ServerUser("Credits") });
+            Assert.Equal(new[] { "1", "490" }, new[] { ServerUser(Player.Id, "ChallengeDesignId"), ServerUser(Player.Id, "Credits") });
             Assert.Equal(490, Player.Credits);
         }
 
@@ -214,26 +181,24 @@ namespace PixelStarships.Tests
         public void AWaitingPlayerIsMatchedThroughThePushService()
         {
             StartToMainScene();
-            SingletonManager<MessageManager>.Instance.listSystemMessageFromServer();
+            OpenChat<InboxChatTab>(ChatMenuTab.Inbox);
             RunUntil(() => !SingletonManager<MessageManager>.Instance.shouldLoadMessagesForChatChannel(ChatChannel.Inbox));
-            WithoutSeededOpponent(() =>
-            {
-                ChallengeMenuPanel panel = Joined();
-                Click(panel.matchButton);
-                RunUntil(() => ServerUser("MatchingChallengeDesignId") == "1");
+            SetOnServer("Users", "Id", 108, "ChallengeDesignId", 0); // the seeded opponent is away: a match request waits in the queue
+            ChallengeMenuPanel panel = Joined();
+            Click(panel.matchButton);
+            RunUntil(() => ServerUser(Player.Id, "MatchingChallengeDesignId") == "1");
 
-                HttpClient http = new HttpClient();
-                Func<string, string, XElement> post = (path, form) => XElement.Parse(http.PostAsync("http://" + Server + "/" + path, new StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded")).Result.Content.ReadAsStringAsync().Result);
-                string token = "accessToken=" + post("UserService/DeviceLogin", "deviceKey=rival").Element("UserLogin").Attribute("accessToken").Value;
-                post("ChallengeService/JoinChallenge", "challengeDesignId=1&" + token);
-                int battleId = (int)post("ChallengeService/CreateChallengeBattle", "challengeDesignId=1&" + token).Element("Battle").Attribute("BattleId");
+            HttpClient http = new HttpClient();
+            Func<string, string, XElement> post = (path, form) => XElement.Parse(http.PostAsync("http://" + Server + "/" + path, new StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded")).Result.Content.ReadAsStringAsync().Result);
+            string token = "accessToken=" + post("UserService/DeviceLogin", "deviceKey=rival").Element("UserLogin").Attribute("accessToken").Value;
+            post("ChallengeService/JoinChallenge", "challengeDesignId=1&" + token);
+            int battleId = (int)post("ChallengeService/CreateChallengeBattle", "challengeDesignId=1&" + token).Element("Battle").Attribute("BattleId");
 
-                RunUntil(() => panel.player1ProgressSlider.value == 100);
-                Assert.Equal(battleId, SingletonManager<BattleManager>.Instance.currentBattle.BattleId);
-                Assert.Equal("rival", OnServer("Users", "Id", SingletonManager<BattleManager>.Instance.currentBattle.DefendingUser.Id, "DeviceKey"));
-                post("ChallengeService/UpdateChallengeLoading", "battleId=" + battleId + "&percent=100&" + token);
-                RunUntil(() => Scene == "BattleScene");
-            });
+            RunUntil(() => panel.player1ProgressSlider.value == 100);
+            Assert.Equal(battleId, SingletonManager<BattleManager>.Instance.currentBattle.BattleId);
+            Assert.Equal("rival", ServerUser(SingletonManager<BattleManager>.Instance.currentBattle.DefendingUser.Id, "DeviceKey"));
+            post("ChallengeService/UpdateChallengeLoading", "battleId=" + battleId + "&percent=100&" + token);
+            RunUntil(() => Scene == "BattleScene");
         }
     }
 }

@@ -15,32 +15,14 @@ namespace PixelStarships.Tests
         {
         }
 
-        static int Me => SingletonManager<UserManager>.Instance.user.Id;
         static MessageManager Messages => SingletonManager<MessageManager>.Instance;
 
         static ChatCell[] Cells(ChatTab tab) => tab.chatListPrefab.transform.Cast<Transform>().Select(t => t.GetComponent<ChatCell>()).ToArray();
-        static string[] Texts(ChatTab tab) => Cells(tab).Select(c => c.messageText.text).ToArray();
-
-        static XElement[] All(string container)
-        {
-            lock (GameServer.Sync)
-            {
-                return GameServer.Data.Elements(container).Elements().Select(e => new XElement(e)).ToArray();
-            }
-        }
 
         static string[] OnChannel(string channel, int last = 50)
         {
-            string[] all = All("Messages").Where(m => (string)m.Attribute("Channel") == channel).Select(m => (string)m.Attribute("MessageString")).ToArray();
+            string[] all = Seed("Messages").Elements().Where(m => (string)m.Attribute("Channel") == channel).Select(m => (string)m.Attribute("MessageString")).ToArray();
             return all.Skip(Math.Max(0, all.Length - last)).ToArray();
-        }
-
-        static T OpenChat<T>(ChatMenuTab tab) where T : ChatTab
-        {
-            ChatMenuPanel menu = (UnityEngine.Object.Instantiate(Resources.Load("MenuPrefabs/ChatMenuPanel"), UI.menuPanel.transform) as GameObject).GetComponent<ChatMenuPanel>();
-            menu.ShowMenu();
-            menu.TabClicked((int)tab);
-            return menu.GetComponentsInChildren<T>(true)[0];
         }
 
         static ChatMenuPanel ChatMenu(ChatTab tab) => tab.transform.parent.GetComponent<ChatMenuPanel>();
@@ -49,30 +31,6 @@ namespace PixelStarships.Tests
         {
             tab.chatTextFieldPrefab.GetComponent<InputField>().text = text;
             tab.SendMessage("SendChatMessage");
-        }
-
-        void StartAs(string membership)
-        {
-            lock (GameServer.Sync)
-            {
-                XElement starter = GameServer.Data.Element("Starter").Element("User");
-                starter.SetAttributeValue("AllianceMembership", membership);
-                starter.SetAttributeValue("AllianceId", membership == "Noob" ? 0 : 1);
-                starter.SetAttributeValue("AllianceName", "Star Fleet");
-            }
-            try
-            {
-                StartToMainScene();
-            }
-            finally
-            {
-                lock (GameServer.Sync)
-                {
-                    GameServer.Data.Element("Starter").Element("User").SetAttributeValue("AllianceMembership", "Noob");
-                    GameServer.Data.Element("Starter").Element("User").SetAttributeValue("AllianceId", null);
-                    GameServer.Data.Element("Starter").Element("User").SetAttributeValue("AllianceName", null);
-                }
-            }
         }
 
         [Fact]
@@ -94,7 +52,7 @@ namespace PixelStarships.Tests
             StandIn.Tick();
 
             Messages.publicMessageList.Clear();
-            ChatMenuPanel again = (UnityEngine.Object.Instantiate(Resources.Load("MenuPrefabs/ChatMenuPanel"), UI.menuPanel.transform) as GameObject).GetComponent<ChatMenuPanel>();
+            ChatMenuPanel again = Open<ChatMenuPanel>();
             again.ShowMenu();
             StandIn.RunUntil(() => false, 10);
             Assert.Empty(Messages.publicMessageList);
@@ -123,7 +81,7 @@ namespace PixelStarships.Tests
             Send(tab, "Hello fleet");
             Assert.Equal(string.Empty, tab.chatTextFieldPrefab.GetComponent<InputField>().text);
             RunUntil(() => Texts(tab).LastOrDefault() == "Hello fleet");
-            Assert.Equal(Me.ToString(), (string)All("Messages").Last().Attribute("UserId"));
+            Assert.Equal(Player.Id.ToString(), (string)Seed("Messages").Elements().Last().Attribute("UserId"));
 
             GameServer.Say(103, "public", "Public", "Anyone out there?");
             RunUntil(() => Texts(tab).LastOrDefault() == "Anyone out there?");
@@ -180,11 +138,11 @@ namespace PixelStarships.Tests
             Assert.Equal("Add Friend", panel.friendButtonText.text);
             panel.FriendButtonPressed();
             Assert.Equal("Friend Request Sent", UI.popupPanel.title.text);
-            RunUntil(() => All("Friendships").Any(f => (int)f.Attribute("UserId") == Me && (int)f.Attribute("FriendUserId") == 103));
+            RunUntil(() => Seed("Friendships").Elements().Any(f => (int)f.Attribute("UserId") == Player.Id && (int)f.Attribute("FriendUserId") == 103));
 
             lock (GameServer.Sync)
             {
-                foreach (XElement f in GameServer.Data.Element("Friendships").Elements().Where(f => (int)f.Attribute("UserId") == Me || (int)f.Attribute("FriendUserId") == Me))
+                foreach (XElement f in GameServer.Data.Element("Friendships").Elements().Where(f => (int)f.Attribute("UserId") == Player.Id || (int)f.Attribute("FriendUserId") == Player.Id))
                     f.SetAttributeValue("FriendType", "FriendTypeFriend");
             }
             SingletonManager<UserManager>.Instance.GetFriends(null);
@@ -196,7 +154,7 @@ namespace PixelStarships.Tests
             Assert.Equal("Remove Friend", UI.optionPanel.titleText.text);
             UI.optionPanel.YesButtonClicked();
             RunUntil(() => !SingletonManager<UserManager>.Instance.IsCurrentUserFriendsWithUser(103));
-            Assert.DoesNotContain(All("Friendships"), f => (int)f.Attribute("UserId") == Me);
+            Assert.DoesNotContain(Seed("Friendships").Elements(), f => (int)f.Attribute("UserId") == Player.Id);
 
             panel.BlockButtonPressed();
             UI.optionPanel.YesButtonClicked();
@@ -211,17 +169,17 @@ namespace PixelStarships.Tests
 
             panel.ReportButtonPressed();
             UI.optionPanel.YesButtonClicked();
-            RunUntil(() => All("Reports").Any(r => (int)r.Attribute("UserId") == Me && (int)r.Attribute("ReportedUserId") == 103));
+            RunUntil(() => Seed("Reports").Elements().Any(r => (int)r.Attribute("UserId") == Player.Id && (int)r.Attribute("ReportedUserId") == 103));
 
             panel.ViewShipButtonPressed();
             Assert.Equal(103, InspectSceneController.inspectedUserId);
-            RunUntil(() => SceneManager.GetActiveScene().name == "InspectScene");
+            RunUntil(() => Scene == "InspectScene");
         }
 
         [Fact]
         public void AllianceMemberSeesAndSendsAllianceMessagesAndWatchesAReplay()
         {
-            StartAs("Member");
+            StartIn(1, "Member");
             AllianceChatTab tab = OpenChat<AllianceChatTab>(ChatMenuTab.Alliance);
             RunUntil(() => Texts(tab).SequenceEqual(OnChannel("alliance-1")));
             Assert.False(tab.allianceChatNoticeText.gameObject.activeSelf);
@@ -233,34 +191,13 @@ namespace PixelStarships.Tests
             AllianceChatCell replay = tab.chatListPrefab.GetComponentsInChildren<AllianceChatCell>().Single(c => c.replayButton.activeSelf);
             replay.ReplayButtonPressed();
             Assert.Equal(1, BattleManager.replayId);
-            RunUntil(() => SceneManager.GetActiveScene().name == "BattleScene");
-        }
-
-        [Fact]
-        public void AllianceTabShowsANoticeOutsideAnAllianceAndWhileApplying()
-        {
-            foreach (string membership in new[] { "Noob", "Applicant" })
-            {
-                if (membership == "Applicant")
-                {
-                    SetOnServer("Users", "Id", Me, "AllianceMembership", membership);
-                    StandIn.Reset();
-                }
-                StartToMainScene();
-                AllianceChatTab tab = OpenChat<AllianceChatTab>(ChatMenuTab.Alliance);
-                RunUntil(() => !Messages.shouldLoadMessagesForChatChannel(ChatChannel.Alliance));
-                StandIn.Tick();
-                Assert.True(tab.allianceChatNoticeText.gameObject.activeSelf);
-                Assert.Equal(membership == "Noob" ? "Once you've built an alliance room and joined an alliance you can chat here." : "Pending Approval...", tab.allianceChatNoticeText.text);
-                Assert.False(tab.chatTextFieldPrefab.activeSelf);
-                Assert.Empty(Cells(tab));
-            }
+            RunUntil(() => Scene == "BattleScene");
         }
 
         [Fact]
         public void BlockedPlayersAreHiddenInEveryTab()
         {
-            StartAs("Member");
+            StartIn(1, "Member");
             GameServer.Say(101, "public", "Public", "Fleet, assemble");
             SingletonManager<UserManager>.Instance.blockedUsers.AddBlockedUser(102);
             SingletonManager<UserManager>.Instance.blockedUsers.AddBlockedUser(103);

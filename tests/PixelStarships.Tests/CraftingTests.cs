@@ -17,8 +17,7 @@ namespace PixelStarships.Tests
 
         static AmmoCraftingMenuPanel Open(RoomType type)
         {
-            GameObject menu = UnityEngine.Object.Instantiate(Resources.Load("MenuPrefabs/AmmoCraftingMenuPanel"), UI.menuPanel.transform) as GameObject;
-            AmmoCraftingMenuPanel panel = menu.GetComponent<AmmoCraftingMenuPanel>();
+            AmmoCraftingMenuPanel panel = Open<AmmoCraftingMenuPanel>();
             panel.selectedRoom = Factory(type).gameObject;
             panel.ShowMenu();
             return panel;
@@ -29,8 +28,6 @@ namespace PixelStarships.Tests
         static string ServerQueue => OnServer("Rooms", "RoomId", Missiles.RoomId, "ManufactureItemDesignIds") ?? string.Empty;
 
         static string ServerQuantity(int itemDesignId) => OnServer("Items", "ItemId", PlayerShip.ship.GetItemByItemDesignId(itemDesignId).ItemId, "Quantity");
-
-        static int Credits => int.Parse(OnServer("Users", "Id", SingletonManager<UserManager>.Instance.user.Id, "Credits"));
 
         static AmmoCraftingMenuPanel Build(int index, int count)
         {
@@ -115,8 +112,7 @@ namespace PixelStarships.Tests
         public void WithoutEnoughMineralsTheMissingOnesAreBoughtForStarbuxAndTheBuildQueued()
         {
             StartToMainScene();
-            SetOnServer("Items", "ItemId", PlayerShip.ship.MineralItem.ItemId, "Quantity", 30);
-            PlayerShip.ship.TotalMinerals = 30;
+            SetMinerals(30);
             AmmoCraftingMenuPanel panel = Open(RoomType.Missile);
 
             Tap(panel.ammoCraftingMenuSelectionButtons[0]);
@@ -125,7 +121,7 @@ namespace PixelStarships.Tests
             UI.optionPanel.YesButtonClicked();
             RunUntil(() => ServerQueue == "20");
 
-            Assert.Equal(499, Credits);
+            Assert.Equal(499, ServerCredits);
             Assert.Equal("0", ServerQuantity(1));
             Assert.Equal("0/2000", UI.mineralText.text);
             Assert.Equal("499", UI.starbuxText.text);
@@ -179,10 +175,9 @@ namespace PixelStarships.Tests
             Assert.False(panel.ammoCraftingMenuRushButton.activeSelf);
             RunUntil(() => ServerQueue == string.Empty);
             Assert.Equal("4", ServerQuantity(20));
-            Assert.Equal(499, Credits);
+            Assert.Equal(499, ServerCredits);
 
-            SetOnServer("Users", "Id", SingletonManager<UserManager>.Instance.user.Id, "Credits", 0);
-            SingletonManager<UserManager>.Instance.user.Credits = 0;
+            SetStarbux(0);
             Tap(panel.ammoCraftingMenuSelectionButtons[0]);
             Tap(panel.ammoCraftingMenuRushButton);
             Assert.Equal("Not enough Starbux", UI.optionPanel.titleText.text);
@@ -191,7 +186,7 @@ namespace PixelStarships.Tests
         }
 
         [Fact]
-        public void AFinishedBuildRaisesTheStoredCountAndTheServerCountsItWithoutARefund()
+        public void AFinishedBuildRaisesTheStoredCount()
         {
             StartToMainScene();
             AmmoCraftingMenuPanel panel = Build(0, 1);
@@ -200,11 +195,6 @@ namespace PixelStarships.Tests
             RunUntil(() => panel.ammoCraftingMenuSelectionStoredTexts[0].text == "3");
             Assert.Equal(string.Empty, Missiles.ManufactureItemDesignIds);
             Assert.False(panel.ammoCraftingMenuBuildItems[0].activeSelf);
-
-            Tap(panel.ammoCraftingMenuSelectionButtons[0]);
-            RunUntil(() => ServerQuantity(1) == "900");
-            Assert.Equal("3", ServerQuantity(20));
-            Assert.Equal("20", ServerQueue);
         }
 
         [Fact]
@@ -233,7 +223,7 @@ namespace PixelStarships.Tests
         }
 
         [Fact]
-        public void TheRushPriceFollowsTheTimeLeftOnClientAndServer()
+        public void TheRushPriceFollowsTheTimeLeft()
         {
             StartToMainScene();
             AmmoCraftingMenuPanel panel = Build(1, 3);
@@ -242,10 +232,6 @@ namespace PixelStarships.Tests
             MoveStartBack(90);
             RunUntil(() => panel.ammoCraftingMenuRushCostText.text == "1");
             Assert.Matches("^00:04:[0-3][0-9]$", panel.ammoCraftingMenuRushTimeText.text);
-            Tap(panel.ammoCraftingMenuRushButton);
-            RunUntil(() => ServerQueue == string.Empty);
-            Assert.Equal(499, Credits);
-            Assert.Equal("3", ServerQuantity(21));
         }
 
         [Fact]

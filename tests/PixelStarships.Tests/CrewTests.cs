@@ -3,9 +3,7 @@ using System.Linq;
 using System.Xml.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using Xunit;
-using StandInServer;
 
 namespace PixelStarships.Tests
 {
@@ -18,42 +16,9 @@ namespace PixelStarships.Tests
         static CharacterEntity Crew(string name) => PlayerShip.characterEntities.First(c => c.Character.CharacterName == name);
         static RoomEntity Room(RoomType type, int index = 0) => PlayerShip.roomEntities.Where(r => r.room.RoomType == type).ElementAt(index);
         static string[] Inventory => UI.inventoryCharacterList.transform.Cast<Transform>().Select(t => t.GetComponent<CharacterEntity>().Character.CharacterName).ToArray();
-        static string Popup => UI.popupPanel.gameObject.activeSelf ? UI.popupPanel.message.text : null;
 
         static XElement ServerCrew(CharacterEntity crew) => OnServer("Characters", "CharacterId", crew.Character.CharacterId);
         static int ServerGas => (int)OnServer("Items", "ItemId", PlayerShip.ship.GasItem.ItemId).Attribute("Quantity");
-        static int ServerCredits => (int)OnServer("Users", "Id", SingletonManager<UserManager>.Instance.user.Id).Attribute("Credits");
-
-        static XElement NewCrew(string name, int designId, int level, int starterRoomId, params object[] more)
-        {
-            return new XElement("Character", new XAttribute("CharacterId", 0), new XAttribute("CharacterName", name), new XAttribute("CharacterDesignId", designId),
-                new XAttribute("Level", level), new XAttribute("RoomId", starterRoomId), new XAttribute("ShipId", 1), more);
-        }
-
-        void StartWith(params XElement[] extra)
-        {
-            lock (GameServer.Sync)
-            {
-                foreach (XElement record in extra)
-                {
-                    GameServer.Data.Element("Starter").Element(record.Name == "Research" ? "Researches" : record.Name + "s").Add(record);
-                }
-            }
-            try
-            {
-                StartToMainScene();
-            }
-            finally
-            {
-                lock (GameServer.Sync)
-                {
-                    foreach (XElement record in extra)
-                    {
-                        record.Remove();
-                    }
-                }
-            }
-        }
 
         static Vector3 ScreenPoint(RoomEntity room)
         {
@@ -87,12 +52,6 @@ namespace PixelStarships.Tests
             StandIn.Tick();
             StandIn.SetMouse(to, false);
             RunUntil(() => UI.mouseObject == null);
-        }
-
-        static void Yes()
-        {
-            RunUntil(() => UI.optionPanel.yesButton.interactable);
-            UI.optionPanel.YesButtonClicked();
         }
 
         static void LevelUp(CharacterEntity crew)
@@ -383,7 +342,7 @@ namespace PixelStarships.Tests
             CrewPurchasePanel panel = UI.menuPanel.GetComponentInChildren<CrewPurchasePanel>();
             Assert.Equal("Nova", panel.nameText.text);
             panel.showButton.onClick.Invoke();
-            RunUntil(() => SceneManager.GetActiveScene().name == "CrewDisplayScene");
+            RunUntil(() => Scene == "CrewDisplayScene");
             Assert.Same(bought, CrewDisplaySceneController.purchasedCharacter);
         }
     }

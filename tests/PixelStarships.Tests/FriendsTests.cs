@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Xml.Linq;
 using Facebook.Unity;
-using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using StandInServer;
@@ -14,46 +13,27 @@ namespace PixelStarships.Tests
         {
         }
 
-        static int Me => SingletonManager<UserManager>.Instance.user.Id;
         static Ship Ship => SingletonManager<ShipManager>.Instance.playerShip;
-        static string Popup => UI.popupPanel.gameObject.activeSelf ? UI.popupPanel.title.text + " " + UI.popupPanel.message.text : null;
-
-        static T Open<T>(ChatMenuTab tab) where T : ChatTab
-        {
-            ChatMenuPanel menu = (Object.Instantiate(Resources.Load("MenuPrefabs/ChatMenuPanel"), UI.menuPanel.transform) as GameObject).GetComponent<ChatMenuPanel>();
-            menu.ShowMenu();
-            menu.TabClicked((int)tab);
-            return menu.GetComponentsInChildren<T>(true)[0];
-        }
 
         static void Befriend(int other, string mine = "FriendTypeFriend", string theirs = "FriendTypeFriend")
         {
             lock (GameServer.Sync)
             {
-                GameServer.Data.Element("Friendships").Elements().Where(f => (int)f.Attribute("UserId") + (int)f.Attribute("FriendUserId") == Me + other).Remove();
-                GameServer.Data.Element("Friendships").Add(new XElement("Friendship", new XAttribute("UserId", Me), new XAttribute("FriendUserId", other), new XAttribute("FriendType", mine)),
-                    new XElement("Friendship", new XAttribute("UserId", other), new XAttribute("FriendUserId", Me), new XAttribute("FriendType", theirs)));
+                GameServer.Data.Element("Friendships").Elements().Where(f => (int)f.Attribute("UserId") + (int)f.Attribute("FriendUserId") == Player.Id + other).Remove();
+                GameServer.Data.Element("Friendships").Add(new XElement("Friendship", new XAttribute("UserId", Player.Id), new XAttribute("FriendUserId", other), new XAttribute("FriendType", mine)),
+                    new XElement("Friendship", new XAttribute("UserId", other), new XAttribute("FriendUserId", Player.Id), new XAttribute("FriendType", theirs)));
             }
         }
 
-        static XElement[] All(string container)
-        {
-            lock (GameServer.Sync)
-            {
-                return GameServer.Data.Elements(container).Elements().Select(e => new XElement(e)).ToArray();
-            }
-        }
-
-        static string Friendship(int userId, int friendUserId) => (string)All("Friendships").FirstOrDefault(f => (int)f.Attribute("UserId") == userId && (int)f.Attribute("FriendUserId") == friendUserId)?.Attribute("FriendType");
+        static string Friendship(int userId, int friendUserId) => (string)Seed("Friendships").Elements().FirstOrDefault(f => (int)f.Attribute("UserId") == userId && (int)f.Attribute("FriendUserId") == friendUserId)?.Attribute("FriendType");
 
         static FriendCell[] Friends(FriendsChatTab tab) => tab.chatFriendListPrefab.GetComponentsInChildren<FriendCell>();
         static FriendCell Friend(FriendsChatTab tab, string label) => Friends(tab).First(c => Label(c) == label);
         static string Label(FriendCell c) => c.cellCenterText.gameObject.activeSelf ? c.cellCenterText.text : c.cellUsernameText.text;
-        static string[] Texts(ChatTab tab) => tab.chatListPrefab.GetComponentsInChildren<ChatCell>().Select(c => c.messageText.text).ToArray();
 
         static FriendsChatTab OpenFriends(int cells)
         {
-            FriendsChatTab tab = Open<FriendsChatTab>(ChatMenuTab.Friends);
+            FriendsChatTab tab = OpenChat<FriendsChatTab>(ChatMenuTab.Friends);
             RunUntil(() => Friends(tab).Length == cells && !SingletonManager<MessageManager>.Instance.shouldLoadMessagesForChatChannel(ChatChannel.Private));
             return tab;
         }
@@ -101,8 +81,8 @@ namespace PixelStarships.Tests
             Assert.Equal("Add", drifter.addButtonText.text);
             drifter.AddButtonPressed();
             Assert.Equal("Added", drifter.addButtonText.text);
-            RunUntil(() => Friendship(Me, 102) == "FriendTypeInvited");
-            Assert.Equal("FriendTypeApproval", Friendship(102, Me));
+            RunUntil(() => Friendship(Player.Id, 102) == "FriendTypeInvited");
+            Assert.Equal("FriendTypeApproval", Friendship(102, Player.Id));
         }
 
         [Fact]
@@ -115,7 +95,7 @@ namespace PixelStarships.Tests
             Assert.True(tab.chatFriendInfoPanelAcceptButton.activeSelf);
             tab.AcceptFriendRequest();
             RunUntil(() => Texts(tab).Contains("VoidWalker has sent you a friend request"));
-            Assert.Equal("FriendTypeFriend", Friendship(103, Me));
+            Assert.Equal("FriendTypeFriend", Friendship(103, Player.Id));
             Assert.True(tab.chatFriendDeleteButton.activeSelf);
         }
 
@@ -125,7 +105,7 @@ namespace PixelStarships.Tests
             StartToMainScene();
             Befriend(101);
             Befriend(102);
-            GameServer.Say(101, "private", "Private", "Hi captain", Me);
+            GameServer.Say(101, "private", "Private", "Hi captain", Player.Id);
             GameServer.Say(102, "private", "Private", "Hello everyone");
             GameServer.Say(103, "private", "Private", "Not for you", 101);
             FriendsChatTab tab = OpenFriends(6);
@@ -139,7 +119,7 @@ namespace PixelStarships.Tests
             tab.chatTextFieldPrefab.GetComponent<InputField>().text = "Hi Nova";
             tab.SendChatMessage();
             RunUntil(() => Texts(tab).Last() == "Hi Nova");
-            GameServer.Say(101, "private", "Private", "Welcome aboard", Me);
+            GameServer.Say(101, "private", "Private", "Welcome aboard", Player.Id);
             RunUntil(() => Texts(tab).SequenceEqual(new[] { "Hi captain", "Hi Nova", "Welcome aboard" }));
 
             Tap(Friend(tab, "StarDrifter").gameObject);
@@ -156,7 +136,7 @@ namespace PixelStarships.Tests
             FriendsChatTab tab = OpenFriends(5);
             Tap(Friend(tab, "CaptainNova").gameObject);
             tab.DeleteFriend();
-            RunUntil(() => Friends(tab).Length == 4 && Friendship(101, Me) == null);
+            RunUntil(() => Friends(tab).Length == 4 && Friendship(101, Player.Id) == null);
             Assert.Equal("Friend Removed", tab.chatFriendInfoPanelText.text);
         }
 
@@ -178,7 +158,7 @@ namespace PixelStarships.Tests
         public void BuyingASalePaysAndTakesTheItem()
         {
             StartToMainScene();
-            MarketChatTab tab = Open<MarketChatTab>(ChatMenuTab.Market);
+            MarketChatTab tab = OpenChat<MarketChatTab>(ChatMenuTab.Market);
             MarketChatCell gloves = Sale(tab, 2);
             Assert.Equal("200", gloves.marketBuyButtonText.text);
             Assert.Equal(SingletonManager<SpriteManager>.Instance.GetSpriteByKey("iconFuel").unitySprite, gloves.marketBuyButtonIcon.GetComponent<Image>().sprite);
@@ -198,27 +178,29 @@ namespace PixelStarships.Tests
         public void MarketRefusesOwnUnaffordableAndSoldSales()
         {
             StartToMainScene();
-            GameServer.Say(Me, "market", "Market", "Selling Gas", 0, "None", "gas:5");
+            GameServer.Say(Player.Id, "market", "Market", "Selling Gas", 0, "None", "gas:5");
             SetOnServer("Sales", "SaleId", 1, "Sold", true);
-            MarketChatTab tab = Open<MarketChatTab>(ChatMenuTab.Market);
-            RunUntil(() => tab.chatListPrefab.GetComponentsInChildren<MarketChatCell>().Any(c => c.messageModel.UserId == Me));
-            Assert.False(tab.chatListPrefab.GetComponentsInChildren<MarketChatCell>().Single(c => c.messageModel.UserId == Me).marketBuyButton.transform.parent.gameObject.activeSelf);
+            MarketChatTab tab = OpenChat<MarketChatTab>(ChatMenuTab.Market);
+            RunUntil(() => tab.chatListPrefab.GetComponentsInChildren<MarketChatCell>().Any(c => c.messageModel.UserId == Player.Id));
+            Assert.False(tab.chatListPrefab.GetComponentsInChildren<MarketChatCell>().Single(c => c.messageModel.UserId == Player.Id).marketBuyButton.transform.parent.gameObject.activeSelf);
 
             Buy(Sale(tab, 3));
-            Assert.Equal("Purchase Failed You need 800 Starbux but you only have 500.", Popup);
+            Assert.Equal("Purchase Failed", UI.popupPanel.title.text);
+            Assert.Equal("You need 800 Starbux but you only have 500.", Popup);
             Assert.Equal("false", OnServer("Sales", "SaleId", 3, "Sold"));
 
             MarketChatCell helmet = Sale(tab, 1);
             Buy(helmet);
             RunUntil(() => helmet.marketBuyButtonText.text == "Unavailable");
-            Assert.Equal("Purchase Failed: This item has already been sold", Popup);
+            Assert.Equal("Purchase Failed:", UI.popupPanel.title.text);
+            Assert.Equal("This item has already been sold", Popup);
             Assert.False(helmet.marketBuyButton.interactable);
             Assert.Equal("1000", OnServer("Items", "ItemId", Ship.MineralItem.ItemId, "Quantity"));
         }
 
         static InboxChatCell[] Inbox(int cells)
         {
-            InboxChatTab tab = Open<InboxChatTab>(ChatMenuTab.Inbox);
+            InboxChatTab tab = OpenChat<InboxChatTab>(ChatMenuTab.Inbox);
             RunUntil(() => tab.chatListPrefab.GetComponentsInChildren<InboxChatCell>().Length == cells);
             return tab.chatListPrefab.GetComponentsInChildren<InboxChatCell>();
         }
@@ -234,15 +216,14 @@ namespace PixelStarships.Tests
                 reward.ClaimButtonPressed();
                 RunUntil(() => reward.inboxCollectButtonText.text == "Collected!");
             }
-            Assert.Equal(new[] { 1500, 1400, 600 }, new[] { Ship.TotalMinerals, Ship.TotalGas, SingletonManager<UserManager>.Instance.user.Credits });
+            Assert.Equal(new[] { 1500, 1400, 600 }, new[] { Ship.TotalMinerals, Ship.TotalGas, Player.Credits });
             Assert.Equal(new[] { "1500/2000", "1400/2000", "600" }, new[] { UI.mineralText.text, UI.gasText.text, UI.starbuxText.text });
             Item gloves = Ship.GetItemByItemDesignId(13);
             Assert.Equal("2", UI.inventoryEquipmentList.transform.Find("Item" + gloves.ItemId).Find("Quantity").GetComponent<Text>().text);
             Assert.Contains(UI.inventoryRoomList.GetComponentsInChildren<RoomEntity>(), r => r.room.RoomDesignId == 10 && Ship.Rooms.Contains(r.room));
             Assert.Contains(UI.inventoryCharacterList.GetComponentsInChildren<CharacterEntity>(), c => c.Character.CharacterName == "Hero Marine" && Ship.Characters.Contains(c.Character));
 
-            StandIn.Reset();
-            StartToMainScene();
+            Restart();
             Assert.All(Inbox(6), c => Assert.Equal("Collected!", c.inboxCollectButtonText.text));
         }
 
@@ -257,8 +238,7 @@ namespace PixelStarships.Tests
                 {
                     SetOnServer("Items", "ItemId", ids[i], "Quantity", quantities[i]);
                 }
-                StandIn.Reset();
-                StartToMainScene();
+                Restart();
                 InboxChatCell[] rewards = Inbox(6);
                 foreach (int i in new[] { 0, 1, 3 })
                 {
@@ -267,7 +247,8 @@ namespace PixelStarships.Tests
                     string kind = new[] { "mineral", "gas", "", "item" }[i];
                     if (quantities[i == 3 ? 2 : i] == new[] { 2000, 2000, 0, 47 }[i])
                     {
-                        Assert.Equal("Oops Your " + kind + " storage is full", Popup);
+                        Assert.Equal("Oops", UI.popupPanel.title.text);
+                        Assert.Equal("Your " + kind + " storage is full", Popup);
                         continue;
                     }
                     Assert.Equal("Not enough storage", UI.optionPanel.titleText.text);
@@ -299,7 +280,7 @@ namespace PixelStarships.Tests
             Tap(Friend(tab, "VoidWalker").gameObject);
             tab.DeclineFriendRequest();
             Assert.Equal("Friend Request Ignored", tab.chatFriendInfoPanelText.text);
-            RunUntil(() => All("Reports").Any(r => (int)r.Attribute("UserId") == Me && (int)r.Attribute("ReportedUserId") == 103));
+            RunUntil(() => Seed("Reports").Elements().Any(r => (int)r.Attribute("UserId") == Player.Id && (int)r.Attribute("ReportedUserId") == 103));
 
             Befriend(102);
             SingletonManager<UserManager>.Instance.GetFriends(null);
@@ -307,8 +288,8 @@ namespace PixelStarships.Tests
             FriendSearchCell drifter = Search(tab, "StarDrifter").First(c => c.userModel.Id == 102);
             Assert.Equal("Added", drifter.addButtonText.text);
             Assert.False(drifter.addButton.GetComponent<Button>().interactable);
-            string myName = SingletonManager<UserManager>.Instance.user.Name;
-            Assert.False(Search(tab, myName).First(c => c.userModel.Id == Me).addButton.GetComponent<Button>().enabled);
+            string myName = Player.Name;
+            Assert.False(Search(tab, myName).First(c => c.userModel.Id == Player.Id).addButton.GetComponent<Button>().enabled);
         }
     }
 }

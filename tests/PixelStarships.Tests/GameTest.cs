@@ -5,6 +5,7 @@ using System.Xml.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 using StandInServer;
 
@@ -35,6 +36,7 @@ namespace PixelStarships.Tests
         protected GameTest(ServerFixture server)
         {
             StandIn.Reset();
+            GameServer.Start(server.Port);
             Server = "127.0.0.1:" + server.Port;
             Directory.CreateDirectory(DataPath);
             Application.persistentDataPath = DataPath;
@@ -45,6 +47,12 @@ namespace PixelStarships.Tests
         protected static MainSceneUIManager UI => TempSingleton<MainSceneUIManager>.Instance;
         protected static ShipEntity PlayerShip => TempSingleton<MainSceneController>.Instance.playerShipEntity;
         protected static SelectionMenu Menu => UI.selectionMenu.GetComponent<SelectionMenu>();
+        protected static User Player => SingletonManager<UserManager>.Instance.user;
+        protected static string Scene => SceneManager.GetActiveScene().name;
+        protected static string Popup => UI.popupPanel.gameObject.activeSelf ? UI.popupPanel.message.text : null;
+        protected static int ServerCredits => int.Parse(ServerUser(Player.Id, "Credits"));
+
+        protected static string ServerUser(int userId, string attribute) => OnServer("Users", "Id", userId, attribute);
 
         protected static XElement OnServer(string container, string idName, int id)
         {
@@ -72,7 +80,7 @@ namespace PixelStarships.Tests
         {
             lock (GameServer.Sync)
             {
-                return new XElement(GameServer.Data.Element(container));
+                return new XElement(GameServer.Data.Element(container) ?? new XElement(container));
             }
         }
 
@@ -83,11 +91,84 @@ namespace PixelStarships.Tests
             System.IO.File.WriteAllText(Path.Combine(folder, fileName), answer.ToString());
         }
 
+        protected static XElement NewCrew(string name, int designId, int level, int starterRoomId, params object[] more)
+        {
+            return new XElement("Character", new XAttribute("CharacterId", 0), new XAttribute("CharacterName", name), new XAttribute("CharacterDesignId", designId),
+                new XAttribute("Level", level), new XAttribute("RoomId", starterRoomId), new XAttribute("ShipId", 1), more);
+        }
+
+        protected static void SetMinerals(int quantity)
+        {
+            SetOnServer("Items", "ItemId", PlayerShip.ship.MineralItem.ItemId, "Quantity", quantity);
+            PlayerShip.ship.TotalMinerals = quantity;
+        }
+
+        protected static void SetStarbux(int credits)
+        {
+            SetOnServer("Users", "Id", Player.Id, "Credits", credits);
+            Player.Credits = credits;
+        }
+
         protected void StartToMainScene()
         {
             Example.Program.StartGame(Server, DataPath);
             Example.Program.RunLoading();
-            Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+            Assert.Equal("MainScene", Scene);
+        }
+
+        protected void Restart()
+        {
+            StandIn.Reset();
+            StartToMainScene();
+        }
+
+        // The new player starts with these records (Character, Research, ...) beside the seed's starter ship.
+        protected void StartWith(params XElement[] extra)
+        {
+            lock (GameServer.Sync)
+            {
+                foreach (XElement record in extra)
+                {
+                    GameServer.Data.Element("Starter").Element(record.Name == "Research" ? "Researches" : record.Name + "s").Add(record);
+                }
+            }
+            StartToMainScene();
+        }
+
+        protected void StartIn(int allianceId, string membership)
+        {
+            lock (GameServer.Sync)
+            {
+                XElement starter = GameServer.Data.Element("Starter").Element("User");
+                starter.SetAttributeValue("AllianceId", allianceId);
+                starter.SetAttributeValue("AllianceName", (string)GameServer.Data.Element("Alliances").Elements().First(a => (int)a.Attribute("AllianceId") == allianceId).Attribute("AllianceName"));
+                starter.SetAttributeValue("AllianceMembership", membership);
+            }
+            StartToMainScene();
+            RunUntil(() => SingletonManager<AllianceManager>.Instance.playerAlliance != null);
+        }
+
+        protected static T Open<T>() where T : Component
+        {
+            return (UnityEngine.Object.Instantiate(Resources.Load("MenuPrefabs/" + typeof(T).Name), UI.menuPanel.transform) as GameObject).GetComponent<T>();
+        }
+
+        protected static T OpenChat<T>(ChatMenuTab tab) where T : ChatTab
+        {
+            ChatMenuPanel menu = Open<ChatMenuPanel>();
+            menu.ShowMenu();
+            menu.TabClicked((int)tab);
+            return menu.GetComponentsInChildren<T>(true)[0];
+        }
+
+        protected static string[] Texts(ChatTab tab) => tab.chatListPrefab.GetComponentsInChildren<ChatCell>(true).Select(c => c.messageText.text).ToArray();
+
+        protected static void Click(GameObject button) => button.GetComponent<Button>().OnPointerClick(null);
+
+        protected static void Yes()
+        {
+            RunUntil(() => UI.optionPanel.yesButton.interactable);
+            Click(UI.optionPanel.yesButton.gameObject);
         }
 
         protected static void Tap(GameObject target)

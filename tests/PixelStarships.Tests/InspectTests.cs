@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -16,13 +15,11 @@ namespace PixelStarships.Tests
 
         static InspectSceneUIManager Inspect => TempSingleton<InspectSceneUIManager>.Instance;
         static LotterySceneController Lottery => TempSingleton<LotterySceneController>.Instance;
-        static int Credits => int.Parse(OnServer("Users", "Id", SingletonManager<UserManager>.Instance.user.Id, "Credits"));
 
         void EnterInspectScene(int userId, int credits)
         {
             StartToMainScene();
-            SetOnServer("Users", "Id", SingletonManager<UserManager>.Instance.user.Id, "Credits", credits);
-            SingletonManager<UserManager>.Instance.user.Credits = credits;
+            SetStarbux(credits);
             InspectSceneController.inspectedUserId = userId;
             UI.GoToScene("InspectScene");
             RunUntil(() => Inspect != null && Inspect.targetInfoPanel.activeSelf);
@@ -31,7 +28,7 @@ namespace PixelStarships.Tests
         void EnterLotteryScene(int? wonItemDesignId)
         {
             LotterySceneController.lotteryItem = wonItemDesignId == null ? null : new Item { ItemDesignId = wonItemDesignId.Value, Quantity = 1 };
-            if (SceneManager.GetActiveScene().name != "MainScene")
+            if (Scene != "MainScene")
             {
                 StartToMainScene();
             }
@@ -102,15 +99,15 @@ namespace PixelStarships.Tests
         {
             EnterInspectScene(101, 2);
 
-            Inspect.scanButton.GetComponent<Button>().onClick.Invoke();
+            Click(Inspect.scanButton);
 
             ShipEntity target = Inspect.gameManager.targetShipEntity;
             Assert.Equal(1f, target.shipInterior.GetComponent<CanvasGroup>().alpha);
             Assert.True(Inspect.scanEffect.activeSelf);
             Assert.False(Inspect.scanButton.GetComponent<Button>().interactable);
             Assert.Equal(Color.red, Inspect.scanButtonText.color);
-            RunUntil(() => Credits == 0 && !Inspect.scanEffect.activeSelf);
-            Assert.Equal(0, SingletonManager<UserManager>.Instance.user.Credits);
+            RunUntil(() => ServerCredits == 0 && !Inspect.scanEffect.activeSelf);
+            Assert.Equal(0, Player.Credits);
             Assert.Equal(0f, target.shipExterior.GetComponent<CanvasGroup>().alpha);
         }
 
@@ -120,8 +117,8 @@ namespace PixelStarships.Tests
             EnterInspectScene(102, 10);
             MainSceneController.noWarpAnimation = false;
 
-            Inspect.backButton.GetComponent<Button>().onClick.Invoke();
-            RunUntil(() => SceneManager.GetActiveScene().name == "MainScene" && Inspect == null);
+            Click(Inspect.backButton);
+            RunUntil(() => Scene == "MainScene" && Inspect == null);
 
             Assert.True(MainSceneController.noWarpAnimation);
             Assert.NotNull(PlayerShip);
@@ -136,7 +133,7 @@ namespace PixelStarships.Tests
             Assert.False(Inspect.targetAllianceText.activeSelf);
             Assert.False(Inspect.scanButton.GetComponent<Button>().interactable);
             Assert.Equal(Color.red, Inspect.scanButtonText.color);
-            Assert.Equal(1, Credits);
+            Assert.Equal(1, ServerCredits);
         }
 
         [Fact]
@@ -159,7 +156,7 @@ namespace PixelStarships.Tests
             Assert.All(Lottery.requiredScratches, b => Assert.True(b.transform.Find("Shine").gameObject.activeSelf));
 
             Lottery.returnButton.onClick.Invoke();
-            RunUntil(() => SceneManager.GetActiveScene().name == "MainScene" && Lottery == null);
+            RunUntil(() => Scene == "MainScene" && Lottery == null);
         }
 
         [Fact]
@@ -178,7 +175,7 @@ namespace PixelStarships.Tests
             RunUntil(() => Lottery.returnButtonText.text == "Return");
             Assert.Equal(6, Lottery.scratchBoxes.Count(b => !b.GetComponent<ScratchBoxGenerator>().revealed));
             Lottery.returnButton.onClick.Invoke();
-            RunUntil(() => SceneManager.GetActiveScene().name == "MainScene" && Lottery == null);
+            RunUntil(() => Scene == "MainScene" && Lottery == null);
 
             EnterLotteryScene(null);
             AssertDistinctDesignsShown(Lottery.scratchBoxes, null);

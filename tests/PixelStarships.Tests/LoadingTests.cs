@@ -1,10 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Xml.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 using StandInServer;
 
@@ -26,21 +24,13 @@ namespace PixelStarships.Tests
             }
         }
 
-        void Restart()
-        {
-            StandIn.Reset();
-            Application.persistentDataPath = DataPath;
-            StartToMainScene();
-        }
-
         [Fact]
         public void StartReachesMainSceneWithThePlayersShipRoomsAndCrew()
         {
             StartToMainScene();
 
             Ship ship = SingletonManager<ShipManager>.Instance.playerShip;
-            User user = SingletonManager<UserManager>.Instance.user;
-            Assert.Equal(user.Id, (int)OnServer("Ships", "ShipId", ship.ShipId).Attribute("UserId"));
+            Assert.Equal(Player.Id, (int)OnServer("Ships", "ShipId", ship.ShipId).Attribute("UserId"));
             Assert.Equal(11, ship.Rooms.Count);
             Assert.Equal(3, ship.Characters.Count);
             Assert.Equal(1000, ship.TotalMinerals);
@@ -63,30 +53,21 @@ namespace PixelStarships.Tests
         public void SecondStartIsTheSamePlayerAndReusesTablesWhoseVersionDidNotChange()
         {
             StartToMainScene();
-            int userId = SingletonManager<UserManager>.Instance.user.Id;
+            int userId = Player.Id;
             string path = Path.Combine(DataPath, "AssetFiles", (string)Seed("Files").Elements().First().Attribute("AwsFilename"));
             string other = Path.Combine(DataPath, "AssetFiles", (string)Seed("Files").Elements().Last().Attribute("AwsFilename"));
             System.IO.File.SetLastWriteTimeUtc(path, new DateTime(2000, 1, 1));
             DateTime otherTime = System.IO.File.GetLastWriteTimeUtc(other);
-            string name = OnServer("ShipDesigns", "ShipDesignId", 1, "ShipDesignName");
             SetOnServer("ShipDesigns", "ShipDesignId", 1, "ShipDesignName", "Renamed");
-            try
-            {
-                Restart();
-                Assert.Equal(userId, SingletonManager<UserManager>.Instance.user.Id);
-                Assert.NotEqual("Renamed", SingletonManager<ShipManager>.Instance.GetShipDesignById(1).ShipDesignName);
-                Assert.True(System.IO.File.GetLastWriteTimeUtc(path) > new DateTime(2001, 1, 1));
-                Assert.Equal(otherTime, System.IO.File.GetLastWriteTimeUtc(other));
+            Restart();
+            Assert.Equal(userId, Player.Id);
+            Assert.NotEqual("Renamed", SingletonManager<ShipManager>.Instance.GetShipDesignById(1).ShipDesignName);
+            Assert.True(System.IO.File.GetLastWriteTimeUtc(path) > new DateTime(2001, 1, 1));
+            Assert.Equal(otherTime, System.IO.File.GetLastWriteTimeUtc(other));
 
-                SetSetting("ShipDesignVersion", 2);
-                Restart();
-                Assert.Equal("Renamed", SingletonManager<ShipManager>.Instance.GetShipDesignById(1).ShipDesignName);
-            }
-            finally
-            {
-                SetOnServer("ShipDesigns", "ShipDesignId", 1, "ShipDesignName", name);
-                SetSetting("ShipDesignVersion", 1);
-            }
+            SetSetting("ShipDesignVersion", 2);
+            Restart();
+            Assert.Equal("Renamed", SingletonManager<ShipManager>.Instance.GetShipDesignById(1).ShipDesignName);
         }
 
         [Fact]
@@ -97,10 +78,10 @@ namespace PixelStarships.Tests
             DownloadSceneController first = Loading;
             Assert.Equal("Oops", first.notificationTitleText.text);
 
-            first.notificationPanel.GetComponent<Button>().onClick.Invoke();
+            Click(first.notificationPanel);
             StandIn.Tick();
             Assert.NotSame(first, Loading);
-            Assert.Equal("LoadingScene", SceneManager.GetActiveScene().name);
+            Assert.Equal("LoadingScene", Scene);
             Assert.False(Loading.notificationPanel.activeSelf);
         }
 
@@ -108,18 +89,11 @@ namespace PixelStarships.Tests
         public void OldClientIsSentToTheAppStore()
         {
             SetSetting("MinimumClientVersion", 2);
-            try
-            {
-                Example.Program.StartGame(Server, DataPath);
-                RunUntil(Example.Program.ErrorShown);
-                Assert.Equal("New Version", Loading.notificationTitleText.text);
-                Loading.notificationPanel.GetComponent<Button>().onClick.Invoke();
-                Assert.Equal(SingletonManager<Configuration>.Instance.AppStoreLink, StandIn.OpenedUrls.Single());
-            }
-            finally
-            {
-                SetSetting("MinimumClientVersion", 0);
-            }
+            Example.Program.StartGame(Server, DataPath);
+            RunUntil(Example.Program.ErrorShown);
+            Assert.Equal("New Version", Loading.notificationTitleText.text);
+            Click(Loading.notificationPanel);
+            Assert.Equal(SingletonManager<Configuration>.Instance.AppStoreLink, StandIn.OpenedUrls.Single());
         }
 
         [Fact]

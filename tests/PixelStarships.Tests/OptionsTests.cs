@@ -1,10 +1,8 @@
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using StandInServer;
 
 namespace PixelStarships.Tests
 {
@@ -14,12 +12,11 @@ namespace PixelStarships.Tests
         {
         }
 
-        static User Player => SingletonManager<UserManager>.Instance.user;
         static AudioSource Source(bool music) => SingletonManager<SoundManager>.Instance.GetComponentsInChildren<AudioSource>(true).First(s => s.loop == music);
 
-        static OptionsMenuPanel Open()
+        static OptionsMenuPanel OpenMenu()
         {
-            OptionsMenuPanel panel = (Object.Instantiate(Resources.Load("MenuPrefabs/OptionsMenuPanel"), UI.menuPanel.transform) as GameObject).GetComponent<OptionsMenuPanel>();
+            OptionsMenuPanel panel = Open<OptionsMenuPanel>();
             panel.OpenMenu();
             return panel;
         }
@@ -33,16 +30,16 @@ namespace PixelStarships.Tests
 
         static void Reload()
         {
-            RunUntil(() => SceneManager.GetActiveScene().name == "LoadingScene");
+            RunUntil(() => Scene == "LoadingScene");
             Example.Program.RunLoading();
-            Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+            Assert.Equal("MainScene", Scene);
         }
 
         [Fact]
         public void OpeningShowsTheSettingsAndRegisterForAPlayerWithoutEmail()
         {
             StartToMainScene();
-            OptionsMenuPanel panel = Open();
+            OptionsMenuPanel panel = OpenMenu();
 
             Assert.Equal(1f, panel.optionsMenuMusicSlider.value);
             Assert.Equal(1f, panel.optionsMenuSoundSlider.value);
@@ -58,7 +55,7 @@ namespace PixelStarships.Tests
         public void SlidersSetTheMusicAtOnceAndTheNextSoundAndAreShownAgain()
         {
             StartToMainScene();
-            OptionsMenuPanel panel = Open();
+            OptionsMenuPanel panel = OpenMenu();
             panel.optionsMenuMusicSlider.value = 0.4f;
             panel.UpdateMusicVolume();
             panel.optionsMenuSoundSlider.value = 0.25f;
@@ -72,7 +69,7 @@ namespace PixelStarships.Tests
 
             panel.CloseMenu();
             StandIn.Tick();
-            panel = Open();
+            panel = OpenMenu();
             Assert.Equal(0.4f, panel.optionsMenuMusicSlider.value);
             Assert.Equal(0.25f, panel.optionsMenuSoundSlider.value);
         }
@@ -81,13 +78,13 @@ namespace PixelStarships.Tests
         public void ChatMuteFlipsItsLabelAndIsKeptAcrossOpening()
         {
             StartToMainScene();
-            OptionsMenuPanel panel = Open();
+            OptionsMenuPanel panel = OpenMenu();
             panel.ToggleChatMute();
             Assert.Equal("Chat: Muted", panel.optionsMenuChatMuteText.text);
 
             panel.CloseMenu();
             StandIn.Tick();
-            panel = Open();
+            panel = OpenMenu();
             Assert.Equal("Chat: Muted", panel.optionsMenuChatMuteText.text);
             panel.ToggleChatMute();
             Assert.Equal("Chat: Unmuted", panel.optionsMenuChatMuteText.text);
@@ -98,7 +95,7 @@ namespace PixelStarships.Tests
         public void NewLanguageChangesOnTheServerAndReloadsInThatLanguageUnchangedOnlyCloses()
         {
             StartToMainScene();
-            OptionsMenuPanel panel = Open();
+            OptionsMenuPanel panel = OpenMenu();
             panel.ChangeLocalizationLanguage();
             Assert.Equal("Chinese(Simp.)", panel.optionsMenuLanguageText.text);
             panel.ConfirmOptions();
@@ -106,8 +103,8 @@ namespace PixelStarships.Tests
             Assert.Equal("zh-Hans", SingletonManager<LocalizationManager>.Instance.CurrentServerLanguage);
             Assert.False(Directory.Exists(Configuration.Instance.DeviceStoragePath + "/Data/" + Configuration.Instance.ServerName));
             Reload();
-            Assert.Equal("zh-Hans", OnServer("Users", "Id", Player.Id, "LanguageKey"));
-            panel = Open();
+            Assert.Equal("zh-Hans", ServerUser(Player.Id, "LanguageKey"));
+            panel = OpenMenu();
             Assert.Equal("音乐", panel.optionsMenuMusicText.text);
             Assert.Equal("简体中文", panel.optionsMenuLanguageText.text);
 
@@ -125,7 +122,7 @@ namespace PixelStarships.Tests
             SetOnServer("Users", "Id", 103, "Password", "voidpass");
             StartToMainScene();
             int guest = Player.Id;
-            OptionsMenuPanel panel = Open();
+            OptionsMenuPanel panel = OpenMenu();
             panel.ShowLoginMenu();
             Assert.True(panel.optionsRegisterLoginMenuPanel.activeSelf);
             Assert.Equal("Account Login", panel.optionsRegisterLoginMenuTitleText.text);
@@ -135,15 +132,15 @@ namespace PixelStarships.Tests
             Reload();
             Assert.Equal(103, Player.Id);
             Assert.Equal("Void Runner", SingletonManager<ShipManager>.Instance.playerShip.ShipName);
-            Assert.Equal(PlayerPrefs.GetString("DeviceKey", ""), OnServer("Users", "Id", 103, "DeviceKey"));
-            Assert.Null(OnServer("Users", "Id", guest, "DeviceKey"));
+            Assert.Equal(PlayerPrefs.GetString("DeviceKey", ""), ServerUser(103, "DeviceKey"));
+            Assert.Null(ServerUser(guest, "DeviceKey"));
         }
 
         [Fact]
         public void RegisterGivesThePlayerTheEmailAndShowsRegistrationComplete()
         {
             StartToMainScene();
-            OptionsMenuPanel panel = Open();
+            OptionsMenuPanel panel = OpenMenu();
             panel.RegisterNewAccountClicked();
             Assert.True(panel.optionsRegisterLoginMenuPanel.activeSelf);
             Assert.Equal("Register New Account", panel.optionsRegisterLoginMenuTitleText.text);
@@ -151,8 +148,8 @@ namespace PixelStarships.Tests
 
             RunUntil(() => UI.popupPanel.gameObject.activeSelf);
             Assert.Equal("Registration Complete", UI.popupPanel.title.text);
-            Assert.Equal("newpilot@example.com", OnServer("Users", "Id", Player.Id, "Email"));
-            Assert.Equal("secret", OnServer("Users", "Id", Player.Id, "Password"));
+            Assert.Equal("newpilot@example.com", ServerUser(Player.Id, "Email"));
+            Assert.Equal("secret", ServerUser(Player.Id, "Password"));
             Assert.True(panel.optionsMenuMainPanel.activeSelf);
             Assert.Equal("New Account", panel.optionsMenuRegisterNewAccountText.text);
         }
@@ -163,29 +160,26 @@ namespace PixelStarships.Tests
             StartToMainScene();
             int old = Player.Id;
             SetOnServer("Users", "Id", old, "Email", "oldpilot@example.com");
-            StandIn.Reset();
-            Application.persistentDataPath = DataPath;
-            StartToMainScene();
+            Restart();
             PlayerPrefs.SetString("TutorialCompletedSteps", ",1,");
-            OptionsMenuPanel panel = Open();
+            OptionsMenuPanel panel = OpenMenu();
             Assert.Equal("New Account", panel.optionsMenuRegisterNewAccountText.text);
 
             panel.RegisterNewAccountClicked();
             Assert.Equal("Are you sure you want to start a new journey?", UI.optionPanel.messageText.text);
-            RunUntil(() => UI.optionPanel.yesButton.interactable);
-            UI.optionPanel.yesButton.onClick.Invoke();
+            Yes();
             Reload();
             Assert.NotEqual(old, Player.Id);
             Assert.Null(Player.Email);
             Assert.Equal("", PlayerPrefs.GetString("TutorialCompletedSteps", ""));
-            Assert.Equal("oldpilot@example.com", OnServer("Users", "Id", old, "Email"));
+            Assert.Equal("oldpilot@example.com", ServerUser(old, "Email"));
         }
 
         [Fact]
         public void LinksOpenTheirUrls()
         {
             StartToMainScene();
-            OptionsMenuPanel panel = Open();
+            OptionsMenuPanel panel = OpenMenu();
             panel.ShowEULA();
             panel.ShowCredits();
             panel.ShowPrivacy();
@@ -198,7 +192,7 @@ namespace PixelStarships.Tests
         {
             StartToMainScene();
             int id = Player.Id;
-            OptionsMenuPanel panel = Open();
+            OptionsMenuPanel panel = OpenMenu();
             panel.ShowLoginMenu();
             Confirm(panel, "pilot.example.com", "secret");
             Assert.Equal("Invalid e-mail address. Please try again.", panel.optionsRegisterLoginMenuEmailErrorText.text);
@@ -219,9 +213,9 @@ namespace PixelStarships.Tests
             Confirm(panel, "CaptainNova@example.com", "secret");
             RunUntil(() => panel.optionsRegisterLoginMenuEmailErrorText.text != "");
             Assert.Equal("Registration Failed. Please try again.", panel.optionsRegisterLoginMenuEmailErrorText.text);
-            Assert.Null(OnServer("Users", "Id", id, "Email"));
+            Assert.Null(ServerUser(id, "Email"));
             Assert.Equal(id, Player.Id);
-            Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+            Assert.Equal("MainScene", Scene);
         }
 
         [Fact]
@@ -229,7 +223,7 @@ namespace PixelStarships.Tests
         {
             Application.systemLanguage = SystemLanguage.French;
             StartToMainScene();
-            OptionsMenuPanel panel = Open();
+            OptionsMenuPanel panel = OpenMenu();
             Assert.Equal("English", panel.optionsMenuLanguageText.text);
             string[] labels = Enumerable.Range(0, 4).Select(i =>
             {
@@ -241,14 +235,14 @@ namespace PixelStarships.Tests
             panel.CloseMenu();
             StandIn.Tick();
             SingletonManager<Configuration>.Instance.ShouldHideEnglish = true;
-            panel = Open();
+            panel = OpenMenu();
             Assert.False(panel.optionsMenuLanguageButton.activeSelf);
             Assert.All(new[] { panel.optionsMenuEULAText, panel.optionsMenuCreditsText, panel.optionsMenuPrivacyText, panel.optionsMenuHowToPlayText }, t => Assert.False(t.gameObject.activeSelf));
             panel.ChangeLocalizationLanguage();
             panel.ConfirmOptions();
             StandIn.RunUntil(() => false, 30);
-            Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
-            Assert.Equal("fr", OnServer("Users", "Id", Player.Id, "LanguageKey"));
+            Assert.Equal("MainScene", Scene);
+            Assert.Equal("fr", ServerUser(Player.Id, "LanguageKey"));
         }
     }
 }

@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using StandInServer;
 
 namespace PixelStarships.Tests
 {
@@ -22,20 +20,6 @@ namespace PixelStarships.Tests
             UI.OpenRoomProfileMenu();
             return UI.menuPanel.GetComponentInChildren<RoomMenuPanel>();
         }
-
-        static void SetMinerals(int quantity)
-        {
-            SetOnServer("Items", "ItemId", PlayerShip.ship.MineralItem.ItemId, "Quantity", quantity);
-            PlayerShip.ship.TotalMinerals = quantity;
-        }
-
-        static void SetStarbux(int credits)
-        {
-            SetOnServer("Users", "Id", SingletonManager<UserManager>.Instance.user.Id, "Credits", credits);
-            SingletonManager<UserManager>.Instance.user.Credits = credits;
-        }
-
-        static int Credits => int.Parse(OnServer("Users", "Id", SingletonManager<UserManager>.Instance.user.Id, "Credits"));
 
         [Fact]
         public void TappingARoomSelectsItAndShowsTheRoomMenuASecondTapDeselects()
@@ -106,11 +90,11 @@ namespace PixelStarships.Tests
             Assert.Equal("Rush Ship Upgrade", UI.optionPanel.titleText.text);
             Assert.Equal("Speed up ship upgrade for 12 Starbux?", UI.optionPanel.messageText.text);
             UI.optionPanel.YesButtonClicked();
-            RunUntil(() => SceneManager.GetActiveScene().name == "LoadingScene");
+            RunUntil(() => Scene == "LoadingScene");
             Example.Program.RunLoading();
-            Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+            Assert.Equal("MainScene", Scene);
 
-            Assert.Equal(488, Credits);
+            Assert.Equal(488, ServerCredits);
             Assert.Equal("2", OnServer("Ships", "ShipId", shipId, "ShipDesignId"));
             Assert.Equal("0", OnServer("Ships", "ShipId", shipId, "UpgradeShipDesignId"));
             Assert.Equal("Frigate", PlayerShip.ship.ShipDesign.ShipDesignName);
@@ -133,9 +117,9 @@ namespace PixelStarships.Tests
             SetOnServer("Rooms", "RoomId", roomId, "ConstructionStartDate", past);
             PlayerShip.ship.UpgradeStartDate = DateTime.Parse(past);
 
-            RunUntil(() => SceneManager.GetActiveScene().name == "LoadingScene");
+            RunUntil(() => Scene == "LoadingScene");
             Example.Program.RunLoading();
-            Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+            Assert.Equal("MainScene", Scene);
             Assert.Equal("Frigate", PlayerShip.ship.ShipDesign.ShipDesignName);
             Assert.Equal(RoomStatus.Normal, PlayerShip.roomEntities.First(r => r.room.RoomId == roomId).room.RoomStatus);
             Assert.Equal("4", OnServer("Rooms", "RoomId", roomId, "RoomDesignId"));
@@ -153,7 +137,7 @@ namespace PixelStarships.Tests
             Assert.Equal("Message", UI.popupPanel.message.text);
             Assert.NotNull(UI.popupPanel.icon.GetComponent<Image>().sprite);
 
-            UI.popupPanel.button.GetComponent<Button>().onClick.Invoke();
+            Click(UI.popupPanel.button);
             Assert.False(UI.popupPanel.gameObject.activeSelf);
             Assert.True(closed);
         }
@@ -171,14 +155,14 @@ namespace PixelStarships.Tests
 
             UI.optionPanel.NoButtonClicked();
             StandIn.Tick();
-            Assert.Equal(500, Credits);
+            Assert.Equal(500, ServerCredits);
             Assert.Equal("Normal", OnServer("Rooms", "RoomId", command.room.RoomId, "RoomStatus"));
             Assert.True(panel.gameObject.activeSelf);
 
             panel.UpgradeButtonClicked();
             UI.optionPanel.YesButtonClicked();
             RunUntil(() => OnServer("Rooms", "RoomId", command.room.RoomId, "RoomStatus") == "Upgrading");
-            Assert.Equal(495, Credits);
+            Assert.Equal(495, ServerCredits);
             Assert.Equal("0", OnServer("Items", "ItemId", PlayerShip.ship.MineralItem.ItemId, "Quantity"));
             Assert.Equal("495", UI.starbuxText.text);
             Assert.Equal("0/2000", UI.mineralText.text);
@@ -198,7 +182,7 @@ namespace PixelStarships.Tests
             Assert.Equal("You need 12 Starbux but you only have 5.", UI.optionPanel.messageText.text);
             UI.optionPanel.YesButtonClicked();
             StandIn.Tick();
-            Assert.Equal(5, Credits);
+            Assert.Equal(5, ServerCredits);
             Assert.Equal("1", OnServer("Ships", "ShipId", shipId, "ShipDesignId"));
         }
     }
