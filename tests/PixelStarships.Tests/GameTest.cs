@@ -17,11 +17,6 @@ namespace PixelStarships.Tests
     {
         public readonly int Port = GameServer.FreePort();
 
-        public ServerFixture()
-        {
-            GameServer.Start(Port);
-        }
-
         public void Dispose()
         {
             GameServer.Stop();
