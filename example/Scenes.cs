@@ -23,14 +23,18 @@ namespace Example
             {
                 StandIn.RegisterScene(name, () => { });
             }
-            StandIn.RegisterScene("BattleScene", () => Build<BattleChatPanel>("BattleChatPanel", null, p => p.chatCellPrefab = Prefab<BattleChatCell>("BattleChatCell")));
+            StandIn.RegisterScene("BattleScene", () =>
+            {
+                BattleChatPanel panel = Build<BattleChatPanel>("BattleChatPanel", null, p => p.chatCellPrefab = Prefab<BattleChatCell>("BattleChatCell"));
+                Click(panel.chatSendButtonPrefab, panel.SendChatMessage);
+            });
             StandIn.RegisterResource("MenuPrefabs/ChatMenuPanel", StandIn.RegisterPrefab(ChatMenuPanel));
             StandIn.RegisterResource("MenuPrefabs/CharacterMenuPanel", Prefab<CharacterMenuPanel>("CharacterMenuPanel"));
             StandIn.RegisterResource("MenuPrefabs/GymMenuPanel", Prefab<GymMenuPanel>("GymMenuPanel"));
             StandIn.RegisterResource("MenuPrefabs/RoomMenuPanel", Prefab<RoomMenuPanel>("RoomMenuPanel"));
             StandIn.RegisterResource("MenuPrefabs/CrewPurchasePanel", Prefab<CrewPurchasePanel>("CrewPurchasePanel"));
             StandIn.RegisterResource("MenuPrefabs/TrainingResultsMenuPanel", Prefab<TrainingResultsMenuPanel>("TrainingResultsMenuPanel"));
-            StandIn.RegisterResource("MenuPrefabs/OptionsMenuPanel", Prefab<OptionsMenuPanel>("OptionsMenuPanel"));
+            StandIn.RegisterResource("MenuPrefabs/OptionsMenuPanel", StandIn.RegisterPrefab(OptionsMenuPanel));
             StandIn.RegisterResource("MenuPrefabs/AmmoCraftingMenuPanel", StandIn.RegisterPrefab(AmmoCraftingMenuPanel));
             StandIn.RegisterResource("MenuPrefabs/AllianceMenuPanel", StandIn.RegisterPrefab(AllianceMenuPanel));
             StandIn.RegisterResource("MenuPrefabs/ChallengeMenuPanel", StandIn.RegisterPrefab(ChallengeMenuPanel));
@@ -67,10 +71,32 @@ namespace Example
                 ui.inventoryRoomList = Child(ui.inventoryPanel.transform, "inventoryRoomList");
                 ui.mouseAttachPrefab = StandIn.RegisterPrefab(() => Child(null, "mouseAttachPrefab"));
             });
+            Opener(uiManager, uiManager.uiLayer, "ChatMenuPanel", menu => menu.ShowMenu());
+            Opener(uiManager, uiManager.uiLayer, "AllianceMenuPanel", menu => menu.ShowMenu());
+            Opener(uiManager, uiManager.uiLayer, "OptionsMenuPanel", menu => ((DialogPanel)menu).OpenMenu());
+            Opener(uiManager, uiManager.uiLayer, "ChallengeMenuPanel", menu => ((DialogPanel)menu).OpenMenu());
+            Opener(uiManager, uiManager.selectionMenu.GetComponent<SelectionMenu>().roomMenuPanel, "AmmoCraftingMenuPanel", menu =>
+            {
+                ((AmmoCraftingMenuPanel)menu).selectedRoom = uiManager.selectedObject;
+                menu.ShowMenu();
+                uiManager.DeselectRoom(true);
+            });
             foreach (GameObject hidden in new[] { uiManager.popupPanel.gameObject, uiManager.optionPanel.gameObject, uiManager.selectionMenu, uiManager.loadingPanel, uiManager.selectionBlocker, uiManager.selectionHighlight })
             {
                 hidden.SetActive(false);
             }
+        }
+
+        // A HUD button that opens a menu as MainSceneUIManager.OpenGymMenu opens its menu.
+        static void Opener(MainSceneUIManager ui, GameObject hud, string menu, Action<MenuPanel> open)
+        {
+            Click(Child(hud.transform, menu + "Button"), () =>
+            {
+                MainSceneController.subMenuOpened = true;
+                GameObject panel = UnityEngine.Object.Instantiate(Resources.Load("MenuPrefabs/" + menu), ui.menuPanel.transform) as GameObject;
+                panel.SetActive(true);
+                open(panel.GetComponent<MenuPanel>());
+            });
         }
 
         public static void InspectScene()
@@ -162,6 +188,9 @@ namespace Example
                     return row.gameObject;
                 });
             });
+            Click(panel.mainBackground, panel.CloseMenu);
+            Click(Child(panel.allianceMenuSearchTextField.transform, "searchButton"), panel.SearchAlliances);
+            panel.allianceMenuSearchTextField.GetComponent<InputField>().onEndEdit.AddListener(Bind(panel.allianceMenuSearchTextField, panel, "SearchAlliances", 0).Run);
             Click(panel.allianceMenuInfoLeaveButton, panel.LeaveAlliance);
             Click(panel.allianceMenuInfoEditButton, panel.OpenEditAlliance);
             Click(panel.allianceMenuInfoStationButton, panel.OpenEditStation);
@@ -218,6 +247,7 @@ namespace Example
             On(panel.ammoCraftingMenuPageLeftButton, EventTriggerType.PointerClick, panel, "SwitchAmmoCraftingRoom", -1);
             On(panel.ammoCraftingMenuPageRightButton, EventTriggerType.PointerClick, panel, "SwitchAmmoCraftingRoom", 1);
             On(panel.subBackground, EventTriggerType.PointerClick, panel, "ShowAmmoCraftingMainMenu", 0);
+            Click(panel.mainBackground, panel.CloseMenu);
             return panel.gameObject;
         }
 
@@ -228,20 +258,31 @@ namespace Example
             public string method;
             public int argument;
 
-            public void Run(BaseEventData data)
+            public void Run()
             {
                 receiver.SendMessage(method, argument);
             }
+
+            // The event's own value (pointer data, a slider's value, a field's text) is not passed on.
+            public void Run<T>(T value)
+            {
+                Run();
+            }
         }
 
-        static void On(GameObject target, EventTriggerType type, Component receiver, string method, int argument)
+        static Call Bind(GameObject target, Component receiver, string method, int argument)
         {
             Call call = target.AddComponent<Call>();
             call.receiver = receiver;
             call.method = method;
             call.argument = argument;
+            return call;
+        }
+
+        static void On(GameObject target, EventTriggerType type, Component receiver, string method, int argument)
+        {
             EventTrigger.Entry entry = new EventTrigger.Entry { eventID = type };
-            entry.callback.AddListener(call.Run);
+            entry.callback.AddListener(Bind(target, receiver, method, argument).Run);
             target.GetComponent<EventTrigger>().triggers.Add(entry);
         }
 
@@ -267,53 +308,106 @@ namespace Example
             }
             panel.player1ProgressSlider.maxValue = 100;
             panel.player2ProgressSlider.maxValue = 100;
-            panel.matchLoadingDialog.SetActive(false);
+            Click(panel.mainBackground, panel.CloseMenu);
+            foreach (GameObject hidden in new[] { panel.matchLoadingDialog, panel.joinButton, panel.matchButton, panel.collectButton })
+            {
+                hidden.SetActive(false);
+            }
             return panel.gameObject;
         }
 
         public static GameObject ChatMenuPanel()
         {
-            return Build<ChatMenuPanel>("ChatMenuPanel", null, c =>
+            ChatMenuPanel menu = Build<ChatMenuPanel>("ChatMenuPanel", null, c =>
             {
-                c.publicChatPanel = Build<PublicChatTab>("publicChatPanel", c.transform, t =>
+                PublicChatTab publicTab = Build<PublicChatTab>("publicChatPanel", c.transform, t =>
                 {
                     t.chatCellPrefab = Prefab<PublicChatCell>("PublicChatCell");
                     t.publicChatCellControlPanel = Build<PublicChatCellControlPanel>("publicChatCellControlPanel", t.transform).gameObject;
-                }).gameObject;
-                c.allianceChatPanel = Build<AllianceChatTab>("allianceChatPanel", c.transform, t => t.chatCellPrefab = StandIn.RegisterPrefab(() => Build<AllianceChatCell>("AllianceChatCell", null, cell =>
+                });
+                PublicChatCellControlPanel control = publicTab.publicChatCellControlPanel.GetComponent<PublicChatCellControlPanel>();
+                Click(control.friendButton, control.FriendButtonPressed);
+                Click(control.blockButton, control.BlockButtonPressed);
+                Click(control.reportButton, control.ReportButtonPressed);
+                Click(control.shipButton, control.ViewShipButtonPressed);
+                AllianceChatTab allianceTab = Build<AllianceChatTab>("allianceChatPanel", c.transform, t => t.chatCellPrefab = StandIn.RegisterPrefab(() => Build<AllianceChatCell>("AllianceChatCell", null, cell =>
                 {
                     cell.acceptButton = Child(cell.transform, "acceptButton");
                     cell.rejectButton = Child(cell.transform, "rejectButton");
                     cell.replayButton = Child(cell.transform, "replayButton");
                     Click(cell.acceptButton, cell.AcceptButtonPressed);
                     Click(cell.rejectButton, cell.RejectButtonPressed);
+                    Click(cell.replayButton, cell.ReplayButtonPressed);
                     cell.acceptButton.SetActive(false);
                     cell.rejectButton.SetActive(false);
                     cell.replayButton.SetActive(false);
-                }).gameObject)).gameObject;
+                }).gameObject));
                 c.marketChatPanel = Build<MarketChatTab>("marketChatPanel", c.transform, t => t.chatCellPrefab = StandIn.RegisterPrefab(() => Build<MarketChatCell>("MarketChatCell", null, cell =>
                 {
                     cell.marketBuyButton = Child(Child(cell.transform, "marketBuyPanel").transform, "marketBuyButton").GetComponent<Button>();
                     cell.marketBuyButtonIcon = Build<StableSpriteRenderScript>("marketBuyButtonIcon", cell.marketBuyButton.transform).gameObject;
+                    Click(cell.marketBuyButton.gameObject, cell.BuyButtonPressed);
                 }).gameObject)).gameObject;
-                c.friendsChatPanel = Build<FriendsChatTab>("friendsChatPanel", c.transform, t =>
+                FriendsChatTab friendsTab = Build<FriendsChatTab>("friendsChatPanel", c.transform, t =>
                 {
                     t.chatCellPrefab = Prefab<FriendChatCell>("FriendChatCell");
-                    t.chatFriendSearchCellPrefab = Prefab<FriendSearchCell>("FriendSearchCell");
+                    t.chatFriendSearchCellPrefab = Prefab<FriendSearchCell>("FriendSearchCell", cell => Click(cell.addButton, cell.AddButtonPressed));
                     t.chatFriendCellPrefab = StandIn.RegisterPrefab(() => Build<FriendCell>("FriendCell", null, cell =>
                     {
                         cell.gameObject.AddComponent<StableSpriteRenderScript>();
                         cell.friendModel = new Friend();
                         cell.cellTrophyIcon = Build<StableSpriteRenderScript>("cellTrophyIcon", cell.transform).gameObject;
                     }).gameObject);
-                }).gameObject;
-                c.inboxChatPanel = Build<InboxChatTab>("inboxChatPanel", c.transform, t => t.chatCellPrefab = Prefab<InboxChatCell>("InboxChatCell")).gameObject;
-            }).gameObject;
+                });
+                Click(friendsTab.chatFriendDeleteButton, friendsTab.DeleteFriend);
+                Click(friendsTab.chatFriendInfoPanelAcceptButton, friendsTab.AcceptFriendRequest);
+                Click(friendsTab.chatFriendInfoPanelRejectButton, friendsTab.DeclineFriendRequest);
+                friendsTab.chatTextFieldPrefab.GetComponent<InputField>().onEndEdit.AddListener(friendsTab.UserDidInputText);
+                c.inboxChatPanel = Build<InboxChatTab>("inboxChatPanel", c.transform, t => t.chatCellPrefab = Prefab<InboxChatCell>("InboxChatCell", cell => Click(cell.inboxCollectButton.gameObject, cell.ClaimButtonPressed))).gameObject;
+                Click(publicTab.chatSendButtonPrefab, publicTab.SendChatMessage);
+                Click(allianceTab.chatSendButtonPrefab, allianceTab.SendChatMessage);
+                Click(friendsTab.chatSendButtonPrefab, friendsTab.SendChatMessage);
+                c.publicChatPanel = publicTab.gameObject;
+                c.allianceChatPanel = allianceTab.gameObject;
+                c.friendsChatPanel = friendsTab.gameObject;
+            });
+            GameObject[] tabButtons = { menu.publicChatTabButton, menu.allianceChatTabButton, menu.marketChatTabButton, menu.friendsChatTabButton, menu.inboxChatTabButton };
+            for (int i = 0; i < tabButtons.Length; i++)
+            {
+                Click(tabButtons[i], Bind(tabButtons[i], menu, "TabClicked", i).Run);
+            }
+            Click(menu.mainBackground, menu.CloseMenu);
+            return menu.gameObject;
         }
 
-        public static GameObject Prefab<T>(string name) where T : Component
+        public static GameObject OptionsMenuPanel()
         {
-            return StandIn.RegisterPrefab(() => Build<T>(name, null).gameObject);
+            OptionsMenuPanel panel = Build<OptionsMenuPanel>("OptionsMenuPanel", null);
+            Click(panel.mainBackground, panel.CloseMenu);
+            Click(panel.optionsMenuLoginButton, panel.ShowLoginMenu);
+            Click(panel.optionsMenuRegisterNewAccountButton, panel.RegisterNewAccountClicked);
+            Click(panel.optionsMenuChatMuteButton, panel.ToggleChatMute);
+            Click(panel.optionsMenuLanguageButton, panel.ChangeLocalizationLanguage);
+            Click(panel.optionsMenuConfirmButton, panel.ConfirmOptions);
+            Click(panel.optionsRegisterLoginMenuConfirmButton, panel.ConfirmLoginRegister);
+            Click(panel.optionsRegisterLoginMenuCancelButton, panel.CloseLoginRegisterMenu);
+            Click(panel.optionsMenuEULAText.gameObject, panel.ShowEULA);
+            Click(panel.optionsMenuCreditsText.gameObject, panel.ShowCredits);
+            Click(panel.optionsMenuPrivacyText.gameObject, panel.ShowPrivacy);
+            Click(panel.optionsMenuHowToPlayText.gameObject, panel.ShowHowToPlay);
+            panel.optionsMenuMusicSlider.onValueChanged.AddListener(Bind(panel.optionsMenuMusicSlider.gameObject, panel, "UpdateMusicVolume", 0).Run);
+            panel.optionsMenuSoundSlider.onValueChanged.AddListener(Bind(panel.optionsMenuSoundSlider.gameObject, panel, "UpdateSoundVolume", 0).Run);
+            return panel.gameObject;
+        }
+
+        public static GameObject Prefab<T>(string name, Action<T> wire = null) where T : Component
+        {
+            return StandIn.RegisterPrefab(() =>
+            {
+                T component = Build<T>(name, null);
+                wire?.Invoke(component);
+                return component.gameObject;
+            });
         }
 
         public static T Build<T>(string name, Transform parent, Action<T> links = null) where T : Component

@@ -63,7 +63,7 @@ namespace PixelStarships.Tests
         [Fact]
         public void TappingCrewPicksItForTheBattleAndHoldingShowsItsProfile()
         {
-            Enter();
+            Enter(NewCrew("Hero", 8, 5, 0));
             Assert.Equal("SELECT CREW TO START", Ui.startAdventureButtonText.text);
             Pick("Ava");
             Assert.Contains(Crew("Ava"), Game.battleCharacterEntities);
@@ -73,10 +73,10 @@ namespace PixelStarships.Tests
             Assert.Same(Ui.inventoryCharacterList.transform, Crew("Ava").transform.parent);
             Assert.Equal("SELECT CREW TO START", Ui.startAdventureButtonText.text);
 
-            Hold(Crew("Bram"), true);
+            Hold(Crew("Hero"), true);
             Assert.True(Ui.playerCrewProfilePanel.gameObject.activeSelf);
-            Assert.Equal("ATK: 2", Ui.playerCrewProfilePanel.atkText.text);
-            Hold(Crew("Bram"), false);
+            Assert.Equal("ATK: 4.2", Ui.playerCrewProfilePanel.atkText.text);
+            Hold(Crew("Hero"), false);
             Assert.False(Ui.playerCrewProfilePanel.gameObject.activeSelf);
             Hold(Crew("Raider"), true);
             Assert.Equal("???", Ui.enemyCrewProfilePanel.nameText.text);
@@ -184,20 +184,29 @@ namespace PixelStarships.Tests
             RunUntil(() => InMainScene && Outcomes.Length == 1);
             Assert.Equal("DefenderWon", Outcomes[0]);
 
-            UI.GoToScene("AdventureScene");
-            RunUntil(() => Ui != null && Ui.adventureStartPanel.activeSelf);
-            Pick("Zed");
-            Click(Ui.startAdventureButton);
-            while (!InMainScene)
+            // Escape is tried in every turn until one fails in an enemy's turn: a failure ends only the player's own turn.
+            bool failedInEnemyTurn = false;
+            while (!failedInEnemyTurn)
             {
-                RunUntil(() => InMainScene || Ui.commandsPanel.activeSelf);
-                if (!InMainScene)
+                UI.GoToScene("AdventureScene");
+                RunUntil(() => Ui != null && Ui.adventureStartPanel.activeSelf);
+                Pick("Ava");
+                Click(Ui.startAdventureButton);
+                while (!Configuration.sceneTransitioning)
                 {
+                    RunUntil(() => Ui.commandsPanel.activeSelf || Ui.currentTurnCharacter?.manualTargeting == false);
+                    CharacterEntity acting = Ui.currentTurnCharacter;
                     Click(Ui.escapeButton);
+                    if (!Configuration.sceneTransitioning)
+                    {
+                        Assert.Same(acting.manualTargeting ? null : acting, Ui.currentTurnCharacter);
+                        Assert.False(Ui.commandsPanel.activeSelf);
+                        failedInEnemyTurn |= !acting.manualTargeting;
+                    }
                 }
+                RunUntil(() => InMainScene && Ui == null);
             }
-            RunUntil(() => Outcomes.Length == 2);
-            Assert.Equal("Escaped", Outcomes[1]);
+            RunUntil(() => Outcomes.Length > 1 && Outcomes.Skip(1).All(o => o == "Escaped"));
         }
 
         [Fact]

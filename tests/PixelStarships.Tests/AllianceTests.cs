@@ -15,7 +15,6 @@ namespace PixelStarships.Tests
         static AllianceMenuPanel OpenMenu()
         {
             AllianceMenuPanel panel = Open<AllianceMenuPanel>();
-            panel.ShowMenu();
             RunUntil(() => !panel.allianceMenuLoadingPanel.activeSelf);
             return panel;
         }
@@ -47,7 +46,7 @@ namespace PixelStarships.Tests
             Assert.Equal(new[] { "4600", "2300" }, rows.Select(r => r.trophyText.text));
 
             panel.allianceMenuSearchTextField.GetComponent<InputField>().text = "star";
-            panel.SearchAlliances();
+            panel.allianceMenuSearchTextField.GetComponent<InputField>().onEndEdit.Invoke("star");
             RunUntil(() => !panel.allianceMenuLoadingPanel.activeSelf);
             Assert.Equal(new[] { "Star Fleet" }, Rows<AllianceMenuSearchResultsSelection>(panel.allianceMenuSearchResultsList).Select(r => r.allianceNameText.text));
         }
@@ -210,6 +209,8 @@ namespace PixelStarships.Tests
 
             Assert.Equal(managed.Split(','), Rows<AllianceMenuMembersSelection>(panel.allianceMenuMembersList).Where(SettingsShown).Select(r => r.playerNameText.text));
             Assert.Equal(membership != "Member", panel.allianceMenuInfoEditButton.activeSelf);
+            Click(Row(panel, "IronLord").settingsButton);
+            Assert.False(panel.allianceMenuMembersOptionsPanel.activeSelf);
 
             Click(Row(panel, "NewHope").settingsButton);
             Assert.True(panel.allianceMenuMembersApproveButton.activeSelf);

@@ -18,9 +18,7 @@ namespace PixelStarships.Tests
 
         static ChallengeMenuPanel OpenMenu()
         {
-            ChallengeMenuPanel panel = Open<ChallengeMenuPanel>();
-            panel.OpenMenu();
-            return panel;
+            return Open<ChallengeMenuPanel>();
         }
 
         static ChallengeMenuPanel Joined()
@@ -43,11 +41,17 @@ namespace PixelStarships.Tests
             Assert.Equal("Tournament Contender", panel.achievementText.text);
             Assert.Equal(new[] { "FREE", "First entry free" }, new[] { panel.joinButtonText.text, panel.joinInfoText.text });
             Assert.Equal(new[] { true, false, false, false }, new[] { panel.joinButton.activeSelf, panel.joinCostIcon.activeSelf, panel.matchButton.activeSelf, panel.collectButton.activeSelf });
+        }
 
+        [Fact]
+        public void WithNoChallengeRunningNoButtonIsShown()
+        {
+            StartToMainScene();
             SingletonManager<ChallengeManager>.Instance.GetChallengeDesignById(1).EndDate = DateTime.UtcNow.AddDays(-1);
-            panel = OpenMenu();
+            ChallengeMenuPanel panel = OpenMenu();
             Assert.Equal(new[] { "", "", "", "0/0", "0/0" }, new[] { panel.titleText.text, panel.descriptionText.text, panel.achievementText.text, panel.winParameterText.text, panel.loseParameterText.text });
             Assert.False(panel.achievementPanel.activeSelf);
+            Assert.False(panel.joinButton.activeSelf || panel.matchButton.activeSelf || panel.collectButton.activeSelf);
         }
 
         [Fact]
@@ -178,11 +182,9 @@ namespace PixelStarships.Tests
         }
 
         [Fact]
-        public void AWaitingPlayerIsMatchedThroughThePushService()
+        public void AWaitingPlayerIsMatchedThroughThePushServiceWithTheChatNeverOpened()
         {
             StartToMainScene();
-            OpenChat<InboxChatTab>(ChatMenuTab.Inbox);
-            RunUntil(() => !SingletonManager<MessageManager>.Instance.shouldLoadMessagesForChatChannel(ChatChannel.Inbox));
             SetOnServer("Users", "Id", 108, "ChallengeDesignId", 0); // the seeded opponent is away: a match request waits in the queue
             ChallengeMenuPanel panel = Joined();
             Click(panel.matchButton);

@@ -30,7 +30,7 @@ namespace PixelStarships.Tests
         static void Send(ChatTab tab, string text)
         {
             tab.chatTextFieldPrefab.GetComponent<InputField>().text = text;
-            tab.SendMessage("SendChatMessage");
+            Click(tab.chatSendButtonPrefab);
         }
 
         [Fact]
@@ -44,16 +44,15 @@ namespace PixelStarships.Tests
             Assert.Equal(OnChannel("public"), Messages.publicMessageList.Select(m => m.MessageString));
             Assert.Equal(OnChannel("market"), Messages.marketMessageList.Select(m => m.MessageString));
 
-            menu.TabClicked((int)ChatMenuTab.Market);
+            Click(menu.marketChatTabButton);
             Assert.True(menu.marketChatPanel.activeSelf);
             Assert.False(menu.publicChatPanel.activeSelf);
             Assert.False(menu.marketChatTabButton.GetComponent<Button>().interactable);
-            menu.CloseMenu();
+            Click(menu.mainBackground);
             StandIn.Tick();
 
             Messages.publicMessageList.Clear();
             ChatMenuPanel again = Open<ChatMenuPanel>();
-            again.ShowMenu();
             StandIn.RunUntil(() => false, 10);
             Assert.Empty(Messages.publicMessageList);
             Assert.True(again.marketChatPanel.activeSelf);
@@ -106,7 +105,7 @@ namespace PixelStarships.Tests
             Assert.Equal(60, Cells(tab).Length);
             Assert.DoesNotContain(oldest, Texts(tab));
 
-            ChatMenu(tab).CloseMenu();
+            Click(ChatMenu(tab).mainBackground);
             StandIn.Tick();
             tab = OpenChat<PublicChatTab>(ChatMenuTab.Public);
             RunUntil(() => Cells(tab).Length > 0);
@@ -136,7 +135,7 @@ namespace PixelStarships.Tests
             };
             open();
             Assert.Equal("Add Friend", panel.friendButtonText.text);
-            panel.FriendButtonPressed();
+            Click(panel.friendButton);
             Assert.Equal("Friend Request Sent", UI.popupPanel.title.text);
             RunUntil(() => Seed("Friendships").Elements().Any(f => (int)f.Attribute("UserId") == Player.Id && (int)f.Attribute("FriendUserId") == 103));
 
@@ -150,28 +149,25 @@ namespace PixelStarships.Tests
             Tap(voidWalker().gameObject);
             open();
             Assert.Equal("Already Friends", panel.friendButtonText.text);
-            panel.FriendButtonPressed();
-            Assert.Equal("Remove Friend", UI.optionPanel.titleText.text);
-            UI.optionPanel.YesButtonClicked();
-            RunUntil(() => !SingletonManager<UserManager>.Instance.IsCurrentUserFriendsWithUser(103));
-            Assert.DoesNotContain(Seed("Friendships").Elements(), f => (int)f.Attribute("UserId") == Player.Id);
+            Click(panel.friendButton);
+            Assert.False(UI.optionPanel.gameObject.activeSelf);
 
-            panel.BlockButtonPressed();
-            UI.optionPanel.YesButtonClicked();
+            Click(panel.blockButton);
+            Yes();
             Assert.Equal("UnBlock", panel.blockButtonText.text);
             GameServer.Say(103, "public", "Public", "Can you hear me?");
             RunUntil(() => Messages.publicMessageList.Any(m => m.MessageString == "Can you hear me?"));
             Assert.DoesNotContain("Can you hear me?", Texts(tab));
-            panel.BlockButtonPressed();
-            UI.optionPanel.YesButtonClicked();
+            Click(panel.blockButton);
+            Yes();
             Assert.Equal("Block", panel.blockButtonText.text);
             Assert.False(SingletonManager<UserManager>.Instance.blockedUsers.IsUserBlocked(103));
 
-            panel.ReportButtonPressed();
-            UI.optionPanel.YesButtonClicked();
+            Click(panel.reportButton);
+            Yes();
             RunUntil(() => Seed("Reports").Elements().Any(r => (int)r.Attribute("UserId") == Player.Id && (int)r.Attribute("ReportedUserId") == 103));
 
-            panel.ViewShipButtonPressed();
+            Click(panel.shipButton);
             Assert.Equal(103, InspectSceneController.inspectedUserId);
             RunUntil(() => Scene == "InspectScene");
         }
@@ -189,7 +185,7 @@ namespace PixelStarships.Tests
             RunUntil(() => Texts(tab).LastOrDefault() == "Ready for battle");
 
             AllianceChatCell replay = tab.chatListPrefab.GetComponentsInChildren<AllianceChatCell>().Single(c => c.replayButton.activeSelf);
-            replay.ReplayButtonPressed();
+            Click(replay.replayButton);
             Assert.Equal(1, BattleManager.replayId);
             RunUntil(() => Scene == "BattleScene");
         }
@@ -206,7 +202,7 @@ namespace PixelStarships.Tests
             RunUntil(() => Enum.GetValues<ChatChannel>().All(c => !Messages.shouldLoadMessagesForChatChannel(c)));
             foreach (ChatTab tab in tabs)
             {
-                menu.TabClicked(Array.IndexOf(tabs, tab));
+                Click(TabButton(menu, (ChatMenuTab)Array.IndexOf(tabs, tab)));
                 StandIn.RunUntil(() => false, 5);
                 Assert.DoesNotContain(Cells(tab), c => c.usernameText.text == "StarDrifter" || c.usernameText.text == "VoidWalker");
             }

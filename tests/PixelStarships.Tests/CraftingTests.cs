@@ -17,10 +17,8 @@ namespace PixelStarships.Tests
 
         static AmmoCraftingMenuPanel Open(RoomType type)
         {
-            AmmoCraftingMenuPanel panel = Open<AmmoCraftingMenuPanel>();
-            panel.selectedRoom = Factory(type).gameObject;
-            panel.ShowMenu();
-            return panel;
+            Tap(Factory(type).gameObject);
+            return Open<AmmoCraftingMenuPanel>(Menu.roomMenuPanel);
         }
 
         static Room Missiles => Factory(RoomType.Missile).room;
@@ -118,7 +116,7 @@ namespace PixelStarships.Tests
             Tap(panel.ammoCraftingMenuSelectionButtons[0]);
             Assert.Equal("Not enough resources", UI.optionPanel.titleText.text);
             Assert.Equal("Acquire 20 Minerals using 1 Starbux?", UI.optionPanel.messageText.text);
-            UI.optionPanel.YesButtonClicked();
+            Yes();
             RunUntil(() => ServerQueue == "20");
 
             Assert.Equal(499, ServerCredits);

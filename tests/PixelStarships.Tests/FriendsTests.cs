@@ -42,7 +42,7 @@ namespace PixelStarships.Tests
         {
             Tap(Friend(tab, "+ Add Friends").gameObject);
             tab.chatTextFieldPrefab.GetComponent<InputField>().text = name;
-            tab.UserDidInputText(name);
+            tab.chatTextFieldPrefab.GetComponent<InputField>().onEndEdit.Invoke(name);
             RunUntil(() => tab.chatListPrefab.GetComponentsInChildren<FriendSearchCell>().Any(c => c.usernameText.text == name));
             return tab.chatListPrefab.GetComponentsInChildren<FriendSearchCell>();
         }
@@ -79,7 +79,7 @@ namespace PixelStarships.Tests
             FriendsChatTab tab = OpenFriends(4);
             FriendSearchCell drifter = Search(tab, "StarDrifter").Single();
             Assert.Equal("Add", drifter.addButtonText.text);
-            drifter.AddButtonPressed();
+            Click(drifter.addButton);
             Assert.Equal("Added", drifter.addButtonText.text);
             RunUntil(() => Friendship(Player.Id, 102) == "FriendTypeInvited");
             Assert.Equal("FriendTypeApproval", Friendship(102, Player.Id));
@@ -93,7 +93,7 @@ namespace PixelStarships.Tests
             Tap(Friend(tab, "VoidWalker").gameObject);
             Assert.Equal("VoidWalker has sent you a friend request", tab.chatFriendInfoPanelText.text);
             Assert.True(tab.chatFriendInfoPanelAcceptButton.activeSelf);
-            tab.AcceptFriendRequest();
+            Click(tab.chatFriendInfoPanelAcceptButton);
             RunUntil(() => Texts(tab).Contains("VoidWalker has sent you a friend request"));
             Assert.Equal("FriendTypeFriend", Friendship(103, Player.Id));
             Assert.True(tab.chatFriendDeleteButton.activeSelf);
@@ -111,13 +111,13 @@ namespace PixelStarships.Tests
             FriendsChatTab tab = OpenFriends(6);
             RunUntil(() => Texts(tab).SequenceEqual(new[] { "Hello everyone" }));
             tab.chatTextFieldPrefab.GetComponent<InputField>().text = "Hi all";
-            tab.SendChatMessage();
+            Click(tab.chatSendButtonPrefab);
             RunUntil(() => Texts(tab).Last() == "Hi all");
 
             Tap(Friend(tab, "CaptainNova").gameObject);
             RunUntil(() => Texts(tab).SequenceEqual(new[] { "Hi captain" }));
             tab.chatTextFieldPrefab.GetComponent<InputField>().text = "Hi Nova";
-            tab.SendChatMessage();
+            Click(tab.chatSendButtonPrefab);
             RunUntil(() => Texts(tab).Last() == "Hi Nova");
             GameServer.Say(101, "private", "Private", "Welcome aboard", Player.Id);
             RunUntil(() => Texts(tab).SequenceEqual(new[] { "Hi captain", "Hi Nova", "Welcome aboard" }));
@@ -135,7 +135,7 @@ namespace PixelStarships.Tests
             Befriend(101);
             FriendsChatTab tab = OpenFriends(5);
             Tap(Friend(tab, "CaptainNova").gameObject);
-            tab.DeleteFriend();
+            Click(tab.chatFriendDeleteButton);
             RunUntil(() => Friends(tab).Length == 4 && Friendship(101, Player.Id) == null);
             Assert.Equal("Friend Removed", tab.chatFriendInfoPanelText.text);
         }
@@ -149,9 +149,9 @@ namespace PixelStarships.Tests
 
         static void Buy(MarketChatCell cell)
         {
-            cell.BuyButtonPressed();
+            Click(cell.marketBuyButton.gameObject);
             Assert.Equal("Are you sure?", UI.optionPanel.titleText.text);
-            UI.optionPanel.YesButtonClicked();
+            Yes();
         }
 
         [Fact]
@@ -213,7 +213,7 @@ namespace PixelStarships.Tests
             Assert.Equal(new[] { "500", "400", "100", "Combat Gloves x2", "Hero Marine", "Missile Factory" }, rewards.Select(c => c.usernameText.text));
             foreach (InboxChatCell reward in rewards)
             {
-                reward.ClaimButtonPressed();
+                Click(reward.inboxCollectButton.gameObject);
                 RunUntil(() => reward.inboxCollectButtonText.text == "Collected!");
             }
             Assert.Equal(new[] { 1500, 1400, 600 }, new[] { Ship.TotalMinerals, Ship.TotalGas, Player.Credits });
@@ -243,7 +243,7 @@ namespace PixelStarships.Tests
                 foreach (int i in new[] { 0, 1, 3 })
                 {
                     UI.popupPanel.gameObject.SetActive(false);
-                    rewards[i].ClaimButtonPressed();
+                    Click(rewards[i].inboxCollectButton.gameObject);
                     string kind = new[] { "mineral", "gas", "", "item" }[i];
                     if (quantities[i == 3 ? 2 : i] == new[] { 2000, 2000, 0, 47 }[i])
                     {
@@ -253,12 +253,12 @@ namespace PixelStarships.Tests
                     }
                     Assert.Equal("Not enough storage", UI.optionPanel.titleText.text);
                     Assert.Equal("Your " + kind + " storage is almost full. You will lose " + new[] { 300, 200, 0, 1 }[i] + " " + (i == 3 ? "Combat Gloves" : kind) + " if you continue.", UI.optionPanel.messageText.text);
-                    if (i == 3)
+                    if (i != 0)
                     {
-                        UI.optionPanel.NoButtonClicked();
+                        Click(UI.optionPanel.noButton.gameObject);
                         continue;
                     }
-                    UI.optionPanel.YesButtonClicked();
+                    Yes();
                     RunUntil(() => OnServer("Items", "ItemId", ids[i], "Quantity") == "2000" && rewards[i].inboxCollectButtonText.text == "Collected!");
                 }
             }
@@ -278,7 +278,7 @@ namespace PixelStarships.Tests
             Assert.Equal("Friend Request Declined", tab.chatFriendInfoPanelText.text);
             Assert.False(tab.chatFriendInfoPanelAcceptButton.activeSelf || tab.chatFriendDeleteButton.activeSelf || tab.chatTextFieldPrefab.activeSelf);
             Tap(Friend(tab, "VoidWalker").gameObject);
-            tab.DeclineFriendRequest();
+            Click(tab.chatFriendInfoPanelRejectButton);
             Assert.Equal("Friend Request Ignored", tab.chatFriendInfoPanelText.text);
             RunUntil(() => Seed("Reports").Elements().Any(r => (int)r.Attribute("UserId") == Player.Id && (int)r.Attribute("ReportedUserId") == 103));
 

@@ -143,16 +143,19 @@ namespace PixelStarships.Tests
             RunUntil(() => SingletonManager<AllianceManager>.Instance.playerAlliance != null);
         }
 
-        protected static T Open<T>() where T : Component
+        // Taps the menu's button on the HUD (or on the given panel) and answers the menu it opened.
+        protected static T Open<T>(GameObject hud = null) where T : MenuPanel
         {
-            return (UnityEngine.Object.Instantiate(Resources.Load("MenuPrefabs/" + typeof(T).Name), UI.menuPanel.transform) as GameObject).GetComponent<T>();
+            Click((hud ?? UI.uiLayer).transform.Find(typeof(T).Name + "Button").gameObject);
+            return UI.menuPanel.GetComponentsInChildren<T>().Last();
         }
+
+        protected static GameObject TabButton(ChatMenuPanel menu, ChatMenuTab tab) => new[] { menu.publicChatTabButton, menu.allianceChatTabButton, menu.marketChatTabButton, menu.friendsChatTabButton, menu.inboxChatTabButton }[(int)tab];
 
         protected static T OpenChat<T>(ChatMenuTab tab) where T : ChatTab
         {
             ChatMenuPanel menu = Open<ChatMenuPanel>();
-            menu.ShowMenu();
-            menu.TabClicked((int)tab);
+            Click(TabButton(menu, tab));
             return menu.GetComponentsInChildren<T>(true)[0];
         }
 

@@ -92,6 +92,8 @@ namespace PixelStarships.Tests
             CharacterEntity crew = target.characterEntities[0];
             crew.container.GetComponent<EventTrigger>().OnPointerEnter(new PointerEventData());
             Assert.Same(crew.gameObject, Inspect.enteredCrew);
+            crew.container.GetComponent<EventTrigger>().OnPointerExit(new PointerEventData());
+            Assert.Null(Inspect.enteredCrew);
         }
 
         [Fact]

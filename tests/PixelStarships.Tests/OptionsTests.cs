@@ -14,18 +14,13 @@ namespace PixelStarships.Tests
 
         static AudioSource Source(bool music) => SingletonManager<SoundManager>.Instance.GetComponentsInChildren<AudioSource>(true).First(s => s.loop == music);
 
-        static OptionsMenuPanel OpenMenu()
-        {
-            OptionsMenuPanel panel = Open<OptionsMenuPanel>();
-            panel.OpenMenu();
-            return panel;
-        }
+        static OptionsMenuPanel OpenMenu() => Open<OptionsMenuPanel>();
 
         static void Confirm(OptionsMenuPanel panel, string email, string password)
         {
             panel.optionsRegisterLoginMenuEmailTextField.GetComponent<InputField>().text = email;
             panel.optionsRegisterLoginMenuPasswordTextField.GetComponent<InputField>().text = password;
-            panel.ConfirmLoginRegister();
+            Click(panel.optionsRegisterLoginMenuConfirmButton);
         }
 
         static void Reload()
@@ -57,17 +52,15 @@ namespace PixelStarships.Tests
             StartToMainScene();
             OptionsMenuPanel panel = OpenMenu();
             panel.optionsMenuMusicSlider.value = 0.4f;
-            panel.UpdateMusicVolume();
             panel.optionsMenuSoundSlider.value = 0.25f;
-            panel.UpdateSoundVolume();
 
             Assert.Equal(0.4f, Source(true).volume);
             Assert.True(Source(true).isPlaying);
-            panel.ChangeLocalizationLanguage();
+            Click(panel.optionsMenuLanguageButton);
             Assert.Equal("Click.wav", Source(false).clip.name);
             Assert.Equal(0.25f, Source(false).volume);
 
-            panel.CloseMenu();
+            Click(panel.mainBackground);
             StandIn.Tick();
             panel = OpenMenu();
             Assert.Equal(0.4f, panel.optionsMenuMusicSlider.value);
@@ -79,14 +72,14 @@ namespace PixelStarships.Tests
         {
             StartToMainScene();
             OptionsMenuPanel panel = OpenMenu();
-            panel.ToggleChatMute();
+            Click(panel.optionsMenuChatMuteButton);
             Assert.Equal("Chat: Muted", panel.optionsMenuChatMuteText.text);
 
-            panel.CloseMenu();
+            Click(panel.mainBackground);
             StandIn.Tick();
             panel = OpenMenu();
             Assert.Equal("Chat: Muted", panel.optionsMenuChatMuteText.text);
-            panel.ToggleChatMute();
+            Click(panel.optionsMenuChatMuteButton);
             Assert.Equal("Chat: Unmuted", panel.optionsMenuChatMuteText.text);
             Assert.Equal(0, PlayerPrefs.GetInt("ChatMuted", 1));
         }
@@ -96,9 +89,9 @@ namespace PixelStarships.Tests
         {
             StartToMainScene();
             OptionsMenuPanel panel = OpenMenu();
-            panel.ChangeLocalizationLanguage();
+            Click(panel.optionsMenuLanguageButton);
             Assert.Equal("Chinese(Simp.)", panel.optionsMenuLanguageText.text);
-            panel.ConfirmOptions();
+            Click(panel.optionsMenuConfirmButton);
 
             Assert.Equal("zh-Hans", SingletonManager<LocalizationManager>.Instance.CurrentServerLanguage);
             Assert.False(Directory.Exists(Configuration.Instance.DeviceStoragePath + "/Data/" + Configuration.Instance.ServerName));
@@ -109,7 +102,7 @@ namespace PixelStarships.Tests
             Assert.Equal("简体中文", panel.optionsMenuLanguageText.text);
 
             MainSceneUIManager ui = UI;
-            panel.ConfirmOptions();
+            Click(panel.optionsMenuConfirmButton);
             StandIn.RunUntil(() => false, 30);
             Assert.False(panel);
             Assert.Same(ui, UI);
@@ -123,7 +116,7 @@ namespace PixelStarships.Tests
             StartToMainScene();
             int guest = Player.Id;
             OptionsMenuPanel panel = OpenMenu();
-            panel.ShowLoginMenu();
+            Click(panel.optionsMenuLoginButton);
             Assert.True(panel.optionsRegisterLoginMenuPanel.activeSelf);
             Assert.Equal("Account Login", panel.optionsRegisterLoginMenuTitleText.text);
             Confirm(panel, "voidwalker@example.com", "voidpass");
@@ -141,7 +134,7 @@ namespace PixelStarships.Tests
         {
             StartToMainScene();
             OptionsMenuPanel panel = OpenMenu();
-            panel.RegisterNewAccountClicked();
+            Click(panel.optionsMenuRegisterNewAccountButton);
             Assert.True(panel.optionsRegisterLoginMenuPanel.activeSelf);
             Assert.Equal("Register New Account", panel.optionsRegisterLoginMenuTitleText.text);
             Confirm(panel, "newpilot@example.com", "secret");
@@ -165,7 +158,7 @@ namespace PixelStarships.Tests
             OptionsMenuPanel panel = OpenMenu();
             Assert.Equal("New Account", panel.optionsMenuRegisterNewAccountText.text);
 
-            panel.RegisterNewAccountClicked();
+            Click(panel.optionsMenuRegisterNewAccountButton);
             Assert.Equal("Are you sure you want to start a new journey?", UI.optionPanel.messageText.text);
             Yes();
             Reload();
@@ -180,10 +173,10 @@ namespace PixelStarships.Tests
         {
             StartToMainScene();
             OptionsMenuPanel panel = OpenMenu();
-            panel.ShowEULA();
-            panel.ShowCredits();
-            panel.ShowPrivacy();
-            panel.ShowHowToPlay();
+            foreach (Text link in new[] { panel.optionsMenuEULAText, panel.optionsMenuCreditsText, panel.optionsMenuPrivacyText, panel.optionsMenuHowToPlayText })
+            {
+                Click(link.gameObject);
+            }
             Assert.Equal(new[] { "http://www.game-site.example/eula", "http://www.game-site.example/credits", "http://www.game-site.example/privacypolicy", "http://pixelstarships.wikia.com/wiki/How_2_Play" }, StandIn.OpenedUrls);
         }
 
@@ -193,11 +186,11 @@ namespace PixelStarships.Tests
             StartToMainScene();
             int id = Player.Id;
             OptionsMenuPanel panel = OpenMenu();
-            panel.ShowLoginMenu();
+            Click(panel.optionsMenuLoginButton);
             Confirm(panel, "pilot.example.com", "secret");
             Assert.Equal("Invalid e-mail address. Please try again.", panel.optionsRegisterLoginMenuEmailErrorText.text);
             Assert.Equal("", panel.optionsRegisterLoginMenuPasswordErrorText.text);
-            panel.ShowLoginMenu();
+            Click(panel.optionsMenuLoginButton);
             Confirm(panel, "pilot@example.com", "abcd");
             Assert.Equal("", panel.optionsRegisterLoginMenuEmailErrorText.text);
             Assert.Equal("Invalid password. Please try again.", panel.optionsRegisterLoginMenuPasswordErrorText.text);
@@ -208,8 +201,8 @@ namespace PixelStarships.Tests
             Assert.Equal("Login Failed. Please try again.", panel.optionsRegisterLoginMenuEmailErrorText.text);
             Assert.False(UI.loadingPanel.activeSelf);
 
-            panel.CloseLoginRegisterMenu();
-            panel.RegisterNewAccountClicked();
+            Click(panel.optionsRegisterLoginMenuCancelButton);
+            Click(panel.optionsMenuRegisterNewAccountButton);
             Confirm(panel, "CaptainNova@example.com", "secret");
             RunUntil(() => panel.optionsRegisterLoginMenuEmailErrorText.text != "");
             Assert.Equal("Registration Failed. Please try again.", panel.optionsRegisterLoginMenuEmailErrorText.text);
@@ -227,19 +220,18 @@ namespace PixelStarships.Tests
             Assert.Equal("English", panel.optionsMenuLanguageText.text);
             string[] labels = Enumerable.Range(0, 4).Select(i =>
             {
-                panel.ChangeLocalizationLanguage();
+                Click(panel.optionsMenuLanguageButton);
                 return panel.optionsMenuLanguageText.text;
             }).ToArray();
             Assert.Equal(new[] { "English", "Chinese(Simp.)", "Chinese(Trad.)", "English" }, labels);
 
-            panel.CloseMenu();
+            Click(panel.mainBackground);
             StandIn.Tick();
             SingletonManager<Configuration>.Instance.ShouldHideEnglish = true;
             panel = OpenMenu();
             Assert.False(panel.optionsMenuLanguageButton.activeSelf);
             Assert.All(new[] { panel.optionsMenuEULAText, panel.optionsMenuCreditsText, panel.optionsMenuPrivacyText, panel.optionsMenuHowToPlayText }, t => Assert.False(t.gameObject.activeSelf));
-            panel.ChangeLocalizationLanguage();
-            panel.ConfirmOptions();
+            Click(panel.optionsMenuConfirmButton);
             StandIn.RunUntil(() => false, 30);
             Assert.Equal("MainScene", Scene);
             Assert.Equal("fr", ServerUser(Player.Id, "LanguageKey"));

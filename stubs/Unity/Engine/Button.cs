@@ -14,7 +14,7 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (isActiveAndEnabled && interactable)
+            if (isActiveAndEnabled && interactable && GroupsAllow())
             {
                 try
                 {
@@ -25,6 +25,20 @@ namespace UnityEngine.UI
                     Debug.LogException(e);
                 }
             }
+        }
+
+        // As in Unity, a CanvasGroup that is not interactable on this object or a parent blocks the click.
+        private bool GroupsAllow()
+        {
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                CanvasGroup group = t.GetComponent<CanvasGroup>();
+                if (group != null && !group.interactable)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
     }
 }

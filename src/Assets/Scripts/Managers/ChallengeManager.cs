@@ -48,6 +48,8 @@ namespace PixelStarships
             WWWForm form = new WWWForm();
             form.AddField("challengeDesignId", challengeDesignId);
             form.AddField("accessToken", UserManager.Instance.userLogin.accessToken);
+            // A waiting player hears of the match on the user's own channel (BattleMatched), even with the chat never opened.
+            SingletonManager<PusherManager>.Instance.SubscribeToChannel("private-" + UserManager.Instance.user.Id, "message");
             StartCoroutine(CreateChallengeBattle(new WWW(Configuration.Instance.ServerUrl + "/ChallengeService/CreateChallengeBattle", form), completeAction));
         }
 

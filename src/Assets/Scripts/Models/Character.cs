@@ -74,18 +74,18 @@ namespace PixelStarships
                 var design = CharacterDesign;
                 if (design == null)
                     return new CharacterStats();
-                var scale = 1 + (Math.Max(1, Level) - 1) * 0.1;
+                var scale = 9 + Math.Max(1, Level); // tenths: 3 * 14 / 10 gives 4.2 where 3 * 1.4 gives 4.199999999999999
                 return new CharacterStats
                 {
-                    HP = design.Hp * scale,
-                    ATK = design.Attack * scale,
-                    RPR = design.Repair * scale,
-                    ABL = design.Ability * scale,
-                    STA = design.Stamina * scale,
-                    PLT = design.Pilot * scale,
-                    SHL = design.Shield * scale,
-                    ENG = design.Engine * scale,
-                    WPN = design.Weapon * scale
+                    HP = design.Hp * scale / 10,
+                    ATK = design.Attack * scale / 10,
+                    RPR = design.Repair * scale / 10,
+                    ABL = design.Ability * scale / 10,
+                    STA = design.Stamina * scale / 10,
+                    PLT = design.Pilot * scale / 10,
+                    SHL = design.Shield * scale / 10,
+                    ENG = design.Engine * scale / 10,
+                    WPN = design.Weapon * scale / 10
                 };
             }
         }

@@ -214,7 +214,7 @@ namespace PixelStarships
                 FinalizeBattle(OutcomeType.Escaped);
                 ReturnToMainScene();
             }
-            else
+            else if (characterEntity != null && characterEntity.manualTargeting)
             {
                 uiManager.CharacterActionDone(characterEntity);
             }
