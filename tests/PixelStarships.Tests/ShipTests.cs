@@ -60,13 +60,13 @@ namespace PixelStarships.Tests
             StartToMainScene();
             RoomEntity bedroom = Room(3);
             OpenRoomMenu(bedroom).upgradeButton.onClick.Invoke();
+            Assert.True(bedroom.smoke.activeSelf);
             RunUntil(() => OnServer("Rooms", "RoomId", bedroom.room.RoomId, "RoomStatus") == "Upgrading");
 
             Assert.Equal("4", OnServer("Rooms", "RoomId", bedroom.room.RoomId, "RoomDesignId"));
             Assert.Equal("700", OnServer("Items", "ItemId", PlayerShip.ship.MineralItem.ItemId, "Quantity"));
             Assert.Equal(RoomStatus.Upgrading, bedroom.room.RoomStatus);
             Assert.Equal("Bedroom Lv2", bedroom.room.RoomDesign.RoomName);
-            Assert.True(bedroom.smoke.activeSelf);
             Assert.Equal("700/2000", UI.mineralText.text);
             Assert.Null(UI.menuPanel.GetComponentInChildren<RoomMenuPanel>());
             Assert.False(MainSceneController.subMenuOpened);
