@@ -118,7 +118,7 @@ namespace PixelStarships.Tests
             RunUntil(() => Popup != null);
             Assert.Equal("Session timed out. Please try again.", Popup);
             Assert.Equal(0, panel.player2ProgressSlider.value);
-            Assert.Equal("true", OnServer("Battles", "BattleId", SingletonManager<BattleManager>.Instance.currentBattle.BattleId, "Cancelled"));
+            RunUntil(() => OnServer("Battles", "BattleId", SingletonManager<BattleManager>.Instance.currentBattle.BattleId, "Cancelled") == "true");
             Click(UI.popupPanel.button);
             RunUntil(() => !panel);
             Assert.Equal("MainScene", Scene);
