@@ -29,11 +29,11 @@ namespace Example
                 Click(panel.chatSendButtonPrefab, panel.SendChatMessage);
             });
             StandIn.RegisterResource("MenuPrefabs/ChatMenuPanel", StandIn.RegisterPrefab(ChatMenuPanel));
-            StandIn.RegisterResource("MenuPrefabs/CharacterMenuPanel", Prefab<CharacterMenuPanel>("CharacterMenuPanel"));
-            StandIn.RegisterResource("MenuPrefabs/GymMenuPanel", Prefab<GymMenuPanel>("GymMenuPanel"));
-            StandIn.RegisterResource("MenuPrefabs/RoomMenuPanel", Prefab<RoomMenuPanel>("RoomMenuPanel"));
-            StandIn.RegisterResource("MenuPrefabs/CrewPurchasePanel", Prefab<CrewPurchasePanel>("CrewPurchasePanel"));
-            StandIn.RegisterResource("MenuPrefabs/TrainingResultsMenuPanel", Prefab<TrainingResultsMenuPanel>("TrainingResultsMenuPanel"));
+            StandIn.RegisterResource("MenuPrefabs/CharacterMenuPanel", Prefab<CharacterMenuPanel>("CharacterMenuPanel", p => Click(p.mainBackground, p.CloseMenu)));
+            StandIn.RegisterResource("MenuPrefabs/GymMenuPanel", Prefab<GymMenuPanel>("GymMenuPanel", p => Click(p.mainBackground, p.CloseMenu)));
+            StandIn.RegisterResource("MenuPrefabs/RoomMenuPanel", Prefab<RoomMenuPanel>("RoomMenuPanel", p => Click(p.mainBackground, p.CloseMenu)));
+            StandIn.RegisterResource("MenuPrefabs/CrewPurchasePanel", Prefab<CrewPurchasePanel>("CrewPurchasePanel", p => Click(p.mainBackground, p.CloseMenu)));
+            StandIn.RegisterResource("MenuPrefabs/TrainingResultsMenuPanel", Prefab<TrainingResultsMenuPanel>("TrainingResultsMenuPanel", p => Click(p.mainBackground, p.CloseMenu)));
             StandIn.RegisterResource("MenuPrefabs/OptionsMenuPanel", StandIn.RegisterPrefab(OptionsMenuPanel));
             StandIn.RegisterResource("MenuPrefabs/AmmoCraftingMenuPanel", StandIn.RegisterPrefab(AmmoCraftingMenuPanel));
             StandIn.RegisterResource("MenuPrefabs/AllianceMenuPanel", StandIn.RegisterPrefab(AllianceMenuPanel));
@@ -75,7 +75,18 @@ namespace Example
             Opener(uiManager, uiManager.uiLayer, "AllianceMenuPanel", menu => menu.ShowMenu());
             Opener(uiManager, uiManager.uiLayer, "OptionsMenuPanel", menu => ((DialogPanel)menu).OpenMenu());
             Opener(uiManager, uiManager.uiLayer, "ChallengeMenuPanel", menu => ((DialogPanel)menu).OpenMenu());
-            Opener(uiManager, uiManager.selectionMenu.GetComponent<SelectionMenu>().roomMenuPanel, "AmmoCraftingMenuPanel", menu =>
+            SelectionMenu selection = uiManager.selectionMenu.GetComponent<SelectionMenu>();
+            foreach (GameObject button in new[] { selection.characterProfileButton, selection.characterRemoveButton, selection.characterAIButton, selection.characterTrainButton, selection.characterRushButton })
+            {
+                button.transform.SetParent(selection.characterMenuPanel.transform, false);
+            }
+            Click(selection.characterProfileButton, uiManager.OpenCharacterProfileMenu);
+            Click(selection.characterTrainButton, uiManager.OpenGymMenu);
+            Click(selection.characterRemoveButton, uiManager.StoreCharacterToInventory);
+            Click(Child(selection.roomMenuPanel.transform, "RoomMenuPanelButton"), uiManager.OpenRoomProfileMenu);
+            Click(uiManager.characterInventoryIcon, uiManager.ShowInventory);
+            Click(uiManager.characterSortText.gameObject, uiManager.NextSortCrew);
+            Opener(uiManager, selection.roomMenuPanel, "AmmoCraftingMenuPanel", menu =>
             {
                 ((AmmoCraftingMenuPanel)menu).selectedRoom = uiManager.selectedObject;
                 menu.ShowMenu();

@@ -37,6 +37,7 @@ namespace PixelStarships.Tests
 
         static void DragFromInventory(CharacterEntity crew, Vector3 to)
         {
+            Click(UI.characterInventoryIcon);
             EventTrigger trigger = crew.container.GetComponent<EventTrigger>();
             PointerEventData data = new PointerEventData { position = crew.transform.position };
             StandIn.SetMouse(crew.transform.position, true);
@@ -57,7 +58,7 @@ namespace PixelStarships.Tests
         static void LevelUp(CharacterEntity crew)
         {
             Tap(crew.container);
-            UI.OpenCharacterProfileMenu();
+            Click(Menu.characterProfileButton);
             UI.menuPanel.GetComponentInChildren<CharacterMenuPanel>().levelUpButton.onClick.Invoke();
         }
 
@@ -106,6 +107,8 @@ namespace PixelStarships.Tests
             TrainingResultsMenuPanel results = UI.menuPanel.GetComponentInChildren<TrainingResultsMenuPanel>();
             Assert.Equal("Ron", results.nameText.text);
             Assert.Equal("Weights", results.trainingText.text);
+            Click(results.mainBackground);
+            Assert.False(MainSceneController.subMenuOpened);
         }
 
         [Fact]
@@ -151,7 +154,7 @@ namespace PixelStarships.Tests
             RoomEntity bedroom = bram.CurrentRoom;
 
             Tap(bram.container);
-            UI.StoreCharacterToInventory();
+            Click(Menu.characterRemoveButton);
             RunUntil(() => bram.transform.parent == UI.inventoryCharacterList.transform);
             Assert.Equal(0, (int)ServerCrew(bram).Attribute("RoomId"));
             Assert.Empty(bedroom.friendlyCharactersInRoom);
@@ -165,13 +168,13 @@ namespace PixelStarships.Tests
         {
             StartToMainScene();
             Tap(Crew("Bram").container);
-            UI.StoreCharacterToInventory();
+            Click(Menu.characterRemoveButton);
             RunUntil(() => Crew("Bram").Character.RoomId == 0 && UI.selectedObject == null);
             CharacterEntity ava = Crew("Ava");
             string lastCrew = "You need to keep at least one crew on your ship to keep it safe and running!";
 
             Tap(ava.container);
-            UI.StoreCharacterToInventory();
+            Click(Menu.characterRemoveButton);
             Assert.Equal(lastCrew, Popup);
             UI.HidePopupPanel();
             Tap(ava.container);
@@ -241,7 +244,7 @@ namespace PixelStarships.Tests
             SetOnServer("Characters", "CharacterId", bram.Character.CharacterId, "OwnerShipId", 999);
 
             Tap(bram.container);
-            UI.StoreCharacterToInventory();
+            Click(Menu.characterRemoveButton);
             Assert.Equal("You can't remove this crew as it belongs to another player.", Popup);
             UI.HidePopupPanel();
             Tap(bram.container);
@@ -253,24 +256,25 @@ namespace PixelStarships.Tests
             Yes();
             RunUntil(() => ServerCrew(cyra).Attribute("DeploymentDate") != null);
             DragFromInventory(cyra, ScreenPoint(Room(RoomType.Council)));
+            Assert.True(UI.inventoryPanel.activeSelf);
             Assert.Null(UI.selectedObject);
             Assert.False(UI.optionPanel.gameObject.activeSelf);
         }
 
         [Fact]
-        public void NextSortCrewOrdersTheInventoryAndWraps()
+        public void TappingSortOrdersTheInventoryAndWraps()
         {
             StartWith(NewCrew("Max", 1, 5, 0), NewCrew("Zed", 4, 2, 0));
             Assert.Equal(new[] { "Cyra", "Zed", "Max" }, Inventory);
 
-            UI.NextSortCrew();
+            Click(UI.characterSortText.gameObject);
             Assert.Equal("HP", UI.characterSortText.text);
             Assert.Equal(new[] { "Cyra", "Max", "Zed" }, Inventory);
             Assert.Equal("HP 22", Crew("Zed").levelText.text);
 
             for (int i = 0; i < 9; i++)
             {
-                UI.NextSortCrew();
+                Click(UI.characterSortText.gameObject);
             }
             Assert.Equal("LVL", UI.characterSortText.text);
             Assert.Equal(new[] { "Cyra", "Zed", "Max" }, Inventory);
@@ -315,21 +319,24 @@ namespace PixelStarships.Tests
         [Fact]
         public void ProfileAndGymMenusOpenWithTheSelectedCrew()
         {
-            StartToMainScene();
+            StartWith(NewCrew("Tia", 2, 1, 9));
             Tap(Crew("Bram").container);
-            UI.OpenCharacterProfileMenu();
+            Click(Menu.characterProfileButton);
             CharacterMenuPanel profile = UI.menuPanel.GetComponentInChildren<CharacterMenuPanel>();
             Assert.Equal("Bram", profile.nameText.text);
             Assert.Equal("Level 1", profile.levelText.text);
             Assert.Same(PlayerShip.characterLayer.transform, Crew("Bram").transform.parent);
-            profile.CloseMenu();
+            Click(profile.mainBackground);
             StandIn.Tick();
 
-            Tap(Crew("Ava").container);
-            UI.OpenGymMenu();
-            Assert.Equal("Ava", UI.menuPanel.GetComponentInChildren<GymMenuPanel>().nameText.text);
+            Tap(Crew("Tia").container);
+            Click(Menu.characterTrainButton);
+            GymMenuPanel gym = UI.menuPanel.GetComponentInChildren<GymMenuPanel>();
+            Assert.Equal("Tia", gym.nameText.text);
             Assert.True(MainSceneController.subMenuOpened);
-            Assert.Same(PlayerShip.characterLayer.transform, Crew("Ava").transform.parent);
+            Assert.Same(PlayerShip.characterLayer.transform, Crew("Tia").transform.parent);
+            Click(gym.mainBackground);
+            Assert.False(MainSceneController.subMenuOpened);
         }
 
         [Fact]

@@ -17,8 +17,7 @@ namespace PixelStarships.Tests
         static RoomMenuPanel OpenRoomMenu(RoomEntity room)
         {
             Tap(room.gameObject);
-            UI.OpenRoomProfileMenu();
-            return UI.menuPanel.GetComponentInChildren<RoomMenuPanel>();
+            return Open<RoomMenuPanel>(Menu.roomMenuPanel);
         }
 
         [Fact]
@@ -52,6 +51,9 @@ namespace PixelStarships.Tests
             Assert.True(panel.upgradeButton.gameObject.activeSelf);
             Assert.Null(UI.selectedObject);
             Assert.True(MainSceneController.subMenuOpened);
+
+            Click(panel.mainBackground);
+            Assert.False(MainSceneController.subMenuOpened);
         }
 
         [Fact]
@@ -86,7 +88,7 @@ namespace PixelStarships.Tests
             Assert.Matches("^00:5[89]:", PlayerShip.shipUpgradeTimerText.GetComponent<Text>().text);
             Assert.Equal("200/2000", UI.mineralText.text);
 
-            UI.RushShipUpgradeClicked();
+            Click(PlayerShip.shipUpgradeTimerText);
             Assert.Equal("Rush Ship Upgrade", UI.optionPanel.titleText.text);
             Assert.Equal("Speed up ship upgrade for 12 Starbux?", UI.optionPanel.messageText.text);
             UI.optionPanel.YesButtonClicked();
@@ -177,7 +179,7 @@ namespace PixelStarships.Tests
             RunUntil(() => OnServer("Ships", "ShipId", shipId, "UpgradeShipDesignId") == "2");
             SetStarbux(5);
 
-            UI.RushShipUpgradeClicked();
+            Click(PlayerShip.shipUpgradeTimerText);
             Assert.Equal("Not enough Starbux", UI.optionPanel.titleText.text);
             Assert.Equal("You need 12 Starbux but you only have 5.", UI.optionPanel.messageText.text);
             UI.optionPanel.YesButtonClicked();

@@ -55,6 +55,7 @@ namespace PixelStarships
             entity.shipUpgradeTimerBarFrame.AddComponent<Image>();
             entity.shipUpgradeTimerText = CreateChild("ShipUpgradeTimerText", shipObject.transform, false);
             entity.shipUpgradeTimerText.AddComponent<Text>();
+            entity.shipUpgradeTimerText.AddComponent<Button>().onClick.AddListener(() => TempSingleton<MainSceneUIManager>.Instance.RushShipUpgradeClicked());
             return entity;
         }
 
