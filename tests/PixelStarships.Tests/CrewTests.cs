@@ -144,6 +144,12 @@ namespace PixelStarships.Tests
             Assert.StartsWith("You don't have enough living space", Popup);
             Assert.Same(UI.inventoryCharacterList.transform, cyra.transform.parent);
             Assert.Equal(0, (int)ServerCrew(cyra).Attribute("RoomId"));
+            UI.HidePopupPanel();
+
+            // The server refuses a move that the client allowed: its message shows.
+            SetOnServer("Rooms", "RoomId", gym.room.RoomId, "RoomStatus", "Inventory");
+            DragCrew(ava, ScreenPoint(gym));
+            RunUntil(() => Popup == "Room not found");
         }
 
         [Fact]

@@ -25,6 +25,18 @@ namespace UnityEngine
             StandIn.ObjectCreated(this);
         }
 
+        // Every object here already has its RectTransform; other components are added.
+        public GameObject(string name, params Type[] components) : this(name)
+        {
+            foreach (Type componentType in components)
+            {
+                if (componentType != typeof(RectTransform))
+                {
+                    AddComponent(componentType);
+                }
+            }
+        }
+
         public GameObject gameObject => this;
 
         public Transform transform => rectTransform;

@@ -1,4 +1,5 @@
 // Stand-in for Unity (UnityEngine.WWW), written from its callers: a real HTTP GET/POST through HttpClient.
+// As in Unity, error is null after a successful request.
 using System;
 using System.Net.Http;
 using System.Text;
@@ -34,7 +35,7 @@ namespace UnityEngine
                     ? await Client.GetAsync(url).ConfigureAwait(false)
                     : await Client.PostAsync(url, new FormUrlEncodedContent(form.fields)).ConfigureAwait(false);
                 data = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                errorText = response.IsSuccessStatusCode ? string.Empty : (int)response.StatusCode + " " + response.ReasonPhrase;
+                errorText = response.IsSuccessStatusCode ? null : (int)response.StatusCode + " " + response.ReasonPhrase;
             }
             catch (Exception e)
             {

@@ -63,7 +63,7 @@ namespace PusherClient
         // A poll sent before a channel was added did not ask for it: the cursor then stops at the last event read.
         internal void Read(WWW w, bool complete)
         {
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 Debug.LogWarning("Pusher: " + w.error);
                 return;

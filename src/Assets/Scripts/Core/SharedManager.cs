@@ -28,6 +28,7 @@ namespace PixelStarships
 
         private readonly ConcurrentQueue<Action> mainThreadTasks = new ConcurrentQueue<Action>();
         private readonly Dictionary<GameObject, int> fades = new Dictionary<GameObject, int>();
+        private int fadeCount;
 
         private void Update()
         {
@@ -257,17 +258,15 @@ namespace PixelStarships
 
         private int NextFade(GameObject target)
         {
-            int id;
-            fades.TryGetValue(target, out id);
-            fades[target] = ++id;
-            return id;
+            fades[target] = ++fadeCount;
+            return fadeCount;
         }
 
         private IEnumerator Tween(GameObject target, int fadeId, float delay, float time, Action begin, Action<float> step, Action end)
         {
             if (delay > 0f)
                 yield return new WaitForSeconds(delay);
-            Func<bool> current = () => target && (fadeId == 0 || fades[target] == fadeId);
+            Func<bool> current = () => target && (fadeId == 0 || fades.TryGetValue(target, out int id) && id == fadeId);
             if (!current())
                 yield break;
             begin();

@@ -40,7 +40,7 @@ namespace PixelStarships
         // What went wrong with an answer: no connection, or the server's errorMessage; null when it succeeded.
         public static string ErrorOf(WWW w)
         {
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
                 return LocalizationManager.Instance.GetLocalizedText("Connection Failure.");
             Match error = Regex.Match(w.text, "errorMessage=\"([^\"]*)\"");
             if (error.Success)

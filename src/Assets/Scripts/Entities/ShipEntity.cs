@@ -24,7 +24,7 @@ namespace PixelStarships
 
         public static GameObject CreateChild(string name, Transform parent, bool active = true)
         {
-            GameObject child = new GameObject(name);
+            GameObject child = new GameObject(name, typeof(RectTransform));
             child.transform.SetParent(parent, false);
             child.SetActive(active);
             return child;

@@ -567,7 +567,7 @@ namespace PixelStarships
                 }
 
                 //Not in any rooms
-                if(characterEntity.Character.CharacterDesignId > 6)
+                if(targetRoom == null && characterEntity.Character.CharacterDesignId > 6)
                 {
                     //Character Logic
                     AskToFireCrew(characterEntity);
@@ -585,7 +585,8 @@ namespace PixelStarships
         {
 			if(error != null)
             {
-				DeselectCrew();
+				if (selectedObject != null)
+					DeselectCrew();
 				ClearMouseAttachments();
 
 				ShowPopupPanel(localizationManager.GetLocalizedText("Oops"), error.Message, true, delegate() { 

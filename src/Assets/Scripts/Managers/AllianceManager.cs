@@ -98,7 +98,7 @@ namespace PixelStarships
 
         private void Read<T>(WWW w, string elementName, List<T> list, Action done)
         {
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 Debug.LogWarning(w.url + ": " + w.error);
                 done();

@@ -51,7 +51,7 @@ namespace PixelStarships
 
         private void SaveAsset(File file, WWW w, AssetFileManager.DownloadAssetsDelegate del)
         {
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 del(file.AwsFilename, 0, file.AwsFilename + " (" + w.error + ")", false);
                 return;

@@ -33,7 +33,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 del(w.url, w.error, false);
             }
@@ -88,7 +88,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 del(w.url, w.error, false, failAction);
             }

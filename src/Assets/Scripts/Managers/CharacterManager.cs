@@ -156,7 +156,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 del(w.url, w.error, false, failAction);
             }
@@ -203,7 +203,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 del(null, w.url, w.error, false, failAction);
             }
@@ -239,7 +239,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 del(w.url, w.error, false, failAction);
             }

@@ -52,7 +52,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 Debug.Log("Error .. " + w.error + "12345");
                 del(w.url, w.error, false, failAction);
@@ -107,7 +107,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 Debug.Log("Error .. " + w.error + "12345");
                 if (del != null)
@@ -233,7 +233,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 Debug.Log("Error .. " + w.error + "12345");
             }
@@ -256,7 +256,7 @@ namespace PixelStarships
 
             Debug.LogWarning(w.text);
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 Debug.Log("Error .. " + w.error + "12345");
                 var message = new ServerMessage(LocalizationManager.Instance.GetLocalizedText("Connection Failure."));
@@ -356,7 +356,7 @@ namespace PixelStarships
 
             Debug.LogWarning(w.text);
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 Debug.Log("Error .. " + w.error + "12345");
                 var message = new ServerMessage(LocalizationManager.Instance.GetLocalizedText("Connection Failure."));

@@ -81,7 +81,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 Debug.LogWarning(action + " failed: " + w.error);
                 yield break;
@@ -215,7 +215,7 @@ namespace PixelStarships
         {
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 Debug.LogWarning(w.url + ": " + w.error);
                 completeAction(new ServerMessage(LocalizationManager.Instance.GetLocalizedText("Connection Failure.")), null, null, null);

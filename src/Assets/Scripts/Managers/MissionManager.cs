@@ -25,7 +25,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 del(w.url, w.error, false, failAction);
             }

@@ -180,7 +180,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 del(w.url, w.error, false, failAction);
             }
@@ -224,7 +224,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 del(w.url, w.error, false, failAction);
             }
@@ -264,7 +264,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 del(w.url, w.error, false, failAction);
             }
@@ -304,7 +304,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 del(w.url, w.error, false, failAction);
             }
@@ -344,7 +344,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 del(w.url, w.error, false, failAction);
             }
@@ -384,7 +384,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 del(null, w.url, w.error, false, failAction);
             }
@@ -418,7 +418,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 del(w.url, w.error, false, failAction);
             }

@@ -18,7 +18,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 Debug.Log("Error .. " + w.error);
                 del(w.url, w.error, false);

@@ -30,7 +30,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 Debug.Log("Error .. " + w.error);
                 del(w.url, w.error, false);
@@ -62,7 +62,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 Debug.LogWarning("Language update failed: " + w.error);
             }
@@ -149,7 +149,7 @@ namespace PixelStarships
         {
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 Debug.LogWarning(url + ": " + w.error);
                 if (del != null)

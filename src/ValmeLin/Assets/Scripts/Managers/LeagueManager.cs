@@ -34,7 +34,7 @@ namespace PixelStarships
 
             yield return w;
 
-            if (w.error != string.Empty)
+            if (!string.IsNullOrEmpty(w.error))
             {
                 Debug.Log("Error .. " + w.error + "12345");
                 del(w.url, w.error, false, failAction);
