@@ -99,6 +99,7 @@ namespace PixelStarships.Tests
             Assert.Matches("^00:0(2:00|1:5[0-9])$", panel.ammoCraftingMenuRushTimeText.text);
             Assert.Equal("Queue limit: 2/5, Storage limit: 4/10", panel.ammoCraftingMenuBuildInfoText.text);
 
+            Tap(panel.ammoCraftingMenuSelectionButtons[1]);
             Hold(panel.ammoCraftingMenuSelectionButtons[1], () => Missiles.GetManufactureItemCount(21) == 2);
             RunUntil(() => ServerQueue == "20,20,21,21");
             Assert.Equal(2, Missiles.GetManufactureItemCount(21));
@@ -160,6 +161,14 @@ namespace PixelStarships.Tests
             Assert.Equal("1000", ServerQuantity(1));
             Assert.False(slot.activeSelf);
             Assert.False(panel.ammoCraftingMenuRushButton.activeSelf);
+
+            for (int i = 0; i < 3; i++)
+            {
+                Tap(panel.ammoCraftingMenuSelectionButtons[0]);
+            }
+            Tap(slot);
+            Hold(slot, () => Missiles.GetManufactureItemCount(20) == 1);
+            RunUntil(() => ServerQueue == "20");
         }
 
         [Fact]
@@ -230,6 +239,11 @@ namespace PixelStarships.Tests
             MoveStartBack(90);
             RunUntil(() => panel.ammoCraftingMenuRushCostText.text == "1");
             Assert.Matches("^00:04:[0-3][0-9]$", panel.ammoCraftingMenuRushTimeText.text);
+
+            Tap(panel.ammoCraftingMenuPageRightButton);
+            Tap(panel.ammoCraftingMenuSelectionButtons[0]);
+            StandIn.RunUntil(() => false, 20);
+            Assert.Matches("^00:0(5:00|4:5[0-9])$", panel.ammoCraftingMenuRushTimeText.text);
         }
 
         [Fact]

@@ -658,8 +658,16 @@ namespace PixelStarships
 
         public void CancelComplete(ServerMessage error)
         {
-            matchLoadingDialog.SetActive(false);
-            mainMenuFrame.SetActive(true);
+            if (error == null)
+            {
+                matchLoadingDialog.SetActive(false);
+                mainMenuFrame.SetActive(true);
+                SingletonManager<MessageManager>.Instance.newMessageDelegate -= BattleMatched;
+            }
+            else
+            {
+                uiManager.ShowPopupPanel(SingletonManager<LocalizationManager>.Instance.GetLocalizedText("Oops"), error.Message, true);
+            }
 
             cancelButton.GetComponent<Button>().interactable = true;
         }

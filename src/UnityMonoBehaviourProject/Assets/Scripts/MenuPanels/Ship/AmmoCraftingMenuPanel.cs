@@ -61,6 +61,8 @@ namespace PixelStarships
         private bool canceling = false;
         private bool craftingPointerDown = false;
         private bool cancelPointerDown = false;
+        private Coroutine craftingHoldCoroutine;
+        private Coroutine cancelHoldCoroutine;
         private int totalStorageUsed = 0;
         private int totalQueue = 0;
         private int maxStorage = 0;
@@ -281,9 +283,9 @@ namespace PixelStarships
 
         public IEnumerator AmmoCraftingQueueRushUpdate()
         {
-            RoomEntity selectedRoomEntity = selectedRoom.GetComponent<RoomEntity>();
             while (gameObject.activeInHierarchy)
             {
+                RoomEntity selectedRoomEntity = selectedRoom.GetComponent<RoomEntity>();
                 if (selectedRoomEntity.room.ManufactureItemDesignIds != string.Empty)
                 {
                     List<int> itemDesignIdQueuesTemp = new List<int>();
@@ -356,7 +358,7 @@ namespace PixelStarships
             {
                 SingletonManager<SoundManager>.Instance.PlaySound("Click.wav", Vector3.zero);
                 craftingPointerDown = true;
-                StartCoroutine(CraftItemHoldCoroutine(index));
+                craftingHoldCoroutine = StartCoroutine(CraftItemHoldCoroutine(index));
             }
         }
 
@@ -375,7 +377,7 @@ namespace PixelStarships
             if (craftingPointerDown)
             {
                 craftingPointerDown = false;
-                StopCoroutine("CraftItemHoldCoroutine");
+                StopCoroutine(craftingHoldCoroutine);
             }
         }
 
@@ -526,7 +528,7 @@ namespace PixelStarships
             {
                 SingletonManager<SoundManager>.Instance.PlaySound("Click.wav", Vector3.zero);
                 cancelPointerDown = true;
-                StartCoroutine(CancelItemHoldCoroutine(index));
+                cancelHoldCoroutine = StartCoroutine(CancelItemHoldCoroutine(index));
             }
         }
 
@@ -545,7 +547,7 @@ namespace PixelStarships
             if (cancelPointerDown)
             {
                 cancelPointerDown = false;
-                StopCoroutine("CancelItemHoldCoroutine");
+                StopCoroutine(cancelHoldCoroutine);
             }
         }
 
