@@ -89,7 +89,7 @@ namespace PixelStarships.Tests
         }
 
         [Fact]
-        public void PublicChatKeepsSixtyCellsAndReopensWithTheOldestFifty()
+        public void PublicChatKeepsSixtyCellsAndReopensWithTheNewestFifty()
         {
             StartToMainScene();
             PublicChatTab tab = OpenChat<PublicChatTab>(ChatMenuTab.Public);
@@ -109,7 +109,7 @@ namespace PixelStarships.Tests
             StandIn.Tick();
             tab = OpenChat<PublicChatTab>(ChatMenuTab.Public);
             RunUntil(() => Cells(tab).Length > 0);
-            Assert.Equal(Messages.publicMessageList.OrderBy(m => m.MessageId).Take(50).Select(m => m.MessageString), Texts(tab));
+            Assert.Equal(Messages.publicMessageList.OrderBy(m => m.MessageId).TakeLast(50).Select(m => m.MessageString), Texts(tab));
         }
 
         [Fact]
@@ -191,6 +191,23 @@ namespace PixelStarships.Tests
         }
 
         [Fact]
+        public void AllianceChatReopensWithTheNewestEightyMessages()
+        {
+            StartIn(1, "Member");
+            for (int i = 0; i < 80; i++)
+            {
+                GameServer.Say(101, "alliance-1", "Alliance", "Order " + i);
+            }
+            AllianceChatTab tab = OpenChat<AllianceChatTab>(ChatMenuTab.Alliance);
+            RunUntil(() => Texts(tab).LastOrDefault() == "Order 79");
+            Click(ChatMenu(tab).mainBackground);
+            StandIn.Tick();
+            tab = OpenChat<AllianceChatTab>(ChatMenuTab.Alliance);
+            RunUntil(() => Texts(tab).Length == 80);
+            Assert.Equal(Enumerable.Range(0, 80).Select(i => "Order " + i), Texts(tab));
+        }
+
+        [Fact]
         public void BlockedPlayersAreHiddenInEveryTab()
         {
             StartIn(1, "Member");
@@ -218,6 +235,8 @@ namespace PixelStarships.Tests
             SceneManager.LoadScene("BattleScene");
             BattleChatPanel panel = null;
             RunUntil(() => (panel = UnityEngine.Object.FindObjectOfType<BattleChatPanel>()) != null);
+            panel.gameObject.SetActive(false);
+            panel.gameObject.SetActive(true);
             Send(panel, "Good luck");
             RunUntil(() => Texts(panel).LastOrDefault() == "Good luck");
             for (int i = 0; i < 20; i++)
@@ -227,6 +246,15 @@ namespace PixelStarships.Tests
             RunUntil(() => Texts(panel).LastOrDefault() == "Shot 19");
             StandIn.Tick();
             Assert.Equal(Enumerable.Range(0, 20).Select(i => "Shot " + i), Texts(panel));
+
+            SingletonManager<BattleManager>.Instance.currentBattle = new Battle { BattleId = 78, ChallengeDesignId = 1 };
+            SingletonManager<PusherManager>.Instance.SubscribeToChannel("battle-78", "message");
+            panel.gameObject.SetActive(false);
+            panel.gameObject.SetActive(true);
+            GameServer.Say(103, "battle-77", "Battle", "Last battle");
+            GameServer.Say(103, "battle-78", "Battle", "Next battle");
+            RunUntil(() => Texts(panel).LastOrDefault() == "Next battle");
+            Assert.DoesNotContain("Last battle", Texts(panel));
         }
     }
 }

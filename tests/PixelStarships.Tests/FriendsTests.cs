@@ -129,6 +129,24 @@ namespace PixelStarships.Tests
         }
 
         [Fact]
+        public void GroupChatReopensWithTheNewestMessages()
+        {
+            StartToMainScene();
+            Befriend(101);
+            lock (GameServer.Sync)
+            {
+                for (int i = 0; i < 45; i++)
+                {
+                    GameServer.Say(101, "private", "Private", "Line " + i).SetAttributeValue("MessageDate", System.DateTime.UtcNow.AddSeconds(i).ToString("s"));
+                }
+            }
+            FriendsChatTab tab = OpenFriends(5);
+            Tap(Friend(tab, "Group").gameObject);
+            RunUntil(() => Texts(tab).Length == 41);
+            Assert.Equal(Enumerable.Range(4, 41).Select(i => "Line " + i), Texts(tab));
+        }
+
+        [Fact]
         public void DeletingAFriendRemovesThemEverywhere()
         {
             StartToMainScene();
@@ -203,6 +221,20 @@ namespace PixelStarships.Tests
             InboxChatTab tab = OpenChat<InboxChatTab>(ChatMenuTab.Inbox);
             RunUntil(() => tab.chatListPrefab.GetComponentsInChildren<InboxChatCell>().Length == cells);
             return tab.chatListPrefab.GetComponentsInChildren<InboxChatCell>();
+        }
+
+        [Fact]
+        public void InboxReopensWithTheNewestEightyMessages()
+        {
+            StartToMainScene();
+            for (int i = 0; i < 80; i++)
+            {
+                GameServer.Say(101, "system", "System", "Note " + i, Player.Id);
+            }
+            Inbox(86);
+            Click(UI.menuPanel.GetComponentInChildren<ChatMenuPanel>().mainBackground);
+            UnityEngine.StandIn.Tick();
+            Assert.Equal(Enumerable.Range(0, 80).Select(i => "Note " + i), Inbox(80).Select(c => c.messageText.text));
         }
 
         [Fact]

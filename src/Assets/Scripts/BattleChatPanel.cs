@@ -19,8 +19,13 @@ namespace PixelStarships
                 {
                     if (battle.ChallengeDesign.IsRealtime)
                     {
+                        if (!string.IsNullOrEmpty(currentPusherBattleChannel) && currentConnectedBattleId != battle.BattleId)
+                        {
+                            SingletonManager<PusherManager>.Instance.UnsubscribeFromChannel(currentPusherBattleChannel);
+                        }
                         currentConnectedBattleId = battle.BattleId;
                         currentPusherBattleChannel = "battle-" + currentConnectedBattleId;
+                        SingletonManager<MessageManager>.Instance.newMessageDelegate -= NewPusherMessage;
                         SingletonManager<MessageManager>.Instance.newMessageDelegate += NewPusherMessage;
                     }
                 }
@@ -43,6 +48,7 @@ namespace PixelStarships
                 if (chatListPrefab.transform.childCount >= 20)
                 {
                     var child = chatListPrefab.transform.GetChild(0);
+                    child.SetParent(null);
                     Destroy(child.gameObject);
                 }
                 createCell(message);

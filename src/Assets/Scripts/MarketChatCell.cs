@@ -85,6 +85,9 @@ namespace PixelStarships
                             System.Action<ServerMessage> marketPurchase = delegate(ServerMessage purchaseError) {
                                 if (purchaseError == null || purchaseError.Message == null || purchaseError.Message.Length == 0) {
                                     SingletonManager<PaymentHelper>.Instance.MakeAPayment(currency, currencyValue, delegate(ServerMessage errorMessage) {
+                                        if (errorMessage != null && errorMessage.Message != null && errorMessage.Message.Length != 0) {
+                                            TempSingleton<MainSceneUIManager>.Instance.ShowPopupPanel("Payment Failed:", errorMessage.Message);
+                                        }
                                         TempSingleton<MainSceneUIManager>.Instance.UpdateResourcePanel();
                                     });
                                 }else{

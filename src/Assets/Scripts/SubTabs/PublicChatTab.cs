@@ -35,7 +35,7 @@ namespace PixelStarships
 
             var messages = SingletonManager<MessageManager>.Instance.publicMessageList.OrderBy(o => o.MessageId).ToList();
             int index = 1;
-            foreach (Message message in messages.ToArray())
+            foreach (Message message in messages.Skip(messages.Count - 50).ToArray())
             {
                 if (index <= 50) //To reduce lag
                 {
@@ -56,6 +56,7 @@ namespace PixelStarships
                 if (chatListPrefab.transform.childCount >= 60)
                 {
                     Transform childTransform = chatListPrefab.transform.GetChild(0);
+                    childTransform.SetParent(null);
                     Destroy(childTransform.gameObject);
                 }
                 createCell(message);

@@ -29,7 +29,7 @@ namespace PixelStarships
 
             var messages = SingletonManager<MessageManager>.Instance.inboxMessageList.OrderBy(o => o.MessageId).ToList();
             int index = 1;
-            foreach (Message message in messages.ToArray())
+            foreach (Message message in messages.Skip(messages.Count - 80).ToArray())
             {
                 if (index <= 80) //To reduce lag
                 {

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -31,7 +32,7 @@ namespace PixelStarships
 
         private void OnEnable()
         {
-            showAllianceNotice(false);
+            UpdateUI();
         }
 
         private void UpdateUI()
@@ -80,7 +81,7 @@ namespace PixelStarships
 
             // reload alliance messages
             int count = 1;
-            foreach (Message m in SingletonManager<MessageManager>.Instance.allianceMessageList.ToArray())
+            foreach (Message m in SingletonManager<MessageManager>.Instance.allianceMessageList.Skip(SingletonManager<MessageManager>.Instance.allianceMessageList.Count - 80).ToArray())
             {
                 if (count <= 80)
                 {

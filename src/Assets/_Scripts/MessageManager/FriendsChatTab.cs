@@ -50,7 +50,7 @@ namespace PixelStarships
 
         private static int SortByDate(Message m1, Message m2)
         {
-            return m1.MessageDate.CompareTo(m2.MessageDate);
+            return m2.MessageDate.CompareTo(m1.MessageDate);
         }
 
         private static int SortByTrophyDescending(Friend f1, Friend f2)
@@ -229,7 +229,7 @@ namespace PixelStarships
             {
                 int count = 0;
 
-                // Sort list by date, oldest first
+                // Sort list by date, newest first, so the newest are shown; each goes above the later ones
                 SingletonManager<MessageManager>.Instance.privateMessageList.Sort(SortByDate);
 
                 foreach (Message m in SingletonManager<MessageManager>.Instance.privateMessageList.ToArray())
@@ -244,6 +244,8 @@ namespace PixelStarships
                         continue;
                     }
 
+                    int shown = chatListPrefab.transform.childCount;
+
                     if (isGroupChat == true && m.ToUserId == 0)
                     {
                         count++;
@@ -256,6 +258,11 @@ namespace PixelStarships
                             this.newMessage(m);
                             count++;
                         }
+                    }
+
+                    if (chatListPrefab.transform.childCount > shown)
+                    {
+                        chatListPrefab.transform.GetChild(shown).SetAsFirstSibling();
                     }
                 }
 
