@@ -97,6 +97,22 @@ namespace PixelStarships.Tests
         }
 
         [Fact]
+        public void AFailedFileDownloadStillEndsTheLoadingAndLetsThePlayerGoBack()
+        {
+            StartToMainScene();
+            System.IO.File.Delete(SingletonManager<Configuration>.Instance.DeviceStoragePath + "/AssetFiles/sprites/ship_2.png");
+            SetOnServer("Files", "Id", 3, "Id", 0);
+            InspectSceneController.inspectedUserId = 101;
+            UI.GoToScene("InspectScene");
+            RunUntil(() => Inspect != null && Inspect.loadingPanel.activeSelf);
+            RunUntil(() => !Inspect.loadingPanel.activeSelf, 600);
+
+            Assert.True(Inspect.targetInfoPanel.activeSelf);
+            Click(Inspect.backButton);
+            RunUntil(() => Scene == "MainScene" && Inspect == null);
+        }
+
+        [Fact]
         public void ScanningSpendsTwoStarbuxAndRevealsTheInterior()
         {
             EnterInspectScene(101, 2);

@@ -245,6 +245,8 @@ namespace PixelStarships
                 {
                         SingletonManager<SoundManager>.Instance.PlaySound("Click.wav");
                         bool validatedFields = true;
+                        this.optionsRegisterLoginMenuEmailErrorText.text = string.Empty;
+                        this.optionsRegisterLoginMenuPasswordErrorText.text = string.Empty;
                         if (!TestEmail.IsEmail(this.optionsRegisterLoginMenuEmailTextField.GetComponent<InputField>().text))
                         {
                                 validatedFields = false;
@@ -357,7 +359,7 @@ namespace PixelStarships
                 public void ConfirmOptions()
                 {
                         SingletonManager<SoundManager>.Instance.PlaySound("Click.wav");
-                        if (this.changedLanguageKey != SingletonManager<UserManager>.Instance.user.LanguageKey && !SingletonManager<Configuration>.Instance.ShouldHideEnglish)
+                        if (this.changedLanguageKey != (SingletonManager<UserManager>.Instance.user.LanguageKey == string.Empty ? SingletonManager<LocalizationManager>.Instance.CurrentServerLanguage : SingletonManager<UserManager>.Instance.user.LanguageKey) && !SingletonManager<Configuration>.Instance.ShouldHideEnglish)
                         {
                                 SingletonManager<UserManager>.Instance.ChangeLanguage(this.changedLanguageKey);
                                 SingletonManager<LocalizationManager>.Instance.ChangeLanguage(this.changedLanguageKey);

@@ -215,6 +215,11 @@ namespace PixelStarships
         /// AssetFilesDownloaded
         /// </summary>
         public void AssetFilesDownloaded (string filename, int fileProgress, string message, bool success, System.Action failAction = null) {
+            if (!success)
+            {
+                //a failed file is not retried: count it as done so the loading ends
+                fileProgress = 100;
+            }
             if (fileProgressDictionary.ContainsKey(filename))
             {
                 fileProgressDictionary[filename] = fileProgress;

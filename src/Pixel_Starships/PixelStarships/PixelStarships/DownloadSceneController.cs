@@ -224,7 +224,7 @@ namespace PixelStarships
                 Debug.LogWarning("Settings download successful.");
 
                 float clientVersion = 0;
-                if (float.TryParse(Application.version, out clientVersion))
+                if (float.TryParse(Application.version, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out clientVersion))
                 {
                     Debug.LogWarning("Client Version: " + clientVersion);
                 }

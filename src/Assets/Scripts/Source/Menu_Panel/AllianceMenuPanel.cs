@@ -751,7 +751,7 @@ namespace PixelStarships
 				}
 				
 				allianceMemberSR.playerNameText.text = allianceMemberSR.user.Name;	
-				allianceMemberSR.playerRoleText.text = allianceMemberSR.user.AllianceMembership.ToString();
+				allianceMemberSR.playerRoleText.text = SingletonManager<LocalizationManager>.Instance.GetLocalizedText(allianceMemberSR.user.AllianceMembership.ToString());
 				Singleton<SharedManager>.Instance.SetImageWithUnitySprite(allianceMemberSR.playerLogoIcon.GetComponent<Image>(), allianceMemberSR.user.IconSprite, true);
 				allianceMemberSR.crewDonatedText.text = allianceMemberSR.user.CrewDonated.ToString();
 				allianceMemberSR.crewReceivedText.text = allianceMemberSR.user.CrewReceived.ToString();

@@ -170,6 +170,7 @@ namespace PixelStarships
             sharedManager.SetImageWithUnitySprite(scanButton.GetComponent<Image>(), SingletonManager<SpriteManager>.Instance.GetSpriteByKey("OpponentButton"), false, Image.Type.Sliced);
             sharedManager.SetImageSpriteStates(scanButton.GetComponent<Button>(), SingletonManager<SpriteManager>.Instance.GetSpriteByKey("OpponentButtonActive"), SingletonManager<SpriteManager>.Instance.GetSpriteByKey("OpponentButtonDisabled"));
 
+            defaultProfileSprite = SingletonManager<SpriteManager>.Instance.GetSpriteByKey("ProfileDefault");
             sharedManager.SetImageWithUnitySprite(playerCrewProfilePanel.portrait.GetComponent<Image>(), SingletonManager<SpriteManager>.Instance.GetSpriteByKey("ProfileDefault"), true);
             sharedManager.SetImageWithUnitySprite(enemyCrewProfilePanel.portrait.GetComponent<Image>(), SingletonManager<SpriteManager>.Instance.GetSpriteByKey("ProfileDefault"), true);
 
@@ -524,6 +525,11 @@ namespace PixelStarships
 
         public void AssetFilesDownloaded(string filename, int fileProgress, string message, bool success, Action failAction = null)
         {
+            if (!success)
+            {
+                // a failed file is not retried: count it as done so the loading ends
+                fileProgress = 100;
+            }
             if (fileProgressDictionary.ContainsKey(filename))
             {
                 fileProgressDictionary[filename] = fileProgress;
@@ -613,9 +619,9 @@ namespace PixelStarships
                 sharedManager.FadePanel(uiLayer, 0f, time, false, 0f, true);
             }
 
-            if (uiLayer.activeInHierarchy)
+            if (selectionLayer.activeInHierarchy)
             {
-                sharedManager.FadePanel(uiLayer, 0f, time, false, 0f, true);
+                sharedManager.FadePanel(selectionLayer, 0f, time, false, 0f, true);
             }
         }
 
