@@ -32,6 +32,7 @@ namespace PixelStarships
 
         private void OnEnable()
         {
+            showAllianceNotice(false);
             UpdateUI();
         }
 
