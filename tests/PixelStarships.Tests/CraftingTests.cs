@@ -105,6 +105,13 @@ namespace PixelStarships.Tests
             Assert.Equal(2, Missiles.GetManufactureItemCount(21));
             Assert.Equal("660", ServerQuantity(1));
             Assert.Equal("2", panel.ammoCraftingMenuBuildItems[1].GetComponent<AmmoCraftingQueue>().countText.text);
+
+            // An order in the other factory, then one here before the first is sent: both reach the server.
+            Tap(panel.ammoCraftingMenuPageRightButton);
+            Tap(panel.ammoCraftingMenuSelectionButtons[0]);
+            Tap(panel.ammoCraftingMenuPageRightButton);
+            Tap(panel.ammoCraftingMenuSelectionButtons[0]);
+            RunUntil(() => ServerQueue == "20,20,20,21,21", 300);
         }
 
         [Fact]

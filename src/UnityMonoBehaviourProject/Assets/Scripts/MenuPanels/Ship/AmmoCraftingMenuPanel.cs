@@ -55,6 +55,7 @@ namespace PixelStarships
         public GameObject selectedRoom;
 
         private float purchaseDelayTimer = 0;
+        private RoomEntity purchaseRoomEntity;
         private float cancelDelayTimer = 0;
         private int cancelItemDesignId = 0;
         private DateTime cancelStartDate;
@@ -487,9 +488,10 @@ namespace PixelStarships
                     }
                 }
                 selectedRoomEntity.room.ManufactureItemDesignIdQueue = itemDesignIdQueue;
-                if (purchaseDelayTimer <= 0)
+                if (purchaseDelayTimer <= 0 || purchaseRoomEntity != selectedRoomEntity)
                 {
                     purchaseDelayTimer = 0.5f;
+                    purchaseRoomEntity = selectedRoomEntity;
                     StartCoroutine(ItemCraftingPurchaseTimer(selectedRoomEntity));
                 }
                 else
