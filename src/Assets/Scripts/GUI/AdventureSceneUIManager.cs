@@ -83,7 +83,7 @@ namespace PixelStarships
             get { return _currentSort; }
             set
             {
-                _currentSort = (SortType)Mathf.Max(0, (int)value <= 9 ? (int)value : 0);
+                _currentSort = (SortType)Mathf.Max(0, (int)value <= (int)SortType.WPN ? (int)value : 0);
             }
         }
 
@@ -514,8 +514,7 @@ namespace PixelStarships
                 loadingPanel.SetActive(true);
                 StartCoroutine(AnimateLoadingText(finishDel));
 
-                var recallDel = new AssetFileManager.DownloadAssetsDelegate(AssetFilesDownloaded);
-                SingletonManager<AssetFileManager>.Instance.downloadAssets(requiredStack, recallDel);
+                SingletonManager<AssetFileManager>.Instance.downloadAssets(requiredStack, AssetFilesDownloaded);
             }
             else
             {
@@ -915,7 +914,7 @@ namespace PixelStarships
             for (int i = 1; i <= 100; i++)
             {
                 victoryRewardsMineralText.text = (int)(i * mineralPerTick) + "";
-                GameObject mineralIconClone = Instantiate(victoryRewardsMineralIcon, victoryRewardsMineralPanel.transform) as GameObject;
+                GameObject mineralIconClone = Instantiate(victoryRewardsMineralIcon, victoryRewardsMineralPanel.transform);
                 mineralIconClone.transform.localScale = Vector3.one;
                 mineralIconClone.transform.localPosition = victoryRewardsMineralIcon.transform.localPosition;
                 victoryRewardsMineralIcon.transform.SetAsFirstSibling();
@@ -930,7 +929,7 @@ namespace PixelStarships
                         gameObject));
 
                 victoryRewardsGasText.text = (int)(i * gasPerTick) + "";
-                GameObject gasIconClone = Instantiate(victoryRewardsGasIcon, victoryRewardsGasPanel.transform) as GameObject;
+                GameObject gasIconClone = Instantiate(victoryRewardsGasIcon, victoryRewardsGasPanel.transform);
                 gasIconClone.transform.localScale = Vector3.one;
                 gasIconClone.transform.localPosition = victoryRewardsGasIcon.transform.localPosition;
                 victoryRewardsGasIcon.transform.SetAsFirstSibling();
@@ -945,7 +944,7 @@ namespace PixelStarships
                         gameObject));
 
                 victoryRewardsTrophyText.text = (int)(i * trophyPerTick) + "";
-                GameObject trophyIconClone = Instantiate(victoryRewardsTrophyIcon, victoryRewardsTrophyPanel.transform) as GameObject;
+                GameObject trophyIconClone = Instantiate(victoryRewardsTrophyIcon, victoryRewardsTrophyPanel.transform);
                 trophyIconClone.transform.localScale = Vector3.one;
                 trophyIconClone.transform.localPosition = victoryRewardsTrophyIcon.transform.localPosition;
                 victoryRewardsTrophyIcon.transform.SetAsFirstSibling();
@@ -960,7 +959,7 @@ namespace PixelStarships
                         gameObject));
 
                 victoryRewardsStarbuxText.text = (int)(i * starbuxPerTick) + "";
-                GameObject starbuxIconClone = Instantiate(victoryRewardsStarbuxIcon, victoryRewardsStarbuxPanel.transform) as GameObject;
+                GameObject starbuxIconClone = Instantiate(victoryRewardsStarbuxIcon, victoryRewardsStarbuxPanel.transform);
                 starbuxIconClone.transform.localScale = Vector3.one;
                 starbuxIconClone.transform.localPosition = victoryRewardsStarbuxIcon.transform.localPosition;
                 victoryRewardsStarbuxIcon.transform.SetAsFirstSibling();

@@ -57,7 +57,7 @@ namespace PixelStarships
         public SortType CurrentSort
         {
             get { return currentSort; }
-            set { currentSort = (SortType)Mathf.Max(0, (int)value <= 9 ? (int)value : 0); }
+            set { currentSort = (SortType)Mathf.Max(0, (int)value <= (int)SortType.WPN ? (int)value : 0); }
         }
 
         private void Awake()

@@ -125,8 +125,7 @@ namespace PixelStarships
         
         public Item ParseItem(string xml)
         {
-            var item = PSObject.Deserialize<Item>(xml);
-            return item;
+            return PSObject.Deserialize<Item>(xml);
         }
 
         public void ReadItems(string url, SimpleManager.DownloadListDelegate<Item> del, string text, string name, Action failAction = null)
@@ -286,10 +285,10 @@ namespace PixelStarships
                             {
                                 //item:33008x1|33009x1|33010x1
                                 string items = activateItem.result.Replace("item:", string.Empty);
-                                List<string> itemList = items.Split('|').ToList();
-                                foreach (var i in itemList.ToArray())
+                                List<string> itemEntries = items.Split('|').ToList();
+                                foreach (var itemEntry in itemEntries.ToArray())
                                 {
-                                    string[] values = i.Split('x');
+                                    string[] values = itemEntry.Split('x');
                                     int[] intValues = values.Select(int.Parse).ToArray();
 
                                     Item item = new Item();

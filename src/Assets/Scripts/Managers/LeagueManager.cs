@@ -50,9 +50,9 @@ namespace PixelStarships
 
         private void ParseLeague(string xml)
         {
-            var News = PSObject.Deserialize<League>(xml);
-            Debug.Log(News.ToString() + leagueList.Count);
-            leagueList.Add(News);
+            var league = PSObject.Deserialize<League>(xml);
+            Debug.Log(league.ToString() + leagueList.Count);
+            leagueList.Add(league);
         }
 
         private void ParseLeagues(string xml)

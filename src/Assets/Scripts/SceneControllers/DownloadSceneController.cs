@@ -1066,7 +1066,7 @@ namespace PixelStarships
             requiredDownload = 0;
             int shipId = shipManager.playerShip.ShipId;
 
-            Stack filenameStack = new Stack();
+            Stack fileStack = new Stack();
             Stack shipImages = new Stack();
 
             //If they have a ship, then download just the relevant sprites if they are not downloaded already
@@ -1292,10 +1292,10 @@ namespace PixelStarships
                         shipImages.Push(itemDesign.LogoSprite.ImageFileId);
                     }
 
-                    object[] salesArray = assetIds.ToArray();
-                    foreach (int saleId in salesArray)
+                    object[] assetIdArray = assetIds.ToArray();
+                    foreach (int spriteId in assetIdArray)
                     {
-                        shipImages.Push(SingletonManager<SpriteManager>.Instance.GetSpriteById(saleId).ImageFileId);
+                        shipImages.Push(SingletonManager<SpriteManager>.Instance.GetSpriteById(spriteId).ImageFileId);
                     }
 
                     SingletonManager<SceneViewManager>.Instance.PopulateSprites();
@@ -1318,13 +1318,13 @@ namespace PixelStarships
                 {
                     if (file.FileDownloadCategory == FileDownloadCategory.NewGame)
                     {
-                        filenameStack.Push(file);
+                        fileStack.Push(file);
                     }
                     else if (shipId != 0)
                     {
                         if (file.FileDownloadCategory == FileDownloadCategory.MainScene)
                         {
-                            filenameStack.Push(file);
+                            fileStack.Push(file);
                         }
                         else
                         {
@@ -1333,7 +1333,7 @@ namespace PixelStarships
                             {
                                 if (file.Id == imageId)
                                 {
-                                    filenameStack.Push(file);
+                                    fileStack.Push(file);
                                     break;
                                 }
                             }
@@ -1342,7 +1342,7 @@ namespace PixelStarships
                 }
             }
 
-            requiredDownload = filenameStack.Count;
+            requiredDownload = fileStack.Count;
             Debug.LogWarning("Downloading " + requiredDownload + " Assets");
 
             if (requiredDownload > 0)
@@ -1350,7 +1350,7 @@ namespace PixelStarships
                 int simultaneous = Application.isEditor ? 50 : 20;
                 loadingAssetPanel.SetActive(true);
                 loadingAssetPanelText.text = "0%";
-                SingletonManager<AssetFileManager>.Instance.downloadAssets(filenameStack, AssetFilesDownloaded, simultaneous);
+                SingletonManager<AssetFileManager>.Instance.downloadAssets(fileStack, AssetFilesDownloaded, simultaneous);
             }
             else
             {

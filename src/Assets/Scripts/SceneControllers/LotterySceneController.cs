@@ -34,24 +34,24 @@ namespace PixelStarships
 
         public void CreateScratchBoxes()
         {
-            var itemIDFromBlueprintID = new System.Collections.Generic.List<ItemDesign>();
+            var usedItemDesigns = new System.Collections.Generic.List<ItemDesign>();
 
-            var numList = SingletonManager<ItemManager>.Instance.itemDesignList.ToArray();
+            var itemDesigns = SingletonManager<ItemManager>.Instance.itemDesignList.ToArray();
             var specialItem = lotteryItem?.ItemDesign;
 
             // fill boxes with random item icon
             foreach (var box in scratchBoxes)
             {
-                var index = numList[Random.Range(0, numList.Count())];
-                while (index == specialItem || itemIDFromBlueprintID.Contains(index))
+                var itemDesign = itemDesigns[Random.Range(0, itemDesigns.Count())];
+                while (itemDesign == specialItem || usedItemDesigns.Contains(itemDesign))
                 {
-                    index = numList[Random.Range(0, numList.Count())];
+                    itemDesign = itemDesigns[Random.Range(0, itemDesigns.Count())];
                 }
 
-                itemIDFromBlueprintID.Add(index);
+                usedItemDesigns.Add(itemDesign);
                 
-                Singleton<SharedManager>.Instance.SetImageWithUnitySprite(box.GetComponent<ScratchBoxGenerator>().itemIcon.GetComponent<Image>(), index.ImageSprite, false, Image.Type.Simple, false);
-                box.GetComponent<ScratchBoxGenerator>().itemText.text = Mathf.Max(1, index.DropChance).ToString();
+                Singleton<SharedManager>.Instance.SetImageWithUnitySprite(box.GetComponent<ScratchBoxGenerator>().itemIcon.GetComponent<Image>(), itemDesign.ImageSprite, false, Image.Type.Simple, false);
+                box.GetComponent<ScratchBoxGenerator>().itemText.text = Mathf.Max(1, itemDesign.DropChance).ToString();
             }
 
             // fill three boxes with the looted item icon
