@@ -148,7 +148,7 @@ namespace PixelStarships
         /// </summary>
         public void ScanEnemyShip () {
             SingletonManager<SoundManager>.Instance.PlaySound("Click.wav");
-            SingletonManager<ShipManager>.Instance.ScanShip(gameManager.targetUser.Id, (SimpleManager.DownloadDelegate)null);
+            SingletonManager<ShipManager>.Instance.ScanShip(gameManager.targetUser.Id, null);
             SingletonManager<UserManager>.Instance.user.Credits -= 2;
             scanButton.GetComponent<Button>().interactable = false;
             if (SingletonManager<UserManager>.Instance.user.Credits >= 2) {

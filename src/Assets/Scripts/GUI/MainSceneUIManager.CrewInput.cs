@@ -663,11 +663,11 @@ namespace PixelStarships
             int refund = 100;
             CurrencyType refundType = CurrencyType.Starbux;
             int rarity = (int)characterEntity.Character.CharacterDesign.Rarity;
-            if (rarity < 3)
+            if (rarity < (int)Rarity.Epic)
             {
                 refundType = CurrencyType.Mineral;
             }
-            else if (rarity < 6)
+            else if (rarity < (int)Rarity.Legendary)
             {
                 refund = 25;
             }

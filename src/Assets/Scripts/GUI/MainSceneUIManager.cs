@@ -96,12 +96,11 @@ namespace PixelStarships
             }
             
 
-            foreach (CharacterEntity item in charList)
+            foreach (CharacterEntity characterEntity in charList)
             {
-                var charGo = item.gameObject;
-                charGo.transform.SetParent(inventoryCharacterList.transform, false);
-                item.sortType = CurrentSort;
-                item.UpdateUI();
+                characterEntity.gameObject.transform.SetParent(inventoryCharacterList.transform, false);
+                characterEntity.sortType = CurrentSort;
+                characterEntity.UpdateUI();
             }
         }
 

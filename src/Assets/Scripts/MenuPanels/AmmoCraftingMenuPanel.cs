@@ -216,18 +216,18 @@ namespace PixelStarships
 
             if (selectedRoomEntity.room.ManufactureItemDesignIds != string.Empty)
             {
-                List<int> itemDesignIdQueuesTemp = new List<int>();
+                List<int> queuedItemDesignIds = new List<int>();
                 foreach (int id in selectedRoomEntity.room.ManufactureItemDesignIdQueue.ToArray())
                 {
-                    if (!itemDesignIdQueuesTemp.Contains(id))
+                    if (!queuedItemDesignIds.Contains(id))
                     {
-                        itemDesignIdQueuesTemp.Add(id);
+                        queuedItemDesignIds.Add(id);
                     }
                 }
                 ammoCraftingMenuRushButton.SetActive(true);
                 for (int ii = 0; ii < ammoCraftingMenuBuildItems.Length; ii++)
                 {
-                    if (ii < itemDesignIdQueuesTemp.Count)
+                    if (ii < queuedItemDesignIds.Count)
                     {
                         AmmoCraftingQueue queue = ammoCraftingMenuBuildItems[ii].GetComponent<AmmoCraftingQueue>();
                         queue.room = selectedRoomEntity.room;
@@ -245,7 +245,7 @@ namespace PixelStarships
                     }
                 }
                 double rushCost = 0;
-                foreach (int itemDesignId in itemDesignIdQueuesTemp.ToArray())
+                foreach (int itemDesignId in queuedItemDesignIds.ToArray())
                 {
                     ItemDesign manufactureItemDesign = SingletonManager<ItemManager>.Instance.GetItemDesignByID(itemDesignId);
                     int manufactureItemCount = selectedRoomEntity.room.GetManufactureItemCount(itemDesignId);
@@ -289,16 +289,16 @@ namespace PixelStarships
                 RoomEntity selectedRoomEntity = selectedRoom.GetComponent<RoomEntity>();
                 if (selectedRoomEntity.room.ManufactureItemDesignIds != string.Empty)
                 {
-                    List<int> itemDesignIdQueuesTemp = new List<int>();
+                    List<int> queuedItemDesignIds = new List<int>();
                     foreach (int id in selectedRoomEntity.room.ManufactureItemDesignIdQueue.ToArray())
                     {
-                        if (!itemDesignIdQueuesTemp.Contains(id))
+                        if (!queuedItemDesignIds.Contains(id))
                         {
-                            itemDesignIdQueuesTemp.Add(id);
+                            queuedItemDesignIds.Add(id);
                         }
                     }
                     double rushCost = 0;
-                    foreach (int itemDesignId in itemDesignIdQueuesTemp.ToArray())
+                    foreach (int itemDesignId in queuedItemDesignIds.ToArray())
                     {
                         rushCost += SingletonManager<ItemManager>.Instance.GetItemDesignByID(itemDesignId).BuildTime * selectedRoomEntity.room.GetManufactureItemCount(itemDesignId);
                     }
@@ -320,18 +320,18 @@ namespace PixelStarships
                 SingletonManager<SoundManager>.Instance.PlaySound("Click.wav", Vector3.zero);
             }
 
-            List<RoomEntity> sortedRoomEntities = new List<RoomEntity>();
+            List<RoomEntity> craftingRoomEntities = new List<RoomEntity>();
             foreach (RoomEntity rEntity in gameManager.playerShipEntity.roomEntities.ToArray())
             {
                 if (rEntity.room != null && rEntity.room.RoomStatus != RoomStatus.None)
                 {
                     if (rEntity.room.RoomDesign.ManufactureType == ItemType.Craft || rEntity.room.RoomDesign.ManufactureType == ItemType.Missile)
                     {
-                        sortedRoomEntities.Add(rEntity);
+                        craftingRoomEntities.Add(rEntity);
                     }
                 }
             }
-            if (sortedRoomEntities.Count > 1)
+            if (craftingRoomEntities.Count > 1)
             {
                 ammoCraftingMenuPageLeftButton.SetActive(true);
                 ammoCraftingMenuPageRightButton.SetActive(true);
@@ -341,11 +341,11 @@ namespace PixelStarships
                 ammoCraftingMenuPageLeftButton.SetActive(false);
                 ammoCraftingMenuPageRightButton.SetActive(false);
             }
-            for (int ii = 0; ii < sortedRoomEntities.Count; ii++)
+            for (int ii = 0; ii < craftingRoomEntities.Count; ii++)
             {
-                if (sortedRoomEntities[ii].room.RoomId == selectedRoom.GetComponent<RoomEntity>().room.RoomId)
+                if (craftingRoomEntities[ii].room.RoomId == selectedRoom.GetComponent<RoomEntity>().room.RoomId)
                 {
-                    selectedRoom = sortedRoomEntities[(ii + mod >= 0) ? (((ii + mod) < sortedRoomEntities.Count) ? (ii + mod) : (ii + mod - sortedRoomEntities.Count)) : (sortedRoomEntities.Count + (ii + mod))].gameObject;
+                    selectedRoom = craftingRoomEntities[(ii + mod >= 0) ? (((ii + mod) < craftingRoomEntities.Count) ? (ii + mod) : (ii + mod - craftingRoomEntities.Count)) : (craftingRoomEntities.Count + (ii + mod))].gameObject;
                     gameManager.SetFocusTarget(selectedRoom, true);
                     break;
                 }
@@ -557,21 +557,21 @@ namespace PixelStarships
         {
             RoomEntity selectedRoomEntity = selectedRoom.GetComponent<RoomEntity>();
 
-            List<int> itemDesignIdQueuesTemp = new List<int>();
+            List<int> queuedItemDesignIds = new List<int>();
             foreach (int id in selectedRoomEntity.room.ManufactureItemDesignIdQueue.ToArray())
             {
-                if (!itemDesignIdQueuesTemp.Contains(id))
+                if (!queuedItemDesignIds.Contains(id))
                 {
-                    itemDesignIdQueuesTemp.Add(id);
+                    queuedItemDesignIds.Add(id);
                 }
             }
-            if (index < itemDesignIdQueuesTemp.Count)
+            if (index < queuedItemDesignIds.Count)
             {
                 List<int> itemDesignIdQueue = selectedRoomEntity.room.ManufactureItemDesignIdQueue;
 
                 foreach (int itemDesignId in itemDesignIdQueue.ToArray())
                 {
-                    if (itemDesignId == itemDesignIdQueuesTemp[index])
+                    if (itemDesignId == queuedItemDesignIds[index])
                     {
                         if (cancelItemDesignId != itemDesignId || cancelDelayTimer <= 0)
                         {
@@ -598,7 +598,7 @@ namespace PixelStarships
                 }
                 selectedRoomEntity.room.ManufactureItemDesignIdQueue = itemDesignIdQueue;
 
-                if (selectedRoomEntity.room.GetManufactureItemCount(itemDesignIdQueuesTemp[index]) == 0)
+                if (selectedRoomEntity.room.GetManufactureItemCount(queuedItemDesignIds[index]) == 0)
                 {
                     OnPointerUpCancelItem(index);
                 }
@@ -651,16 +651,16 @@ namespace PixelStarships
             SingletonManager<SoundManager>.Instance.PlaySound("Click.wav", Vector3.zero);
             if (selectedRoomEntity.room.ManufactureItemDesignIds != string.Empty)
             {
-                List<int> itemDesignIdQueuesTemp = new List<int>();
+                List<int> queuedItemDesignIds = new List<int>();
                 foreach (int id in selectedRoomEntity.room.ManufactureItemDesignIdQueue.ToArray())
                 {
-                    if (!itemDesignIdQueuesTemp.Contains(id))
+                    if (!queuedItemDesignIds.Contains(id))
                     {
-                        itemDesignIdQueuesTemp.Add(id);
+                        queuedItemDesignIds.Add(id);
                     }
                 }
                 double rushCost = 0;
-                foreach (int itemDesignId in itemDesignIdQueuesTemp.ToArray())
+                foreach (int itemDesignId in queuedItemDesignIds.ToArray())
                 {
                     rushCost += SingletonManager<ItemManager>.Instance.GetItemDesignByID(itemDesignId).BuildTime * selectedRoomEntity.room.GetManufactureItemCount(itemDesignId);
                 }
@@ -671,7 +671,7 @@ namespace PixelStarships
                 {
                     SingletonManager<RoomManager>.Instance.RushMissileBuild(selectedRoomEntity.room.RoomId);
                     SingletonManager<UserManager>.Instance.user.Credits -= price;
-                    foreach (int itemDesignId in itemDesignIdQueuesTemp.ToArray())
+                    foreach (int itemDesignId in queuedItemDesignIds.ToArray())
                     {
                         gameManager.playerShipEntity.ship.GetItemByItemDesignId(itemDesignId).Quantity += selectedRoomEntity.room.GetManufactureItemCount(itemDesignId);
                     }
@@ -728,22 +728,22 @@ namespace PixelStarships
             double systemDamage = missileDesign.SystemDamage;
             double hullDamage = missileDesign.HullDamage;
             double crewDamage = missileDesign.CharacterDamage;
-            int empDamage = missileDesign.EMPLength;
-            int fireDamage = missileDesign.FireLength;
+            int empLength = missileDesign.EMPLength;
+            int fireLength = missileDesign.FireLength;
             int buildTime = selectedItem.ItemDesign.BuildTime;
 
             ItemDesign topItemDesign = SingletonManager<ItemManager>.Instance.GetTopLevelItemDesign(selectedItem.ItemDesign.RootItemDesignId);
             MissileDesign topMissileDesign = selectedRoomEntity.room.RoomDesign.ManufactureType == ItemType.Craft ? topItemDesign.CraftDesign.MissileDesign : topItemDesign.MissileDesign;
-            double sd = topMissileDesign.SystemDamage;
-            double hd = topMissileDesign.HullDamage;
-            double cd = topMissileDesign.CharacterDamage;
-            int empd = topMissileDesign.EMPLength;
-            int fired = topMissileDesign.FireLength;
-            int bt = topItemDesign.BuildTime;
-            if (sd > 0)
+            double topSystemDamage = topMissileDesign.SystemDamage;
+            double topHullDamage = topMissileDesign.HullDamage;
+            double topCrewDamage = topMissileDesign.CharacterDamage;
+            int topEmpLength = topMissileDesign.EMPLength;
+            int topFireLength = topMissileDesign.FireLength;
+            int topBuildTime = topItemDesign.BuildTime;
+            if (topSystemDamage > 0)
             {
-                ammoCraftingMenuInfoSystemDamageText.text = string.Format("{0:0.00}/{1:0.00}", systemDamage, sd);
-                ammoCraftingMenuInfoSystemDamageBar.GetComponent<Image>().fillAmount = (float)(systemDamage / sd);
+                ammoCraftingMenuInfoSystemDamageText.text = string.Format("{0:0.00}/{1:0.00}", systemDamage, topSystemDamage);
+                ammoCraftingMenuInfoSystemDamageBar.GetComponent<Image>().fillAmount = (float)(systemDamage / topSystemDamage);
                 ammoCraftingMenuInfoSystemDamageTitle.SetActive(true);
                 ammoCraftingMenuInfoSystemDamageBar.SetActive(true);
             }
@@ -752,10 +752,10 @@ namespace PixelStarships
                 ammoCraftingMenuInfoSystemDamageTitle.SetActive(false);
                 ammoCraftingMenuInfoSystemDamageBar.SetActive(false);
             }
-            if (hd > 0)
+            if (topHullDamage > 0)
             {
-                ammoCraftingMenuInfoHullDamageText.text = string.Format("{0:0.00}/{1:0.00}", hullDamage, hd);
-                ammoCraftingMenuInfoHullDamageBar.GetComponent<Image>().fillAmount = (float)(hullDamage / hd);
+                ammoCraftingMenuInfoHullDamageText.text = string.Format("{0:0.00}/{1:0.00}", hullDamage, topHullDamage);
+                ammoCraftingMenuInfoHullDamageBar.GetComponent<Image>().fillAmount = (float)(hullDamage / topHullDamage);
                 ammoCraftingMenuInfoHullDamageTitle.SetActive(true);
                 ammoCraftingMenuInfoHullDamageBar.SetActive(true);
             }
@@ -765,10 +765,10 @@ namespace PixelStarships
                 ammoCraftingMenuInfoHullDamageBar.SetActive(false);
             }
 
-            if (cd > 0)
+            if (topCrewDamage > 0)
             {
-                ammoCraftingMenuInfoCrewDamageText.text = string.Format("{0:0.00}/{1:0.00}", crewDamage, cd);
-                ammoCraftingMenuInfoCrewDamageBar.GetComponent<Image>().fillAmount = (float)(crewDamage / cd);
+                ammoCraftingMenuInfoCrewDamageText.text = string.Format("{0:0.00}/{1:0.00}", crewDamage, topCrewDamage);
+                ammoCraftingMenuInfoCrewDamageBar.GetComponent<Image>().fillAmount = (float)(crewDamage / topCrewDamage);
                 ammoCraftingMenuInfoCrewDamageTitle.SetActive(true);
                 ammoCraftingMenuInfoCrewDamageBar.SetActive(true);
             }
@@ -778,10 +778,10 @@ namespace PixelStarships
                 ammoCraftingMenuInfoCrewDamageBar.SetActive(false);
             }
 
-            if (empd > 0)
+            if (topEmpLength > 0)
             {
-                ammoCraftingMenuInfoEMPText.text = empDamage + "/" + empd;
-                ammoCraftingMenuInfoEMPBar.GetComponent<Image>().fillAmount = (float)empDamage / empd;
+                ammoCraftingMenuInfoEMPText.text = empLength + "/" + topEmpLength;
+                ammoCraftingMenuInfoEMPBar.GetComponent<Image>().fillAmount = (float)empLength / topEmpLength;
                 ammoCraftingMenuInfoEMPTitle.SetActive(true);
                 ammoCraftingMenuInfoEMPBar.SetActive(true);
             }
@@ -790,10 +790,10 @@ namespace PixelStarships
                 ammoCraftingMenuInfoEMPTitle.SetActive(false);
                 ammoCraftingMenuInfoEMPBar.SetActive(false);
             }
-            if (fired > 0)
+            if (topFireLength > 0)
             {
-                ammoCraftingMenuInfoIncendiaryText.text = fireDamage + "/" + fired;
-                ammoCraftingMenuInfoIncendiaryBar.GetComponent<Image>().fillAmount = (float)fireDamage / fired;
+                ammoCraftingMenuInfoIncendiaryText.text = fireLength + "/" + topFireLength;
+                ammoCraftingMenuInfoIncendiaryBar.GetComponent<Image>().fillAmount = (float)fireLength / topFireLength;
                 ammoCraftingMenuInfoIncendiaryTitle.SetActive(true);
                 ammoCraftingMenuInfoIncendiaryBar.SetActive(true);
             }
@@ -802,10 +802,10 @@ namespace PixelStarships
                 ammoCraftingMenuInfoIncendiaryTitle.SetActive(false);
                 ammoCraftingMenuInfoIncendiaryBar.SetActive(false);
             }
-            if (bt > 0)
+            if (topBuildTime > 0)
             {
-                ammoCraftingMenuInfoBuildTimeText.text = buildTime + "/" + bt;
-                ammoCraftingMenuInfoBuildTimeBar.GetComponent<Image>().fillAmount = (float)buildTime / bt;
+                ammoCraftingMenuInfoBuildTimeText.text = buildTime + "/" + topBuildTime;
+                ammoCraftingMenuInfoBuildTimeBar.GetComponent<Image>().fillAmount = (float)buildTime / topBuildTime;
                 ammoCraftingMenuInfoBuildTimeTitle.SetActive(true);
                 ammoCraftingMenuInfoBuildTimeBar.SetActive(true);
             }

@@ -465,9 +465,9 @@ namespace PixelStarships
                     requiredStack.Push(homeBaseShipDesign.ExteriorSprite.ImageFileId);
                 }
 
-                foreach (int sId in requiredSpriteStack.ToArray())
+                foreach (int spriteId in requiredSpriteStack.ToArray())
                 {
-                    requiredStack.Push(SingletonManager<SpriteManager>.Instance.GetSpriteById(sId).ImageFileId);
+                    requiredStack.Push(SingletonManager<SpriteManager>.Instance.GetSpriteById(spriteId).ImageFileId);
                 }
 
                 foreach (File f in SingletonManager<FileManager>.Instance.fileList.ToArray())
@@ -482,9 +482,9 @@ namespace PixelStarships
                         }
                         else
                         {
-                            foreach (int rsId in requiredStack.ToArray())
+                            foreach (int requiredFileId in requiredStack.ToArray())
                             {
-                                if (f.Id == rsId)
+                                if (f.Id == requiredFileId)
                                 {
                                     missingStack.Push(f);
                                     break;
