@@ -60,8 +60,7 @@ namespace PixelStarships
         public void ReplayButtonPressed()
         {
             int battleId;
-            var result = int.TryParse(messageModel.ActivityArgument, out battleId);
-            if (result)
+            if (int.TryParse(messageModel.ActivityArgument, out battleId))
             { 
                 BattleManager.replayId = battleId;
                 BattleManager.revengeBattle = null;

@@ -30,14 +30,12 @@ namespace PixelStarships
                     || messageModel.ActivityType == ActivityType.MarketSold)
                 {
                     string[] strings = messageModel.ActivityArgument.Split(':');
-                    string[] itemQuantity = strings.Last().Split('x');
+                    string[] itemIdAndQuantity = strings.Last().Split('x');
 
-                    var  itemDesignId = strings.First();
-                   
                     int rewardQuantityInt = 0;
-                    if(itemQuantity.Count() > 1)
+                    if(itemIdAndQuantity.Count() > 1)
                     {
-                        rewardQuantityInt = int.Parse(itemQuantity.Last());
+                        rewardQuantityInt = int.Parse(itemIdAndQuantity.Last());
                     }
                     
                     string resourceType = strings.First();
@@ -53,11 +51,11 @@ namespace PixelStarships
                     {
                         if(rewardQuantityInt > 1)
                         {
-                            resourceValue = SingletonManager<ItemManager>.Instance.GetItemDesignByID(int.Parse(itemQuantity.First())).ItemDesignName + string.Format(" x{0}",rewardQuantityInt);
+                            resourceValue = SingletonManager<ItemManager>.Instance.GetItemDesignByID(int.Parse(itemIdAndQuantity.First())).ItemDesignName + string.Format(" x{0}",rewardQuantityInt);
                         }
                         else
                         {
-                            resourceValue = SingletonManager<ItemManager>.Instance.GetItemDesignByID(int.Parse(itemQuantity.First())).ItemDesignName;
+                            resourceValue = SingletonManager<ItemManager>.Instance.GetItemDesignByID(int.Parse(itemIdAndQuantity.First())).ItemDesignName;
                         }
                     }
                     else
@@ -108,12 +106,12 @@ namespace PixelStarships
                 {
                     if (SingletonManager<ShipManager>.Instance.playerShip.TotalMinerals + int.Parse(resourceValue) > SingletonManager<ShipManager>.Instance.playerShip.MineralCapacity)
                     {
-                        int total = SingletonManager<ShipManager>.Instance.playerShip.TotalMinerals + int.Parse(resourceValue) - SingletonManager<ShipManager>.Instance.playerShip.MineralCapacity;
+                        int amountLost = SingletonManager<ShipManager>.Instance.playerShip.TotalMinerals + int.Parse(resourceValue) - SingletonManager<ShipManager>.Instance.playerShip.MineralCapacity;
 
-                        string msg = string.Format(SingletonManager<LocalizationManager>.Instance.GetLocalizedText("Your {0} storage is almost full. You will lose {1} {2} if you continue."), resourceType, total, resourceType);
-                        TempSingleton<MainSceneUIManager>.Instance.ShowOptionsPanel2(SingletonManager<LocalizationManager>.Instance.GetLocalizedText("Not enough storage"), msg, obj =>
+                        string msg = string.Format(SingletonManager<LocalizationManager>.Instance.GetLocalizedText("Your {0} storage is almost full. You will lose {1} {2} if you continue."), resourceType, amountLost, resourceType);
+                        TempSingleton<MainSceneUIManager>.Instance.ShowOptionsPanel(SingletonManager<LocalizationManager>.Instance.GetLocalizedText("Not enough storage"), msg, okClicked =>
                         {
-                            if (obj)
+                            if (okClicked)
                             {
                                 ProcessClaim();
                             }
@@ -135,12 +133,12 @@ namespace PixelStarships
                 {
                     if (SingletonManager<ShipManager>.Instance.playerShip.TotalGas + int.Parse(resourceValue) > SingletonManager<ShipManager>.Instance.playerShip.GasCapacity)
                     {
-                        int total = SingletonManager<ShipManager>.Instance.playerShip.TotalGas + int.Parse(resourceValue) - SingletonManager<ShipManager>.Instance.playerShip.GasCapacity;
+                        int amountLost = SingletonManager<ShipManager>.Instance.playerShip.TotalGas + int.Parse(resourceValue) - SingletonManager<ShipManager>.Instance.playerShip.GasCapacity;
 
-                        string msg = string.Format(SingletonManager<LocalizationManager>.Instance.GetLocalizedText("Your {0} storage is almost full. You will lose {1} {2} if you continue."), resourceType, total, resourceType);
-                        TempSingleton<MainSceneUIManager>.Instance.ShowOptionsPanel2(SingletonManager<LocalizationManager>.Instance.GetLocalizedText("Not enough storage"), msg, obj =>
+                        string msg = string.Format(SingletonManager<LocalizationManager>.Instance.GetLocalizedText("Your {0} storage is almost full. You will lose {1} {2} if you continue."), resourceType, amountLost, resourceType);
+                        TempSingleton<MainSceneUIManager>.Instance.ShowOptionsPanel(SingletonManager<LocalizationManager>.Instance.GetLocalizedText("Not enough storage"), msg, okClicked =>
                         {
-                            if (obj)
+                            if (okClicked)
                             {
                                 ProcessClaim();
                             }
@@ -162,23 +160,23 @@ namespace PixelStarships
             }
             else if (resourceType == "item")
             {
-                var resourceAmount = resourceValue.Split('x').ToList();
-                var itemToClaim = SingletonManager<ItemManager>.Instance.GetItemDesignByID(int.Parse(resourceAmount.First()));
-                if (resourceAmount.Count() == 1)
+                var itemIdAndQuantity = resourceValue.Split('x').ToList();
+                var itemToClaim = SingletonManager<ItemManager>.Instance.GetItemDesignByID(int.Parse(itemIdAndQuantity.First()));
+                if (itemIdAndQuantity.Count() == 1)
                 {
-                    resourceAmount.Add("1");
+                    itemIdAndQuantity.Add("1");
                 }
 
                 if (SingletonManager<ShipManager>.Instance.playerShip.TotalItems < SingletonManager<ShipManager>.Instance.playerShip.ItemCapacity)
                 {
-                    if (SingletonManager<ShipManager>.Instance.playerShip.TotalItems + int.Parse(resourceAmount.Last()) > SingletonManager<ShipManager>.Instance.playerShip.ItemCapacity)
+                    if (SingletonManager<ShipManager>.Instance.playerShip.TotalItems + int.Parse(itemIdAndQuantity.Last()) > SingletonManager<ShipManager>.Instance.playerShip.ItemCapacity)
                     {
-                        int total = SingletonManager<ShipManager>.Instance.playerShip.TotalItems + int.Parse(resourceAmount.Last()) - SingletonManager<ShipManager>.Instance.playerShip.ItemCapacity;
+                        int amountLost = SingletonManager<ShipManager>.Instance.playerShip.TotalItems + int.Parse(itemIdAndQuantity.Last()) - SingletonManager<ShipManager>.Instance.playerShip.ItemCapacity;
 
-                        string msg = string.Format(SingletonManager<LocalizationManager>.Instance.GetLocalizedText("Your {0} storage is almost full. You will lose {1} {2} if you continue."), resourceType, total, itemToClaim.ItemDesignName);
-                        TempSingleton<MainSceneUIManager>.Instance.ShowOptionsPanel2(SingletonManager<LocalizationManager>.Instance.GetLocalizedText("Not enough storage"), msg, obj =>
+                        string msg = string.Format(SingletonManager<LocalizationManager>.Instance.GetLocalizedText("Your {0} storage is almost full. You will lose {1} {2} if you continue."), resourceType, amountLost, itemToClaim.ItemDesignName);
+                        TempSingleton<MainSceneUIManager>.Instance.ShowOptionsPanel(SingletonManager<LocalizationManager>.Instance.GetLocalizedText("Not enough storage"), msg, okClicked =>
                         {
-                            if (obj)
+                            if (okClicked)
                             {
                                 ProcessClaim();
                             }
@@ -201,9 +199,9 @@ namespace PixelStarships
             inboxCollectButton.enabled = false;
             inboxCollectButton.GetComponent<Image>().enabled = false;
             inboxCollectButtonText.text = SingletonManager<LocalizationManager>.Instance.GetLocalizedText("Collecting...");
-            SingletonManager<MessageManager>.Instance.collectRewardFromMessage(messageModel.MessageId, (obj,item,room,character) =>
+            SingletonManager<MessageManager>.Instance.collectRewardFromMessage(messageModel.MessageId, (error,item,room,character) =>
             {
-                if (obj == null || string.IsNullOrEmpty(obj.Message))
+                if (error == null || string.IsNullOrEmpty(error.Message))
                 {
                     if (item != null)
                     {
@@ -251,7 +249,7 @@ namespace PixelStarships
                 {
                     inboxCollectButtonText.text = SingletonManager<LocalizationManager>.Instance.GetLocalizedText("Unavailable");
 
-                    TempSingleton<MainSceneUIManager>.Instance.ShowPopupPanel(SingletonManager<LocalizationManager>.Instance.GetLocalizedText("Oops"), obj.Message);
+                    TempSingleton<MainSceneUIManager>.Instance.ShowPopupPanel(SingletonManager<LocalizationManager>.Instance.GetLocalizedText("Oops"), error.Message);
                 }
             });
         }

@@ -74,7 +74,7 @@ namespace PixelStarships
                 currency = CurrencyType.Starbux;
             }
 
-            TempSingleton<MainSceneUIManager>.Instance.ShowOptionsPanel2("Are you sure?", string.Format("Buy {0} for {1} {2}?", messageModel.MessageString.Replace("Selling ", string.Empty),currencyValue,resourceType), delegate(bool okClicked)
+            TempSingleton<MainSceneUIManager>.Instance.ShowOptionsPanel("Are you sure?", string.Format("Buy {0} for {1} {2}?", messageModel.MessageString.Replace("Selling ", string.Empty),currencyValue,resourceType), delegate(bool okClicked)
             {
                 if (okClicked)
                 {

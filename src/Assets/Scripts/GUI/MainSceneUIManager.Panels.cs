@@ -105,7 +105,7 @@ namespace PixelStarships
             });
         }
 
-        public void ShowOptionsPanel2(string title, string message, Action<bool> resultAction, string yesString, string noString)
+        public void ShowOptionsPanel(string title, string message, Action<bool> resultAction, string yesString, string noString)
         {
             selectionBlocker.SetActive(true);
             optionPanel.UpdateMessage(title, message, yesString, noString, null, 0f, yes =>
@@ -153,9 +153,9 @@ namespace PixelStarships
             });
         }
 
-        public void StartDownloadAssets(Stack requiredFileIds, Action finishAction, FileDownloadCategory category = FileDownloadCategory.MainScene, bool silent = false)
+        public void StartDownloadAssets(Stack requiredFiles, Action finishAction, FileDownloadCategory category = FileDownloadCategory.MainScene, bool silent = false)
         {
-            Stack stack = requiredFileIds;
+            Stack stack = requiredFiles;
             if (stack == null)
             {
                 stack = new Stack();

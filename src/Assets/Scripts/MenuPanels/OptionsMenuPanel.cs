@@ -267,13 +267,11 @@ namespace PixelStarships
 
                                 if (this.loginMenuOpen)
                                 {
-                                        SimpleManager.DownloadDelegate del = AccountLogin;
-                                        SingletonManager<UserManager>.Instance.LoginExistingAccount(this.optionsRegisterLoginMenuEmailTextField.GetComponent<InputField>().text, this.optionsRegisterLoginMenuPasswordTextField.GetComponent<InputField>().text, del);
+                                        SingletonManager<UserManager>.Instance.LoginExistingAccount(this.optionsRegisterLoginMenuEmailTextField.GetComponent<InputField>().text, this.optionsRegisterLoginMenuPasswordTextField.GetComponent<InputField>().text, AccountLogin);
                                 }
                                 else
                                 {
-                                        SimpleManager.DownloadDelegate del = AccountRegister;
-                                        SingletonManager<UserManager>.Instance.RegisterAccount(this.optionsRegisterLoginMenuEmailTextField.GetComponent<InputField>().text, this.optionsRegisterLoginMenuPasswordTextField.GetComponent<InputField>().text, del);
+                                        SingletonManager<UserManager>.Instance.RegisterAccount(this.optionsRegisterLoginMenuEmailTextField.GetComponent<InputField>().text, this.optionsRegisterLoginMenuPasswordTextField.GetComponent<InputField>().text, AccountRegister);
                                 }
                         }
                 }

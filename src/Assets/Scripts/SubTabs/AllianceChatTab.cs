@@ -204,11 +204,11 @@ namespace PixelStarships
 
         public void SendChatMessage()
         {
-            InputField nameField = chatTextFieldPrefab.GetComponent<InputField>();
-            if (nameField.text != null && nameField.text != string.Empty && SingletonManager<UserManager>.Instance.user.AllianceId != 0)
+            InputField chatInput = chatTextFieldPrefab.GetComponent<InputField>();
+            if (chatInput.text != null && chatInput.text != string.Empty && SingletonManager<UserManager>.Instance.user.AllianceId != 0)
             {
-                SingletonManager<MessageManager>.Instance.sendAllianceMessage(nameField.text, SingletonManager<UserManager>.Instance.user.AllianceId);
-                nameField.text = string.Empty;
+                SingletonManager<MessageManager>.Instance.sendAllianceMessage(chatInput.text, SingletonManager<UserManager>.Instance.user.AllianceId);
+                chatInput.text = string.Empty;
             }
         }
     }

@@ -199,7 +199,7 @@ namespace PixelStarships
 
             if (friendUserId > 0)
             {
-                newFriendModel = SingletonManager<UserManager>.Instance.userFriends.Find(obj => obj.FriendUserId == friendUserId);
+                newFriendModel = SingletonManager<UserManager>.Instance.userFriends.Find(f => f.FriendUserId == friendUserId);
 
                 if (newFriendModel != null)
                 {
@@ -382,7 +382,7 @@ namespace PixelStarships
             // only show friend removed message if it comes after the user's last login
             if (thisMessage.ActivityType == ActivityType.Unfriended && thisMessage.MessageDate > SingletonManager<UserManager>.Instance.user.LastLoginDate)
             {
-                Friend friend = SingletonManager<UserManager>.Instance.userFriends.Find(obj => obj.FriendUserId == thisMessage.UserId);
+                Friend friend = SingletonManager<UserManager>.Instance.userFriends.Find(f => f.FriendUserId == thisMessage.UserId);
                 if (friend != null)
                 {
                     SingletonManager<UserManager>.Instance.userFriends.Remove(friend);
@@ -416,7 +416,7 @@ namespace PixelStarships
             // Found new invited friend 
             if (thisMessage.ActivityType == ActivityType.Invited && thisMessage.MessageDate > SingletonManager<UserManager>.Instance.user.LastLoginDate)
             {
-                Friend friend = SingletonManager<UserManager>.Instance.userFriends.Find(obj => obj.FriendUserId == thisMessage.UserId);
+                Friend friend = SingletonManager<UserManager>.Instance.userFriends.Find(f => f.FriendUserId == thisMessage.UserId);
                 if (friend == null)
                 {
                     SingletonManager<UserManager>.Instance.GetFriends((url, message, success, failAction) =>
@@ -506,10 +506,10 @@ namespace PixelStarships
             }
         }
 
-        private System.Collections.IEnumerator ResetScrollToBottom(GameObject gameObject)
+        private System.Collections.IEnumerator ResetScrollToBottom(GameObject scrollGroup)
         {
             yield return null;
-            gameObject.GetComponent<ScrollRect>().verticalNormalizedPosition = 0f;
+            scrollGroup.GetComponent<ScrollRect>().verticalNormalizedPosition = 0f;
         }
 
 
@@ -518,12 +518,12 @@ namespace PixelStarships
         //============================
         public void SendChatMessage()
         {
-            InputField nameField = chatTextFieldPrefab.GetComponent<InputField>();
+            InputField chatInput = chatTextFieldPrefab.GetComponent<InputField>();
 
-            if (nameField.text != null && nameField.text != string.Empty)
+            if (chatInput.text != null && chatInput.text != string.Empty)
             {
-                SingletonManager<MessageManager>.Instance.sendPrivateMessage(nameField.text, currentSelectedFriendUserId ?? 0);
-                nameField.text = string.Empty;
+                SingletonManager<MessageManager>.Instance.sendPrivateMessage(chatInput.text, currentSelectedFriendUserId ?? 0);
+                chatInput.text = string.Empty;
             }
         }
 
@@ -541,7 +541,7 @@ namespace PixelStarships
 
         public void friendRemoved(int friendUserId)
         {
-            Friend friend = SingletonManager<UserManager>.Instance.userFriends.Find(obj => obj.FriendUserId == friendUserId);
+            Friend friend = SingletonManager<UserManager>.Instance.userFriends.Find(f => f.FriendUserId == friendUserId);
             if (friend != null)
             {
                 SingletonManager<UserManager>.Instance.userFriends.Remove(friend);
@@ -559,7 +559,7 @@ namespace PixelStarships
         //============================
         public void AcceptFriendRequest()
         {
-            Friend friend = SingletonManager<UserManager>.Instance.userFriends.Find(obj => obj.FriendUserId == currentSelectedFriendUserId);
+            Friend friend = SingletonManager<UserManager>.Instance.userFriends.Find(f => f.FriendUserId == currentSelectedFriendUserId);
             if (friend != null)
             {
                 SingletonManager<UserManager>.Instance.userFriends.Remove(friend);
@@ -574,7 +574,7 @@ namespace PixelStarships
 
         public void DeclineFriendRequest()
         {
-            Friend friend = SingletonManager<UserManager>.Instance.userFriends.Find(obj => obj.FriendUserId == currentSelectedFriendUserId);
+            Friend friend = SingletonManager<UserManager>.Instance.userFriends.Find(f => f.FriendUserId == currentSelectedFriendUserId);
             if (friend != null)
             {
                 SingletonManager<UserManager>.Instance.userFriends.Remove(friend);

@@ -90,7 +90,7 @@ namespace PixelStarships
                     }
                     else
                     {
-                        publicChatCellControlPanel.GetComponent<PublicChatCellControlPanel>().CellClickedWithMessageID(thisMessage, newCell.transform.position, newCell.GetComponent<RectTransform>().rect);
+                        publicChatCellControlPanel.GetComponent<PublicChatCellControlPanel>().CellClickedWithMessage(thisMessage, newCell.transform.position, newCell.GetComponent<RectTransform>().rect);
                     }
                 }
                 else
@@ -140,11 +140,11 @@ namespace PixelStarships
 
         public void SendChatMessage()
         {
-            InputField textFiled = chatTextFieldPrefab.GetComponent<InputField>();
-            if (textFiled.text != null && textFiled.text != string.Empty)
+            InputField chatInput = chatTextFieldPrefab.GetComponent<InputField>();
+            if (chatInput.text != null && chatInput.text != string.Empty)
             {
-                SingletonManager<MessageManager>.Instance.sendMessageToPublicChannel(textFiled.text);
-                textFiled.text = string.Empty;
+                SingletonManager<MessageManager>.Instance.sendMessageToPublicChannel(chatInput.text);
+                chatInput.text = string.Empty;
             }
         }
     }

@@ -27,7 +27,7 @@ namespace PixelStarships
             this.gameObject.SetActive(false);
         }
 
-        public void CellClickedWithMessageID(Message theMessage, Vector3 CellWorldSpacePos, Rect CellSize)
+        public void CellClickedWithMessage(Message theMessage, Vector3 CellWorldSpacePos, Rect CellSize)
         {
             var canvasGroup = this.GetComponent<CanvasGroup>();
 
@@ -90,7 +90,7 @@ namespace PixelStarships
             {
                 if (SingletonManager<UserManager>.Instance.IsCurrentUserFriendsWithUser(currentSelectedMessage.UserId))
                 {
-                    TempSingleton<MainSceneUIManager>.Instance.ShowOptionsPanel2("Remove Friend", "Are you sure you want to remove " + currentSelectedMessage.UserName + " as a friend?",
+                    TempSingleton<MainSceneUIManager>.Instance.ShowOptionsPanel("Remove Friend", "Are you sure you want to remove " + currentSelectedMessage.UserName + " as a friend?",
                         (bool okClicked) =>
                         {
                             if (okClicked)
@@ -115,7 +115,7 @@ namespace PixelStarships
             if (SingletonManager<UserManager>.Instance.blockedUsers.IsUserBlocked(currentSelectedMessage.UserId))
             {
                 //Ask user to remove blockagain before unblock to prevent wrong clicking.
-                TempSingleton<MainSceneUIManager>.Instance.ShowOptionsPanel2("UnBlock " + currentSelectedMessage.UserName + "?", "Are you sure you want to unblock " + currentSelectedMessage.UserName + "?",
+                TempSingleton<MainSceneUIManager>.Instance.ShowOptionsPanel("UnBlock " + currentSelectedMessage.UserName + "?", "Are you sure you want to unblock " + currentSelectedMessage.UserName + "?",
                     (bool okClicked) =>
                     {
                         if (okClicked)
@@ -129,7 +129,7 @@ namespace PixelStarships
             else
             {
                 //Ask if the user really wants to block
-                TempSingleton<MainSceneUIManager>.Instance.ShowOptionsPanel2("Block " + currentSelectedMessage.UserName + "?", "Are you sure you want to block " + currentSelectedMessage.UserName + "?",
+                TempSingleton<MainSceneUIManager>.Instance.ShowOptionsPanel("Block " + currentSelectedMessage.UserName + "?", "Are you sure you want to block " + currentSelectedMessage.UserName + "?",
                     (bool okClicked) =>
                     {
                         if (okClicked)
@@ -145,7 +145,7 @@ namespace PixelStarships
         public void ReportButtonPressed()
         {
             //Ask if the user really wants to report.
-            TempSingleton<MainSceneUIManager>.Instance.ShowOptionsPanel2("Report " + currentSelectedMessage.UserName + "?", "Are you sure you want to report " + currentSelectedMessage.UserName + "?",
+            TempSingleton<MainSceneUIManager>.Instance.ShowOptionsPanel("Report " + currentSelectedMessage.UserName + "?", "Are you sure you want to report " + currentSelectedMessage.UserName + "?",
                 (bool okClicked) =>
                 {
                     if (okClicked)
