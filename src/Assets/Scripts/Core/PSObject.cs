@@ -29,7 +29,7 @@ namespace PixelStarships
 
         private static T Fill<T>(XmlElement element)
         {
-            object obj = Activator.CreateInstance(typeof(T));
+            object instance = Activator.CreateInstance(typeof(T));
             foreach (XmlAttribute attribute in element.Attributes)
             {
                 FieldInfo field = typeof(T).GetField(attribute.Name, BindingFlags.Public | BindingFlags.Instance);
@@ -38,16 +38,16 @@ namespace PixelStarships
                 {
                     object value = Parse(attribute.Value, field.FieldType);
                     if (value != null)
-                        field.SetValue(obj, value);
+                        field.SetValue(instance, value);
                 }
                 else if (property != null && property.GetSetMethod() != null)
                 {
                     object value = Parse(attribute.Value, property.PropertyType);
                     if (value != null)
-                        property.SetValue(obj, value);
+                        property.SetValue(instance, value);
                 }
             }
-            return (T)obj;
+            return (T)instance;
         }
 
         private static object Parse(string text, Type type)

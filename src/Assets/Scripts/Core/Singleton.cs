@@ -10,10 +10,10 @@ namespace PixelStarships
         {
             get
             {
-                if (!(UnityEngine.Object)instance)
+                if (!instance)
                 {
                     instance = FindObjectOfType<T>();
-                    if (!(UnityEngine.Object)instance)
+                    if (!instance)
                     {
                         GameObject go = new GameObject(typeof(T).Name);
                         instance = go.AddComponent<T>();

@@ -10,7 +10,7 @@ namespace PixelStarships
         {
             get
             {
-                if (!(UnityEngine.Object)instance)
+                if (!instance)
                 {
                     instance = FindObjectOfType<T>();
                 }

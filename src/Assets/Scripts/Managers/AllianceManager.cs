@@ -206,19 +206,19 @@ namespace PixelStarships
 
             yield return w;
 
-            string error = ErrorOf(w);
-            bool success = error == null;
+            string message = ErrorOf(w);
+            bool success = message == null;
             if (!success)
             {
-                Debug.LogWarning(w.url + ": " + error);
+                Debug.LogWarning(w.url + ": " + message);
             }
             else
             {
-                error = "Success";
+                message = "Success";
             }
             if (del != null)
             {
-                del(w.url, error, success);
+                del(w.url, message, success);
             }
         }
     }

@@ -104,7 +104,7 @@ namespace PixelStarships
         public void GetFriends(SimpleManager.DownloadDelegate del)
         {
             string url = Configuration.Instance.ServerUrl + "/FriendService/ListFriends?accessToken=" + userLogin.accessToken;
-            StartCoroutine(Social(url, new WWW(url), "Friends", xml =>
+            StartCoroutine(ReadAnswer(url, new WWW(url), "Friends", xml =>
             {
                 List<Friend> friends = PSObject.DeserializeList<Friend>(xml, "Friend");
                 friends.Sort((f1, f2) => f2.FriendTrophy.CompareTo(f1.FriendTrophy));
@@ -128,7 +128,7 @@ namespace PixelStarships
         public void SearchUsers(string searchText, SimpleManager.DownloadDelegate del)
         {
             string url = Configuration.Instance.ServerUrl + "/UserService/SearchUsers?searchString=" + Uri.EscapeDataString(searchText) + "&accessToken=" + userLogin.accessToken;
-            StartCoroutine(Social(url, new WWW(url), "Users", xml =>
+            StartCoroutine(ReadAnswer(url, new WWW(url), "Users", xml =>
             {
                 userSearchResults.Clear();
                 userSearchResults.AddRange(PSObject.DeserializeList<User>(xml, "User"));
@@ -141,11 +141,11 @@ namespace PixelStarships
             form.AddField("userId", userId);
             form.AddField("accessToken", userLogin.accessToken);
             string url = Configuration.Instance.ServerUrl + action;
-            StartCoroutine(Social(url, new WWW(url, form), action.Substring(action.LastIndexOf('/') + 1), apply, null));
+            StartCoroutine(ReadAnswer(url, new WWW(url, form), action.Substring(action.LastIndexOf('/') + 1), apply, null));
         }
 
         // Reads the answer off the main thread, then applies it and answers del on the main thread.
-        private IEnumerator Social(string url, WWW w, string rootElementName, Action<string> apply, SimpleManager.DownloadDelegate del)
+        private IEnumerator ReadAnswer(string url, WWW w, string rootElementName, Action<string> apply, SimpleManager.DownloadDelegate del)
         {
             yield return w;
 
@@ -180,7 +180,7 @@ namespace PixelStarships
             form.AddField("password", password);
             form.AddField("deviceKey", PlayerPrefs.GetString("DeviceKey", string.Empty));
             string url = Configuration.Instance.ServerUrl + "/UserService/UserEmailPasswordAuthorize";
-            StartCoroutine(Social(url, new WWW(url, form), "UserLogin", ParseUserLogin, del));
+            StartCoroutine(ReadAnswer(url, new WWW(url, form), "UserLogin", ParseUserLogin, del));
         }
 
         public void RegisterAccount(string email, string password, SimpleManager.DownloadDelegate del)
@@ -190,7 +190,7 @@ namespace PixelStarships
             form.AddField("password", password);
             form.AddField("accessToken", userLogin.accessToken);
             string url = Configuration.Instance.ServerUrl + "/UserService/RegisterUser";
-            StartCoroutine(Social(url, new WWW(url, form), "User", xml => user.Email = PSObject.Deserialize<User>(xml).Email, del));
+            StartCoroutine(ReadAnswer(url, new WWW(url, form), "User", xml => user.Email = PSObject.Deserialize<User>(xml).Email, del));
         }
 
         public void ChangeLanguage(string languageKey)
