@@ -8,7 +8,7 @@ namespace StandInServer
 {
     public static partial class GameServer
     {
-        static readonly string[] friendsRoutes = { "MarketService/PurchaseItem", "UserService/MakePayment", "MessageService/CollectReward" };
+        static readonly string[] marketRoutes = { "MarketService/PurchaseItem", "UserService/MakePayment", "MessageService/CollectReward" };
 
         // A new player: the starter inbox and the friend requests of the seed.
         static void Welcome(XElement starter, int userId)
@@ -27,7 +27,7 @@ namespace StandInServer
             }
         }
 
-        static XElement FriendsAction(string path, string action, NameValueCollection q, XElement user, XElement ship)
+        static XElement MarketAction(string path, string action, NameValueCollection q, XElement user, XElement ship)
         {
             if (ship == null)
                 return Fail(action, "Ship not found");
@@ -78,8 +78,8 @@ namespace StandInServer
         // Grants a reward "kind:value" and answers what it became.
         static XElement Grant(string[] reward, XElement user, int shipId)
         {
-            string[] design = reward[1].Split('x');
-            int n = int.Parse(design[design.Length - 1]);
+            string[] parts = reward[1].Split('x');
+            int n = int.Parse(parts[parts.Length - 1]);
             switch (reward[0])
             {
                 case "starbux":
@@ -94,7 +94,7 @@ namespace StandInServer
                 case "item":
                     int stored = Container("Items").Elements("Item").Where(i => (int?)i.Attribute("ShipId") == shipId
                         && !new[] { "Mineral", "Gas" }.Contains((string)DesignOf("ItemDesigns", "ItemDesignId", (string)i.Attribute("ItemDesignId"))?.Attribute("ItemType"))).Sum(i => (int)i.Attribute("Quantity"));
-                    return new XElement(Give(shipId, int.Parse(design[0]), Math.Max(0, Math.Min(n, Capacity(shipId, "Storage") - stored))));
+                    return new XElement(Give(shipId, int.Parse(parts[0]), Math.Max(0, Math.Min(n, Capacity(shipId, "Storage") - stored))));
                 case "room":
                     XElement room = new XElement("Room", new XAttribute("RoomId", NextId("Room")), new XAttribute("ShipId", shipId), new XAttribute("RoomDesignId", n),
                         new XAttribute("Row", 0), new XAttribute("Column", 0), new XAttribute("RoomStatus", "Inventory"));

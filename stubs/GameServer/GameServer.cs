@@ -225,7 +225,7 @@ namespace StandInServer
             }
             var areas = new (string[] Routes, Func<string, string, NameValueCollection, XElement, XElement, XElement> Act)[]
             {
-                (crewRoutes, CrewAction), (shipRoutes, ShipAction), (friendsRoutes, FriendsAction), (inspectRoutes, InspectAction), (adventureRoutes, AdventureAction),
+                (crewRoutes, CrewAction), (shipRoutes, ShipAction), (marketRoutes, MarketAction), (inspectRoutes, InspectAction), (adventureRoutes, AdventureAction),
                 (craftingRoutes, CraftingAction), (allianceRoutes, AllianceAction), (chatRoutes, ChatAction), (challengeRoutes, ChallengeAction), (accountRoutes, RegisterUser),
             };
             var area = areas.FirstOrDefault(r => r.Routes.Contains(path)).Act;

@@ -67,21 +67,21 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                Component nc = (Component)RuntimeHelpers.GetUninitializedObject(c.GetType());
-                nc.owner = copy;
+                Component componentCopy = (Component)RuntimeHelpers.GetUninitializedObject(c.GetType());
+                componentCopy.owner = copy;
                 if (c is Behaviour b)
                 {
-                    ((Behaviour)nc).enabledValue = b.enabledValue;
+                    ((Behaviour)componentCopy).enabledValue = b.enabledValue;
                 }
-                copy.components.Add(nc);
-                map[c] = nc;
-                StandIn.ComponentAdded(nc);
+                copy.components.Add(componentCopy);
+                map[c] = componentCopy;
+                StandIn.ComponentAdded(componentCopy);
             }
             foreach (Transform child in source.rectTransform.children)
             {
-                GameObject cc = CloneTree(child.owner, map);
-                cc.rectTransform.parentValue = ct;
-                ct.children.Add(cc.rectTransform);
+                GameObject childCopy = CloneTree(child.owner, map);
+                childCopy.rectTransform.parentValue = ct;
+                ct.children.Add(childCopy.rectTransform);
             }
             return copy;
         }

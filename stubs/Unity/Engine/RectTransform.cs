@@ -39,8 +39,7 @@ namespace UnityEngine
             }
             set
             {
-                Vector2 max = offsetMax;
-                SetOffsets(value, max);
+                SetOffsets(value, offsetMax);
             }
         }
 

@@ -73,15 +73,15 @@ namespace UnityEngine
             return current;
         }
 
-        public void SetParent(Transform p) => SetParent(p, true);
+        public void SetParent(Transform parent) => SetParent(parent, true);
 
-        public void SetParent(Transform p, bool worldPositionStays)
+        public void SetParent(Transform parent, bool worldPositionStays)
         {
-            if (ReferenceEquals(p, parentValue))
+            if (ReferenceEquals(parent, parentValue))
             {
                 return;
             }
-            for (Transform t = p; t is not null; t = t.parentValue)
+            for (Transform t = parent; t is not null; t = t.parentValue)
             {
                 if (ReferenceEquals(t, this))
                 {
@@ -96,8 +96,8 @@ namespace UnityEngine
                 owner.scene = Root.owner.scene;
                 parentValue.children.Remove(this);
             }
-            parentValue = p;
-            p?.children.Add(this);
+            parentValue = parent;
+            parent?.children.Add(this);
             if (worldPositionStays)
             {
                 position = world;

@@ -16,7 +16,7 @@ namespace UnityEngine
         private byte[] data;
         private string errorText;
 
-        public WWW(string url) : this(url, (WWWForm)null)
+        public WWW(string url) : this(url, null)
         {
         }
 
