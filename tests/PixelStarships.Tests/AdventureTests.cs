@@ -14,11 +14,11 @@ namespace PixelStarships.Tests
         {
         }
 
-        static AdventureSceneUIManager Ui => TempSingleton<AdventureSceneUIManager>.Instance;
-        static AdventureSceneController Game => Ui.gameManager;
+        static AdventureSceneUIManager Adventure => TempSingleton<AdventureSceneUIManager>.Instance;
+        static AdventureSceneController Game => Adventure.gameManager;
         static CharacterEntity Crew(string name) => Game.playerCharacterEntities.Concat(Game.enemyCharacterEntities).First(c => c.Character.CharacterName == name);
         static bool InMainScene => Scene == "MainScene";
-        static string[] Outcomes => Seed("Battles").Elements().Where(b => (int?)b.Attribute("AttackingUserId") == Player.Id).Select(b => (string)b.Attribute("Outcome")).ToArray();
+        static string[] Outcomes => OnServer("Battles").Elements().Where(b => (int?)b.Attribute("AttackingUserId") == Player.Id).Select(b => (string)b.Attribute("Outcome")).ToArray();
 
         // A level-40 Star Admiral: one hit fells any seeded enemy, and it acts about ten times as often.
         static readonly XElement Admiral = NewCrew("Zed", 4, 40, 0);
@@ -26,9 +26,9 @@ namespace PixelStarships.Tests
         void Enter(params XElement[] crew)
         {
             StartWith(crew);
-            AdventureSceneController.missionBattle = PSObject.Deserialize<Battle>(Seed("Battles").Elements().First(b => b.Attribute("MissionDesignId") != null).ToString());
+            AdventureSceneController.missionBattle = PSObject.Deserialize<Battle>(OnServer("Battles").Elements().First(b => b.Attribute("MissionDesignId") != null).ToString());
             UI.GoToScene("AdventureScene");
-            RunUntil(() => Ui != null && Ui.adventureStartPanel.activeSelf);
+            RunUntil(() => Adventure != null && Adventure.adventureStartPanel.activeSelf);
         }
 
         static void Pick(params string[] names)
@@ -41,8 +41,8 @@ namespace PixelStarships.Tests
 
         static CharacterEntity NextTurn()
         {
-            RunUntil(() => Ui.commandsPanel.activeSelf || Ui.endPanel.activeSelf);
-            return Ui.currentTurnCharacter;
+            RunUntil(() => Adventure.commandsPanel.activeSelf || Adventure.endPanel.activeSelf);
+            return Adventure.currentTurnCharacter;
         }
 
         static void Hold(CharacterEntity crew, bool press)
@@ -64,28 +64,28 @@ namespace PixelStarships.Tests
         public void TappingCrewPicksItForTheBattleAndHoldingShowsItsProfile()
         {
             Enter(NewCrew("Hero", 8, 5, 0));
-            Assert.Equal("SELECT CREW TO START", Ui.startAdventureButtonText.text);
+            Assert.Equal("SELECT CREW TO START", Adventure.startAdventureButtonText.text);
             Pick("Ava");
             Assert.Contains(Crew("Ava"), Game.battleCharacterEntities);
             Assert.Same(Game.playerCrewLayer.transform, Crew("Ava").transform.parent);
-            Assert.Equal("START (1/3) CREW)", Ui.startAdventureButtonText.text);
+            Assert.Equal("START (1/3) CREW)", Adventure.startAdventureButtonText.text);
             Pick("Ava");
-            Assert.Same(Ui.inventoryCharacterList.transform, Crew("Ava").transform.parent);
-            Assert.Equal("SELECT CREW TO START", Ui.startAdventureButtonText.text);
+            Assert.Same(Adventure.inventoryCharacterList.transform, Crew("Ava").transform.parent);
+            Assert.Equal("SELECT CREW TO START", Adventure.startAdventureButtonText.text);
 
             Hold(Crew("Hero"), true);
-            Assert.True(Ui.playerCrewProfilePanel.gameObject.activeSelf);
-            Assert.Equal("ATK: 4.2", Ui.playerCrewProfilePanel.atkText.text);
+            Assert.True(Adventure.playerCrewProfilePanel.gameObject.activeSelf);
+            Assert.Equal("ATK: 4.2", Adventure.playerCrewProfilePanel.atkText.text);
             Hold(Crew("Hero"), false);
-            Assert.False(Ui.playerCrewProfilePanel.gameObject.activeSelf);
+            Assert.False(Adventure.playerCrewProfilePanel.gameObject.activeSelf);
             Hold(Crew("Raider"), true);
-            Assert.Equal("???", Ui.enemyCrewProfilePanel.nameText.text);
+            Assert.Equal("???", Adventure.enemyCrewProfilePanel.nameText.text);
             Assert.False(Crew("Raider").nameText.gameObject.activeSelf);
             Hold(Crew("Raider"), false);
 
-            Click(Ui.characterSortButton);
-            Assert.Equal("HP", Ui.characterSortText.text);
-            Assert.Equal("Cyra", Ui.inventoryCharacterList.transform.GetChild(0).GetComponent<CharacterEntity>().Character.CharacterName);
+            Click(Adventure.characterSortButton);
+            Assert.Equal("HP", Adventure.characterSortText.text);
+            Assert.Equal("Cyra", Adventure.inventoryCharacterList.transform.GetChild(0).GetComponent<CharacterEntity>().Character.CharacterName);
         }
 
         [Fact]
@@ -93,15 +93,15 @@ namespace PixelStarships.Tests
         {
             Enter();
             int credits = ServerCredits;
-            Assert.True(Ui.scanButton.GetComponent<Button>().interactable);
-            Click(Ui.scanButton);
-            Assert.True(Ui.scanEffect.activeSelf);
-            RunUntil(() => ServerCredits == credits - 2 && !Ui.scanEffect.activeSelf);
-            Assert.False(Ui.scanButton.GetComponent<Button>().interactable);
+            Assert.True(Adventure.scanButton.GetComponent<Button>().interactable);
+            Click(Adventure.scanButton);
+            Assert.True(Adventure.scanEffect.activeSelf);
+            RunUntil(() => ServerCredits == credits - 2 && !Adventure.scanEffect.activeSelf);
+            Assert.False(Adventure.scanButton.GetComponent<Button>().interactable);
             Assert.True(Crew("Raider").nameText.gameObject.activeSelf);
             Hold(Crew("Raider"), true);
-            Assert.Equal("Raider", Ui.enemyCrewProfilePanel.nameText.text);
-            Assert.Equal("ATK: 2", Ui.enemyCrewProfilePanel.atkText.text);
+            Assert.Equal("Raider", Adventure.enemyCrewProfilePanel.nameText.text);
+            Assert.Equal("ATK: 2", Adventure.enemyCrewProfilePanel.atkText.text);
         }
 
         [Fact]
@@ -109,26 +109,26 @@ namespace PixelStarships.Tests
         {
             Enter();
             Pick("Ava", "Bram", "Cyra");
-            Click(Ui.startAdventureButton);
+            Click(Adventure.startAdventureButton);
             Assert.True(Game.battleStarted);
             CharacterEntity attacker = NextTurn();
-            Assert.Equal(attacker.Character.CharacterName, Ui.playerCrewProfilePanel.nameText.text);
-            Click(Ui.attackCommandButton);
-            Assert.Equal("Select Attack Target", Ui.selectTargetInstructionText.text);
+            Assert.Equal(attacker.Character.CharacterName, Adventure.playerCrewProfilePanel.nameText.text);
+            Click(Adventure.attackCommandButton);
+            Assert.Equal("Select Attack Target", Adventure.selectTargetInstructionText.text);
             CharacterEntity raider = Crew("Raider");
             Tap(raider.container);
             RunUntil(() => raider.Hp < raider.MaxHp);
             Assert.Equal(raider.MaxHp - (float)attacker.Character.currentStats.ATK, raider.Hp, 3);
 
             CharacterEntity defender = NextTurn();
-            Click(Ui.defendCommandButton);
+            Click(Adventure.defendCommandButton);
             Assert.Same(defender, Game.playerDefender);
             bool hpShown = false;
             while (!hpShown)
             {
                 CharacterEntity crew = NextTurn();
-                hpShown = crew.Hp < crew.MaxHp && Ui.playerCrewProfilePanel.hpText.text == string.Format("HP: {0:0.#}/{1:0.#}", crew.Hp, crew.MaxHp);
-                Click(Ui.waitCommandButton);
+                hpShown = crew.Hp < crew.MaxHp && Adventure.playerCrewProfilePanel.hpText.text == string.Format("HP: {0:0.#}/{1:0.#}", crew.Hp, crew.MaxHp);
+                Click(Adventure.waitCommandButton);
             }
         }
 
@@ -140,24 +140,24 @@ namespace PixelStarships.Tests
             int minerals = int.Parse(OnServer("Items", "ItemId", ship.MineralItem.ItemId, "Quantity"));
             int credits = ServerCredits;
             Pick("Zed");
-            Click(Ui.startAdventureButton);
+            Click(Adventure.startAdventureButton);
             while (NextTurn() != null)
             {
-                Click(Ui.attackCommandButton);
+                Click(Adventure.attackCommandButton);
                 Tap(Game.enemyCharacterEntities.First(e => e.IsAlive).container);
             }
-            Assert.True(Ui.victoryPanel.activeSelf);
-            RunUntil(() => Ui.victoryRewardsStarbuxText.text == "1");
-            Assert.Equal("200", Ui.victoryRewardsMineralText.text);
-            Assert.Equal("100", Ui.victoryRewardsGasText.text);
-            Assert.False(Ui.victoryRewardsTrophyPanel.activeSelf);
-            RunUntil(() => Ui.victoryRewardsMineralPanel.transform.childCount == 0);
+            Assert.True(Adventure.victoryPanel.activeSelf);
+            RunUntil(() => Adventure.victoryRewardsStarbuxText.text == "1");
+            Assert.Equal("200", Adventure.victoryRewardsMineralText.text);
+            Assert.Equal("100", Adventure.victoryRewardsGasText.text);
+            Assert.False(Adventure.victoryRewardsTrophyPanel.activeSelf);
+            RunUntil(() => Adventure.victoryRewardsMineralPanel.transform.childCount == 0);
             Assert.Equal(new[] { "AttackerWon" }, Outcomes);
             Assert.Equal(minerals + 200, int.Parse(OnServer("Items", "ItemId", ship.MineralItem.ItemId, "Quantity")));
             Assert.Equal(credits + 1, ServerCredits);
-            RunUntil(() => Ui.gameOverButton.activeSelf);
-            Click(Ui.gameOverButton);
-            RunUntil(() => InMainScene && Ui == null);
+            RunUntil(() => Adventure.gameOverButton.activeSelf);
+            Click(Adventure.gameOverButton);
+            RunUntil(() => InMainScene && Adventure == null);
         }
 
         [Fact]
@@ -165,13 +165,13 @@ namespace PixelStarships.Tests
         {
             Enter();
             Pick("Ava");
-            Click(Ui.startAdventureButton);
+            Click(Adventure.startAdventureButton);
             while (NextTurn() != null)
             {
-                Click(Ui.waitCommandButton);
+                Click(Adventure.waitCommandButton);
             }
-            Assert.True(Ui.defeatPanel.activeSelf);
-            Assert.Equal("ALL CREW ARE KIA, LETS REGROUP AND TRY AGAIN!", Ui.defeatText.GetComponent<Text>().text);
+            Assert.True(Adventure.defeatPanel.activeSelf);
+            Assert.Equal("ALL CREW ARE KIA, LETS REGROUP AND TRY AGAIN!", Adventure.defeatText.GetComponent<Text>().text);
             RunUntil(() => Outcomes.Length == 1);
             Assert.Equal("DefenderWon", Outcomes[0]);
         }
@@ -180,7 +180,7 @@ namespace PixelStarships.Tests
         public void SurrenderAndEscapeEndTheBattleAndReturnToMainScene()
         {
             Enter(Admiral);
-            Click(Ui.surrenderButton);
+            Click(Adventure.surrenderButton);
             RunUntil(() => InMainScene && Outcomes.Length == 1);
             Assert.Equal("DefenderWon", Outcomes[0]);
 
@@ -189,22 +189,22 @@ namespace PixelStarships.Tests
             while (!failedInEnemyTurn)
             {
                 UI.GoToScene("AdventureScene");
-                RunUntil(() => Ui != null && Ui.adventureStartPanel.activeSelf);
+                RunUntil(() => Adventure != null && Adventure.adventureStartPanel.activeSelf);
                 Pick("Ava");
-                Click(Ui.startAdventureButton);
+                Click(Adventure.startAdventureButton);
                 while (!Configuration.sceneTransitioning)
                 {
-                    RunUntil(() => Ui.commandsPanel.activeSelf || Ui.currentTurnCharacter?.manualTargeting == false);
-                    CharacterEntity acting = Ui.currentTurnCharacter;
-                    Click(Ui.escapeButton);
+                    RunUntil(() => Adventure.commandsPanel.activeSelf || Adventure.currentTurnCharacter?.manualTargeting == false);
+                    CharacterEntity acting = Adventure.currentTurnCharacter;
+                    Click(Adventure.escapeButton);
                     if (!Configuration.sceneTransitioning)
                     {
-                        Assert.Same(acting.manualTargeting ? null : acting, Ui.currentTurnCharacter);
-                        Assert.False(Ui.commandsPanel.activeSelf);
+                        Assert.Same(acting.manualTargeting ? null : acting, Adventure.currentTurnCharacter);
+                        Assert.False(Adventure.commandsPanel.activeSelf);
                         failedInEnemyTurn |= !acting.manualTargeting;
                     }
                 }
-                RunUntil(() => InMainScene && Ui == null);
+                RunUntil(() => InMainScene && Adventure == null);
             }
             RunUntil(() => Outcomes.Length > 1 && Outcomes.Skip(1).All(o => o == "Escaped"));
         }
@@ -215,17 +215,17 @@ namespace PixelStarships.Tests
             Enter(Admiral);
             Pick("Ava", "Bram", "Cyra", "Zed");
             Assert.DoesNotContain(Crew("Zed"), Game.battleCharacterEntities);
-            Assert.Equal("START (3/3) CREW)", Ui.startAdventureButtonText.text);
+            Assert.Equal("START (3/3) CREW)", Adventure.startAdventureButtonText.text);
             Pick("Ava", "Zed");
-            Click(Ui.startAdventureButton);
+            Click(Adventure.startAdventureButton);
 
             CharacterEntity zed = Crew("Zed"), bram = Crew("Bram");
             Assert.Same(zed, NextTurn());
-            Click(Ui.waitCommandButton);
+            Click(Adventure.waitCommandButton);
             Assert.Same(zed, NextTurn());
-            Click(Ui.defendCommandButton);
+            Click(Adventure.defendCommandButton);
             Assert.Same(zed, NextTurn());
-            Assert.Equal("Return", Ui.defendCommandText.text);
+            Assert.Equal("Return", Adventure.defendCommandText.text);
 
             float zedHp = zed.Hp, bramHp = bram.Hp;
             Game.MoveCharacterToAttackTarget(Crew("Raider"), zed);

@@ -98,7 +98,7 @@ namespace PixelStarships.Tests
         }
 
         [Fact]
-        public void AFounderEditsTheAlliance()
+        public void ACoFounderEditsTheAlliance()
         {
             StartIn(2, "CoFounder");
             AllianceMenuPanel panel = OpenMenu();

@@ -14,7 +14,7 @@ namespace PixelStarships.Tests
             StandIn.RegisterScene("LoadingScene", () => { });
             SceneManager.LoadScene("LoadingScene");
             SingletonManager<UserManager>.Instance.userLogin = new UserLogin { UserId = 1, accessToken = "token" };
-            SingletonManager<SystemManager>.Instance.settings = PSObject.Deserialize<Setting>(Seed("Setting").ToString());
+            SingletonManager<SystemManager>.Instance.settings = PSObject.Deserialize<Setting>(OnServer("Setting").ToString());
         }
 
         [Fact]
@@ -43,7 +43,7 @@ namespace PixelStarships.Tests
         [Fact]
         public void LeaguesLoadFromTheCacheAndMatchTrophies()
         {
-            Cache("Leagues.txt", new XElement("ListLeagues2", Seed("Leagues")));
+            Cache("Leagues.txt", new XElement("ListLeagues2", OnServer("Leagues")));
             bool? loaded = null;
             LeagueManager leagues = SingletonManager<LeagueManager>.Instance;
             leagues.LoadLeagues((url, message, success, fail) => loaded = success);
@@ -59,8 +59,8 @@ namespace PixelStarships.Tests
         [Fact]
         public void ItemDesignsAndItemsLoadFromTheCacheAndAnswerLookups()
         {
-            Cache("ItemDesigns.txt", new XElement("ListItemDesigns2", Seed("ItemDesigns")));
-            Cache("Items.txt", new XElement("ListItemsOfAShip", new XElement("Items", Seed("Starter").Element("Items").Elements())));
+            Cache("ItemDesigns.txt", new XElement("ListItemDesigns2", OnServer("ItemDesigns")));
+            Cache("Items.txt", new XElement("ListItemsOfAShip", new XElement("Items", OnServer("Starter").Element("Items").Elements())));
             ItemManager items = SingletonManager<ItemManager>.Instance;
             bool? designs = null;
             List<Item> list = null;

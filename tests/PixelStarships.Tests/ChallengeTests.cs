@@ -88,7 +88,7 @@ namespace PixelStarships.Tests
             Assert.Equal(new[] { 0, 2, 0 }, opponent.Rooms.Select(r => r.RoomActions.Count));
             Assert.All(opponent.Characters, c => Assert.Equal(3, c.parts.Count));
             Assert.Equal(new[] { 600, 4 }, opponent.itemList.Select(i => i.Quantity));
-            Assert.Equal(Seed("Starter").Element("Items").Elements().Count(), battles.attackingShip.itemList.Count);
+            Assert.Equal(OnServer("Starter").Element("Items").Elements().Count(), battles.attackingShip.itemList.Count);
             Assert.True(Downloaded("sounds/battle_alarm.wav"));
         }
 

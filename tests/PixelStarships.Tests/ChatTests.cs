@@ -21,7 +21,7 @@ namespace PixelStarships.Tests
 
         static string[] OnChannel(string channel, int last = 50)
         {
-            string[] all = Seed("Messages").Elements().Where(m => (string)m.Attribute("Channel") == channel).Select(m => (string)m.Attribute("MessageString")).ToArray();
+            string[] all = OnServer("Messages").Elements().Where(m => (string)m.Attribute("Channel") == channel).Select(m => (string)m.Attribute("MessageString")).ToArray();
             return all.Skip(Math.Max(0, all.Length - last)).ToArray();
         }
 
@@ -80,7 +80,7 @@ namespace PixelStarships.Tests
             Send(tab, "Hello fleet");
             Assert.Equal(string.Empty, tab.chatTextFieldPrefab.GetComponent<InputField>().text);
             RunUntil(() => Texts(tab).LastOrDefault() == "Hello fleet");
-            Assert.Equal(Player.Id.ToString(), (string)Seed("Messages").Elements().Last().Attribute("UserId"));
+            Assert.Equal(Player.Id.ToString(), (string)OnServer("Messages").Elements().Last().Attribute("UserId"));
 
             GameServer.Say(103, "public", "Public", "Anyone out there?");
             RunUntil(() => Texts(tab).LastOrDefault() == "Anyone out there?");
@@ -137,7 +137,7 @@ namespace PixelStarships.Tests
             Assert.Equal("Add Friend", panel.friendButtonText.text);
             Click(panel.friendButton);
             Assert.Equal("Friend Request Sent", UI.popupPanel.title.text);
-            RunUntil(() => Seed("Friendships").Elements().Any(f => (int)f.Attribute("UserId") == Player.Id && (int)f.Attribute("FriendUserId") == 103));
+            RunUntil(() => OnServer("Friendships").Elements().Any(f => (int)f.Attribute("UserId") == Player.Id && (int)f.Attribute("FriendUserId") == 103));
 
             lock (GameServer.Sync)
             {
@@ -165,7 +165,7 @@ namespace PixelStarships.Tests
 
             Click(panel.reportButton);
             Yes();
-            RunUntil(() => Seed("Reports").Elements().Any(r => (int)r.Attribute("UserId") == Player.Id && (int)r.Attribute("ReportedUserId") == 103));
+            RunUntil(() => OnServer("Reports").Elements().Any(r => (int)r.Attribute("UserId") == Player.Id && (int)r.Attribute("ReportedUserId") == 103));
 
             Click(panel.shipButton);
             Assert.Equal(103, InspectSceneController.inspectedUserId);

@@ -25,7 +25,7 @@ namespace PixelStarships.Tests
             }
         }
 
-        static string Friendship(int userId, int friendUserId) => (string)Seed("Friendships").Elements().FirstOrDefault(f => (int)f.Attribute("UserId") == userId && (int)f.Attribute("FriendUserId") == friendUserId)?.Attribute("FriendType");
+        static string Friendship(int userId, int friendUserId) => (string)OnServer("Friendships").Elements().FirstOrDefault(f => (int)f.Attribute("UserId") == userId && (int)f.Attribute("FriendUserId") == friendUserId)?.Attribute("FriendType");
 
         static FriendCell[] Friends(FriendsChatTab tab) => tab.chatFriendListPrefab.GetComponentsInChildren<FriendCell>();
         static FriendCell Friend(FriendsChatTab tab, string label) => Friends(tab).First(c => Label(c) == label);
@@ -312,7 +312,7 @@ namespace PixelStarships.Tests
             Tap(Friend(tab, "VoidWalker").gameObject);
             Click(tab.chatFriendInfoPanelRejectButton);
             Assert.Equal("Friend Request Ignored", tab.chatFriendInfoPanelText.text);
-            RunUntil(() => Seed("Reports").Elements().Any(r => (int)r.Attribute("UserId") == Player.Id && (int)r.Attribute("ReportedUserId") == 103));
+            RunUntil(() => OnServer("Reports").Elements().Any(r => (int)r.Attribute("UserId") == Player.Id && (int)r.Attribute("ReportedUserId") == 103));
 
             Befriend(102);
             SingletonManager<UserManager>.Instance.GetFriends(null);
@@ -320,8 +320,7 @@ namespace PixelStarships.Tests
             FriendSearchCell drifter = Search(tab, "StarDrifter").First(c => c.userModel.Id == 102);
             Assert.Equal("Added", drifter.addButtonText.text);
             Assert.False(drifter.addButton.GetComponent<Button>().interactable);
-            string myName = Player.Name;
-            Assert.False(Search(tab, myName).First(c => c.userModel.Id == Player.Id).addButton.GetComponent<Button>().enabled);
+            Assert.False(Search(tab, Player.Name).First(c => c.userModel.Id == Player.Id).addButton.GetComponent<Button>().enabled);
         }
     }
 }

@@ -71,7 +71,7 @@ namespace PixelStarships.Tests
             }
         }
 
-        protected static XElement Seed(string container)
+        protected static XElement OnServer(string container)
         {
             lock (GameServer.Sync)
             {

@@ -46,7 +46,7 @@ namespace PixelStarships.Tests
             Assert.Equal(new Vector3(62.5f, -12.5f, 0f), bram.transform.position - shipEntity.transform.position);
             Assert.Equal("1000/2000", UI.mineralText.text);
             Assert.Equal("500", UI.starbuxText.text);
-            Assert.Equal(Seed("Files").Elements().Count(f => new[] { "NewGame", "MainScene" }.Contains((string)f.Attribute("FileDownloadCategory"))), Directory.GetFiles(Path.Combine(DataPath, "AssetFiles"), "*", SearchOption.AllDirectories).Length);
+            Assert.Equal(OnServer("Files").Elements().Count(f => new[] { "NewGame", "MainScene" }.Contains((string)f.Attribute("FileDownloadCategory"))), Directory.GetFiles(Path.Combine(DataPath, "AssetFiles"), "*", SearchOption.AllDirectories).Length);
         }
 
         [Fact]
@@ -54,8 +54,8 @@ namespace PixelStarships.Tests
         {
             StartToMainScene();
             int userId = Player.Id;
-            string path = Path.Combine(DataPath, "AssetFiles", (string)Seed("Files").Elements().First().Attribute("AwsFilename"));
-            string other = Path.Combine(DataPath, "AssetFiles", (string)Seed("Files").Elements().Last().Attribute("AwsFilename"));
+            string path = Path.Combine(DataPath, "AssetFiles", (string)OnServer("Files").Elements().First().Attribute("AwsFilename"));
+            string other = Path.Combine(DataPath, "AssetFiles", (string)OnServer("Files").Elements().Last().Attribute("AwsFilename"));
             System.IO.File.SetLastWriteTimeUtc(path, new DateTime(2000, 1, 1));
             DateTime otherTime = System.IO.File.GetLastWriteTimeUtc(other);
             SetOnServer("ShipDesigns", "ShipDesignId", 1, "ShipDesignName", "Renamed");
