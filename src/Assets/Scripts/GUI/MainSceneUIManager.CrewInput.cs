@@ -85,7 +85,7 @@ namespace PixelStarships
                             highlight.transform.localPosition = new Vector3(crew.transform.localPosition.x + crew.GetComponent<RectTransform>().rect.center.x, crew.transform.localPosition.y + crew.GetComponent<RectTransform>().rect.center.y, 0);
 
                             //Attach object to mouse
-                            mouseAttachment = Instantiate(mouseAttachPrefab, highlight.transform) as GameObject;
+                            mouseAttachment = Instantiate(mouseAttachPrefab, highlight.transform);
                             mouseAttachment.transform.localScale = Vector3.one;
                             mouseAttachment.transform.localPosition = Vector3.zero;
                             mouseAttachment.transform.SetAsLastSibling();
@@ -151,7 +151,7 @@ namespace PixelStarships
                                 highlight.transform.position = sharedManager.ConvertScreenToCanvasPosition(screenPosition, gameManager.zoomCanvas[0]);
 
                                 //Attach object to mouse
-                                mouseAttachment = Instantiate(mouseAttachPrefab, selectionHighlight.transform) as GameObject;
+                                mouseAttachment = Instantiate(mouseAttachPrefab, selectionHighlight.transform);
                                 mouseAttachment.transform.localScale = Vector3.one;
                                 mouseAttachment.transform.localPosition = Vector3.zero;
                                 mouseAttachment.transform.SetAsLastSibling();

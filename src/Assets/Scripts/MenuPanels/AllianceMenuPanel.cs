@@ -293,7 +293,7 @@ namespace PixelStarships
 				newEntrySR.user = member;
 				
 				// Settings button permissions
-				if ((int)SingletonManager<UserManager>.Instance.user.AllianceMembership > (int)AllianceMembership.Applicant && member.Id != SingletonManager<UserManager>.Instance.user.Id && (int)SingletonManager<UserManager>.Instance.user.AllianceMembership > (int)member.AllianceMembership)
+				if (SingletonManager<UserManager>.Instance.user.AllianceMembership > AllianceMembership.Applicant && member.Id != SingletonManager<UserManager>.Instance.user.Id && SingletonManager<UserManager>.Instance.user.AllianceMembership > member.AllianceMembership)
 				{
 					newEntrySR.settingsButton.GetComponent<CanvasGroup>().alpha = 1;
 					newEntrySR.settingsButton.GetComponent<CanvasGroup>().interactable = true;
@@ -477,7 +477,7 @@ namespace PixelStarships
 			{
 				allianceMenuInfoLeaveButton.SetActive(true);
 				allianceMenuInfoEditButton.SetActive(SingletonManager<UserManager>.Instance.user.AllianceMembership == AllianceMembership.Founder || SingletonManager<UserManager>.Instance.user.AllianceMembership == AllianceMembership.CoFounder);
-				allianceMenuInfoStationButton.SetActive((int)SingletonManager<UserManager>.Instance.user.AllianceMembership > (int)AllianceMembership.Noob && alliance.AllianceShipUserId != 0 || (SingletonManager<UserManager>.Instance.user.AllianceMembership == AllianceMembership.Founder || SingletonManager<UserManager>.Instance.user.AllianceMembership == AllianceMembership.CoFounder));
+				allianceMenuInfoStationButton.SetActive(SingletonManager<UserManager>.Instance.user.AllianceMembership > AllianceMembership.Noob && alliance.AllianceShipUserId != 0 || (SingletonManager<UserManager>.Instance.user.AllianceMembership == AllianceMembership.Founder || SingletonManager<UserManager>.Instance.user.AllianceMembership == AllianceMembership.CoFounder));
 			}
 			else
 			{
@@ -569,7 +569,7 @@ namespace PixelStarships
 					allianceMenuMembersDemoteButton.SetActive(true);
 					
 					// Only founders can promote member to co-founder
-					allianceMenuMembersPromoteButton.GetComponent<Button>().interactable = (int)selectedMember.AllianceMembership < (int)SingletonManager<UserManager>.Instance.user.AllianceMembership && selectedMember.AllianceMembership != AllianceMembership.CoFounder;
+					allianceMenuMembersPromoteButton.GetComponent<Button>().interactable = selectedMember.AllianceMembership < SingletonManager<UserManager>.Instance.user.AllianceMembership && selectedMember.AllianceMembership != AllianceMembership.CoFounder;
 					
 					// You cannot demote an alliance member
 					allianceMenuMembersDemoteButton.GetComponent<Button>().interactable = selectedMember.AllianceMembership != AllianceMembership.Member;
@@ -758,7 +758,7 @@ namespace PixelStarships
 				allianceMemberSR.trophyText.text = allianceMemberSR.user.Trophy.ToString();
 				
 				// Settings button permissions
-				if ((int)SingletonManager<UserManager>.Instance.user.AllianceMembership > (int)AllianceMembership.Applicant && allianceMemberSR.user.Id != SingletonManager<UserManager>.Instance.user.Id && (int)SingletonManager<UserManager>.Instance.user.AllianceMembership > (int)allianceMemberSR.user.AllianceMembership)
+				if (SingletonManager<UserManager>.Instance.user.AllianceMembership > AllianceMembership.Applicant && allianceMemberSR.user.Id != SingletonManager<UserManager>.Instance.user.Id && SingletonManager<UserManager>.Instance.user.AllianceMembership > allianceMemberSR.user.AllianceMembership)
 				{
 					allianceMemberSR.settingsButton.GetComponent<CanvasGroup>().alpha = 1;
 					allianceMemberSR.settingsButton.GetComponent<CanvasGroup>().interactable = true;
