@@ -105,7 +105,11 @@ namespace PixelStarships.Tests
             StartToMainScene();
             Befriend(101);
             Befriend(102);
-            GameServer.Say(101, "private", "Private", "Hi captain", Player.Id);
+            lock (GameServer.Sync)
+            {
+                XElement first = GameServer.Say(101, "private", "Private", "Hi captain", Player.Id);
+                GameServer.Say(101, "private", "Private", "Convoy report", Player.Id).SetAttributeValue("MessageDate", first.Attribute("MessageDate").Value);
+            }
             GameServer.Say(102, "private", "Private", "Hello everyone");
             GameServer.Say(103, "private", "Private", "Not for you", 101);
             FriendsChatTab tab = OpenFriends(6);
@@ -115,12 +119,12 @@ namespace PixelStarships.Tests
             RunUntil(() => Texts(tab).Last() == "Hi all");
 
             Tap(Friend(tab, "CaptainNova").gameObject);
-            RunUntil(() => Texts(tab).SequenceEqual(new[] { "Hi captain" }));
+            RunUntil(() => Texts(tab).SequenceEqual(new[] { "Hi captain", "Convoy report" }));
             tab.chatTextFieldPrefab.GetComponent<InputField>().text = "Hi Nova";
             Click(tab.chatSendButtonPrefab);
             RunUntil(() => Texts(tab).Last() == "Hi Nova");
             GameServer.Say(101, "private", "Private", "Welcome aboard", Player.Id);
-            RunUntil(() => Texts(tab).SequenceEqual(new[] { "Hi captain", "Hi Nova", "Welcome aboard" }));
+            RunUntil(() => Texts(tab).SequenceEqual(new[] { "Hi captain", "Convoy report", "Hi Nova", "Welcome aboard" }));
 
             Tap(Friend(tab, "StarDrifter").gameObject);
             RunUntil(() => Texts(tab).Length == 0);

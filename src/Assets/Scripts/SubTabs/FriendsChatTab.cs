@@ -50,7 +50,7 @@ namespace PixelStarships
 
         private static int SortByDate(Message m1, Message m2)
         {
-            return m2.MessageDate.CompareTo(m1.MessageDate);
+            return m2.MessageDate != m1.MessageDate ? m2.MessageDate.CompareTo(m1.MessageDate) : m2.MessageId.CompareTo(m1.MessageId);
         }
 
         private static int SortByTrophyDescending(Friend f1, Friend f2)
